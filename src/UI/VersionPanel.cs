@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace TerraScape.UI
+{
+    public class VersionPanel : MonoBehaviour
+    {
+        [SerializeField] string versionTypeLoca = "";
+
+        [SerializeField] bool showVersionType;
+        [SerializeField] bool showVersionNumber;
+
+        [SerializeField] TerraScape.Loca.TMPLocalization versionType;
+        [SerializeField] TerraScape.Loca.TMPLocalization versionNumber;
+
+        void Start()
+        {
+            if (showVersionType)
+            {
+                this.versionType.SetLoca(versionTypeLoca);
+            }
+
+            if (showVersionNumber)
+            {
+                // Concatenating with an empty string gives a string, so the version number is
+                // passed as a loca key and, when no entry matches, the key text itself is shown.
+                this.versionNumber.SetLoca("" + Application.version);
+            }
+        }
+    }
+}
