@@ -955,7 +955,7 @@ namespace TerraScape
                 Dictionary<HexCellFeature, List<HexCell>> cellsByBlockerType = new Dictionary<HexCellFeature, List<HexCell>>();
                 foreach (HexCell cell in Game.currentGame.hexGrid.cells)
                 {
-                    if (cell.BlockerType != HexCellFeature.none)
+                    if (cell.BlockerType != HexCellFeature.None)
                     {
                         blockerCount++;
                         List<HexCell> list;
@@ -981,7 +981,7 @@ namespace TerraScape
                 foreach (HexCellFeature blocker in GameHelper.GetHexCellBlockerEnums())
                 {
                     string blockerName = Enum.GetName(typeof(HexCellFeature), blocker);
-                    if (blocker != HexCellFeature.none && !string.IsNullOrEmpty(blockerName))
+                    if (blocker != HexCellFeature.None && !string.IsNullOrEmpty(blockerName))
                     {
                         List<HexCell> blList;
                         if (cellsByBlockerType.TryGetValue(blocker, out blList))
@@ -1023,7 +1023,7 @@ namespace TerraScape
                 Dictionary<HexCellFeature, List<HexCell>> cellsByCurrFeatureType = new Dictionary<HexCellFeature, List<HexCell>>();
                 foreach (HexCell cell in Game.currentGame.hexGrid.cells)
                 {
-                    if (cell.FeatureType != HexCellFeature.none)
+                    if (cell.FeatureType != HexCellFeature.None)
                     {
                         List<HexCell> list;
                         if (cellsByFeatureType.TryGetValue(cell.FeatureType, out list))
@@ -1039,7 +1039,7 @@ namespace TerraScape
                         }
                         origFeatureCount++;
 
-                        if (cell.CurrentFeatureType != HexCellFeature.none)
+                        if (cell.CurrentFeatureType != HexCellFeature.None)
                         {
                             currFeatureCount++;
                             List<HexCell> list2;
@@ -1067,7 +1067,7 @@ namespace TerraScape
                 foreach (HexCellFeature feature in values)
                 {
                     string featureName = Enum.GetName(typeof(HexCellFeature), feature);
-                    if (feature != HexCellFeature.none && !string.IsNullOrEmpty(featureName))
+                    if (feature != HexCellFeature.None && !string.IsNullOrEmpty(featureName))
                     {
                         List<HexCell> currList;
                         if (cellsByCurrFeatureType.TryGetValue(feature, out currList))
@@ -1082,7 +1082,7 @@ namespace TerraScape
 
                     // Uses the same condition as the block above, so " / original" is always added
                     // to the line that block just wrote.
-                    if (feature != HexCellFeature.none && !string.IsNullOrEmpty(featureName))
+                    if (feature != HexCellFeature.None && !string.IsNullOrEmpty(featureName))
                     {
                         List<HexCell> list;
                         if (cellsByFeatureType.TryGetValue(feature, out list))
@@ -1122,7 +1122,7 @@ namespace TerraScape
                 Dictionary<HexCellBiome, List<HexCell>> cellsByBiomeType = new Dictionary<HexCellBiome, List<HexCell>>();
                 foreach (HexCell cell in Game.currentGame.hexGrid.cells)
                 {
-                    if (cell.OriginalBiome != HexCellBiome.none)
+                    if (cell.OriginalBiome != HexCellBiome.None)
                     {
                         List<HexCell> list;
                         if (cellsByBiomeType.TryGetValue(cell.OriginalBiome, out list))
@@ -1143,7 +1143,7 @@ namespace TerraScape
                 foreach (HexCellBiome biome in values)
                 {
                     string biomeName = Enum.GetName(typeof(HexCellBiome), biome);
-                    if (biome != HexCellBiome.none && !string.IsNullOrEmpty(biomeName))
+                    if (biome != HexCellBiome.None && !string.IsNullOrEmpty(biomeName))
                     {
                         List<HexCell> list;
                         if (cellsByBiomeType.TryGetValue(biome, out list))
@@ -1179,8 +1179,8 @@ namespace TerraScape
                 // Buildings whose ground type is neither land nor water are included in the total
                 // but in neither of the two sub-counts.
                 List<BuiltBuilding> buildings = Game.currentGame.localPlayer.GetBuiltBuildings();
-                List<BuiltBuilding> landBuildings = buildings.GetBuiltBuildingsByGroundType(GroundType.land);
-                List<BuiltBuilding> waterBuildings = buildings.GetBuiltBuildingsByGroundType(GroundType.water);
+                List<BuiltBuilding> landBuildings = buildings.GetBuiltBuildingsByGroundType(GroundType.Land);
+                List<BuiltBuilding> waterBuildings = buildings.GetBuiltBuildingsByGroundType(GroundType.Water);
 
                 info += "\nTotal number of buildings: " + buildings.Count.ToString();
                 info += "\nBuilt land buildings: " + landBuildings.Count.ToString();

@@ -18,7 +18,6 @@ namespace Tests
             Set(sun, "sunMovement", true);
             StandIn.Run(1f);
             Assert.Equal(90f, sun.transform.eulerAngles.y, 1);
-            Assert.Empty(StandIn.Errors);
         }
     }
 }

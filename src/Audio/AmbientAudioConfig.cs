@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using TerraScape.Configs;
+using TerraScape.Map;
 using UnityEngine;
 
 namespace TerraScape.Audio{
     [System.Serializable]
     public class AmbientBiomeSetting {
         public string name;
-        public HexCellBiome biome = HexCellBiome.grass;
+        public HexCellBiome biome = HexCellBiome.Grassland;
         /// <summary>
         /// Scratch value: GetMajorBiome accumulates into it and resets it to 0 after each pick.
         /// </summary>

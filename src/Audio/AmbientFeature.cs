@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using TerraScape.Configs;
+using TerraScape.Map;
 using UnityEngine;
 
 namespace TerraScape.Audio{

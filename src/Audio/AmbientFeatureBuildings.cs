@@ -69,7 +69,7 @@ namespace TerraScape.Audio
         private void BuildingUpdate()
         {
             // StartSound runs for every current cell, including cells without a placed building.
-            // It returns early for BuildingType.none.
+            // It returns early for BuildingType.None.
             foreach (HexCell cell in ambientAudioSystem.CurrentCells)
             {
                 if (cell != null)
@@ -140,7 +140,7 @@ namespace TerraScape.Audio
 
         public override void StartSound(HexCell hexCell)
         {
-            if (hexCell.BuildingType == BuildingType.none)
+            if (hexCell.BuildingType == BuildingType.None)
                 return;
 
             AmbientBuildingSetting buildingSetting = GetBuildingSetting(hexCell.BuildingType);
@@ -182,7 +182,7 @@ namespace TerraScape.Audio
                 int oldSharedCells = building.sharedBuildingCells.Count;
                 for (int j = building.sharedBuildingCells.Count - 1; j >= 0; j--)
                 {
-                    if (building.BuildingType == BuildingType.none || ambientAudioSystem.CurrentCells.Contains(building.sharedBuildingCells[j]) == false)
+                    if (building.BuildingType == BuildingType.None || ambientAudioSystem.CurrentCells.Contains(building.sharedBuildingCells[j]) == false)
                     {
                         currentBuildingCells[i].RemoveHexCell(building.sharedBuildingCells[j]);
                     }

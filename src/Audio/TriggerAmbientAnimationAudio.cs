@@ -70,7 +70,7 @@ namespace TerraScape.Audio
             {
                 // Volume is scaled by the global ambient multiplier, so 0.8 times a multiplier of
                 // 0.5 plays at 0.4.
-                audioSource = AudioSystem.Spawn3DSourceOneShot(transform.position, animationAudioSetting.audioClips.GetRandom(), animationAudioSetting.volume * AmbientAudioSystem.Instance.VolumeMul, AudioChannel.Amb, animationAudioSetting.GetPitch(), true);
+                audioSource = AudioSystem.Spawn3DSourceOneShot(transform.position, animationAudioSetting.audioClips.GetRandom(), animationAudioSetting.volume * AmbientAudioSystem.Instance.VolumeMul, AudioChannel.Ambient, animationAudioSetting.GetPitch(), true);
                 audioSource.maxDistance = Configurations._configs.buildings.GetAnimationAudioDistance;
             }
         }

@@ -280,7 +280,7 @@ namespace TerraScape.Buildings
                     hexCell.PreviewBiome = currentExtraCard.changedMapBiome;
                 }
                 
-                if(currentExtraCard.cardType == ExtraCardType.Demolition)
+                if(currentExtraCard.cardType == ExtraCardType.DestroyBuilding)
                 {
                     hexCell.Highlight(true, buildingPreviewSettings.colorPreviewDemolition);
                 }

@@ -52,7 +52,7 @@ namespace TerraScape.Gameplay
         /// </summary>
         public static bool isUnlocked(this Building building)
         {
-            if (building != null && (GameData.loadedData.gameMode == GameMode.Singleplayer || GameData.loadedData.gameMode == GameMode.Multiplayer))
+            if (building != null && (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer))
             {
                 var deck = Configurations._configs.decks.GetDeckByType(building.mainBuildingInDeck);
 

@@ -265,7 +265,7 @@ namespace TerraScape.Gameplay
 
             // Deck-building and multiplayer share one UI setup. Challenge mode uses fixed card
             // stacks instead.
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.DeckBuilding || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
             {
                 // Runs before the points panel is built, so the deck-selection state is already
                 // decided when the panel shows it.
@@ -291,7 +291,7 @@ namespace TerraScape.Gameplay
 
                 gameMenu.ShowMultiplayerPanel(GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer);
 
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.DeckBuilding)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     gameMenu.SetTargetMapPoints(currentMapInfo.threeStarMapPoints);
                     gameMenu.ShowMultiplayerPanel(false);
@@ -329,7 +329,7 @@ namespace TerraScape.Gameplay
 
                 gameMenu.InitializePointsPanel(localPlayer.GetCurrentPoints(), localPlayer.GetCurrentLevel());
                 // The challenge target is the points needed for its top ranking.
-                gameMenu.SetTargetMapPoints(challengeData.GetChallengeRankingValue(MapRanking.LegendaryReno));
+                gameMenu.SetTargetMapPoints(challengeData.GetChallengeRankingValue(MapRanking.ranking3Star));
                 gameMenu.SetCurrentSelectableBuildings(localPlayer.GetCurrentSelectableBuildings());
                 gameMenu.SetCurrentSelectableExtraCards(localPlayer.GetCurrentSelectableExtraCards());
                 gameMenu.SetDeckAndKeepButtonEnabled(false);
@@ -581,13 +581,13 @@ namespace TerraScape.Gameplay
             else
             {
                 // Any other building needs a real type and matching ground on the one cell.
-                return building.buildingType != BuildingType.NONE && CheckBuildableGround(building.groundType, hexCell);
+                return building.buildingType != BuildingType.None && CheckBuildableGround(building.groundType, hexCell);
             }
         }
 
         public bool CheckBuildable(ExtraCard extra, HexCell hexCell)
         {
-            if (extra.cardType == ExtraCardType.NONE)
+            if (extra.cardType == ExtraCardType.None)
             {
                 return false;
             }
@@ -609,7 +609,7 @@ namespace TerraScape.Gameplay
                 if (!hexCell.IsGhostCell)
                 {
                     bool noBuilding = !hexCell.HasBuilding;
-                    bool noBlockerType = hexCell.BlockerType == HexCellFeature.NONE;
+                    bool noBlockerType = hexCell.BlockerType == HexCellFeature.None;
                     bool specialIndexMatches = false;
                     switch (groundType)
                     {
@@ -617,12 +617,12 @@ namespace TerraScape.Gameplay
                             // A Keep-ground card needs an existing building that is not the keep.
                             return !noBuilding && hexCell.BuildingType != BuildingType.Keep;
                         case GroundType.Normal:
-                            return hexCell.BuildingType != BuildingType.NONE && hexCell.BuildingType != BuildingType.Keep;
+                            return hexCell.BuildingType != BuildingType.None && hexCell.BuildingType != BuildingType.Keep;
                         case GroundType.MergedBuilding:
-                            return hexCell.MergedBuildingType != MergedBuildingType.NONE;
+                            return hexCell.MergedBuildingType != MergedBuildingType.None;
                         case GroundType.Extra:
-                            return hexCell.ExtraType != ExtraCardType.NONE;
-                        case GroundType.EmptyWater:
+                            return hexCell.ExtraType != ExtraCardType.None;
+                        case GroundType.Water:
                             specialIndexMatches = hexCell.IsUnderwater;
                             // Water cards may still be placed over Shell and Mine blockers.
                             noBlockerType |= hexCell.BlockerType == HexCellFeature.Shell;
@@ -752,7 +752,7 @@ namespace TerraScape.Gameplay
                         {
                             loopCell.Highlight(false, new Color(1f, 1f, 1f, 0f), true);
                             loopCell.pointsLabel?.HidePooledObject();
-                            loopCell.PreviewBiome = HexCellBiome.Normal;
+                            loopCell.PreviewBiome = HexCellBiome.None;
                         }
                     }
                 }
@@ -820,7 +820,7 @@ namespace TerraScape.Gameplay
                         {
                             loopCell.Highlight(false, new Color(1f, 1f, 1f, 0f), true);
                             loopCell.pointsLabel?.HidePooledObject();
-                            loopCell.PreviewBiome = HexCellBiome.Normal;
+                            loopCell.PreviewBiome = HexCellBiome.None;
                         }
                     }
                     previewRangeCoordinates.Clear();
@@ -864,7 +864,7 @@ namespace TerraScape.Gameplay
                 if(currentBuilding != null)
                 {
                     hexCell.onPreview?.Invoke(hexCell, true);
-                    hexCell.PreviewBiome = HexCellBiome.Normal;
+                    hexCell.PreviewBiome = HexCellBiome.None;
 
                     if (currentBuilding.buildingType == BuildingType.Keep)
                     {
@@ -931,7 +931,7 @@ namespace TerraScape.Gameplay
 
         void CheckAllowNewDeckSelection(int points)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.DeckBuilding || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
             {
                 bool allowNewDeckSelection = points >= localPlayer.GetCurrentMinimumPoints();
                 AllowNewDeckSelection(allowNewDeckSelection, points);
@@ -944,14 +944,14 @@ namespace TerraScape.Gameplay
         /// </summary>
         void AllowNewDeckSelection(bool allow, int points)
         {
-            if (GameData.loadedData.gameMode == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 if (allow)
                 {
                     DeckType startDeck = Configurations._configs.decks.startDeck;
                     // At level 0, if configured, the start deck is taken without a choice. It
                     // gives no extra cards and skips the game-over check.
-                    if (GameSettings.gameSettings.startWithLevel0Decks && localPlayer.GetCurrentLevel() == 0 && startDeck != DeckType.NONE)
+                    if (GameSettings.gameSettings.startWithLevel0Decks && localPlayer.GetCurrentLevel() == 0 && startDeck != DeckType.None)
                     {
                         Debug.LogFormat("GAME - Auto start with Deck {0}", startDeck);
                         OnDeckSelected(startDeck, false, false);
@@ -1128,7 +1128,7 @@ namespace TerraScape.Gameplay
 
         void TriggerDeckUnlockNotifications(List<DeckType> newlyUnlockedDecks)
         {
-            if (GameData.loadedData.gameMode == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 if (localPlayer.GetGameOverState() == GameOverState.running)
                 {
@@ -1180,7 +1180,7 @@ namespace TerraScape.Gameplay
 
         void TriggerBuildingUnlockNotifications(List<BuildingType> newlyUnlockedBuildings)
         {
-            if (GameData.loadedData.gameMode == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 if (localPlayer.GetGameOverState() == GameOverState.running)
                 {
@@ -1204,7 +1204,7 @@ namespace TerraScape.Gameplay
 
         public void TriggerKeepUpgradeNotification(KeepUpgradeStep keepUpgradeStep)
         {
-            if (GameData.loadedData.gameMode == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 if (localPlayer.GetGameOverState() == GameOverState.running)
                 {
@@ -1402,7 +1402,7 @@ namespace TerraScape.Gameplay
         /// </summary>
         public void Build(HexCell hexCell, Building building)
         {
-            if (!hexCell.HasBuilding && building.buildingType != BuildingType.NONE && currentPreview != null)
+            if (!hexCell.HasBuilding && building.buildingType != BuildingType.None && currentPreview != null)
             {
                 PreparePointsLabels(hexCell, building.range);
 
@@ -1430,7 +1430,7 @@ namespace TerraScape.Gameplay
                     deckIncreasePoints = Configurations._configs.buildings.GetPointsByBuildingValue(building.buildingValue);
                 }
 
-                if (GameData.loadedData.gameMode == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+                if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
                 {
                     if (building.buildingType == BuildingType.Keep)
                     {
@@ -1516,7 +1516,7 @@ namespace TerraScape.Gameplay
         {
             BuiltExtra? extraCardToRemove = localPlayer.GetBuiltExtras().FirstOrDefault(x => x.coordinates.Equals(hexCell.Coordinates));
 
-            if (extraCardToRemove != null && extraCardToRemove.Value.extraType != ExtraCardType.NONE)
+            if (extraCardToRemove != null && extraCardToRemove.Value.extraType != ExtraCardType.None)
             {
                 localPlayer.RemoveBuiltExtra(extraCardToRemove.Value);
                 RemoveBuiltExtra(hexCell);
@@ -1560,7 +1560,7 @@ namespace TerraScape.Gameplay
                 {
                     BuiltExtra? neighborExtraCardToRemove = localPlayer.GetBuiltExtras().FirstOrDefault(x => x.coordinates.Equals(neighbor.Coordinates));
 
-                    if (neighborExtraCardToRemove != null && neighborExtraCardToRemove.Value.extraType != ExtraCardType.NONE)
+                    if (neighborExtraCardToRemove != null && neighborExtraCardToRemove.Value.extraType != ExtraCardType.None)
                     {
                         localPlayer.RemoveBuiltExtra(neighborExtraCardToRemove.Value);
                         RemoveBuiltExtra(neighbor);
@@ -1571,12 +1571,12 @@ namespace TerraScape.Gameplay
 
                     // A feature cleared by the keep is still counted in the player's stats before
                     // it is removed.
-                    if (neighbor.CurrentFeatureType != HexCellFeature.NONE)
+                    if (neighbor.CurrentFeatureType != HexCellFeature.None)
                     {
                         localPlayer.AddGameStats(neighbor.CurrentFeatureType);
                     }
 
-                    neighbor.SetFeature(HexCellFeature.NONE);
+                    neighbor.SetFeature(HexCellFeature.None);
 
                     if (neighbor.featureObject != null)
                     {
@@ -1584,7 +1584,7 @@ namespace TerraScape.Gameplay
                         neighbor.featureObject = null;
                     }
 
-                    if (building.changedMapBiome != HexCellBiome.Normal)
+                    if (building.changedMapBiome != HexCellBiome.None)
                     {
                         neighbor.CurrentBiome = building.changedMapBiome;
                     }
@@ -1600,7 +1600,7 @@ namespace TerraScape.Gameplay
         /// </summary>
         public void RemoveBuiltBuilding(BuiltBuilding builtBuilding)
         {
-            if (builtBuilding.buildingType != BuildingType.NONE)
+            if (builtBuilding.buildingType != BuildingType.None)
             {
                 HexCell cell = hexGrid.GetCell(builtBuilding.coordinates);
 
@@ -1608,7 +1608,7 @@ namespace TerraScape.Gameplay
                 {
                     cell.builtObjectId = "";
                     DestroyObject(cell);
-                    cell.SetBuilding(BuildingType.NONE);
+                    cell.SetBuilding(BuildingType.None);
                     cell.CurrentBiome = cell.OriginalBiome;
                     hexGrid.RepaintAllTransitions(cell, true);
                 }
@@ -1620,7 +1620,7 @@ namespace TerraScape.Gameplay
             if (cell != null && cell.HasBuilding)
             {
                 DestroyObject(cell);
-                cell.SetBuilding(BuildingType.NONE);
+                cell.SetBuilding(BuildingType.None);
                 cell.builtObjectId = "";
                 cell.CurrentBiome = cell.OriginalBiome;
                 hexGrid.RepaintAllTransitions(cell, true);
@@ -1658,7 +1658,7 @@ namespace TerraScape.Gameplay
             // rounded up as for the keep.
             foreach (HexDirection direction in Enum.GetValues(typeof(HexDirection)))
             {
-                if (formationRotated.outerBuildings[(int)direction] != BuildingType.NONE)
+                if (formationRotated.outerBuildings[(int)direction] != BuildingType.None)
                 {
                     HexCell neighbor = hexCell.GetNeighbor(direction);
                     if (neighbor != null)
@@ -1688,13 +1688,13 @@ namespace TerraScape.Gameplay
                 // A default record with type NONE means no single building was on the cell.
                 BuiltBuilding builtBuilding = localPlayer.GetBuiltBuildings().FirstOrDefault(x => x.coordinates.Equals(cell.Coordinates));
 
-                if (builtBuilding.buildingType != BuildingType.NONE)
+                if (builtBuilding.buildingType != BuildingType.None)
                 {
                     RemoveBuiltBuilding(builtBuilding);
                     localPlayer.RemoveBuiltBuilding(builtBuilding);
                 }
 
-                cell.SetCurrentFeature(HexCellFeature.NONE);
+                cell.SetCurrentFeature(HexCellFeature.None);
 
                 if (cell.featureObject != null)
                 {
@@ -1704,7 +1704,7 @@ namespace TerraScape.Gameplay
 
                 HexMapEditor.SetElevationStatic(cell, newElev);
 
-                if (mergedBuilding.changedMapBiome != HexCellBiome.Normal)
+                if (mergedBuilding.changedMapBiome != HexCellBiome.None)
                 {
                     cell.CurrentBiome = mergedBuilding.changedMapBiome;
                 }
@@ -1756,7 +1756,7 @@ namespace TerraScape.Gameplay
         /// </summary>
         void BuildExtra(HexCell hexCell, ExtraCard extra)
         {
-            if (extra.cardType != ExtraCardType.NONE && currentPreview != null)
+            if (extra.cardType != ExtraCardType.None && currentPreview != null)
             {
                 PreparePointsLabels(hexCell, 0);
 
@@ -1820,10 +1820,10 @@ namespace TerraScape.Gameplay
 
         public void RemoveBuiltExtra(HexCell cell)
         {
-            if (cell != null && cell.ExtraType != ExtraCardType.NONE)
+            if (cell != null && cell.ExtraType != ExtraCardType.None)
             {
                 DestroyObject(cell);
-                cell.SetExtra(ExtraCardType.NONE);
+                cell.SetExtra(ExtraCardType.None);
                 cell.builtObjectId = "";
                 cell.CurrentBiome = cell.OriginalBiome;
                 hexGrid.RepaintAllTransitions(cell, true);
@@ -1853,7 +1853,7 @@ namespace TerraScape.Gameplay
                     default:
                         position = hexCell.Position;
                         break;
-                    case GroundType.EmptyWater:
+                    case GroundType.Water:
                         position = new Vector3(hexCell.Position.x, hexCell.WaterLevel * 2f - 0.1f, hexCell.Position.z);
                         break;
                 }
@@ -1865,7 +1865,7 @@ namespace TerraScape.Gameplay
                 #endregion
                 hexCell.builtObject = placedHexGridObject;
 
-                if (hexCell.CurrentFeatureType != HexCellFeature.NONE)
+                if (hexCell.CurrentFeatureType != HexCellFeature.None)
                 {
                     // A feature covered by a placed object counts in the player's stats before it
                     // is removed.
@@ -1873,7 +1873,7 @@ namespace TerraScape.Gameplay
                 }
 
                 // remove feature
-                hexCell.SetCurrentFeature(HexCellFeature.NONE);
+                hexCell.SetCurrentFeature(HexCellFeature.None);
 
                 if (hexCell.featureObject != null)
                 {
@@ -1881,7 +1881,7 @@ namespace TerraScape.Gameplay
                     hexCell.featureObject = null;
                 }
 
-                if (changedMapBiome != HexCellBiome.Normal)
+                if (changedMapBiome != HexCellBiome.None)
                 {
                     hexCell.CurrentBiome = changedMapBiome;
                     hexGrid.RepaintAllTransitions(hexCell, true);
@@ -2018,7 +2018,7 @@ namespace TerraScape.Gameplay
         [Client]
         public void CheckUpgradeKeep(int level, bool triggerNotification = true)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.DeckBuilding || GameData.loadedData.gameMode == GameMode.Multiplayer)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 List<BuiltBuilding> builtKeeps = localPlayer.GetOwnBuiltBuildings().GetAllOwnByType(localPlayer.GetPlayerId(), BuildingType.Keep);
 
@@ -2154,7 +2154,7 @@ namespace TerraScape.Gameplay
                 int neighborAmount = 1;
                 foreach (HexDirection direction in Enum.GetValues(typeof(HexDirection)))
                 {
-                    if (formationOnMap.formation.outerBuildings[(int)direction] != BuildingType.NONE)
+                    if (formationOnMap.formation.outerBuildings[(int)direction] != BuildingType.None)
                     {
                         HexCell neighbor = formationOnMap.centerCell.GetNeighbor(direction);
                         if (neighbor != null)
@@ -2300,8 +2300,8 @@ namespace TerraScape.Gameplay
         public float GetCoverage()
         {
             List<BuiltBuilding> builtBuildings = localPlayer.GetBuiltBuildings();
-            float buildingsCount = builtBuildings.GetBuiltBuildingsByGroundType(GroundType.Empty).Count;
-            float waterBuildingsCount = builtBuildings.GetBuiltBuildingsByGroundType(GroundType.EmptyWater).Count;
+            float buildingsCount = builtBuildings.GetBuiltBuildingsByGroundType(GroundType.Land).Count;
+            float waterBuildingsCount = builtBuildings.GetBuiltBuildingsByGroundType(GroundType.Water).Count;
 
             return 100 * ((buildingsCount + waterBuildingsCount) / (buildableLandCells + buildableWaterCells));
         }

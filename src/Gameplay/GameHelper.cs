@@ -198,7 +198,7 @@ namespace TerraScape.Gameplay
             return random;
         }
 
-        public static Rotation GetRotatedRotation(Rotation currentRotation, int direction, RotationStep buildingRotationStep)
+        public static Rotation GetRotatedRotation(this Rotation currentRotation, int direction, RotationStep buildingRotationStep)
         {
             int steps = 0;
             switch (buildingRotationStep)
@@ -220,9 +220,19 @@ namespace TerraScape.Gameplay
             return (Rotation) ((int)(currentRotation + (12 + direction * steps)) % 12);
         }
 
-        public static int GetDegreeFromRotation(Rotation rotation)
+        public static int GetDegreeFromRotation(this Rotation rotation)
         {
             return (int) rotation * 30;
+        }
+
+        /// <summary>
+        /// Turns a border asset's Y rotation back into the direction it was placed for: HexGrid
+        /// spawns them at direction * 60 plus 120 (or 150) degrees to face the playable side.
+        /// </summary>
+        public static HexDirection GetDirectionFromRotation(this float rotationY)
+        {
+            int steps = Mathf.FloorToInt((rotationY - 120f) / 60f);
+            return (HexDirection) (((steps % 6) + 6) % 6);
         }
         
         public static Color RandomColor()

@@ -244,10 +244,10 @@ namespace TerraScape.Gameplay
         public static void OpenMainMenu() {
             // Does nothing when the main menu is already active, so repeated clicks cannot stack
             // loads.
-            if (!SceneManager.GetActiveScene().name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.Mainmenu))) {
+            if (!SceneManager.GetActiveScene().name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenuScene))) {
                 
                 void Load() {
-                    LoadingScreen.Create(SceneLoader.Scene.Mainmenu, "MainMenu");
+                    LoadingScreen.Create(SceneLoader.Scene.MainMenuScene, "MainMenu");
                     
                     AddCurrentHighscore();
                     
@@ -258,7 +258,7 @@ namespace TerraScape.Gameplay
                     // The scene loads inside the callback, after the highscore save finishes,
                     // whether or not it succeeded.
                     highscores.Save(success => {
-                        SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.Mainmenu);
+                        SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.MainMenuScene);
                     });
                 };
 
@@ -286,7 +286,7 @@ namespace TerraScape.Gameplay
                     // Defaults used only when no game was loaded, for example a first start from
                     // the menu.
                     var cachedMapSize = MapSize.Medium;
-                    var cachedMapShape = MapShape.Round;
+                    var cachedMapShape = MapShape.HEXAGONAL;
                     var cachedLandscapeType = LandscapeType.MixedLandscape;
                     var cachedElevationOffset = 0;
                     var cachedNormalizedOffset = Vector2.zero;
@@ -313,7 +313,7 @@ namespace TerraScape.Gameplay
                     // Cleared before the scene loads so the new game does not begin in the over
                     // state.
                     CurrentSettings.isOver = false;
-                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.Game);
+                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameScene);
                 });
             };
             
@@ -347,7 +347,7 @@ namespace TerraScape.Gameplay
                     }
 
                     CurrentSettings.isOver = false;
-                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.Game);
+                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameScene);
                 });
             };
             
@@ -379,7 +379,7 @@ namespace TerraScape.Gameplay
                                 GameData.loadedData = new GameData(nextChallenge);
                                     
                                 CurrentSettings.isOver = false;
-                                SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.Game);
+                                SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameScene);
                             }
                             else {
                                 OpenMainMenu();
@@ -407,7 +407,7 @@ namespace TerraScape.Gameplay
             // Only single-player games autosave; multiplayer and challenge rounds are skipped.
             if (!CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean()) return;
             // Checks Game.currentGame first so loadedData is only read while a game is running.
-            if (Game.currentGame == null || GameData.loadedData.gameMode != GameMode.SinglePlayer) return;
+            if (Game.currentGame == null || GameData.loadedData.gameMode != GameMode.Free) return;
             AddCurrentHighscore();
             GameData.loadedData.Save(success => {
                 if (success) {

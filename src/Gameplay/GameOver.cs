@@ -45,7 +45,7 @@ namespace TerraScape.Gameplay
                     return Game.currentGame.currentMapInfo.threeStarMapPoints;
                 }
 
-                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ThreeStars);
+                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ranking3Star);
             }
         }
         
@@ -55,7 +55,7 @@ namespace TerraScape.Gameplay
                     return Game.currentGame.currentMapInfo.oneStarMapPoints;
                 }
 
-                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.OneStar);
+                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ranking1Star);
             }
         }
 
@@ -76,7 +76,7 @@ namespace TerraScape.Gameplay
             var game = Game.currentGame;
             var localPlayer = game.localPlayer;
             
-            if (gameOverState != GameOverState.None) {
+            if (gameOverState != GameOverState.running) {
                 
                 // Panel and state change only on a new state; repeated calls with the same state
                 // just reapply isOver below.
@@ -93,14 +93,14 @@ namespace TerraScape.Gameplay
             }
 
             // Plain and challenge wins keep isOver false so play can go on after winning; every
-            // other non-None state ends the game.
+            // other non-running state ends the game.
             if (gameOverState == GameOverState.MPWon || gameOverState == GameOverState.SPWon) {
                 CurrentSettings.isOver = false;
             } else if (gameOverState == GameOverState.ChallengeWon) {
                 CurrentSettings.isOver = false;
             } else if (gameOverState == GameOverState.ChallengeLost || gameOverState == GameOverState.ChallengeCannotBuildWon) {
                 CurrentSettings.isOver = true;
-            } else if (gameOverState != GameOverState.None) {
+            } else if (gameOverState != GameOverState.running) {
                 CurrentSettings.isOver = true;
             }
         }
@@ -115,7 +115,7 @@ namespace TerraScape.Gameplay
             // Each check returns the state unchanged when nothing new applies, so the first check
             // that differs wins and later ones never run.
             var currentGameOverState = Game.currentGame.localPlayer.GetGameOverState();
-            var overState = GameOverState.None;
+            var overState = GameOverState.running;
             
             // requirements are the most prio of win-/lose conditions
             if (currentGameOverState != (overState = GameOverRequirement())) {
@@ -124,7 +124,7 @@ namespace TerraScape.Gameplay
             
             // Open modes test map full before points and points before cannot-build; challenges
             // check cannot-build before points, so stalling there is judged by ranking first.
-            if (GameData.loadedData.gameMode is GameMode.SinglePlayer or GameMode.Multiplayer) {
+            if (GameData.loadedData.gameMode is GameMode.Free or GameMode.Multiplayer) {
                 if (currentGameOverState != (overState = GameOverMapFull(points))) {
                     return overState;
                 }
@@ -159,7 +159,7 @@ namespace TerraScape.Gameplay
             var localPlayer = game.localPlayer;
             var builtBuildings = localPlayer.GetBuiltBuildings();
             // A selectable destroy card can free a cell, so the map is not full while one is held.
-            var hasDestroySelectable = localPlayer.GetCurrentSelectableExtraCards(ExtraCardType.Destroy).count > 0;
+            var hasDestroySelectable = localPlayer.GetCurrentSelectableExtraCards(ExtraCardType.DestroyBuilding).count > 0;
             
             // Check if the map is fully built
             var mapIsFull = builtBuildings.Count == game.BuildableCells && !hasDestroySelectable;
@@ -197,7 +197,7 @@ namespace TerraScape.Gameplay
             
             // Lose / win state logic
             if (mapIsFull) {
-                if (GameData.loadedData.gameMode == GameMode.SinglePlayer || GameData.loadedData.gameMode == GameMode.Challenge) {
+                if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Challenge) {
                     var mapPoints = localPlayer.GetCurrentPoints();
                     // Picks the highest ranking reached, assuming rankings rise in points; with
                     // none reached the default entry has 0 points, which means lost.
@@ -235,23 +235,23 @@ namespace TerraScape.Gameplay
                 return currentGameOverState;
             }
             
-            if (GameData.loadedData.gameMode == GameMode.SinglePlayer) {
+            if (GameData.loadedData.gameMode == GameMode.Free) {
                 // In single player only three stars win mid-game, and only once, because the
                 // shown-panel flag blocks repeats.
-                if (currentGameOverState == GameOverState.None && points >= threeStarMapRankingPoints && !game.gameMenu.ShownGameOverPanel()) {
+                if (currentGameOverState == GameOverState.running && points >= threeStarMapRankingPoints && !game.gameMenu.ShownGameOverPanel()) {
                     Debug.LogFormat("!!!!!!!! YOU REACHED {0} POINTS - YOU WON =)", threeStarMapRankingPoints);
                     game.gameMenu.SetShownGameOverPanel(true);
                     return GameOverState.SPWon;
                 }
             } else if (GameData.loadedData.gameMode == GameMode.Challenge) {
                 // A challenge is won at one star; the log still prints the three-star value.
-                if (currentGameOverState == GameOverState.None && points >= oneStarMapRankingPoints) {
+                if (currentGameOverState == GameOverState.running && points >= oneStarMapRankingPoints) {
                     Debug.LogFormat("!!!!!!!! YOU REACHED {0} POINTS - YOU WON =)", threeStarMapRankingPoints);
                     game.gameMenu.SetShownGameOverPanel(true);
                     return GameOverState.ChallengeWon;
                 }
             } else if (GameData.loadedData.gameMode == GameMode.Multiplayer) {
-                if (currentGameOverState == GameOverState.None && points >= multiplayerMapGoal) {
+                if (currentGameOverState == GameOverState.running && points >= multiplayerMapGoal) {
                     Debug.LogFormat("!!!!!!!! YOU REACHED {0} POINTS - YOU WON IN MULTIPLAYER =)", multiplayerMapGoal);
                     game.gameMenu.SetShownGameOverPanel(true);
                     return GameOverState.MPWon;
@@ -270,8 +270,8 @@ namespace TerraScape.Gameplay
             
             // A lose requirement only turns a running game into a loss; challenges never lose this
             // way and keep their current state.
-            if (currentGameOverState == GameOverState.None && GlobalObjectiveManager.HasCompletedLoseRequirement()) {
-                if (GameData.loadedData.gameMode == GameMode.SinglePlayer) {
+            if (currentGameOverState == GameOverState.running && GlobalObjectiveManager.HasCompletedLoseRequirement()) {
+                if (GameData.loadedData.gameMode == GameMode.Free) {
                     return GameOverState.SPLost;
                 }
                 
@@ -307,8 +307,8 @@ namespace TerraScape.Gameplay
             var hasSelectable = (hasBuildableLand && currentSelectableLand.Count > 0) || (hasBuildableWater && currentSelectableWater.Count > 0) || hasDestroySelectable;
             
             if (!hasSelectable) {
-                if (GameData.loadedData.gameMode == GameMode.SinglePlayer) {
-                    if (currentGameOverState == GameOverState.None) {
+                if (GameData.loadedData.gameMode == GameMode.Free) {
+                    if (currentGameOverState == GameOverState.running) {
                         var mapPoints = localPlayer.GetCurrentPoints();
                         // Strictly greater than here, unlike the >= in GameOverMapFull, so landing
                         // exactly on a ranking's points does not reach it.
@@ -323,7 +323,7 @@ namespace TerraScape.Gameplay
                         return GameOverState.SPCannotBuildWon;
                     }
                 } else if (GameData.loadedData.gameMode == GameMode.Multiplayer) {
-                    if (currentGameOverState == GameOverState.None) {
+                    if (currentGameOverState == GameOverState.running) {
                         Debug.Log("!!!!!!!! YOU CANNOT BUILD ANYTHING NEW");
                         return GameOverState.MPCannotBuild;
                     }
@@ -331,7 +331,7 @@ namespace TerraScape.Gameplay
                 else if (GameData.loadedData.gameMode == GameMode.Challenge) {
                     // A challenge already won may still become a cannot-build result, which then
                     // records the ranking reached and ends the game.
-                    if (currentGameOverState is GameOverState.None or GameOverState.ChallengeWon) {
+                    if (currentGameOverState is GameOverState.running or GameOverState.ChallengeWon) {
                         Debug.Log("Cannot build check");
                         var localPlayerPoints = localPlayer.GetCurrentPoints();
                         // Uses the points argument, not the player's current points read above.

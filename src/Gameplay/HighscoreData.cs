@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MyBox;
 using TerraScape.Configs;
-using TerraScape.Input;
 using TerraScape.Utilities;
 using UnityEngine;
 
@@ -76,7 +75,7 @@ namespace TerraScape.Gameplay
                 if (Game.currentGame != null && Game.currentGame.localPlayer != null)
                 {
                     int points = Game.currentGame.localPlayer.GetCurrentPoints();
-                    if (game.gameMode == GameMode.Normal)
+                    if (game.gameMode == GameMode.Free)
                     {
                         MapRanking mapRanking = Configurations._configs.mapInfos.GetMapBySizeAndShape(game.GetCurrentMapSize(), game.GetCurrentMapShape()).GetMapRakingFromPoints(points);
                         HighscoreEntryData newHighscoreEntry = new HighscoreEntryData(game.GetCurrentMapSize(), game.GetCurrentMapShape(), points, mapRanking, 0, 0);
@@ -88,7 +87,7 @@ namespace TerraScape.Gameplay
                         // point threshold is met. The order of the ranking list does not matter.
                         // For example, with thresholds 100 giving TWO and 200 giving THREE, 150
                         // points yields TWO.
-                        MapRanking mapRanking = MapRanking.ONE;
+                        MapRanking mapRanking = MapRanking.ranking1Star;
                         foreach (ChallengeRanking challengeRanking in game.challengeData.GetChallengeRankings())
                         {
                             if (points >= challengeRanking.points && challengeRanking.mapRanking > mapRanking)
@@ -155,7 +154,7 @@ namespace TerraScape.Gameplay
         private void AddNewPointsAndMedalsToEntry()
         {
             GameData game = GameData.loadedData;
-            if (game != null && game.gameMode == GameMode.Normal)
+            if (game != null && game.gameMode == GameMode.Free)
             {
                 MapSize mapSize = game.GetCurrentMapSize();
                 MapShape mapShape = game.GetCurrentMapShape();
@@ -206,7 +205,7 @@ namespace TerraScape.Gameplay
     [Serializable]
     public class HighscoreEntryData
     {
-        public MapSize mapSize = MapSize.NORMAL;
+        public MapSize mapSize = MapSize.Medium;
 
         public MapShape mapShape;
 

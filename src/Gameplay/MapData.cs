@@ -30,10 +30,10 @@ namespace TerraScape.Gameplay
         public string seed = "";
 
         [SerializeField]
-        public MapSize mapSize = MapSize.NORMAL;
+        public MapSize mapSize = MapSize.Medium;
 
         [SerializeField]
-        public LandscapeType landscape = LandscapeType.GREEN_TOP;
+        public LandscapeType landscape = LandscapeType.MixedLandscape;
 
         [SerializeField]
         public MapShape mapShape;
@@ -70,9 +70,9 @@ namespace TerraScape.Gameplay
         {
             timestamp = new Timestamp(DateTime.Now);
             mapId = DateTime.Now.GetHashCode().ToString();
-            mapSize = MapSize.NORMAL;
+            mapSize = MapSize.Medium;
             mapShape = MapShape.HEXAGONAL;
-            landscape = LandscapeType.GREEN_TOP;
+            landscape = LandscapeType.MixedLandscape;
             elevationOffset = 0;
             normalizedCurveOffsetX = 0;
             normalizedCurveOffsetY = 0;

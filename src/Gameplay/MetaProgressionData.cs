@@ -90,7 +90,7 @@ namespace TerraScape.Gameplay
             int amount = 0;
             for (int i = 0; i < objectives.Count; i++)
             {
-                if (objectives[i].ObjectiveType == objectiveType && objectives[i].state == GameEvents.GameEventState.completed)
+                if (objectives[i].ObjectiveType == objectiveType && objectives[i].state == GameEvents.GameEventState.Completed)
                 {
                     amount++;
                 }

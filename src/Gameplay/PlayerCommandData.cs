@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TerraScape.Configs;
-using TerraScape.Input;
 using TerraScape.Utilities;
 using UnityEngine;
 

@@ -45,7 +45,7 @@ namespace TerraScape.HintSystem
                     for (int i = 0; i < list.Count; i++)
                     {
                         // Each non-keep entry overwrites count with its own count.
-                        if (list[i].buildingType != BuildingType.keep)
+                        if (list[i].buildingType != BuildingType.Keep)
                             count = list[i].count;
                     }
 

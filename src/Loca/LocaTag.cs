@@ -41,8 +41,8 @@ namespace TerraScape.Loca
         /// <returns></returns>
         public virtual string ProcessText(string text)
         {
-            // OnlyText tags leave the text unchanged in the base class.
-            if (locaTagType == LocaTagType.OnlyText)
+            // NONE tags leave the text unchanged in the base class.
+            if (locaTagType == LocaTagType.NONE)
             {
                 return text;
             }

@@ -67,8 +67,8 @@ namespace TerraScape.Loca
         /// <returns></returns>
         public override string ProcessText(string text)
         {
-            // OnlyText styles the whole text rather than replacing a tag.
-            if (locaTagType == LocaTagType.OnlyText)
+            // NONE styles the whole text rather than replacing a tag.
+            if (locaTagType == LocaTagType.NONE)
             {
                 if (this.locaStyles != null)
                 {

@@ -123,6 +123,6 @@ namespace TerraScape.Loca
         protected abstract void SetText(string text);
 
         public abstract void SetLoca(string loca);
-        public abstract void SetLoca(string loca, LocaTag[] locaTags);
+        public abstract void SetLoca(string loca, params LocaTag[] locaTags);
     }
 }

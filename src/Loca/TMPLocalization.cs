@@ -52,7 +52,7 @@ namespace TerraScape.Loca
         /// <summary>
         /// Setting tags switches the component to tag mode; the plain SetLoca switches it back.
         /// </summary>
-        public override void SetLoca(string loca, LocaTag[] locaParams)
+        public override void SetLoca(string loca, params LocaTag[] locaParams)
         {
             this.useTags = true;
             this.locaId = loca;

@@ -46,7 +46,7 @@ namespace TerraScape.Loca
             this.UpdateLoca();
         }
 
-        public override void SetLoca(string loca, LocaTag[] locaTags)
+        public override void SetLoca(string loca, params LocaTag[] locaTags)
         {
             this.useTags = true;
             this.locaId = loca;

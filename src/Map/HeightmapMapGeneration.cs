@@ -178,7 +178,7 @@ namespace TerraScape.Map
                 biome = HexCellBiome.Mask;
             }
 
-            if (mapShapeConfig.mapShape < MapShapeConfigurations.MapShape.UNSHAPED
+            if (mapShapeConfig.mapShape < MapShape.UNSHAPED
                 && !isMaskCell)
             {
                 int q = coordinates.Z;
@@ -375,7 +375,7 @@ namespace TerraScape.Map
 
                 // Features apply only to shaped maps and to non-ghost cells; other cells keep
                 // their feature and blocker untouched.
-                if (mapShapeConfig.mapShape < MapShapeConfigurations.MapShape.UNSHAPED && !cell.IsGhostCell)
+                if (mapShapeConfig.mapShape < MapShape.UNSHAPED && !cell.IsGhostCell)
                 {
                     var mapFeatures = Configurations._configs.mapFeatures;
 
@@ -469,12 +469,12 @@ namespace TerraScape.Map
             float[,] treshholdMap = new float[width, height];
 
             // No Masking
-            if (mapShapeConfig.mapShape == MapShapeConfigurations.MapShape.NONE)
+            if (mapShapeConfig.mapShape == MapShape.NONE)
             {
                 maskMap = new Texture2D(width, height);
                 return maskMap;
             }
-            else if (mapShapeConfig.mapShape == MapShapeConfigurations.MapShape.UNSHAPED)
+            else if (mapShapeConfig.mapShape == MapShape.UNSHAPED)
             {
                 for (int i = 0; i < width; i++)
                 {
@@ -526,7 +526,7 @@ namespace TerraScape.Map
 
                     bool isLand = true;
 
-                    if (mapShapeConfig.mapShape < MapShapeConfigurations.MapShape.UNSHAPED)
+                    if (mapShapeConfig.mapShape < MapShape.UNSHAPED)
                     {
                         isLand = IsLandInPerlinShape(new Vector2(
                             HexMetrics.RescaleValue(j, 0, width, -1, 1),

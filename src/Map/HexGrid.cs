@@ -25,10 +25,10 @@ namespace TerraScape.Map
 		private string defaultSeed = "42";
 
 		[SerializeField] 
-		private MapSize defaultMapSize = MapSize.Long;
+		private MapSize defaultMapSize = MapSize.Medium;
 		
 		[SerializeField] 
-		protected LandscapeType defaultLandscapeType = LandscapeType.Land;
+		protected LandscapeType defaultLandscapeType = LandscapeType.MixedLandscape;
 		
 		[SerializeField] 
 		private MapGeneration mapGeneration;
@@ -967,7 +967,7 @@ namespace TerraScape.Map
 								elevation > nElevation ? biome : nBiome);
 						}
 					}
-					else if (edge == HexEdgeType.Terrace || edge == HexEdgeType.Slope)
+					else if (edge == HexEdgeType.Slope || edge == HexEdgeType.Slope)
 					{	
 						transition = HexCellTransition.Terrace;
 

@@ -415,7 +415,7 @@ namespace TerraScape.Map
             // still gets its connection.
             if (!(cell.IsGhostCell && cell.GetNeighbor(direction).IsGhostCell))
             {
-                if ((cell.GetEdgeType(direction) == HexEdgeType.TerracesSlope))
+                if ((cell.GetEdgeType(direction) == HexEdgeType.Slope))
                 {
                     TriangulateEdgeTerraces(e1, cell, e2, neighbor, cell.HasRiverThroughEdge(direction));
                 }
@@ -501,7 +501,7 @@ namespace TerraScape.Map
                 
                 if (withRiver)
                 {
-                    if (generateTerraces || !generateTerraces && beginCell.GetEdgeType(endCell) != HexEdgeType.TerracesSlope)
+                    if (generateTerraces || !generateTerraces && beginCell.GetEdgeType(endCell) != HexEdgeType.Slope)
                     {
                         TriangulateEdgeStripWithRiver(begin, beginCell.VertexColor, e2, c2);
                         for (var i = 2; i < HexMetrics.terraceSteps; i++)
@@ -519,7 +519,7 @@ namespace TerraScape.Map
                 else
                 {
                     TriangulateEdgeStrip(begin, beginCell.VertexColor, e2, c2);
-                    if (generateTerraces || !generateTerraces && beginCell.GetEdgeType(endCell) != HexEdgeType.TerracesSlope)
+                    if (generateTerraces || !generateTerraces && beginCell.GetEdgeType(endCell) != HexEdgeType.Slope)
                     {
                         for (var i = 2; i < HexMetrics.terraceSteps; i++)
                         {
@@ -624,9 +624,9 @@ namespace TerraScape.Map
             var rightEdgeType = bottomCell.GetEdgeType(rightCell);
             var leftRightEdgeType = leftCell.GetEdgeType(rightCell);
             
-            if (leftEdgeType == HexEdgeType.TerracesSlope && generateTerraces)
+            if (leftEdgeType == HexEdgeType.Slope && generateTerraces)
             {
-                if (rightEdgeType == HexEdgeType.TerracesSlope)
+                if (rightEdgeType == HexEdgeType.Slope)
                 {
                     TriangulateCornerTerraces(bottom, bottomCell, left, leftCell, right, rightCell);
                 }
@@ -642,7 +642,7 @@ namespace TerraScape.Map
                 }
                 
             }
-            else if (rightEdgeType == HexEdgeType.TerracesSlope && generateTerraces)
+            else if (rightEdgeType == HexEdgeType.Slope && generateTerraces)
             {
                 if (leftEdgeType == HexEdgeType.Flat)
                 {
@@ -655,7 +655,7 @@ namespace TerraScape.Map
                 }
                 
             }
-            else if (leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope && generateTerraces)
+            else if (leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope && generateTerraces)
             {
                 // The terrace runs between left and right. A slope on either side takes the
                 // terrace-cliff-slope form; otherwise both sides toward bottom are cliffs.
@@ -941,7 +941,7 @@ namespace TerraScape.Map
 
             TriangulateBoundaryTriangle(begin, beginCell, left, leftCell, boundary, boundaryColor, right, rightCell);
             
-            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope)
+            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope)
             {
                 TriangulateBoundaryTriangle(right, rightCell, left, leftCell, boundary, boundaryColor, begin, beginCell, true);
             }
@@ -987,7 +987,7 @@ namespace TerraScape.Map
 
             TriangulateBoundaryTriangle(begin, beginCell, left, leftCell, boundary, boundaryColor, right, rightCell, true);
 
-            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope)
+            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope)
             {
                 TriangulateBoundaryTriangle(right, rightCell, left, leftCell, boundary, boundaryColor, begin, beginCell);
             }
@@ -1022,7 +1022,7 @@ namespace TerraScape.Map
             
             TriangulateBoundaryTriangle(right, rightCell, begin, beginCell, boundary, boundaryColor, left, leftCell);
             
-            if(leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope)
+            if(leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope)
             {
                 TriangulateBoundaryTriangle(left, leftCell, right, rightCell, boundary ,boundaryColor, begin, beginCell);
             }
@@ -1045,7 +1045,7 @@ namespace TerraScape.Map
 
             TriangulateBoundaryTriangleOnRightCliff(begin, beginCell, left, leftCell, right, rightCell, boundary, boundaryColor);
 
-            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope)
+            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope)
             {
                 TriangulateBoundaryTriangle(left, leftCell, right, rightCell, boundary, boundaryColor, begin, beginCell);
             }
@@ -1279,7 +1279,7 @@ namespace TerraScape.Map
 
             TriangulateBoundaryTriangleOnLeftCliff(begin, beginCell, left, leftCell, right, rightCell, boundary, boundaryColor);
 
-            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.TerracesSlope)
+            if (leftCell.GetEdgeType(rightCell) == HexEdgeType.Slope)
             {
                 TriangulateBoundaryTriangle(left, leftCell, right, rightCell, boundary, boundaryColor, begin, beginCell);
             }

@@ -236,12 +236,12 @@ namespace TerraScape.Map
                             break;
 
                         case Biome.GrassForest:
-                            biome = HexCellBiome.GrassDark;
+                            biome = HexCellBiome.Grassland;
                             elevation = Helper.RandomRange(2, 4);
                             break;
 
                         case Biome.GrassForestWithFarms:
-                            biome = HexCellBiome.GrassDark;
+                            biome = HexCellBiome.Grassland;
                             blocker = HexCellFeature.Farmland;
                             elevation = Helper.RandomRange(3, 4);
                             break;

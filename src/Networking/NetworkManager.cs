@@ -172,7 +172,7 @@ namespace TerraScape.Networking
                         Action action = () =>
                         {
                             // The loading screen is shown only when entering the PLAYING scene.
-                            if (SceneLoader.GetSceneByName(newSceneName) == Utilities.SceneLoader.Scene.PLAYING)
+                            if (SceneLoader.GetSceneByName(newSceneName) == Utilities.SceneLoader.Scene.GameScene)
                             {
                                 GameManager.TryShowLoadingScreen();
                             }
@@ -195,7 +195,7 @@ namespace TerraScape.Networking
                         {
                             overlayPanel.StartFadeIn(null);
                         }
-                        if (SceneLoader.GetSceneByName(newSceneName) == Utilities.SceneLoader.Scene.PLAYING)
+                        if (SceneLoader.GetSceneByName(newSceneName) == Utilities.SceneLoader.Scene.GameScene)
                         {
                             GameManager.TryShowLoadingScreen();
                         }
@@ -442,7 +442,7 @@ namespace TerraScape.Networking
                 // Only remote players are sent back to the main menu when the host stops.
                 if (!player.isServer)
                 {
-                    player.RpcLoadScene(SceneLoader.Scene.MAIN_MENU);
+                    player.RpcLoadScene(SceneLoader.Scene.MainMenuScene);
                 }
             }
         }

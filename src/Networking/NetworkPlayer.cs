@@ -4,7 +4,6 @@ using System.Linq;
 using TerraScape.Audio;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
-using TerraScape.Input;
 using TerraScape.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -754,6 +753,68 @@ namespace TerraScape.Networking
             return currentSelectableDecks;
         }
 
+        /// <summary>
+        /// Draws the deck's cards into the hand: buildingsPerDraw picks among the buildings the
+        /// player's level in that deck unlocks, weighted, each building once before any repeats
+        /// (kept in buildingDeterministics, as the deck choice keeps deckDeterministics).
+        /// </summary>
+        [MirrorUnity.Client]
+        public List<DeckBuilding> GetRandomDeckBuildings(DeckType deckType, out bool isNewlyUnlockedDeck, out List<BuildingType> newlyUnlockedBuildingsInDeck)
+        {
+            isNewlyUnlockedDeck = false;
+            newlyUnlockedBuildingsInDeck = new List<BuildingType>();
+            if (!MirrorUnity.NetworkClient.active)
+            {
+                Debug.LogWarning("[Client] function 'GetRandomDeckBuildings' called when client was not active");
+                return default;
+            }
+            isNewlyUnlockedDeck = newlyUnlockedDecks.Contains(deckType);
+            Deck deck = Configurations._configs.decks.GetDeckByType(deckType);
+            int deckLevel = GetCurrentDeckLevel(deckType);
+            List<WeightedBuilding> unlocked = deck.deckBuildings.FindAll(x => x.unlockLevel <= deckLevel);
+            foreach (WeightedBuilding weightedBuilding in unlocked)
+            {
+                buildingDeterministics.TryAddWithCount((int)weightedBuilding.buildingType, 0);
+            }
+            List<DeckBuilding> drawn = new List<DeckBuilding>();
+            for (int i = 0; i < deck.buildingsPerDraw && unlocked.Count > 0; i++)
+            {
+                List<WeightedBuilding> candidates = unlocked.FindAll(x => buildingDeterministics.Exists(d => d.enumValue == (int)x.buildingType && d.count == 0));
+                if (candidates.Count == 0)
+                {
+                    foreach (WeightedBuilding weightedBuilding in unlocked)
+                    {
+                        buildingDeterministics.SetCount((int)weightedBuilding.buildingType, 0);
+                    }
+                    candidates = unlocked;
+                }
+                float roll = Helper.RandomRange(0f, candidates.Sum(x => x.weight));
+                WeightedBuilding picked = candidates[candidates.Count - 1];
+                foreach (WeightedBuilding candidate in candidates)
+                {
+                    roll -= candidate.weight;
+                    if (roll <= 0f)
+                    {
+                        picked = candidate;
+                        break;
+                    }
+                }
+                buildingDeterministics.AddCount((int)picked.buildingType, 1);
+                int index = drawn.FindIndex(x => x.buildingType == picked.buildingType);
+                if (index > -1)
+                {
+                    drawn[index].count++;
+                }
+                else
+                {
+                    drawn.Add(new DeckBuilding(picked.buildingType, 1));
+                }
+            }
+            newlyUnlockedBuildingsInDeck = drawn.Select(x => x.buildingType).Where(newlyUnlockedBuildings.Contains).ToList();
+            AddBuildings(drawn);
+            return drawn;
+        }
+
         [MirrorUnity.Client]
         public void ResetCurrentSelectableDecks()
         {
@@ -1146,7 +1207,7 @@ namespace TerraScape.Networking
         public void RpcLoadScene(SceneLoader.Scene scene)
         {
             var currentScene = SceneManager.GetActiveScene();
-            if (scene == SceneLoader.Scene.Game && !currentScene.name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.Game)))
+            if (scene == SceneLoader.Scene.GameScene && !currentScene.name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.GameScene)))
             {
                 System.Action loadScene = () =>
                 {

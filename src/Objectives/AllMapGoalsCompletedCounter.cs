@@ -32,7 +32,7 @@ namespace TerraScape.Objectives
 
             for (int i = 0; i < objectives.Count; i++) {
                 BaseObjective baseObjective = (BaseObjective)objectives[i];
-                if (baseObjective.Type == ObjectiveType.MapGoal && baseObjective.GameEventState == GameEventState.COMPLETED)
+                if (baseObjective.Type == ObjectiveType.MapGoal && baseObjective.GameEventState == GameEventState.Completed)
                     count++;
             }
 

@@ -59,7 +59,7 @@ namespace TerraScape.Objectives
 
             for(int i = 0; i < objectiveIDs.Count; i++)
             {
-                SettingsInfo.Setting setting = Configurations._configs.objectives.GetSettingByID(objectiveIDs[i]);
+                GameEventSetting setting = Configurations._configs.objectives.GetSettingByID(objectiveIDs[i]);
                 GameObject prefab = setting.GetPrefab;
 
                 // Each setting must have a prefab with a DisplayedObjective, or this throws.
@@ -75,7 +75,7 @@ namespace TerraScape.Objectives
 
             for (int i = 0; i < objectiveIDs.Count; i++)
             {
-                SettingsInfo.Setting setting = Configurations._configs.objectives.GetSettingByID(objectiveIDs[i]);
+                GameEventSetting setting = Configurations._configs.objectives.GetSettingByID(objectiveIDs[i]);
                 GameObject prefab = setting.GetPrefab;
 
                 childDescriptions[i] = prefab.GetComponent<DisplayedObjective>().GetDesciption + "\n";

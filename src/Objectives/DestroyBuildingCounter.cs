@@ -26,7 +26,7 @@ namespace TerraScape.Objectives
         }
 
         protected override int GetCurrentValue() {
-            if (buildingCounterParameter.GetOption == BuildingCounterParameter.Option.Any)
+            if (buildingCounterParameter.GetOption == Option.Any)
                 return GetAllDemolishedBuildings();
             return GetSpecificDemolishedBuilding();
         }

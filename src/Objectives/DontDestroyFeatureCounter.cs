@@ -37,7 +37,7 @@ namespace TerraScape.Objectives
         {
             // Overrides the completed state set when the counter is reached, turning the objective
             // into a failure.
-            baseObjective.GameEventState = GameEventState.FAILED;
+            baseObjective.GameEventState = GameEventState.Failed;
         }
 
         protected override int GetCurrentValue() {

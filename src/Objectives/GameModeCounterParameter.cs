@@ -24,7 +24,7 @@ namespace TerraScape.Objectives
         private GameModeType gameMode;
 
         /// <summary>
-        /// True when the loaded game mode fits the chosen type; Statue is the mode shown as Scape.
+        /// True when the loaded game mode fits the chosen type; Free is the mode shown as Scape.
         /// Without a running game nothing is created.
         /// </summary>
         public override bool CanCreate()
@@ -35,11 +35,11 @@ namespace TerraScape.Objectives
             if (gameMode == GameModeType.Any)
                 return true;
 
-            // Singleplayer here means Statue or Challenge; Multiplayer does not count.
-            if (gameMode == GameModeType.AnySingleplayerMode && (GameData.loadedData.gameMode == GameMode.Statue || GameData.loadedData.gameMode == GameMode.Challenge))
+            // Singleplayer here means Free or Challenge; Multiplayer does not count.
+            if (gameMode == GameModeType.AnySingleplayerMode && (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.gameMode == GameMode.Challenge))
                 return true;
 
-            if (gameMode == GameModeType.ScapeMode && GameData.loadedData.gameMode == GameMode.Statue)
+            if (gameMode == GameModeType.ScapeMode && GameData.loadedData.gameMode == GameMode.Free)
                 return true;
 
             if (gameMode == GameModeType.ChallengeMode && GameData.loadedData.gameMode == GameMode.Challenge)

@@ -20,7 +20,7 @@ namespace TerraScape.Objectives
         List<GameEvents.GameEvent> objectives = new List<GameEvents.GameEvent>();
         List<MapGoalRequirementObjective> mapGoalRequirements = new List<MapGoalRequirementObjective>();
 
-        Configs.Objectives objectivesDB;
+        Configs.ObjectivesSettings objectivesDB;
 
         private void Awake() {
             // Last instance to wake wins; the static helpers below dereference it without a null
@@ -67,7 +67,7 @@ namespace TerraScape.Objectives
 
             for (int i = 0; i < objectives.Count; i++) {
                 BaseObjective baseObjective = (BaseObjective)objectives[i];
-                if (baseObjective.Type == ObjectiveType.MapGoal && baseObjective.GameEventState == GameEventState.COMPLETED)
+                if (baseObjective.Type == ObjectiveType.MapGoal && baseObjective.GameEventState == GameEventState.Completed)
                     mapGoals.Add(baseObjective);
             }
 
@@ -135,7 +135,7 @@ namespace TerraScape.Objectives
                 if(instance.mapGoalRequirements[i].MapGoalRequirementType == MapGoalRequirementType.Win)
                 {
                     ObjectiveData objective = objectiveDatas.Find(x => x.uniqueID == instance.mapGoalRequirements[i].GetID);
-                    if (objective != null && objective.state == GameEventState.ACTIVE)
+                    if (objective != null && objective.state == GameEventState.Active)
                     {
                         return true;
                     }
@@ -162,12 +162,12 @@ namespace TerraScape.Objectives
         }
 
         public static bool HasActiveWinningRequirement() {
-            return HasRequirement(MapGoalRequirementType.Win, GameEventState.ACTIVE);
+            return HasRequirement(MapGoalRequirementType.Win, GameEventState.Active);
         }
 
         public static bool HasCompletedLoseRequirement()
         {
-            return HasRequirement(MapGoalRequirementType.Lose, GameEventState.FAILED);
+            return HasRequirement(MapGoalRequirementType.Lose, GameEventState.Failed);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace TerraScape.Objectives
             {
                 if(objectiveDatas[i].uniqueID == uniqueID)
                 {
-                    if(objectiveDatas[i].state == GameEventState.COMPLETED || objectiveDatas[i].state == GameEventState.FAILED)
+                    if(objectiveDatas[i].state == GameEventState.Completed || objectiveDatas[i].state == GameEventState.Failed)
                     {
                         if(objectiveType == ObjectiveType.MapGoal)
                         {

@@ -10,7 +10,7 @@ namespace TerraScape.Objectives
     /// </summary>
     public class HighscoreMedalCounter : ObjectiveCounter
     {
-        [SerializeField] MapRanking mapRanking = MapRanking.Bronze;
+        [SerializeField] MapRanking mapRanking = MapRanking.ranking1Star;
 
         [SerializeField] TerraCounterParamter optionalTerraCounterParameter;
         [SerializeField] ChallengeMapCounterParameter optionalChallengeMapParameter;

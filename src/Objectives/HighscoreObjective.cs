@@ -33,7 +33,7 @@ namespace TerraScape.Objectives
             {
                 SetChallengeInfo();
             }
-            else if (GameData.loadedData.gameMode == GameMode.Terra)
+            else if (GameData.loadedData.gameMode == GameMode.Free)
             {
                 SetTerraInfo();
             }
@@ -87,7 +87,7 @@ namespace TerraScape.Objectives
             Challenge challenge = GameManager.GetChallengeById(challengeData.challengeId);
             ChallengeEntryData entry = GameManager.highscores.GetHighscoreDataChallenge(challengeData.challengeId);
 
-            MapRanking ranking = MapRanking.NoRank;
+            MapRanking ranking = MapRanking.None;
             int highscore = 0;
             if (entry != null)
             {
@@ -123,13 +123,13 @@ namespace TerraScape.Objectives
         {
             switch (mapRanking)
             {
-                case MapRanking.NoRank:
+                case MapRanking.None:
                     return ObjectiveIconType.Check;
-                case MapRanking.Bronze:
+                case MapRanking.ranking1Star:
                     return ObjectiveIconType.Star_Bronze;
-                case MapRanking.Silver:
+                case MapRanking.ranking2Star:
                     return ObjectiveIconType.Star_Silver;
-                case MapRanking.Gold:
+                case MapRanking.ranking3Star:
                     return ObjectiveIconType.Star_Gold;
                 default:
                     return ObjectiveIconType.Check;

@@ -5,7 +5,7 @@ namespace TerraScape.Objectives
 {
     public class MapGoalRequirementObjective : MapGoalObjective
     {
-        [SerializeField] private MapGoalRequirementType mapGoalRequirementType = MapGoalRequirementType.WinningRequirement;
+        [SerializeField] private MapGoalRequirementType mapGoalRequirementType = MapGoalRequirementType.Win;
         public MapGoalRequirementType MapGoalRequirementType => mapGoalRequirementType;
 
         /// <summary>
@@ -27,12 +27,12 @@ namespace TerraScape.Objectives
         {
             base.OnComplete();
             
-            if (MapGoalRequirementType != MapGoalRequirementType.WinningRequirement)
+            if (MapGoalRequirementType != MapGoalRequirementType.Win)
             {
                 GameEventState = GameEventState.Completed;
                 UpdateUiElement();
             }
-            else if (MapGoalRequirementType == MapGoalRequirementType.WinningRequirement)
+            else if (MapGoalRequirementType == MapGoalRequirementType.Win)
             {
                 if (GlobalObjectiveManager.HasActiveWinningRequirement() == false)
                 {

@@ -38,7 +38,7 @@ namespace TerraScape.Objectives
 
         protected override int GetCurrentValue()
         {
-            if (mergedBuildingParameter.GetOption == Option.All)
+            if (mergedBuildingParameter.GetOption == Option.Any)
             {
                 //All points
                 return GetAllMergedBuildingsCount();

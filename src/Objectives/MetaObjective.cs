@@ -76,7 +76,7 @@ namespace TerraScape.Objectives
 
         public override bool CanCreateEvent() {
             // Completed meta objectives are never recreated, so they stay done across games.
-            if (GlobalObjectiveManager.GetObjectiveData(GetID, objectiveType).state == GameEventState.COMPLETED)
+            if (GlobalObjectiveManager.GetObjectiveData(GetID, objectiveType).state == GameEventState.Completed)
                 return false;
 
             return base.CanCreateEvent();

@@ -3,7 +3,6 @@ using TerraScape.Gameplay;
 using TerraScape.TickSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Selectable = TerraScape.Input.Selectable;
 
 namespace TerraScape.Objectives
 {

@@ -31,7 +31,7 @@ namespace TerraScape.Objectives
 
         protected override int GetCurrentValue()
         {
-            if (buildingCounterParameter.GetOption == Option.All)
+            if (buildingCounterParameter.GetOption == Option.Any)
             {
                 //All
                 return GetAllBuildingPoints();

@@ -34,7 +34,7 @@ namespace TerraScape.Objectives
 
         protected override int GetCurrentValue()
         {
-            if (deckCounterParameter.GetOption == Option.All)
+            if (deckCounterParameter.GetOption == DeckCounterParameter.DeckCounterType.Normal)
             {
                 //All points
                 return deckCounterParameter.GetNormalCardCount();

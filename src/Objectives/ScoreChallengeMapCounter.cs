@@ -33,7 +33,7 @@ namespace TerraScape.Objectives
         {
             if (optionalDeckCounterParameter.Active)
             {
-                if (optionalDeckCounterParameter.GetOption == Option.All)
+                if (optionalDeckCounterParameter.GetOption == DeckCounterParameter.DeckCounterType.Normal)
                 {
                     //All points
                     return optionalDeckCounterParameter.GetNormalCardCount();
@@ -56,7 +56,7 @@ namespace TerraScape.Objectives
 
         private int GetBuildingCount()
         {
-            if (optionalBuildingCounterParameter.GetOption == Option.All)
+            if (optionalBuildingCounterParameter.GetOption == Option.Any)
             {
                 //All
                 return GetAllBuildingPoints();

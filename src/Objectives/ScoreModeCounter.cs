@@ -23,7 +23,7 @@ namespace TerraScape.Objectives
         {
             if (optionalDeckCounterParameter.Active)
             {
-                if (optionalDeckCounterParameter.GetOption == Option.All)
+                if (optionalDeckCounterParameter.GetOption == DeckCounterParameter.DeckCounterType.Normal)
                 {
                     //All points
                     return GetNormalCardCount();

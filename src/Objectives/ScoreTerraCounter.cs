@@ -26,7 +26,7 @@ namespace TerraScape.Objectives
         {
             if (optionalDeckCounterParameter.Active)
             {
-                if (optionalDeckCounterParameter.GetOption == Option.All)
+                if (optionalDeckCounterParameter.GetOption == DeckCounterParameter.DeckCounterType.Normal)
                 {
                     //All points
                     return optionalDeckCounterParameter.GetNormalCardCount();

@@ -7,7 +7,7 @@ using static TerraScape.Objectives.TerraCounterParamter;
 namespace TerraScape.Objectives
 {
     /// <summary>
-    /// Counter settings for map objectives; they exist only in Statue (Scape) mode, for any map or
+    /// Counter settings for map objectives; they exist only in Free (Scape) mode, for any map or
     /// for one exact size, shape and landscape.
     /// </summary>
     [Serializable]
@@ -29,15 +29,15 @@ namespace TerraScape.Objectives
 
         [SerializeField]
         [MyBox.ConditionalField(nameof(mapCounterType), inverse: false, Option.Specific)]
-        public LandscapeType landscape = LandscapeType.Mixed;
+        public LandscapeType landscape = LandscapeType.MixedLandscape;
 
         public override bool CanCreate()
         {
             //Only Show TerraScape in Scape mode
-            if (GameData.loadedData.gameMode != GameMode.Statue)
+            if (GameData.loadedData.gameMode != GameMode.Free)
                 return false;
 
-            if (mapCounterType == Option.All)
+            if (mapCounterType == Option.Any)
                 return true;
 
             MapData mapData = GameData.loadedData.mapData;

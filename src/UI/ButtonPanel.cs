@@ -1,5 +1,4 @@
 using System;
-using TerraScape.Sound;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -395,7 +395,7 @@ namespace TerraScape.UI
             {
                 // Icons are removed only after the hide tween ends, so the panel does not collapse
                 // while it fades.
-                ActivateContent(false, onComplete: RemoveInfluences);
+                ActivateContent(false, callback: RemoveInfluences);
             }
         }
 

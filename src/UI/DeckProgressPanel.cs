@@ -21,7 +21,7 @@ namespace TerraScape.UI
         {
             // Deck progress is tracked only in single player, or when the current mode is
             // multiplayer.
-            if (GameData.loadedData.gameMode == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
             {
                 // Challenge cards never get a progress entry, so null is returned for them.
                 if (deckType != DeckType.ChallengeCards)
@@ -45,7 +45,7 @@ namespace TerraScape.UI
 
         public DeckProgress AddDeckProgress(DeckLevel deckLevel)
         {
-            if (GameData.loadedData.gameMode == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
             {
                 if (deckLevel.deckType != DeckType.ChallengeCards)
                 {
@@ -67,7 +67,7 @@ namespace TerraScape.UI
 
         public void UpdateDeckProgress(DeckLevel deckLevel, bool withAnimation)
         {
-            if (GameData.loadedData.gameMode == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
+            if (GameData.loadedData.gameMode == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Multiplayer)
             {
                 DeckType deckType = deckLevel.deckType;
 

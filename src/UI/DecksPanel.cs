@@ -90,7 +90,7 @@ namespace TerraScape.UI {
 				DeckButton deckButton = Instantiate(defaultDeckButton, decksContainer);
 				// Each card's flip starts later by its position, so 4 decks at 0.1 start at 0,
 				// 0.1, 0.2 and 0.3 seconds.
-				deckButton.SetDeck(deckType, index * flipAnimationDelayPerCard, onFlipDone: () => {
+				deckButton.SetDeck(deckType, index * flipAnimationDelayPerCard, callback: () => {
 					bool showNewDeckUnlockIcon = newlyUnlockedDecks != null && newlyUnlockedDecks.Contains(deckType);
 					// Effects only play for decks that are both flagged as new and unlocked just
 					// now; a null list counts as none.

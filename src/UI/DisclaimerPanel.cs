@@ -1,6 +1,5 @@
 using TerraScape.Loca;
 using System.Globalization;
-using TerraScape.SpecialEffects;
 using TerraScape.Utilities;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -90,7 +90,7 @@ namespace TerraScape.UI {
 
 		public void SelectSave() {
 			dialogPanel.ShowDialog(DialogType.YesNo, saveHeadingLoca, saveTextLoca, (DialogOption option, string inputValue) => {
-				if (option == DialogOption.Yes) {
+				if (option == DialogOption.Positive) {
 					// The result dialog replaces the confirmation dialog in the same panel.
 					GameManager.Save((bool success) => {
 						dialogPanel.ShowDialog(DialogType.Ok, saveHeadingLoca, (success) ? saveSuccessLoca : saveFailLoca);
@@ -101,7 +101,7 @@ namespace TerraScape.UI {
 
 		public void SelectRetry() {
 			dialogPanel.ShowYesNoDialog(retryHeadingLoca, retryTextLoca, noLoca, yesLoca, (DialogOption option, string inputValue) => {
-				if (option == DialogOption.Yes) {
+				if (option == DialogOption.Positive) {
 					GameManager.Retry();
 				}
 			});
@@ -114,7 +114,7 @@ namespace TerraScape.UI {
 		public void SelectMainMenu() {
 			string mainMenuText = CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean() ? mainMenuAutosaveTextLoca : mainMenuTextLoca;
 			dialogPanel.ShowYesNoDialog(mainMenuHeadingLoca, mainMenuText, noLoca, yesLoca, (DialogOption option, string inputValue) => {
-				if (option == DialogOption.Yes) {
+				if (option == DialogOption.Positive) {
 					// Autosaves before leaving regardless of mode; the dialog text only differs by
 					// the autosave setting.
 					GameManager.AutoSave();
@@ -126,7 +126,7 @@ namespace TerraScape.UI {
 		public void SelectSaveQuit() {
 			// Uses the save question text under the quit heading.
 			dialogPanel.ShowDialog(DialogType.YesNo, quitHeadingLoca, saveTextLoca, (DialogOption option, string inputValue) => {
-				if (option == DialogOption.Yes) {
+				if (option == DialogOption.Positive) {
 					GameManager.Save((bool success) => {
 						if (success) {
 							// Quitting waits until the success dialog is dismissed; on failure the
@@ -144,7 +144,7 @@ namespace TerraScape.UI {
 
 		public void SelectQuit() {
 			dialogPanel.ShowYesNoDialog(quitHeadingLoca, quitTextLongLoca, noLoca, yesLoca, (DialogOption option, string inputValue) => {
-				if (option == DialogOption.Yes) {
+				if (option == DialogOption.Positive) {
 					GameManager.Quit();
 				}
 			});

@@ -229,15 +229,16 @@ namespace TerraScape.UI
         #region Console
         public void ToggleNextConsoleView()
         {
+            consolePanel.ToggleNextView();
+            SetComponentsInteractable(!consolePanel.isActive);
         }
 
         /// <summary>
-        /// The view argument is not used: the console simply toggles, and card panels become
-        /// non-interactable while it is open.
+        /// Card panels become non-interactable while the console is open.
         /// </summary>
         public void ToggleConsoleView(ConsoleView view)
         {
-            consolePanel.ToggleView();
+            consolePanel.ToggleView(view);
             SetComponentsInteractable(!consolePanel.isActive);
         }
 
@@ -358,7 +359,7 @@ namespace TerraScape.UI
             upgradeKeepNotification.KeepUpgradeNotificationLevel = level;
         }
 
-        public void AddNotificationEntry(NotificationType notificationType, string locaID, LocaTag[] locaParams)
+        public void AddNotificationEntry(NotificationType notificationType, string locaID, params LocaTag[] locaParams)
         {
             notificationHistory.AddNotificationEntry(notificationType, locaID, locaParams);
         }
@@ -630,7 +631,7 @@ namespace TerraScape.UI
 
         #region PointPanel
 
-        public void InitializePointsPanel(int startPoints, int level, Action<int> onProgressBarFilledCallback)
+        public void InitializePointsPanel(int startPoints, int level, Action<int> onProgressBarFilledCallback = null)
         {
             pointsManager.Initialize(startPoints, level, onProgressBarFilledCallback);
         }

@@ -1,6 +1,5 @@
 using TerraScape.Configs;
 using TerraScape.Gameplay;
-using TerraScape.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 

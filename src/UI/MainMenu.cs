@@ -15,6 +15,8 @@ using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using static TerraScape.Utilities.SceneLoader;
+using PlayerInput = UnityEngine.InputSystem.PlayerInput;
+using NetworkManager = TerraScape.Networking.NetworkManager;
 
 namespace TerraScape.UI
 {
@@ -56,13 +58,13 @@ namespace TerraScape.UI
 
         private MapSize mapSize = MapSize.Medium;
         private MapShape mapShape = default;
-        private LandscapeType landscape = LandscapeType.Mixed;
+        private LandscapeType landscape = LandscapeType.MixedLandscape;
         private int elevationOffset = 0;
         private Vector2 normalizedCurveOffset = Vector2.zero;
 
         private MapSize mulitplayerMapSize = MapSize.Medium;
         private MapShape multiplayerMapShape = default;
-        private LandscapeType multiplayerLandscape = LandscapeType.Mixed;
+        private LandscapeType multiplayerLandscape = LandscapeType.MixedLandscape;
         private Challenge currentChallenge;
         private Resolution[] resolutions;
         private PlayerInput playerInput;
@@ -87,7 +89,7 @@ namespace TerraScape.UI
 
         private void CreateLoadingScreen(GameManager gameManager)
         {
-            LoadingScreen.Create(Scene.MainMenu, "MainMenu");
+            LoadingScreen.Create(Scene.MainMenuScene, "MainMenu");
             GameManager.onInitializationComplete -= CreateLoadingScreen;
         }
 
@@ -222,7 +224,7 @@ namespace TerraScape.UI
                 GameManager.TryShowLoadingScreen();
                 GameData gameData = new GameData(mapSize, mapShape, landscape, elevationOffset, normalizedCurveOffset, GameMode.Free, customSeed);
                 GameData.loadedData = gameData;
-                LoadAddressableSceneStatic(Scene.MainGame);
+                LoadAddressableSceneStatic(Scene.GameScene);
             };
             // Without an overlay the game starts at once; otherwise it starts after the fade-in
             // finishes.
@@ -248,7 +250,7 @@ namespace TerraScape.UI
                     GameManager.TryShowLoadingScreen();
                     GameData gameData = new GameData(currentChallenge);
                     GameData.loadedData = gameData;
-                    LoadAddressableSceneStatic(Scene.MainGame);
+                    LoadAddressableSceneStatic(Scene.GameScene);
                 };
                 if (overlayPanel != null)
                     overlayPanel.StartFadeIn(setLoadedData);
@@ -264,7 +266,7 @@ namespace TerraScape.UI
         {
             GameData gameData = new GameData(challenge);
             GameData.loadedData = gameData;
-            LoadAddressableSceneStatic(Scene.MainGame);
+            LoadAddressableSceneStatic(Scene.GameScene);
         }
 
         public void SaveCustomMultiplayerSeed(TMP_InputField customSeedInput)
@@ -341,7 +343,7 @@ namespace TerraScape.UI
                 Action startGame = () =>
                 {
                     GameManager.TryShowLoadingScreen();
-                    NetworkManager._networkManager.ServerChangeScene(GetSceneName(Scene.MainGame));
+                    NetworkManager._networkManager.ServerChangeScene(GetSceneName(Scene.GameScene));
                 };
 
                 if (overlayPanel != null)
@@ -453,7 +455,7 @@ namespace TerraScape.UI
                 // On a failed load nothing happens, so the loading screen stays up.
                 GameData.loadedData.Load((gameData) =>
                 {
-                    LoadAddressableSceneStatic(Scene.MainGame);
+                    LoadAddressableSceneStatic(Scene.GameScene);
                 }, () =>
                 {
                 }, autosave);
@@ -472,10 +474,10 @@ namespace TerraScape.UI
 
         public void SelectQuit()
         {
-            // Option_1 is the yes button because the no label is passed first.
+            // Positive is the yes button: the no label is passed first, as the negative one.
             yesNoDialog.ShowYesNoDialog(quitHeadingLoca, quitTextLoca, noLoca, yesLoca, (DialogOption option, string inputValue) =>
             {
-                if (option == DialogOption.Option_1)
+                if (option == DialogOption.Positive)
                 {
                     Application.Quit();
                 }

@@ -15,14 +15,14 @@ namespace TerraScape.UI
         /// </summary>
         public override float GetTargetProgressFromPoints(int points)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Standard)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 int maxPoints = Game.currentGame.currentMapInfo.threeStarMapPoints;
                 return (float) points / maxPoints;
             }
             else if (GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
             {
-                var maxPoints = GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ThreeStar);
+                var maxPoints = GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ranking3Star);
                 return (float) points / maxPoints;
             }
 

@@ -13,10 +13,10 @@ namespace TerraScape.UI
     public class MapPreset : MapToggleButton
     {
         [SerializeField] protected bool tintBackground = false;
-        private Map mapConfig;
-        private Action<Map> onPresetSelected;
+        private Configs.Map mapConfig;
+        private Action<Configs.Map> onPresetSelected;
 
-        public void Initialize(Map mapConfig, HighscoreEntryData highscoreData, Action<Map> onPresetSelected)
+        public void Initialize(Configs.Map mapConfig, HighscoreEntryData highscoreData, Action<Configs.Map> onPresetSelected)
         {
             Initialize();
             this.mapConfig = mapConfig;
@@ -25,14 +25,14 @@ namespace TerraScape.UI
             nameLoca.SetLoca(mapConfig.loca);
             mapIcon.sprite = mapConfig.mapIcon;
             // Ranks of D or lower, or a missing entry, show as D with no highscore.
-            if (highscoreData != null && highscoreData.ranking > MapRanking.D)
+            if (highscoreData != null && highscoreData.ranking > MapRanking.None)
             {
                 SetRanking(highscoreData.ranking);
                 SetHighscore(highscoreData.highscore);
             }
             else
             {
-                SetRanking(MapRanking.D);
+                SetRanking(MapRanking.None);
                 SetHighscore(0);
             }
             if (tintBackground)

@@ -20,9 +20,9 @@ namespace TerraScape.UI
         [SerializeField] private ToggleGroup toggleGroup;
         [SerializeField] private Transform rowDummy;
 
-        public void CreatePresets(Action<Map> onPresetSelected, bool allowSelectLockedPresets = true)
+        public void CreatePresets(Action<Configs.Map> onPresetSelected, bool allowSelectLockedPresets = true)
         {
-            Map[] mapPresets = Configurations._configs.mapInfos.GetAllMapPresets();
+            Configs.Map[] mapPresets = Configurations._configs.mapInfos.GetAllMapPresets();
             HighscoreData highscores = GameManager.highscores;
 
             int rowCount = 1;
@@ -44,7 +44,7 @@ namespace TerraScape.UI
                     // Cells past the last preset stay empty in the final row.
                     if (spawnIndex < mapPresets.Length)
                     {
-                        Map mapPreset = mapPresets[spawnIndex];
+                        Configs.Map mapPreset = mapPresets[spawnIndex];
                         HighscoreEntryData highscoreData = highscores.GetHighscoreDataForMap(mapPreset.mapSize, mapPreset.mapShape);
                         MapPreset spawnedObject = Instantiate(presetPrefab, row);
 

@@ -15,7 +15,7 @@ namespace TerraScape.UI
                 return 0;
             }
 
-            var maxPoints = GameData.loadedData.challengeData.GetChallengeRankingValue(Configs.MapRanking.ThreeStar);
+            var maxPoints = GameData.loadedData.challengeData.GetChallengeRankingValue(Configs.MapRanking.ranking3Star);
 
             return (float) points / maxPoints;
         }

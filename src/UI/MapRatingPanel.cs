@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using TerraScape.Audio;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
-using TerraScape.Gameplay.Buildings;
 using TerraScape.Loca;
 using TerraScape.Networking;
 using TerraScape.Objectives;
@@ -89,7 +88,7 @@ namespace TerraScape.UI
 				// play.
 				GameOverState gameOverState = Game.currentGame.localPlayer.GetGameOverState();
 
-				if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+				if (GameData.loadedData.gameMode == GameMode.Free)
 				{
 					if (ratingShownInMode == ActiveInGameMode.All
 					|| ratingShownInMode == ActiveInGameMode.Scape
@@ -784,7 +783,7 @@ namespace TerraScape.UI
 		{
 			// Scape mode shows the running-state condition text instead of hiding all game-over
 			// buttons.
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+			if (GameData.loadedData.gameMode == GameMode.Free)
 			{
 				SetContentOnConditionChange(GameOverState.running);
 				return;
@@ -831,7 +830,7 @@ namespace TerraScape.UI
 			}
 
 			// Player already finished this map with 3 stars, we never need to display this again.
-			if (highestMapRating != null && highestMapRating.mapRanking == MapRanking.Gold)
+			if (highestMapRating != null && highestMapRating.mapRanking == MapRanking.ranking3Star)
 			{
 				ShownGameOverPanel = true;
 			}
@@ -844,7 +843,7 @@ namespace TerraScape.UI
 				highestMapRating = defaultMapRating;
 			}
 
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay 
+			if (GameData.loadedData.gameMode == GameMode.Free 
 				|| GameData.loadedData.gameMode == GameMode.Challenge)
 			{
 				// The current tier is above the stored best medal, so it becomes the highest tier.
@@ -886,7 +885,7 @@ namespace TerraScape.UI
 		/// </summary>
 		private void InitMarker()
 		{
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay 
+			if (GameData.loadedData.gameMode == GameMode.Free 
 				|| GameData.loadedData.gameMode == GameMode.Challenge)
 			{
 				mapRatings.ForEach(x => x.SetMarker(showMarker, mapPointsContainer.sizeDelta.x + progressbarContainer.sizeDelta.x));
@@ -1081,7 +1080,7 @@ namespace TerraScape.UI
 		{
 			bannerTextfield.color = currentMapRating.bannerColor;
 
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+			if (GameData.loadedData.gameMode == GameMode.Free)
 			{
 				bannerLoca.SetLoca(currentMapRating.bannerLocaId);
 
@@ -1139,7 +1138,7 @@ namespace TerraScape.UI
 				// Panel
 				if (openPanelOnRatingReached && 
 					highestMapRating.IsRatingShownInMode() && 
-					highestMapRating.mapRanking != MapRanking.Gold &&
+					highestMapRating.mapRanking != MapRanking.ranking3Star &&
 					Game.currentGame.localPlayer.GetGameOverState() == GameOverState.running)
 				{
 					highestMapRating.PlayAudio();
@@ -1178,9 +1177,9 @@ namespace TerraScape.UI
 
 		private void InitializeTargetPoints()
 		{
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+			if (GameData.loadedData.gameMode == GameMode.Free)
 			{
-				Map mapInfo = Game.currentGame.currentMapInfo;
+				Configs.Map mapInfo = Game.currentGame.currentMapInfo;
 
 				for (int i = 0; i < mapInfo.mapRankings.Count; i++)
 				{
@@ -1210,11 +1209,11 @@ namespace TerraScape.UI
 			}
 			else if (GameData.loadedData.gameMode == GameMode.Multiplayer)
 			{
-				Map mapInfo = Game.currentGame.currentMapInfo;
+				Configs.Map mapInfo = Game.currentGame.currentMapInfo;
 				// Multiplayer has one gold tier whose target is the map's multiplayer goal.
 				multiplayerMapRating.mapRankingPoints = new MapRankingPoints
 				{
-					mapRanking = MapRanking.Gold,
+					mapRanking = MapRanking.ranking3Star,
 					points = mapInfo.multiplayerMapGoal
 				};
 			}
@@ -1224,7 +1223,7 @@ namespace TerraScape.UI
 		{
 			currentPointsTextfield.text = Game.currentGame.localPlayer.GetCurrentPoints().ToString();
 
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay 
+			if (GameData.loadedData.gameMode == GameMode.Free 
 				|| GameData.loadedData.gameMode == GameMode.Challenge)
 			{
 				targetPointsTextfield.text = GameOver.threeStarMapRankingPoints.ToString();
@@ -1239,7 +1238,7 @@ namespace TerraScape.UI
 		{
 			int currentPoints = Game.currentGame.localPlayer.GetCurrentPoints();
 
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay 
+			if (GameData.loadedData.gameMode == GameMode.Free 
 				|| GameData.loadedData.gameMode == GameMode.Challenge)
 			{
 				// mapRatings must be ordered by ascending points: LastOrDefault returns the last
@@ -1454,7 +1453,7 @@ namespace TerraScape.UI
 		public void Continue()
 		{
 			// Hide game over Buttons
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+			if (GameData.loadedData.gameMode == GameMode.Free)
 			{
 				// Not awaited: the game-over buttons are reset after the longest tween time while
 				// the state is set to running at once.
@@ -1502,7 +1501,7 @@ namespace TerraScape.UI
 			// All game-over buttons are cleared first so only the current state's elements remain.
 			DisableAllGameOverElements();
 
-			if (GameData.loadedData.gameMode == GameMode.ScapeYourWay)
+			if (GameData.loadedData.gameMode == GameMode.Free)
 			{
 				// Needs a condition configured for every state passed in; a missing one returns
 				// null and this call throws.

@@ -91,7 +91,7 @@ namespace TerraScape.UI
         /// Forwards the chosen preset's size, shape and landscape type to the owner and shows its
         /// name, description and icon. The highscore lookup result is not used here.
         /// </summary>
-        private void OnPresetSelected(Map mapConfig)
+        private void OnPresetSelected(Configs.Map mapConfig)
         {
             onPresetSelected?.Invoke(mapConfig.mapSize, mapConfig.mapShape, mapConfig.landscapeType);
 
@@ -109,7 +109,7 @@ namespace TerraScape.UI
             dialogPanel.ShowDialog(DialogType.Input, hostLanNameHeadingLoca, hostLanNameTextLoca,
                 (option, name) =>
                 {
-                    if (option == DialogOption.Confirm)
+                    if (option == DialogOption.Positive)
                     {
                         NetworkPlayer.SetPlayerNameFromPlayerPrefs(name);
                         StartHostLAN();

@@ -200,14 +200,14 @@ namespace TerraScape.UI
             dialogPanel.ShowDialog(DialogType.Input, joinLanNameHeadingLoca, joinLanNameTextLoca,
                 (option, name) =>
                 {
-                    if (option == DialogOption.Confirm)
+                    if (option == DialogOption.Positive)
                     {
                         NetworkPlayer.SetPlayerNameFromPlayerPrefs(name);
 
                         dialogPanel.ShowDialog(DialogType.Input, joinLanNameHeadingLoca, joinLanIpTextLoca,
                             (option, uri) =>
                             {
-                                if (option == DialogOption.Confirm)
+                                if (option == DialogOption.Positive)
                                 {
                                     Uri formattedAddress = FormatUri(uri);
                                     if (formattedAddress != null)
@@ -295,7 +295,7 @@ namespace TerraScape.UI
         /// </summary>
         public void UpdateGameData(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed)
         {
-            Map mapConfig = Configurations._configs.mapInfos.GetMapBySizeAndShape(mapSize, mapShape);
+            Configs.Map mapConfig = Configurations._configs.mapInfos.GetMapBySizeAndShape(mapSize, mapShape);
             mapLoca.SetLoca(mapConfig.loca);
             mapDescription.SetLoca(mapConfig.descriptionLoca);
             mapIcon.sprite = mapConfig.mapIcon;

@@ -58,7 +58,7 @@ namespace TerraScape.UI
             animations = GetComponentsInChildren<DOTweenAnimation>(true);
         }
 
-        private void OnPresetSelected(Map mapConfig)
+        private void OnPresetSelected(Configs.Map mapConfig)
         {
             // The curve offsets are packed as a Vector2 of (X, Y).
             onPresetSelected?.Invoke(mapConfig.mapSize, mapConfig.mapShape, mapConfig.landscapeType, mapConfig.elevationOffset, new Vector2(mapConfig.normalizedCurveOffsetX, mapConfig.normalizedCurveOffsetY));

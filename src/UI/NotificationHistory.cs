@@ -178,7 +178,7 @@ namespace TerraScape.UI
 					notificationHistoryPanel.OpenPanelAtLastPosition();
 				}
 
-				AddNotificationEntry(NotificationType.DECK, unlockDeckAndBuildigNotification.DeckNotificationLocaId, data.GetLocaTags());
+				AddNotificationEntry(NotificationType.UnlockDeck, unlockDeckAndBuildigNotification.DeckNotificationLocaId, data.GetLocaTags());
 
 				//Remove last notification from list and open next notification
 				notificationQueue.RemoveAt(0);
@@ -210,7 +210,7 @@ namespace TerraScape.UI
 				// list adds none.
 				for (int i = 0; i < data.newlyUnlockedBuildings.Count; i++)
 				{
-					AddNotificationEntry(NotificationType.BUILDING, unlockDeckAndBuildigNotification.BuildingNotificationLocaId, data.GetLocaTags(i));
+					AddNotificationEntry(NotificationType.UnlockBuilding, unlockDeckAndBuildigNotification.BuildingNotificationLocaId, data.GetLocaTags(i));
 				}
 
 				//Remove last notification from list and open next notification
@@ -226,11 +226,11 @@ namespace TerraScape.UI
 		void UnlockUpgradeKeep(NotificationData notificationData)
 		{
 			var data = (UpgradeKeepNotificationData)notificationData;
-			var config = Configurations._configs.decks.GetDeckByType(DeckType.UPGRADE_KEEP);
+			var config = Configurations._configs.decks.GetDeckByType(DeckType.Timber);
 
 			// Unlike decks and buildings, the history entry for a keep upgrade is added before it
 			// is shown.
-			AddNotificationEntry(NotificationType.KEEP_UPGRADE, upgradeKeepNotification.NotificationLocaId, data.GetLocaTags());
+			AddNotificationEntry(NotificationType.UpgradeKeep, upgradeKeepNotification.NotificationLocaId, data.GetLocaTags());
 
 			//Show the upgrade in the notification
 			upgradeKeepNotification.ShowUpgradeKeepNotification(data, () =>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Threading.Tasks;
 using TerraScape.Gameplay;
-using TerraScape.Input;
 using TerraScape.Utilities;
 using UnityEngine.UI;
 

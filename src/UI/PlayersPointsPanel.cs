@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TerraScape.Buildings;
 using TerraScape.Gameplay;
-using TerraScape.Hex;
-using TerraScape.Input;
 using TerraScape.Map;
 using TerraScape.Networking;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using TerraScape.Audio;
 using TerraScape.Configs;
-using TerraScape.Managers;
 using TerraScape.Map;
 using TerraScape.Utilities;
 using UnityEngine;

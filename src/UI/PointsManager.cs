@@ -10,7 +10,7 @@ namespace TerraScape.UI
 {
     /// <summary>
     /// Drives the score text, the map and map-preview bars, and the deck and keep button progress
-    /// bars. Standard and Multiplayer modes count through deck points; other modes count through
+    /// bars. Free and Multiplayer modes count through deck points; other modes count through
     /// the map bar.
     /// </summary>
     public class PointsManager : MonoBehaviour
@@ -87,7 +87,7 @@ namespace TerraScape.UI
 
             deckButtonPanel.onProgressbarFilledCompletely += onDeckProgressBarFilledCallback;
 
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Standard ||
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                 GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 InitilaizeDeckPoints(startPoints);
@@ -187,7 +187,7 @@ namespace TerraScape.UI
 
             if (animate)
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Standard ||
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                     GameData.loadedData.gameMode == GameMode.Multiplayer)
                 {
                     try
@@ -230,7 +230,7 @@ namespace TerraScape.UI
 
         public void SetDeckPreviewPoints(int previewPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Standard ||
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                 GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 currentPreviewDeckPoints = previewPoints;
@@ -283,10 +283,10 @@ namespace TerraScape.UI
             deckButtonPanel.UpdateProgressBar(progress,
                 countingDeckPoints,
                 points,
-                onTargetVolumeReached: OnDeckProgressBarFilledCompletely,
-                onProgressBarEmptied: OnDeckProgressBarEmptied,
-                onUpdateFinished: OnDeckUpdateFinished,
-                onIncrement: OnDeckProgressChanged);
+                onProgressbarFilledCompletely: OnDeckProgressBarFilledCompletely,
+                onProgressbarEmptied: OnDeckProgressBarEmptied,
+                onProgressBarUpdateFinished: OnDeckUpdateFinished,
+                onScoreChanged: OnDeckProgressChanged);
         }
 
         #endregion
@@ -316,7 +316,7 @@ namespace TerraScape.UI
 
         private void SetDeckScore(int points, int currentDeckPoints, int targetDeckPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Standard ||
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                 GameData.loadedData.gameMode == GameMode.Multiplayer)
             {
                 // Step events compare against the last map score, so each animated increment fires

@@ -85,7 +85,7 @@ namespace TerraScape.UI
 
                 switch (button.transition)
                 {
-                    case Selectable.Transition.ColorTint:
+                    case UnityEngine.UI.Selectable.Transition.ColorTint:
                         Color color = select ? selectedColor : normalColor;
                         var colors = button.colors;
                         colors.normalColor = color;
@@ -95,7 +95,7 @@ namespace TerraScape.UI
                         button.enabled = false;
                         button.enabled = true;
                         break;
-                    case Selectable.Transition.SpriteSwap:
+                    case UnityEngine.UI.Selectable.Transition.SpriteSwap:
                         Sprite highlightedSprite = select ? selectedSprite : normalSprite;
                         var spriteState = button.spriteState;
                         spriteState.highlightedSprite = highlightedSprite;

@@ -6,8 +6,6 @@ using MyBox;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
 using TerraScape.Loca;
-using TerraScape.Sound;
-using TerraScape.UI.Animations;
 using TerraScape.Utilities;
 using TMPro;
 using UnityEngine;

@@ -2,8 +2,6 @@ using System;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
 using TerraScape.Loca;
-using TerraScape.Sound;
-using TerraScape.UI.Animations;
 using TerraScape.Utilities;
 using TMPro;
 using UnityEngine;

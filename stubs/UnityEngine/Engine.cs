@@ -30,8 +30,12 @@ namespace UnityEngine
             public float repeat;
         }
 
+        /// <summary>Stand-ins that keep state per engine start (input, prefs, screen, scenes) clear it here.</summary>
+        internal static event Action Resetting;
+
         internal static void Reset()
         {
+            Resetting?.Invoke();
             foreach (GameObject go in AllGameObjects().ToList()) MarkDestroyed(go);
             roots.Clear();
             foreach (ScriptableObject so in scriptableObjects) so.destroyed = true;
@@ -43,6 +47,9 @@ namespace UnityEngine
             context.Clear();
             Time.Reset();
         }
+
+        /// <summary>Per-frame work of other stand-in parts (the tweens, the canvases), run each frame right after Update.</summary>
+        internal static event Action AfterUpdate;
 
         internal static void Register(GameObject go) => roots.Add(go);
 
@@ -63,6 +70,13 @@ namespace UnityEngine
         }
 
         internal static void Reparent(Transform t, Transform newParent)
+        {
+            // A RectTransform keeps its anchored position (not its local position) under the new parent, as in the engine.
+            if (t is RectTransform rt) { rt.KeepAnchoredPositionWhile(() => ReparentCore(t, newParent)); return; }
+            ReparentCore(t, newParent);
+        }
+
+        static void ReparentCore(Transform t, Transform newParent)
         {
             if (t.parentTransform != null) t.parentTransform.children.Remove(t);
             else roots.Remove(t.gameObject);
@@ -377,6 +391,7 @@ namespace UnityEngine
         {
             SynchronizationContext.SetSynchronizationContext(context);
             Time.Advance();
+            FrameStarting?.Invoke();
 
             // Start, before the first Update of every script enabled so far (also those enabled in another Start).
             List<MonoBehaviour> toStart;
@@ -392,6 +407,7 @@ namespace UnityEngine
             Call("FixedUpdate", true);
             ResumeCoroutines(c => c.wait == Coroutine.Wait.FixedUpdate);
             Call("Update", true);
+            AfterUpdate?.Invoke();
             RunInvokes();
             ResumeCoroutines(c => c.lastStepFrame < Time.frameCount && (
                 c.wait == Coroutine.Wait.NextFrame
@@ -407,7 +423,13 @@ namespace UnityEngine
                 pendingDestroys.Remove(pending);
                 DestroyNow(pending.obj);
             }
+            FrameEnded?.Invoke();
         }
+
+        /// <summary>Hooks of stand-ins that act at the frame's edges (scene loads at the end of a frame, their
+        /// operations completing at the start of the next).</summary>
+        internal static event Action FrameStarting;
+        internal static event Action FrameEnded;
 
         internal static void Quit()
         {

@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public static class StandIn
+    public static partial class StandIn
     {
         /// <summary>Seconds each frame adds to Time.time.</summary>
         public static float FrameStep = 1f / 60f;

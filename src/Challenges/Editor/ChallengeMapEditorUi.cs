@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TerraScape.Configs;
+using TerraScape.Gameplay;
 using TerraScape.Loca;
 using TerraScape.Map;
 using TerraScape.Map.Editor;
-using TerraScape.Objectives.Editor;
 using TerraScape.UI;
 using TerraScape.Utilities;
 using UnityEngine;
@@ -135,7 +135,7 @@ namespace TerraScape.Challenges.Editor
                 {
                     switch (option)
                     {
-                        case DialogOption.Confirm:
+                        case DialogOption.Positive:
                             saveChallengePanel.ActivateContent(true);
                             break;
                     }

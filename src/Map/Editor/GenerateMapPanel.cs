@@ -39,13 +39,13 @@ namespace TerraScape.Map.Editor
         private DialogPanel dialogPanel;
         private MapSize mapSize = MapSize.Medium;
         private MapShape mapShape;
-        private LandscapeType landscape = LandscapeType.Normal;
+        private LandscapeType landscape = LandscapeType.MixedLandscape;
         #endregion
 
         #region Functions
         public void ActivateContent(bool activate)
         {
-            base.ActivateContent(activate, allowAnimation: true);
+            base.ActivateContent(activate, tryUseHook: true);
 
             if (activate)
             {

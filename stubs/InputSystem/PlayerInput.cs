@@ -1,0 +1,81 @@
+// Stand-in for the Input System package's PlayerInput and UnityEngine.InputSystem.UI.InputSystemUIInputModule (it
+// cannot be had here): the player's actions asset, its control scheme and the default action map enabled with it.
+using System;
+using UnityEngine.InputSystem.UI;
+
+namespace UnityEngine.InputSystem
+{
+    public class PlayerInput : MonoBehaviour
+    {
+        [SerializeField] InputActionAsset m_Actions;
+        [SerializeField] string m_DefaultControlScheme;
+        [SerializeField] string m_DefaultActionMap;
+        [SerializeField] Camera m_Camera;
+        [SerializeField] InputSystemUIInputModule m_UIInputModule;
+        [NonSerialized] string m_CurrentControlScheme;
+        [NonSerialized] InputActionMap m_CurrentActionMap;
+
+#pragma warning disable CS0067 // the devices never change here, so the scheme never does
+        /// <summary>Raised when the player's control scheme changes (never here: the devices do not change).</summary>
+        public event Action<PlayerInput> onControlsChanged;
+#pragma warning restore CS0067
+
+        /// <summary>The player's actions; setting them on an enabled player sets the player up with them at once.</summary>
+        public InputActionAsset actions
+        {
+            get => m_Actions;
+            set
+            {
+                if (value == m_Actions) return;
+                if (isActiveAndEnabled) OnDisable();
+                m_Actions = value;
+                if (isActiveAndEnabled) OnEnable();
+            }
+        }
+        public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
+        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
+        public Camera camera { get => m_Camera; set => m_Camera = value; }
+        public InputSystemUIInputModule uiInputModule { get => m_UIInputModule; set => m_UIInputModule = value; }
+
+        /// <summary>The scheme the player's devices (keyboard and mouse) use: the default one, else the asset's first.</summary>
+        public string currentControlScheme => m_CurrentControlScheme;
+
+        public InputActionMap currentActionMap
+        {
+            get => m_CurrentActionMap;
+            set
+            {
+                m_CurrentActionMap?.Disable();
+                m_CurrentActionMap = value;
+                m_CurrentActionMap?.Enable();
+            }
+        }
+
+        public void SwitchCurrentActionMap(string mapNameOrId) => currentActionMap = m_Actions != null ? m_Actions.FindActionMap(mapNameOrId, true) : null;
+
+        void OnEnable()
+        {
+            if (m_Actions == null) return;
+            m_CurrentControlScheme = !string.IsNullOrEmpty(m_DefaultControlScheme) ? m_DefaultControlScheme : FirstScheme();
+            if (!string.IsNullOrEmpty(m_DefaultActionMap) && m_CurrentActionMap == null) SwitchCurrentActionMap(m_DefaultActionMap);
+        }
+
+        void OnDisable()
+        {
+            m_CurrentActionMap?.Disable();
+            m_CurrentActionMap = null;
+        }
+
+        string FirstScheme()
+        {
+            foreach (string scheme in m_Actions.ControlSchemeNames) return scheme;
+            return null;
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+    /// <summary>The UI input module of the Input System; the EventSystem's pointer is driven by the host.</summary>
+    public class InputSystemUIInputModule : EventSystems.BaseInputModule { }
+}
