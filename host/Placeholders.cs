@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -14,12 +13,10 @@ namespace Host
     public static class Placeholders
     {
         const int MaxDepth = 4;
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        public static T Fill<T>(T component) where T : Component
-        {
-            Fill(component, component.gameObject, 0);
-            return component;
-        }
+        /// <summary>Fields a scene file holds empty because the code sets them at run time (a builder adds them).</summary>
+        public static readonly HashSet<FieldInfo> leftEmpty = new HashSet<FieldInfo>();
 
         /// <summary>Fills every component on the object and under it.</summary>
         public static GameObject FillAll(GameObject root)
@@ -28,13 +25,23 @@ namespace Host
             return root;
         }
 
+        /// <summary>A panel's parts go under its content, so they show and hide with it.</summary>
+        static GameObject PartsParent(Component component)
+        {
+            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                if (t.GetField("content", Fields)?.GetValue(component) is Component content && content != null)
+                    return content.gameObject;
+            return component.gameObject;
+        }
+
         static void Fill(object target, GameObject owner, int depth)
         {
+            if (target is Component component) owner = PartsParent(component);
             for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly && t != typeof(object); t = t.BaseType)
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || leftEmpty.Contains(f)) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     object value = f.GetValue(target);
                     if (value is UnityEngine.Object o ? o != null : value != null) continue;
@@ -49,24 +56,23 @@ namespace Host
             if (type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-            if (type == typeof(GameObject))
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (depth >= MaxDepth) return null;
-                var go = new GameObject(name);
-                go.transform.SetParent(owner.transform, false);
-                return go;
-            }
-            if (typeof(Component).IsAssignableFrom(type))
-            {
-                if (depth >= MaxDepth) return null;
-                // Made inactive, filled, then activated, so its Awake sees its own references.
+                // Made inactive and filled before it joins the owner, so its Awake sees its own references.
                 var go = new GameObject(name);
                 go.SetActive(false);
                 go.transform.SetParent(owner.transform, false);
-                Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-                Fill(c, go, depth + 1);
+                if (owner.GetComponent<RectTransform>() != null) go.AddComponent<RectTransform>();
+                object made = go;
+                if (type != typeof(GameObject))
+                {
+                    Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                    Fill(c, go, depth + 1);
+                    made = c;
+                }
                 go.SetActive(true);
-                return c;
+                return made;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
             if (typeof(UnityEngine.Object).IsAssignableFrom(type)) return Activator.CreateInstance(type, true);

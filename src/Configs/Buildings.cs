@@ -11,7 +11,12 @@ namespace TerraScape.Configs
     public enum BuildingType
     {
         None = 0,
-        Keep
+        Keep,
+        House,
+        Woodcutter,
+        Sawmill,
+        Field,
+        Windmill
     }
 
     /// <summary>

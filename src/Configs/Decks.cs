@@ -12,7 +12,12 @@ namespace TerraScape.Configs
     {
         None = 0,
         Timber,
-        ChallengeCards
+        ChallengeCards,
+        /// <summary>
+        /// The deck a game starts with: the keep and one card of each starter building.
+        /// </summary>
+        Settlement,
+        Farming
     }
 
     /// <summary>

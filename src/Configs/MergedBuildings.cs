@@ -9,7 +9,8 @@ namespace TerraScape.Configs
     /// </summary>
     public enum MergedBuildingType
     {
-        None = 0
+        None = 0,
+        LumberYard
     }
 
     /// <summary>

@@ -213,10 +213,9 @@ namespace TerraScape.Map
 			chunkCountX = currentChunkInfo.chunkCount;
 			chunkCountZ = currentChunkInfo.chunkCount;
 
-			// Unity's string.GetHashCode is deterministic per runtime, so the same seed string
-			// gives the same hash and the same map; every later stage re-seeds Random with this
-			// value.
-			int hashedSeed = mapData.seed.GetHashCode();
+			// A stable hash, so the same seed string gives the same hash and the same map in every
+			// run; every later stage re-seeds Random with this value.
+			int hashedSeed = mapData.seed.GetStableHashCode();
 			Debug.Log("MAP SEED STRING: " + mapData.seed);
 			Debug.Log("MAP SEED HASH: " + hashedSeed);
 			Debug.Log("MAP SIZE: " + mapData.mapSize);

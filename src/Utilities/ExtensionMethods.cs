@@ -8,6 +8,23 @@ namespace TerraScape.Utilities
     {
         #region String
         /// <summary>
+        /// The same number for the same text in every run (string.GetHashCode differs between
+        /// runs on .NET): 32-bit FNV-1a over the characters.
+        /// </summary>
+        public static int GetStableHashCode(this string text)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (char c in text)
+                {
+                    hash = (hash ^ c) * 16777619;
+                }
+                return (int)hash;
+            }
+        }
+
+        /// <summary>
         /// Pads str on the right with fill up to width characters, so console columns line up;
         /// longer strings are left as they are.
         /// </summary>
