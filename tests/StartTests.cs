@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Host;
 using TerraScape.Gameplay;
@@ -10,23 +9,6 @@ namespace Tests
 {
     public class StartTests : EngineTest
     {
-        /// <summary>Runs typed actions through the host, as a player types them, and returns what it printed.</summary>
-        protected static string Play(params string[] actions)
-        {
-            var output = new StringWriter();
-            TextWriter before = System.Console.Out;
-            System.Console.SetOut(output);
-            try
-            {
-                foreach (string action in actions) Program.Execute(action);
-            }
-            finally
-            {
-                System.Console.SetOut(before);
-            }
-            return output.ToString();
-        }
-
         [Fact]
         public void FromTheMainMenuANewMapStartsWithItsCellsAndTheStartDecksCards()
         {
