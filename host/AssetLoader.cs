@@ -80,7 +80,7 @@ namespace Host
         }
 
         /// <summary>The file beside the program, else under the current directory.</summary>
-        static string FindFile(string relativePath)
+        internal static string FindFile(string relativePath)
         {
             string besideProgram = Path.Combine(AppContext.BaseDirectory, relativePath);
             if (File.Exists(besideProgram)) return besideProgram;

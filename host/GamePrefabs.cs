@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TerraScape.Audio;
 using TerraScape.Buildings;
 using TerraScape.Configs;
+using TerraScape.Optimizations;
 using TerraScape.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,6 +34,43 @@ namespace Host
                 if (extra.previewPrefab == null) extra.previewPrefab = BuildingPrefab(extra.cardName + "Preview");
             }
             if (configs.loadingScreens.loadingScreenPrefab == null) configs.loadingScreens.loadingScreenPrefab = LoadingScreenPrefab();
+            ObjectivePrefabs.Assign(configs);
+            OptimizedArt(configs);
+        }
+
+        /// <summary>
+        /// The map's art the optimizer combines, with its helper as the art carries it: the props of forests, trees and
+        /// biomes (grouped per cell), the transitions and the border cliffs (grouped by their biome textures). Each is a
+        /// blank flat square (4 vertices) under the root, as the map reads the first child's renderer.
+        /// </summary>
+        static void OptimizedArt(Configurations configs)
+        {
+            var mesh = new Mesh { name = "Blank", vertices = new[] { new Vector3(-1, 0, -1), new Vector3(-1, 0, 1), new Vector3(1, 0, 1), new Vector3(1, 0, -1) },
+                triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+            var material = new Material(new Shader("Blank")) { name = "Blank" };
+            GameObject Art<T>(string name, OptimizationGroupType group) where T : BatchEntityHelper
+            {
+                GameObject prefab = Prefab(name);
+                GameObject child = Go("Mesh", prefab.transform);
+                MeshFilter filter = Add<MeshFilter>(child);
+                filter.sharedMesh = mesh;
+                MeshRenderer renderer = Add<MeshRenderer>(child);
+                renderer.sharedMaterial = material;
+                Add<T>(prefab, ("optimizationGroupType", group), ("meshCombineObjects", new List<MeshCombineObject> { new MeshCombineObject(child, renderer, filter) }));
+                return prefab;
+            }
+            foreach (MapFeature feature in configs.mapFeatures.features)
+                if (feature.featureType == HexCellFeature.Forest || feature.featureType == HexCellFeature.Tree)
+                    foreach (MapFeatureVariant variant in feature.variants) variant.prefab = Art<BatchEntityHelper>(feature.name + variant.variant, OptimizationGroupType.Tree);
+            foreach (MapDecoration decoration in configs.mapDecorations.decorations)
+                foreach (MapDecorationVariant variant in decoration.variants) variant.prefab = Art<BatchEntityHelper>(variant.name, OptimizationGroupType.AllProps);
+            foreach (MapTransition transition in configs.mapTransitions.transitions)
+            {
+                bool border = transition.transition == HexCellTransition.BorderCliff || transition.transition == HexCellTransition.BorderCliffShore;
+                if (!border && transition.transition > HexCellTransition.CliffRiver) continue;
+                foreach (MapTransitionVariant variant in transition.variants)
+                    variant.prefab = border ? Art<BatchEntityHelper>(transition.name, OptimizationGroupType.BorderCliff) : Art<BatchTransitionHelper>(transition.name, OptimizationGroupType.Transitions);
+            }
         }
 
         /// <summary>

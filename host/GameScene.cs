@@ -40,22 +40,49 @@ namespace Host
             HexMapCamera(hexGrid);
 
             GameObject input = Go("PlayerInput");
-            Add<UnityEngine.InputSystem.PlayerInput>(input, ("m_Actions", new InputActions().asset));
+            Add<UnityEngine.InputSystem.PlayerInput>(input, ("m_Actions", inputActions));
             Add<TerraScape.Gameplay.PlayerInput>(input, ("hexMapcamera", UnityEngine.Object.FindObjectOfType<HexMapCamera>(true)));
 
+            // A pool a building prefab (one made ahead, up to ten kept), so a destroyed building is handed out again; the
+            // optimizer on, combining the props per cell (trees, biome props), the border cliffs and the transitions.
             GameObject pool = Go("ObjectPool");
-            Add<ObjectPool>(pool);
+            Add<ObjectPool>(pool, ("objectPoolConfigs", configs.buildings.GetAllBuildings().SelectMany(b => b.WeightedPrefabs)
+                .Select(p => new ObjectPoolConfig(p.prefab, new Vector2Int(1, 10))).ToList()));
             Add<Batcher>(pool);
-            Add<GameOptimizer>(pool);
+            OptimizationGroup Group(OptimizationGroup group)
+            {
+                group.IsActive = true;
+                return group;
+            }
+            Add<GameOptimizer>(pool, ("optimize", true), ("optimizationGroupHexcells", new System.Collections.Generic.List<OptimizationGroupHexcell> {
+                    (OptimizationGroupHexcell)Group(new OptimizationGroupHexcell(OptimizationGroupType.Tree)), (OptimizationGroupHexcell)Group(new OptimizationGroupHexcell(OptimizationGroupType.AllProps)) }),
+                ("optimizationGroupBorderCliffs", Group(new OptimizationGroupBorderCliff(OptimizationGroupType.BorderCliff))),
+                ("optimizationGroupTransitions", Group(new OptimizationGroupTransitions(OptimizationGroupType.Transitions))));
 
+            // The ambient layers by the camera's height (close below 100, medium below 200, far above), the features on
+            // the layers they sound on, the sampled cells hit on the terrain.
             GameObject ambient = Go("AmbientAudioSystem");
-            Add<AmbientAudioSystem>(ambient);
+            AmbientLayer Layer(AmbientLayerType type, int height, int sampleRange)
+            {
+                var layer = new AmbientLayer();
+                Set(layer, "name", type.ToString());
+                Set(layer, "ambientLayerType", type);
+                Set(layer, "heightThreshhold", height);
+                Set(layer, "audioclip", AudioClip.Create("Ambient" + type, 44100 * 10, 1, 44100, false));
+                Set(layer, "sampleRange", sampleRange);
+                return layer;
+            }
+            Add<AmbientAudioSystem>(ambient, ("layerMask", (LayerMask)(1 << LayerMask.NameToLayer(LayerSettings.terrainLayerName))),
+                ("ambientLayers", new[] { Layer(AmbientLayerType.Close, 100, 2), Layer(AmbientLayerType.Medium, 200, 3), Layer(AmbientLayerType.Far, 100000, 4) }));
             foreach (Type feature in new[] { typeof(AmbientFeatureBiomes), typeof(AmbientFeatureBuildings), typeof(AmbientFeatureRiver),
                 typeof(AmbientFeatureTransitions), typeof(AmbientFeatureWaterfall), typeof(AmbientFeatureAnimals) })
-                Go(feature.Name, ambient.transform).AddComponent(feature);
+                Set(Go(feature.Name, ambient.transform).AddComponent(feature), "ambientLayerTypes", new System.Collections.Generic.List<AmbientLayerType> { AmbientLayerType.Close });
+            foreach (AmbientFeature feature in new AmbientFeature[] { ambient.GetComponentInChildren<AmbientFeatureBiomes>(true), ambient.GetComponentInChildren<AmbientFeatureRiver>(true) })
+                Set(feature, "ambientLayerTypes", new System.Collections.Generic.List<AmbientLayerType> { AmbientLayerType.Close, AmbientLayerType.Medium });
 
+            // The sun turns a degree a second.
             GameObject sun = Go("Sun");
-            Add<SunMovement>(sun);
+            Add<SunMovement>(sun, ("sunMovement", true));
 
             GameMenu gameMenu = GameMenuObject(canvas, dialogPanel, overlayPanel);
             Add<WorldTooltipSystem>(Go("WorldTooltipSystem"), ("worldTooltipPanel", Get(gameMenu, "worldTooltipPanel")));
@@ -93,6 +120,11 @@ namespace Host
             Add<HexCellHighlight>(highlight, ("highlight", highlight.GetComponent<RectTransform>()), ("highlightImage", Add<Image>(highlight)));
             GameObject cell = Prefab("HexCell");
             GameObject collider = Go("Collider", cell.transform);
+            // A ghost cell's own collider (the terrain mesh leaves it out): a flat hexagon on the terrain layer.
+            collider.layer = LayerMask.NameToLayer(LayerSettings.terrainLayerName);
+            Add<MeshCollider>(collider).sharedMesh = new Mesh { name = "HexCollider",
+                vertices = new[] { Vector3.zero }.Concat(Enumerable.Range(0, 6).Select(d => HexMetrics.GetFirstCorner((HexDirection)d))).ToArray(),
+                triangles = Enumerable.Range(0, 6).SelectMany(d => new[] { 0, d + 1, (d + 1) % 6 + 1 }).ToArray() };
             collider.SetActive(false);
             Add<HexCell>(cell, ("collider", collider), ("highlightPrefab", highlight.GetComponent<HexCellHighlight>()), ("neighbors", new HexCell[6]));
             Placeholders.FillAll(highlight);
@@ -116,7 +148,8 @@ namespace Host
             Placeholders.FillAll(chunk);
 
             return Add<HexGrid>(grid, ("mapGeneration", generation), ("cellPrefab", cell.GetComponent<HexCell>()),
-                ("chunkPrefab", chunk.GetComponent<HexGridChunk>()), ("hexMapEditor", editor));
+                ("chunkPrefab", chunk.GetComponent<HexGridChunk>()), ("hexMapEditor", editor),
+                ("spawnCliffAssets", true), ("spawnBorder", true));
         }
 
         /// <summary>The noise the cell corners are perturbed by: a fixed pattern, so the map is the same on every run.</summary>
@@ -161,11 +194,14 @@ namespace Host
             // Points: the current and target points, the deck and keep buttons.
             GameObject points = Ui("PointsPanel", menu);
             DeckButtonPanel deckButtonPanel = Add<DeckButtonPanel>(Ui("DeckButtonPanel", points.transform));
-            Set(deckButtonPanel, "button", Button("DeckButton", deckButtonPanel.transform, "ui_decks"));
+            Set(deckButtonPanel, "button", Button("DeckButton", deckButtonPanel.transform, "ui_decks", deckButtonPanel, nameof(DeckButtonPanel.SelectButton)));
             Set(deckButtonPanel, "currentDeckPoints", Text("CurrentDeckPoints", deckButtonPanel.transform));
             Set(deckButtonPanel, "targetDeckPoints", Text("TargetDeckPoints", deckButtonPanel.transform));
             KeepButtonPanel keepButtonPanel = Add<KeepButtonPanel>(Ui("KeepButtonPanel", points.transform));
-            Set(keepButtonPanel, "button", Button("KeepButton", keepButtonPanel.transform, "ui_upgrade_keep"));
+            Set(keepButtonPanel, "button", Button("KeepButton", keepButtonPanel.transform, "ui_upgrade_keep", keepButtonPanel, nameof(KeepButtonPanel.SelectButton)));
+            Transform focus = Ui("Focus", keepButtonPanel.transform).transform;
+            Set(keepButtonPanel, "focusContainer", focus.GetComponent<RectTransform>());
+            Button("FocusButton", focus, "ui_focus_keep", keepButtonPanel, nameof(KeepButtonPanel.SelectFocus));
             PointsManager pointsManager = Add<PointsManager>(points, ("deckButtonPanel", deckButtonPanel), ("keepButtonPanel", keepButtonPanel),
                 ("currentPoints", Text("CurrentPoints", points.transform)), ("targetPoints", Text("TargetPoints", points.transform)));
             Set(gameMenu, "pointsManager", pointsManager);
@@ -182,7 +218,14 @@ namespace Host
 
             DecksPanel decksPanel = Panel<DecksPanel>("DecksPanel", menu);
             Set(decksPanel, "decksContainer", Ui("Decks", Content(decksPanel)).GetComponent<RectTransform>());
-            Set(decksPanel, "defaultDeckButton", UiPrefab<DeckButton>("DeckButton", go => { Add<Image>(go); Add<UnityEngine.UI.Button>(go); }));
+            // A deck card: its click picks the deck (DeckButton.SelectDeck), as the prefab's listener does.
+            Set(decksPanel, "defaultDeckButton", UiPrefab<DeckButton>("DeckButton", go =>
+            {
+                Add<Image>(go);
+                UnityEngine.UI.Button button = Add<UnityEngine.UI.Button>(go);
+                DeckButton deckButton = Add<DeckButton>(go, ("button", button), ("deckName", Label("Name", go.transform, "")));
+                StandIn.AddPersistentListener(button.onClick, deckButton, nameof(DeckButton.SelectDeck));
+            }));
             Set(gameMenu, "decksPanel", decksPanel);
 
             DeckProgressPanel deckProgressPanel = Panel<DeckProgressPanel>("DeckProgressPanel", menu, true);
@@ -205,24 +248,12 @@ namespace Host
             Set(gameMenu, "glossaryPanel", glossaryPanel);
 
             // Notifications and their history.
-            GameObject notifications = Ui("Notifications", menu);
-            GameObject unlock = Ui("UnlockDeckAndBuildingNotification", notifications.transform);
-            Transform previews = Ui("BuildingPreviews", unlock.transform).transform;
-            UnlockDeckAndBuildingNotification unlockNotification = Add<UnlockDeckAndBuildingNotification>(unlock, ("unlockLoca", Label("Text", unlock.transform, "")),
-                ("buildingsPreviewContainers", Enumerable.Range(0, 8).Select(i => Ui("Preview" + i, previews).transform).ToArray()),
-                ("buildingsPreviewPrefab", UiPrefab<PreviewIcon>("PreviewIcon", go => Add<Image>(go))));
-            UpgradeKeepNotification upgradeNotification = Add<UpgradeKeepNotification>(Ui("UpgradeKeepNotification", notifications.transform));
-            NotificationHistoryPanel historyPanel = Panel<NotificationHistoryPanel>("NotificationHistoryPanel", notifications.transform);
-            Set(historyPanel, "entriesContainer", Ui("Entries", Content(historyPanel)).GetComponent<RectTransform>());
-            Set(historyPanel, "entryPrefab", UiPrefab<NotificationEntry>("NotificationEntry", null));
-            NotificationHistory history = Add<NotificationHistory>(notifications, ("notificationHistoryPanel", historyPanel),
-                ("notificationFiltersCloser", Add<NotificationFilterCloser>(Ui("FiltersCloser", notifications.transform))),
-                ("unlockDeckAndBuildigNotification", unlockNotification), ("upgradeKeepNotification", upgradeNotification));
+            NotificationHistory history = InfoPanels.Notifications(menu);
             Set(gameMenu, "notificationHistory", history);
-            Set(gameMenu, "unlockDeckAndBuildigNotification", unlockNotification);
-            Set(gameMenu, "upgradeKeepNotification", upgradeNotification);
+            Set(gameMenu, "unlockDeckAndBuildigNotification", Get(history, "unlockDeckAndBuildigNotification"));
+            Set(gameMenu, "upgradeKeepNotification", Get(history, "upgradeKeepNotification"));
 
-            Set(gameMenu, "mapRatingPanel", MapRatingPanel(menu));
+            Set(gameMenu, "mapRatingPanel", MapRatingPanel(menu, pointsManager));
 
             IngameMultiplayerPanel multiplayerPanel = Panel<IngameMultiplayerPanel>("IngameMultiplayerPanel", menu);
             PlayersPointsPanel playersPoints = Panel<PlayersPointsPanel>("PlayersPointsPanel", Content(multiplayerPanel), true);
@@ -232,6 +263,9 @@ namespace Host
             Set(multiplayerPanel, "playersPointsPanel", playersPoints);
             Set(multiplayerPanel, "gameOverPanel", multiplayerGameOver);
             Set(multiplayerPanel, "nextTurnButton", Button("NextTurnButton", Content(multiplayerPanel), "ui_next_turn", multiplayerPanel, nameof(IngameMultiplayerPanel.OnEndTurnButtonClicked)));
+            // The turn overlays: the own turn, or another player's turn.
+            Set(multiplayerPanel, "ownTurnOverlay", Label("OwnTurnOverlay", Content(multiplayerPanel), "ui_multiplayer_own_turn").GetComponent<RectTransform>());
+            Set(multiplayerPanel, "otherPlayersTurnOverlay", Label("OtherPlayersTurnOverlay", Content(multiplayerPanel), "ui_multiplayer_others_turn").GetComponent<RectTransform>());
             Set(gameMenu, "ingameMultiplayerPanel", multiplayerPanel);
 
             CardInfoPanel infoPanel = Panel<CardInfoPanel>("CardInfoPanel", menu);
@@ -240,19 +274,25 @@ namespace Host
             TooltipPanel tooltipPanel = Panel<TooltipPanel>("TooltipPanel", menu);
             Set(tooltipPanel, "tooltipLoca", Label("Text", Content(tooltipPanel), ""));
             Set(gameMenu, "tooltipPanel", tooltipPanel);
-            Set(gameMenu, "worldTooltipPanel", Panel<WorldTooltipPanel>("WorldTooltipPanel", menu));
+            Set(gameMenu, "worldTooltipPanel", InfoPanels.WorldTooltipPanel(menu));
 
             ObjectivePanel objectivePanel = Panel<ObjectivePanel>("ObjectivePanel", menu, true);
             foreach (string prefab in new[] { "mapRequirementPrefab", "mapObjectivePrefab", "highscoreObjectivePrefab" })
-                Set(objectivePanel, prefab, UiPrefab<UiObjective>(prefab, null).gameObject);
+                Set(objectivePanel, prefab, ObjectivePrefabs.UiObjectivePrefab(prefab));
             Set(gameMenu, "objectivePanel", objectivePanel);
 
             // The labels over the cells, pooled on their own containers.
             GameObject inWorldUi = Ui("InWorldUi", menu);
             Set(gameMenu, "inWorldUiPoolingSystem", Add<InWorldUiPoolingSystem>(inWorldUi, ("gameMenu", menuCanvas),
-                ("pointsLabel", UiPrefab<PointsLabel>("PointsLabel", null)), ("pointsLabelAnimated", AnimatedPointsLabel()),
-                ("pointsRangeLabelAnimated", UiPrefab<PointsRangeLabelAnimated>("PointsRangeLabelAnimated", null)),
-                ("buildingButton", UiPrefab<BuildingButton>("BuildingButton", go => { Add<Image>(go); Add<UnityEngine.UI.Button>(go); })),
+                ("pointsLabel", UiPrefab<PointsLabel>("PointsLabel", PointsLabelRows<PointsLabel>)), ("pointsLabelAnimated", AnimatedPointsLabel()),
+                ("pointsRangeLabelAnimated", UiPrefab<PointsRangeLabelAnimated>("PointsRangeLabelAnimated", PointsLabelRows<PointsRangeLabelAnimated>)),
+                ("buildingButton", UiPrefab<BuildingButton>("BuildingButton", go =>
+                {
+                    // The button over the keep: its click is the upgrade (BuildingButton.Start listens to its own button).
+                    Add<Image>(go);
+                    Transform text = Ui("TextContainer", go.transform).transform;
+                    Add<BuildingButton>(go, ("button", Add<UnityEngine.UI.Button>(go)), ("textContainer", text), ("locaText", Label("Text", text, "")));
+                })),
                 ("pointsLabelContainer", Ui("PointsLabels", inWorldUi.transform).GetComponent<RectTransform>()),
                 ("animatedPointsLabelContainer", Ui("AnimatedPointsLabels", inWorldUi.transform).GetComponent<RectTransform>()),
                 ("buildingButtonContainer", Ui("BuildingButtons", inWorldUi.transform).GetComponent<RectTransform>())));
@@ -263,8 +303,9 @@ namespace Host
             Set(escMenuPanel, "escMenuContent", esc.GetComponent<RectTransform>());
             Set(escMenuPanel, "settingsPanel", Settings(menu));
             Set(escMenuPanel, "dialogPanel", dialogPanel);
+            // The map's shape, size and seed, in a read-only field a player can copy the seed from.
             GameObject mapInfo = Ui("MapInfo", esc);
-            Add<TextMeshProUGUI>(mapInfo);
+            Add<TMP_InputField>(mapInfo, ("m_TextComponent", Add<TextMeshProUGUI>(Ui("Text", mapInfo.transform))), ("m_ReadOnly", true));
             Set(escMenuPanel, "mapInfoText", Add<TMPInputLocalization>(mapInfo));
             Button("ContinueButton", esc, "ui_continue", escMenuPanel, nameof(EscMenuPanel.SelectContinue));
             Set(escMenuPanel, "saveButton", Button("SaveButton", esc, "ui_save", escMenuPanel, nameof(EscMenuPanel.SelectSave)));
@@ -289,20 +330,25 @@ namespace Host
             return gameMenu;
         }
 
-        /// <summary>The end-of-game panel: a rating a ranking of the map (ascending), a condition a game-over state.</summary>
-        static MapRatingPanel MapRatingPanel(Transform menu)
+        /// <summary>The end-of-game panel: a rating a ranking of the map (ascending), a condition a game-over state with its
+        /// buttons, the statistics; it follows the points of the points panel (its map points container).</summary>
+        static MapRatingPanel MapRatingPanel(Transform menu, PointsManager pointsManager)
         {
             MapRatingPanel panel = Panel<MapRatingPanel>("MapRatingPanel", menu);
             Transform content = Content(panel);
+            // Its fade-in: the panel takes no open or close request while it runs.
+            Add<CanvasGroup>(content.gameObject);
+            Set(panel, "dOTweenAnimations", new System.Collections.Generic.List<DG.Tweening.DOTweenAnimation> { Add<DG.Tweening.DOTweenAnimation>(content.gameObject,
+                ("animationType", DG.Tweening.Core.DOTweenAnimationType.Fade), ("endValueFloat", 1f), ("duration", 0.5f), ("autoPlay", false)) });
             Set(panel, "currentPointsTextfield", Text("CurrentPoints", content));
             Set(panel, "targetPointsTextfield", Text("TargetPoints", content));
-            Set(panel, "bannerLoca", Label("Banner", content, ""));
+            TMPLocalization banner = Label("Banner", content, "");
+            Set(panel, "bannerLoca", banner);
+            Set(panel, "bannerTextfield", banner.GetComponent<TextMeshProUGUI>());
             Set(panel, "descriptionLoca", Label("Description", content, ""));
             Transform progress = Ui("Progress", content).transform;
             Set(panel, "progressbarContainer", progress.GetComponent<RectTransform>());
-            GameObject mapPoints = Ui("MapPoints", progress);
-            Add<PointsManager>(mapPoints, ("currentPoints", Text("CurrentPoints", mapPoints.transform)), ("targetPoints", Text("TargetPoints", mapPoints.transform)));
-            Set(panel, "mapPointsContainer", mapPoints.GetComponent<RectTransform>());
+            Set(panel, "mapPointsContainer", pointsManager.GetComponent<RectTransform>());
 
             var ratings = (IList)Get(panel, "mapRatings");
             Type ratingType = ratings.GetType().GetGenericArguments()[0];
@@ -312,6 +358,8 @@ namespace Host
                 GameObject marker = Ui("Marker" + name, progress);
                 Set(rating, "name", name);
                 Set(rating, "mapRanking", ranking);
+                Set(rating, "bannerLocaId", ranking.ToLocaId());
+                Set(rating, "ratingShownInMode", TerraScape.UI.MapRatingPanel.ActiveInGameMode.All);
                 Set(rating, "markerTransform", marker.GetComponent<RectTransform>());
                 Set(rating, "markerImage", Add<Image>(marker));
                 Add<TooltipTrigger>(marker);
@@ -322,15 +370,53 @@ namespace Host
             Set(panel, "defaultMapRating", Rating("Default", MapRanking.None));
             Set(panel, "multiplayerMapRating", Rating("Multiplayer", MapRanking.None));
 
-            Set(panel, "gameOverConditions", Enum.GetValues(typeof(GameOverState)).Cast<GameOverState>().Select(s => new MapRatingPanel.GameOverCondition { name = s.ToString(), gameOverState = s }).ToArray());
-            Set(panel, "nextChallengeButton", Button("NextChallengeButton", content, "ui_next_challenge"));
+            // The game-over buttons; a condition shows those its state allows (a won game that goes on can be continued).
+            GameObject continueButton = Button("ContinueButton", content, "ui_continue", panel, nameof(TerraScape.UI.MapRatingPanel.Continue)).gameObject;
+            GameObject retryButton = Button("RetryButton", content, "ui_retry", panel, nameof(TerraScape.UI.MapRatingPanel.Retry)).gameObject;
+            GameObject mainMenuButton = Button("MainMenuButton", content, "ui_main_menu", panel, nameof(TerraScape.UI.MapRatingPanel.MainMenu)).gameObject;
+            UnityEngine.UI.Button nextChallengeButton = Button("NextChallengeButton", content, "ui_next_challenge", panel, nameof(TerraScape.UI.MapRatingPanel.NextChallenge));
+            Set(panel, "nextChallengeButton", nextChallengeButton);
+            Set(panel, "allGameOverButtons", new System.Collections.Generic.List<GameObject> { continueButton, retryButton, mainMenuButton, nextChallengeButton.gameObject });
+            Set(panel, "gameOverConditions", Enum.GetValues(typeof(GameOverState)).Cast<GameOverState>().Select(s => new MapRatingPanel.GameOverCondition
+            {
+                name = s.ToString(), gameOverState = s, locaID = s.ToLocaId(),
+                activatedElements = s == GameOverState.running ? new System.Collections.Generic.List<GameObject>()
+                    : s == GameOverState.SPWon || s == GameOverState.ChallengeWon || s == GameOverState.MPWon
+                    ? new System.Collections.Generic.List<GameObject> { continueButton, retryButton, mainMenuButton }
+                    : new System.Collections.Generic.List<GameObject> { retryButton, mainMenuButton }
+            }).ToArray());
+
+            // The statistics, shown and hidden whole by their toggle.
+            Button("StatisticsButton", content, "ui_statistics", panel, nameof(TerraScape.UI.MapRatingPanel.ToggleStatistics));
+            GameObject statistics = Ui("Statistics", content);
+            statistics.SetActive(false);
+            Set(panel, "statisticsPanel", statistics);
+            Set(panel, "statisticsMode", TerraScape.UI.MapRatingPanel.StatisticsMode.ToggleFull);
+            Set(panel, "statisticsContainers", new System.Collections.Generic.List<MapRatingPanel.StatisticsContainer> { new MapRatingPanel.StatisticsContainer
+            {
+                isMainContent = true, container = Ui("Stats", statistics.transform).GetComponent<RectTransform>(), styleTags = new LocaTagStyle[0],
+                entryPrefab = UiPrefab<StatisticEntry>("StatisticEntry", go => Add<StatisticEntry>(go, ("nameLoca", Label("Name", go.transform, "")), ("valueText", Text("Value", go.transform)))).gameObject,
+                gameStats = new System.Collections.Generic.List<TerraScape.UI.MapRatingPanel.StatisticsContainer.GameStatType> { TerraScape.UI.MapRatingPanel.StatisticsContainer.GameStatType.GameDuration,
+                    TerraScape.UI.MapRatingPanel.StatisticsContainer.GameStatType.BuildingCount, TerraScape.UI.MapRatingPanel.StatisticsContainer.GameStatType.MostPointsBuilding,
+                    TerraScape.UI.MapRatingPanel.StatisticsContainer.GameStatType.AreaCoverage }
+            } });
             return panel;
         }
 
         /// <summary>The label that counts a building's points up, one step of the count every 0.05 s.</summary>
         static PointsLabelAnimated AnimatedPointsLabel()
         {
-            PointsLabelAnimated label = UiPrefab<PointsLabelAnimated>("PointsLabelAnimated", null);
+            // The count inside its total part; once the count has ended the label goes back to the pool.
+            PointsLabelAnimated label = UiPrefab<PointsLabelAnimated>("PointsLabelAnimated", go =>
+            {
+                PointsLabelAnimated animated = Add<PointsLabelAnimated>(go);
+                Transform total = Ui("pointsTotal", go.transform).transform;
+                Set(animated, "pointsTotal", total.GetComponent<RectTransform>());
+                Set(animated, "pointsTotalText", Text("pointsTotalText", total));
+                Set(animated, "mergedBuildingPointsText", Text("mergedBuildingPointsText", total));
+                animated.onPointsAnimationFinished = new UnityEngine.Events.UnityEvent();
+                StandIn.AddPersistentListener(animated.onPointsAnimationFinished, animated, nameof(PointsLabelAnimated.HidePooledObject));
+            });
             var steps = (Array)Get(label, "pointAnimationSettings");
             steps = Array.CreateInstance(steps.GetType().GetElementType(), 1);
             object step = Activator.CreateInstance(steps.GetType().GetElementType());
@@ -350,6 +436,42 @@ namespace Host
                 qualities.Add(rect);
             }
             return label;
+        }
+
+        /// <summary>
+        /// The rows of a points label: each text and picture inside its row, the rows inside the total or the range part,
+        /// so hiding a row or a part hides what it shows.
+        /// </summary>
+        static void PointsLabelRows<T>(GameObject label) where T : PooledUiElement
+        {
+            T points = Add<T>(label);
+            void Row(Transform parent, string rect, string text, string image)
+            {
+                Transform row = Ui(rect, parent).transform;
+                Set(points, rect, row.GetComponent<RectTransform>());
+                Set(points, text, Text(text, row));
+                Set(points, image, Add<Image>(Ui(image, row)));
+            }
+            Transform range = Ui("pointsRange", label.transform).transform;
+            Set(points, "pointsRange", range.GetComponent<RectTransform>());
+            foreach (string part in new[] { "feature", "blocker", "building", "mergedBuilding" })
+                Row(range, part + "Rect", "pointsRange" + char.ToUpper(part[0]) + part.Substring(1) + "Text", part + "Image");
+            if (points is PointsRangeLabelAnimated)
+            {
+                // Its rows rise and fade once the count reaches them, then it goes back to the pool.
+                Add<CanvasGroup>(label);
+                DG.Tweening.DOTweenAnimation fade = Add<DG.Tweening.DOTweenAnimation>(label, ("animationType", DG.Tweening.Core.DOTweenAnimationType.Fade),
+                    ("endValueFloat", 0f), ("duration", 1f), ("autoPlay", false), ("autoKill", false));
+                StandIn.AddPersistentListener(fade.onComplete, points, nameof(PointsRangeLabelAnimated.HidePooledObject));
+                Set(points, "animationTrigger", Add<DoTweenAnimationTrigger>(label, ("animations", new System.Collections.Generic.List<DG.Tweening.DOTweenAnimation> { fade })));
+            }
+            if (points is PointsLabel)
+            {
+                Transform total = Ui("pointsTotal", label.transform).transform;
+                Set(points, "pointsTotal", total.GetComponent<RectTransform>());
+                Set(points, "pointsTotalText", Text("pointsTotalText", total));
+                Row(total, "biomeRect", "pointsBiomeText", "biomeImage");
+            }
         }
 
         static void LeaveEmpty(Type type, params string[] fields)

@@ -38,6 +38,7 @@ namespace Host
             Set(hostPanel, "dialogPanel", dialogPanel);
             MultiplayerJoinPanel joinPanel = Panel<MultiplayerJoinPanel>("MultiplayerJoinPanel", canvas);
             Set(joinPanel, "dialogPanel", dialogPanel);
+            MultiplayerPanels(hostPanel, joinPanel);
 
             SettingsPanel settingsPanel = Settings(canvas);
 
@@ -49,11 +50,15 @@ namespace Host
             Set(mainMenu, "continueButton", Button("ContinueButton", menu.transform, "ui_continue", mainMenu, nameof(MainMenu.SelectContinue)));
             Set(mainMenu, "autosaveContinueButton", Button("AutosaveButton", menu.transform, "ui_continue_autosave", mainMenu, nameof(MainMenu.SelectAutosave)));
             Button("NewGameButton", menu.transform, "ui_new_game", newGamePanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
-            Button("ChallengesButton", menu.transform, "ui_challenges", challengePathPanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
+            // The challenges open as a tab of the menu, so the panel shows its map on opening (ChallengePathPanel.ActivateContent).
+            TabButton challengesTab = Add<TabButton>(Button("ChallengesButton", menu.transform, "ui_challenges").gameObject, ("tabPanel", challengePathPanel));
             Button("MultiplayerButton", menu.transform, "ui_multiplayer", multiplayerPanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
             Button("HostButton", Content(multiplayerPanel), "ui_multiplayer_host", hostPanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
             Button("JoinButton", Content(multiplayerPanel), "ui_multiplayer_join", joinPanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
-            Button("SettingsButton", menu.transform, "ui_settings", settingsPanel, nameof(TerraScape.UI.Panel.SetContentActive), true);
+            // The settings open as a tab of the menu, so the panel takes its snapshot on opening (SettingsPanel.ActivateContent).
+            Placeholders.leftEmpty.Add(typeof(TabButton).GetField("additionalPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            TabButton settingsTab = Add<TabButton>(Button("SettingsButton", menu.transform, "ui_settings").gameObject, ("tabPanel", settingsPanel));
+            Add<TabBar>(menu, ("tabButtons", new System.Collections.Generic.List<TabButton> { challengesTab, settingsTab }), ("autoActivateFirst", false), ("togglePanels", true));
             Button("QuitButton", menu.transform, "ui_quit", mainMenu, nameof(MainMenu.SelectQuit));
 
             DisclaimerPanel disclaimer = Panel<DisclaimerPanel>("DisclaimerPanel", canvas, true);
@@ -98,31 +103,66 @@ namespace Host
         static ChallengesMap ChallengesMap(Transform parent)
         {
             GameObject mapObject = Go("ChallengesMap", parent);
+            // The pointer that drags the map (ChallengesMap looks it up).
+            Add<SimplePlayerInput>(mapObject);
             GameObject challenge = Prefab("Challenge");
             Add<Toggle>(challenge);
-            Add<Challenge3D>(challenge, ("toggle", challenge.GetComponent<Toggle>()));
+            // A medal a ranking, by its number (0: none), and the lock a locked challenge shows.
+            GameObject[] medals = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select((MapRanking[])System.Enum.GetValues(typeof(MapRanking)),
+                ranking => Label("Medal" + (int)ranking, challenge.transform, TerraScape.Utilities.Helper.ToLocaId(ranking)).gameObject));
+            Add<Challenge3D>(challenge, ("toggle", challenge.GetComponent<Toggle>()), ("rankingMedals", medals),
+                ("lockedContainer", Label("Locked", challenge.transform, "ui_challenge_locked").gameObject));
             Placeholders.FillAll(challenge);
             GameObject line = Prefab("Line");
-            return Add<ChallengesMap>(mapObject, ("content", Go("Content", mapObject.transform)), ("challengesToggleGroup", Add<ToggleGroup>(mapObject)),
-                ("challengePrefab", challenge.GetComponent<Challenge3D>()), ("linePrefab", Add<LineRenderer>(line)), ("center", Go("Center", mapObject.transform).transform));
+            GameObject content = Go("Content", mapObject.transform);
+            return Add<ChallengesMap>(mapObject, ("content", content), ("challengesToggleGroup", Add<ToggleGroup>(content)),
+                ("challengePrefab", challenge.GetComponent<Challenge3D>()), ("linePrefab", Add<LineRenderer>(line)), ("center", Go("Center", mapObject.transform).transform),
+                // The sound a press on the map plays (a blank clip).
+                ("mapTouchClips", new System.Collections.Generic.List<AudioClip> { AudioClip.Create("MapTouch", 441, 1, 44100, false) }));
         }
 
-        /// <summary>The settings panel with its controls; the dropdowns that show localized option names use LocalizedDropdown.</summary>
+        /// <summary>The settings panel with its controls, each with its name label; the dropdowns that show localized option
+        /// names use LocalizedDropdown, the dropdowns and fps fields show their value in a text, the volume sliders preview
+        /// through OnVolumeChanged.</summary>
         public static SettingsPanel Settings(Transform parent)
         {
             SettingsPanel settings = Panel<SettingsPanel>("SettingsPanel", parent);
             Transform content = Content(settings);
-            foreach (string dropdown in new[] { "languagesDropdown", "qualityDropdown", "windowDropdown" })
+            Label("Heading", content, "ui_settings");
+            GameObject Control(string field, string locaId)
             {
-                Set(settings, dropdown, Add<LocalizedDropdown>(Ui(dropdown, content)));
+                GameObject go = Ui(field, content);
+                Label("Name", go.transform, locaId);
+                return go;
             }
-            Set(settings, "resolutionsDropdown", Add<TMP_Dropdown>(Ui("resolutionsDropdown", content)));
-            foreach (string toggle in new[] { "edgeScrollingToggle", "lockCursorToggle", "enableAutosaveToggle", "showTutorialsToggle", "targetFpsToggle", "backgroundFpsToggle", "vSyncToggle" })
-                Set(settings, toggle, Add<Toggle>(Ui(toggle, content)));
-            foreach (string slider in new[] { "edgeScrollingSlider", "mapGrabSlider", "masterVolumeSlider", "musicVolumeSlider", "sfxVolumeSlider", "uiVolumeSlider" })
-                Set(settings, slider, Add<Slider>(Ui(slider, content)));
+            foreach (var (dropdown, loca) in new[] { ("languagesDropdown", "ui_settings_language"), ("resolutionsDropdown", "ui_settings_resolution"),
+                ("qualityDropdown", "ui_settings_quality"), ("windowDropdown", "ui_settings_window_mode") })
+            {
+                GameObject go = Control(dropdown, loca);
+                TMP_Dropdown component = dropdown == "resolutionsDropdown" ? Add<TMP_Dropdown>(go) : Add<LocalizedDropdown>(go);
+                Set(component, "m_CaptionText", Add<TextMeshProUGUI>(Ui("Label", go.transform)));
+                Set(settings, dropdown, component);
+            }
+            foreach (var (toggle, loca) in new[] { ("edgeScrollingToggle", "ui_settings_edge_scrolling"), ("lockCursorToggle", "ui_settings_lock_cursor"),
+                ("enableAutosaveToggle", "ui_settings_autosave"), ("showTutorialsToggle", "ui_settings_tutorials"), ("targetFpsToggle", "ui_settings_target_fps"),
+                ("backgroundFpsToggle", "ui_settings_background_fps"), ("vSyncToggle", "ui_settings_vsync") })
+                Set(settings, toggle, Add<Toggle>(Control(toggle, loca)));
+            Button("ResetTutorialButton", content, "ui_settings_reset_tutorials", settings, nameof(SettingsPanel.ResetTutorial));
+            foreach (var (slider, loca, min) in new[] { ("edgeScrollingSlider", "ui_settings_edge_scrolling_speed", 0.1f), ("mapGrabSlider", "ui_settings_map_grab", 0.1f),
+                ("masterVolumeSlider", "ui_settings_master_volume", 0.0001f), ("musicVolumeSlider", "ui_settings_music_volume", 0.0001f),
+                ("sfxVolumeSlider", "ui_settings_sfx_volume", 0.0001f), ("uiVolumeSlider", "ui_settings_ui_volume", 0.0001f) })
+            {
+                Slider component = Add<Slider>(Control(slider, loca), ("m_MinValue", min), ("m_MaxValue", 1f));
+                if (slider.EndsWith("VolumeSlider"))
+                    StandIn.AddPersistentListener(component.onValueChanged, settings, nameof(SettingsPanel.OnVolumeChanged), slider.Replace("Slider", ""));
+                Set(settings, slider, component);
+            }
             foreach (string input in new[] { "targetFpsInput", "backgroundFpsInput" })
-                Set(settings, input, Add<TMP_InputField>(Ui(input, content)));
+            {
+                GameObject go = Ui(input, content);
+                Set(settings, input, Add<TMP_InputField>(go, ("m_TextComponent", Add<TextMeshProUGUI>(Ui("Text", go.transform))),
+                    ("m_ContentType", TMP_InputField.ContentType.IntegerNumber)));
+            }
             Set(settings, "graphicQualitySettings", graphicQualities);
             Set(settings, "audioMixer", audioMixer);
             Button("ApplyButton", content, "ui_apply", settings, nameof(SettingsPanel.ApplyAndClose));

@@ -24,17 +24,27 @@ namespace Host
   help                 this list
   frames N             run N frames
   wait SECONDS         run frames for that much game time
-  screen               the texts a player sees (with their object paths) and the open panels
+  screen               the texts a player sees (with their object paths), the open panels and the playing sounds
   click PATH           click the button or toggle at that object path
+  hover PATH           put the pointer on the UI object at that path (off the UI when there is none)
   type PATH TEXT       fill the input field at PATH with TEXT and submit it
-  key ACTION           press and release an input action (e.g. Build, Cancel, PreviewRotate, Console)
+  select PATH N        open the dropdown at PATH and choose its option N (0 = first)
+  slide PATH VALUE     drag the slider at PATH to VALUE
+  key ACTION [X Y]     press and release an input action (e.g. Build, Cancel, PreviewRotate, Console);
+                       X Y: the vector a two-axis action is pressed with (e.g. key Navigate 0 1 for up)
+  hold ACTION [X Y]    press an input action and keep it pressed (e.g. hold LeftMouseButton, then point, to drag);
+                       X Y: the vector a two-axis action is held at (e.g. hold CameraMove 0 1 pans the map up)
+  release ACTION       let go of a held input action
+  scroll DY            turn the mouse wheel by DY for one frame (120 a notch; e.g. scroll 120 zooms the map in)
   point X Z            put the pointer over the map's hex cell at coordinates (X, Z)
   console TEXT         open the game's console, type TEXT and submit it
+  player N             the following actions are player N's (1 = the first): their own network client and Steam user,
+                       for a second player of this process to host or join (the screen stays this process's)
   quit                 quit the game";
 
-        public static int Main()
+        public static int Main(string[] args)
         {
-            Start();
+            Start(args.FirstOrDefault());
             string line;
             while (!StandIn.QuitRequested && (line = System.Console.ReadLine()) != null)
             {
@@ -46,14 +56,15 @@ namespace Host
             return 0;
         }
 
-        /// <summary>The engine starts and shows the main menu.</summary>
-        public static void Start()
+        /// <summary>The engine starts and shows the main menu, or plays the named scene as the engine's editor plays an open
+        /// scene (e.g. MapEditor).</summary>
+        public static void Start(string scene = null)
         {
             StandIn.Start();
             // The pointer rests in the middle of the screen until the player moves it.
             StandIn.SetPointer(new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f));
             Scenes.Register();
-            StandIn.LoadScene(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenuScene));
+            StandIn.LoadScene(scene ?? SceneLoader.GetSceneName(SceneLoader.Scene.MainMenuScene));
             // The menu shows after its loading screen and fade, as a player sees it start.
             StandIn.Run(3f);
         }
@@ -69,17 +80,54 @@ namespace Host
                 case "wait" when float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds): StandIn.Run(seconds); return;
                 case "screen": System.Console.Write(Screen()); return;
                 case "click": Report(Find(rest, out GameObject clicked) ?? StandIn.Click(clicked)); break;
+                case "hover": Report(Find(rest, out GameObject hovered)); StandIn.PointerEnter(hovered); break;
                 case "type":
                     string[] pathAndText = rest.Split(' ', 2);
                     Report(Find(pathAndText[0], out GameObject field) ?? StandIn.Type(field, pathAndText.Length > 1 ? pathAndText[1] : ""));
                     break;
-                case "key": StandIn.PerformAction(rest); break;
+                case "select":
+                case "slide":
+                    string[] pathAndValue = rest.Split(' ', 2);
+                    string error = Find(pathAndValue[0], out GameObject control);
+                    if (error == null && action == "select") error = int.TryParse(pathAndValue.Length > 1 ? pathAndValue[1] : "", out int option) ? StandIn.SelectOption(control, option) : "usage: select PATH N";
+                    else if (error == null) error = float.TryParse(pathAndValue.Length > 1 ? pathAndValue[1] : "", NumberStyles.Float, CultureInfo.InvariantCulture, out float value) ? StandIn.Slide(control, value) : "usage: slide PATH VALUE";
+                    Report(error);
+                    break;
+                case "key": Key(rest); break;
+                case "hold": Hold(rest); break;
+                case "release": StandIn.SetActionValue(rest, null); break;
+                case "scroll" when float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float wheel): StandIn.SetScroll(new Vector2(0f, wheel)); break;
                 case "point": Report(Point(rest)); break;
                 case "console": Report(Console(rest)); break;
+                case "player" when int.TryParse(rest, out int player) && player > 0: StandIn.SetPlayer(player); return;
                 case "quit": Application.Quit(); return;
                 default: System.Console.WriteLine($"unknown action '{line}' (help lists them)"); return;
             }
             StandIn.Frames(FramesPerAction);
+        }
+
+        /// <summary>Presses and releases the action; with X Y, holds it at that vector for one frame (as an arrow key would).</summary>
+        static void Key(string rest)
+        {
+            string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length == 3 && float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                && float.TryParse(p[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                StandIn.SetActionValue(p[0], new Vector2(x, y));
+                StandIn.Frame();
+                StandIn.SetActionValue(p[0], null);
+            }
+            else StandIn.PerformAction(rest);
+        }
+
+        /// <summary>Presses the action and keeps it pressed; with X Y, at that vector.</summary>
+        static void Hold(string rest)
+        {
+            string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length == 3 && float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                && float.TryParse(p[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                StandIn.SetActionValue(p[0], new Vector2(x, y));
+            else StandIn.SetActionValue(rest, 1f);
         }
 
         static void Report(string problem)
@@ -114,6 +162,9 @@ namespace Host
             }
             foreach (Panel panel in UnityEngine.Object.FindObjectsOfType<Panel>().Where(p => p.isActive))
                 text.AppendLine($"[open] {PathOf(panel.transform)}");
+            // What is heard: the audio sources that play, with their clips.
+            foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying))
+                text.AppendLine($"[playing] {PathOf(source.transform)} {(source.clip != null ? source.clip.name : "")}");
             return text.ToString();
         }
 

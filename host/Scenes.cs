@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using kcp2k;
 using Mirror;
 using Mirror.FizzySteam;
@@ -33,6 +34,8 @@ namespace Host
         public static Challenges challenges;
         public static GraphicQualities graphicQualities;
         public static UnityEngine.Audio.AudioMixer audioMixer;
+        /// <summary>The game's input actions asset: one per run, as a project asset outlives the scenes (with its rebinds).</summary>
+        public static InputActionAsset inputActions;
 
         public static void Register()
         {
@@ -40,10 +43,13 @@ namespace Host
             gameSettings = AssetLoader.Load<GameSettings>("GameSettings.json");
             challenges = AssetLoader.LoadChallenges();
             graphicQualities = AssetLoader.Load<GraphicQualities>("GraphicQualities.json");
+            inputActions = new InputActions().asset;
             audioMixer = StandIn.NewAudioMixer("Mixer", new[] { "masterVolume", "musicVolume", "sfxVolume", "uiVolume" }, "Master", "Master/Music", "Master/SFX", "Master/UI");
             GamePrefabs.Assign(configs);
             StandIn.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenuScene), MainMenuScene);
             StandIn.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.GameScene), GameScene);
+            StandIn.RegisterScene(MapEditorScene, MapEditor);
+            StandIn.RegisterScene(MapEditorWfcScene, MapEditorWfc);
         }
 
         /// <summary>A text with its localization key, as the panels' labels are.</summary>
@@ -84,11 +90,17 @@ namespace Host
         /// camera, event system, ticks, objectives, Steam and the network manager.</summary>
         static Transform Common(out DialogPanel dialogPanel, out OverlayPanel overlayPanel)
         {
+            // The Localizer starts before the game manager, so the saved language is read before the panels that the
+            // manager's start fills (the settings' language dropdown) look at it.
+            Add<Localizer>(Go("Localizer"));
             Add<GameManager>(Go("GameManager"), ("configs", configs), ("gameSettings", gameSettings), ("challenges", challenges),
                 ("loadingScreen", LoadingScreenPrefab()));
             Add<GraphicSettings>(Go("GraphicSettings"), ("qualitySettings", graphicQualities));
-            Add<Localizer>(Go("Localizer"));
             Add<TimeTickSystem>(Go("TimeTickSystem"));
+            // The sound sources: the world and ambient sounds on the mixer's SFX group, menu, UI and points sounds on its UI group.
+            Add<TerraScape.Audio.AudioSystem>(Go("AudioSystem"), ("channelSettings", new System.Collections.Generic.List<TerraScape.Audio.AudioSystem.ChannelSetting>(
+                ((TerraScape.Audio.AudioChannel[])Enum.GetValues(typeof(TerraScape.Audio.AudioChannel))).Select(c => new TerraScape.Audio.AudioSystem.ChannelSetting { channel = c,
+                    mixerGroup = audioMixer.FindMatchingGroups(c <= TerraScape.Audio.AudioChannel.AmbientIndoorOneShot ? "Master/SFX" : "Master/UI")[0] }))));
             Add<GlobalObjectiveManager>(Go("GlobalObjectiveManager"));
 
             GameObject steam = Go("Steam");

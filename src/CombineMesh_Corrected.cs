@@ -39,10 +39,10 @@ public class CombineMesh_Corrected : MonoBehaviour
         // shared asset.
         meshFilter.mesh = new Mesh();
         meshFilter.mesh.CombineMeshes(combine);
+        // Reactivates the root, which the loop switched off along with the children.
+        transform.gameObject.SetActive(true);
         // GetComponentInChildren checks this object first, so the collider that RequireComponent
         // guarantees gets the combined mesh.
         GetComponentInChildren<MeshCollider>().sharedMesh = meshFilter.mesh;
-        // Reactivates the root, which the loop switched off along with the children.
-        transform.gameObject.SetActive(true);
     }
 }

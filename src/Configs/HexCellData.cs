@@ -53,10 +53,11 @@ namespace TerraScape.Configs
         private HexDirection mountainRidge;
 
         /// <summary>
-        /// One transition per edge the cell owns: NE, E and SE (the other three belong to the
-        /// neighbours).
+        /// One transition per direction, as HexCell.transitions: the edge transitions are kept
+        /// under NE, E and SE (the other three edges belong to the neighbours); border cliffs of
+        /// a ghost cell use all six.
         /// </summary>
-        public HexCellTransition[] transitionTypes = new HexCellTransition[3];
+        public HexCellTransition[] transitionTypes = new HexCellTransition[6];
 
         /// <summary>
         /// The direction of the mountain ridge that starts at this cell, or null if there is none.

@@ -9,7 +9,8 @@ namespace TerraScape.Configs
     /// </summary>
     public enum MapSize
     {
-        Medium
+        Medium,
+        Large
     }
 
     /// <summary>

@@ -154,6 +154,7 @@ namespace TerraScape.Gameplay
             // Every layer except UI, so raycasts for map input skip UI objects.
             ignoreInputLayers = ~(1 << LayerMask.NameToLayer("UI"));
 
+            gameMenu.SettingsPanel.Intitialize();
             CurrentSettings.ApplyAllCurrentSettings(gameMenu.SettingsPanel.audioMixer);
             
             InitializeNetwork();
@@ -348,6 +349,8 @@ namespace TerraScape.Gameplay
         public void InitializeMap()
         {
             LoadingScreen.UpdateProgress(LoadingScreen.ProgressDescriptionType.GenerateMap);
+            // Before the map is made: the river and waterfall sounds are set up when it completes.
+            AmbientAudioSystem.Instance.Initialize();
             hexGrid.onMapCreationCompleted += OnMapCreationCompleted;
             hexGrid.InitializeMap();
         }
@@ -1434,7 +1437,6 @@ namespace TerraScape.Gameplay
                 {
                     if (building.buildingType == BuildingType.Keep)
                     {
-                        gameMenu.SetKeepFocusButton(true);
                         // Placing the keep raises the keep level to 1 if it is lower. It never
                         // lowers it.
                         int keepLevel = 1;
@@ -1444,6 +1446,8 @@ namespace TerraScape.Gameplay
                             gameMenu.SetKeepLevelButton(keepLevel);
                             gameMenu.UpdateKeepProgress(localPlayer.GetCurrentLevel(), keepLevel, keepLevel + 1);
                         }
+                        // After the level button, whose count hides the focus while the keep is not yet recorded.
+                        gameMenu.SetKeepFocusButton(true);
 
                         CheckNewlyUnlockedDecks();
                     }

@@ -83,11 +83,11 @@ namespace TerraScape.Gameplay
                     }
                     else if (game.gameMode == GameMode.Challenge)
                     {
-                        // Challenge ranking starts at ONE and rises to the highest ranking whose
+                        // Challenge ranking starts at None and rises to the highest ranking whose
                         // point threshold is met. The order of the ranking list does not matter.
                         // For example, with thresholds 100 giving TWO and 200 giving THREE, 150
                         // points yields TWO.
-                        MapRanking mapRanking = MapRanking.ranking1Star;
+                        MapRanking mapRanking = MapRanking.None;
                         foreach (ChallengeRanking challengeRanking in game.challengeData.GetChallengeRankings())
                         {
                             if (points >= challengeRanking.points && challengeRanking.mapRanking > mapRanking)

@@ -148,7 +148,7 @@ namespace TerraScape.Gameplay
                 {
                     ""name"": ""CameraZoom"",
                     ""type"": ""Value"",
-                    ""expectedControlType"": ""Axis""
+                    ""expectedControlType"": ""Vector2""
                 },
                 {
                     ""name"": ""UpgradeKeep"",
@@ -375,7 +375,7 @@ namespace TerraScape.Gameplay
                 },
                 {
                     ""name"": """",
-                    ""path"": ""<Mouse>/scroll/y"",
+                    ""path"": ""<Mouse>/scroll"",
                     ""groups"": ""Keyboard&Mouse"",
                     ""action"": ""CameraZoom"",
                     ""isComposite"": false,

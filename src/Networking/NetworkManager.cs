@@ -269,10 +269,10 @@ namespace TerraScape.Networking
                     }
                 }
                 connectedPlayers.RemoveAt(index);
-                if (playerWasInGame)
+                if (playerWasInGame && connectedPlayers.Count > 0)
                 {
                     // After removal the next player slides into the same index. The modulo wraps
-                    // to 0 when the last entry was removed.
+                    // to 0 when the last entry was removed; with no player left no turn is given.
                     int newIndex = index % NetworkManager._networkManager.numPlayers;
                     GameNetworking.networking.StartPlayersTurn(newIndex);
                 }

@@ -18,6 +18,8 @@ namespace TerraScape.Objectives
         /// </summary>
         public bool CanCreate()
         {
+            if (Gameplay.Game.currentGame == null) return false;
+
             if (challengeMapParameter.Active)
             {
                 return challengeMapParameter.CanCreate();

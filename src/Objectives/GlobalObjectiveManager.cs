@@ -81,7 +81,7 @@ namespace TerraScape.Objectives
             if (objectiveType == ObjectiveType.MapGoal || objectiveType == ObjectiveType.MapRequirement)
                 return Game.currentGame.localPlayer.GetObjectives().Find(x => x.uniqueID == id);
             else if (objectiveType == ObjectiveType.Achievement || objectiveType == ObjectiveType.Unlock || objectiveType == ObjectiveType.Quest)
-                return MetaProgression.GetObjectiveData(id);
+                return MetaProgression.GetObjectiveData(id, true);
 
             return null;
         }

@@ -71,6 +71,7 @@ namespace TerraScape.UI
         {
             // Activates the overlay at start; StartOverlayFade later fades it out.
             overlay.ActivateContent(true, null, true);
+            worldTooltipSystem.Initialize();
         }
 
         public void Initialize()

@@ -101,6 +101,9 @@ namespace TerraScape.UI
         {
             LoadingScreen.DestroyScreen();
             overlayPanel.StartFadeOut(null);
+            // reset network stuff first: a host left running by the last game would otherwise
+            // receive the lobby's game data while the preset panels fill
+            NetworkManager._networkManager.Stop();
             // fill settings panel
             settingsPanel.Intitialize();
             // fill panels with stuff
@@ -121,9 +124,6 @@ namespace TerraScape.UI
             CurrentSettings.ApplyAllCurrentSettings(settingsPanel.audioMixer);
 
             InitializeInputActions();
-
-            // reset network stuff
-            NetworkManager._networkManager.Stop();
 
             NetworkManager._networkManager.onPlayerStarted += OnPlayerStarted;
             NetworkManager._networkManager.onGameDataUpdated += OnGameDataUpdated;
@@ -184,13 +184,13 @@ namespace TerraScape.UI
 
         /// <summary>
         /// The button is only enabled when a save loads and its version is valid; a failed load
-        /// disables it.
+        /// disables it. A save without a version leaves loadedData null (GameData.ApplyLoadedData).
         /// </summary>
         private void CheckContinueSaveGame(Button continueButton, bool autosave = false)
         {
-            GameData.loadedData.Load((gameData) =>
+            (GameData.loadedData ?? new GameData()).Load((gameData) =>
             {
-                continueButton.interactable = gameData.isValidSaveGameVersion;
+                continueButton.interactable = gameData != null && gameData.isValidSaveGameVersion;
             }, () =>
             {
                 continueButton.interactable = false;

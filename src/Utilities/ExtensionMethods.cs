@@ -134,8 +134,9 @@ namespace TerraScape.Utilities
 
         #region Cards
         /// <summary>
-        /// Adds amount (negative to remove) to the stack of this building type, never below 0. A
-        /// type not yet in the list is added when amount is positive.
+        /// Adds amount (negative to remove) to the stack of this building type; a stack that drops
+        /// to 0 leaves the list (the hand is empty when the list is). A type not yet in the list is
+        /// added when amount is positive.
         /// </summary>
         public static void AddOrRemoveBuilding(this List<DeckBuilding> buildings, BuildingType buildingType, int amount)
         {
@@ -143,7 +144,8 @@ namespace TerraScape.Utilities
             {
                 if (buildings[i].buildingType == buildingType)
                 {
-                    buildings[i] = new DeckBuilding(buildingType, Mathf.Max(0, buildings[i].count + amount));
+                    if (buildings[i].count + amount > 0) buildings[i] = new DeckBuilding(buildingType, buildings[i].count + amount);
+                    else buildings.RemoveAt(i);
                     return;
                 }
             }
@@ -174,8 +176,8 @@ namespace TerraScape.Utilities
         }
 
         /// <summary>
-        /// Adds amount (negative to remove) to the stack of this extra card type, never below 0. A
-        /// type not yet in the list is added when amount is positive.
+        /// Adds amount (negative to remove) to the stack of this extra card type; a stack that drops
+        /// to 0 leaves the list. A type not yet in the list is added when amount is positive.
         /// </summary>
         public static void AddOrRemoveExtra(this List<CardStack> extras, ExtraCardType extraType, int amount)
         {
@@ -183,7 +185,8 @@ namespace TerraScape.Utilities
             {
                 if (extras[i].cardType == extraType)
                 {
-                    extras[i] = new CardStack(extraType, Mathf.Max(0, extras[i].count + amount));
+                    if (extras[i].count + amount > 0) extras[i] = new CardStack(extraType, extras[i].count + amount);
+                    else extras.RemoveAt(i);
                     return;
                 }
             }

@@ -1,6 +1,6 @@
-// Stand-in for Mirror's NetworkClient (the library cannot be had here): the client of this process. A NetworkManager that
-// starts a client while another client of this process is running gets a client of its own that stands for another
-// machine; NetworkClient keeps describing the first one, and objects are started only for it.
+// Stand-in for Mirror's NetworkClient (the library cannot be had here): the client of the player whose machine is at work
+// (StandIn.Player). Each player of this process has a client of its own; the first client started is the one whose
+// scenes and objects are this process's: objects are started (OnStartClient, OnStartLocalPlayer) only for it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +10,18 @@ namespace Mirror
 {
     public static class NetworkClient
     {
-        /// <summary>The client this process plays with (the host's client in host mode).</summary>
-        internal static InProcessClient current;
+        static readonly Dictionary<int, InProcessClient> clients = new Dictionary<int, InProcessClient>();
+
+        /// <summary>The client of the player at work (the host's client in host mode).</summary>
+        internal static InProcessClient current
+        {
+            get => clients.TryGetValue(StandIn.Player, out InProcessClient client) ? client : null;
+            set
+            {
+                if (value != null) clients[StandIn.Player] = value;
+                else clients.Remove(StandIn.Player);
+            }
+        }
 
         /// <summary>Connecting or connected.</summary>
         public static bool active => current != null && current.active;
@@ -61,7 +71,8 @@ namespace Mirror
 
         internal static void ResetStatics()
         {
-            current = null;
+            clients.Clear();
+            InProcessClient.primary = null;
             isLoadingScene = false;
         }
     }
@@ -71,6 +82,11 @@ namespace Mirror
     /// <summary>One client of this process and its connection to this process's server.</summary>
     internal sealed class InProcessClient
     {
+        /// <summary>The first client started while none was running: its scenes and objects are this process's.</summary>
+        internal static InProcessClient primary;
+
+        /// <summary>The player whose client this is.</summary>
+        internal readonly int player = StandIn.Player;
         internal ConnectState state;
         internal NetworkConnectionToServer connection;
         internal bool ready;
@@ -85,6 +101,7 @@ namespace Mirror
 
         internal InProcessClient()
         {
+            if (primary == null || !primary.active) primary = this;
             handlers.Register<SpawnMessage>((conn, msg) => OnSpawn(msg));
             handlers.Register<ObjectDestroyMessage>((conn, msg) => OnObjectDestroy(msg));
         }
@@ -92,7 +109,7 @@ namespace Mirror
         internal bool active => state == ConnectState.Connecting || state == ConnectState.Connected;
         internal bool isConnected => state == ConnectState.Connected;
         internal bool isHost => connection is LocalConnectionToServer;
-        bool isPrimary => NetworkClient.current == this;
+        internal bool isPrimary => primary == this;
 
         /// <summary>Joins the server of this process through the local connection; the connected event follows.</summary>
         internal void ConnectHost()
@@ -111,7 +128,7 @@ namespace Mirror
         internal void Connect(string key)
         {
             state = ConnectState.Connecting;
-            NetworkLoop.Post(() =>
+            NetworkLoop.Post(player, () =>
             {
                 if (state != ConnectState.Connecting) return;
                 if (!InProcessTransport.IsListening(key))
@@ -123,7 +140,9 @@ namespace Mirror
                 var toServer = new NetworkConnectionToServer { serverSide = serverSide };
                 serverSide.client = this;
                 connection = toServer;
-                if (!NetworkServer.OnConnected(serverSide))
+                bool accepted = false;
+                StandIn.AsPlayer(NetworkServer.player, () => accepted = NetworkServer.OnConnected(serverSide));
+                if (!accepted)
                 {
                     serverSide.client = null;
                     TransportDisconnected();
@@ -174,16 +193,13 @@ namespace Mirror
             return true;
         }
 
-        /// <summary>The object is this client's player; for the process's client it is the local player.</summary>
+        /// <summary>The object is this client's player, its local player.</summary>
         internal void AddLocalPlayer(NetworkIdentity identity)
         {
             localPlayer = identity;
             if (connection != null) connection.identity = identity;
-            if (isPrimary)
-            {
-                identity.isLocalPlayer = true;
-                identity.connectionToServer = connection;
-            }
+            identity.owner = this;
+            if (isPrimary) identity.connectionToServer = connection;
         }
 
         void OnSpawn(SpawnMessage message)
@@ -248,11 +264,11 @@ namespace Mirror
             localPlayer = null;
             if (connection != null) connection.identity = null;
             connection = null;
-            if (isPrimary)
+            if (isPrimary) NetworkClient.isLoadingScene = false;
+            StandIn.AsPlayer(player, () =>
             {
-                NetworkClient.current = null;
-                NetworkClient.isLoadingScene = false;
-            }
+                if (NetworkClient.current == this) NetworkClient.current = null;
+            });
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Mirror
         {
             InProcessClient receiver = client;
             if (receiver == null) return;
-            NetworkLoop.Post(() => receiver.OnData(data));
+            NetworkLoop.Post(receiver.player, () => receiver.OnData(data));
         }
 
         /// <summary>The server drops this client: the server forgets it now, the client learns of it afterwards.</summary>
@@ -55,7 +55,7 @@ namespace Mirror
             client = null;
             isReady = false;
             NetworkServer.OnTransportDisconnected(this);
-            if (receiver != null) NetworkLoop.Post(receiver.TransportDisconnected);
+            if (receiver != null) NetworkLoop.Post(receiver.player, receiver.TransportDisconnected);
         }
     }
 
@@ -71,7 +71,7 @@ namespace Mirror
         {
             NetworkConnectionToClient receiver = serverSide;
             if (receiver == null) return;
-            NetworkLoop.Post(() => NetworkServer.OnData(receiver, data));
+            NetworkLoop.Post(NetworkServer.player, () => NetworkServer.OnData(receiver, data));
         }
 
         /// <summary>The client leaves: the server learns of it afterwards.</summary>
@@ -83,7 +83,7 @@ namespace Mirror
             if (receiver != null)
             {
                 receiver.client = null;
-                NetworkLoop.Post(() => NetworkServer.OnTransportDisconnected(receiver));
+                NetworkLoop.Post(NetworkServer.player, () => NetworkServer.OnTransportDisconnected(receiver));
             }
         }
     }
@@ -99,7 +99,7 @@ namespace Mirror
             client = null;
             isReady = false;
             NetworkServer.RemoveLocalConnection();
-            if (receiver != null) NetworkLoop.Post(receiver.TransportDisconnected);
+            if (receiver != null) NetworkLoop.Post(receiver.player, receiver.TransportDisconnected);
         }
     }
 

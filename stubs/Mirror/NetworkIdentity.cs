@@ -1,6 +1,6 @@
 // Stand-in for Mirror's NetworkIdentity (the library cannot be had here): the network id and roles of an object and the
 // start/stop callbacks of its NetworkBehaviours. Objects are shared by server and clients of this process, so the flags
-// tell how the process's own client sees the object (isLocalPlayer: it is that client's player).
+// tell how the process's own client sees the object; isLocalPlayer tells it for the client of the player at work.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -26,8 +26,11 @@ namespace Mirror
         /// <summary>Started on this process's client.</summary>
         [field: NonSerialized] public bool isClient { get; internal set; }
 
-        /// <summary>The player object of this process's client. Kept once set, as Mirror keeps it.</summary>
-        [field: NonSerialized] public bool isLocalPlayer { get; internal set; }
+        /// <summary>The player object of the client of the player at work (StandIn.Player).</summary>
+        public bool isLocalPlayer => owner != null && owner.player == StandIn.Player;
+
+        /// <summary>The client of this process whose player the object is. Kept once set, as Mirror keeps isLocalPlayer.</summary>
+        [NonSerialized] internal InProcessClient owner;
 
         /// <summary>Owned by this process's client.</summary>
         [field: NonSerialized] public bool isOwned { get; internal set; }
@@ -114,8 +117,8 @@ namespace Mirror
         /// <summary>An object destroyed while still spawned is unspawned first, so its stop callbacks run.</summary>
         void OnDestroy()
         {
-            if (isServer && !destroyCalled && netId != 0 && NetworkServer.active) NetworkServer.Destroy(gameObject);
-            if (isLocalPlayer && NetworkClient.localPlayer == this) NetworkClient.localPlayer = null;
+            if (isServer && !destroyCalled && netId != 0 && NetworkServer.running) NetworkServer.Destroy(gameObject);
+            if (owner != null && owner.localPlayer == this) owner.localPlayer = null;
         }
     }
 }

@@ -23,6 +23,9 @@ namespace Mirror
             if (depth == 0) Flush();
         }
 
+        /// <summary>As Post, run on the machine of the player it is for.</summary>
+        internal static void Post(int player, Action action) => Post(() => StandIn.AsPlayer(player, action));
+
         internal static void Run(Action action)
         {
             depth++;

@@ -1,6 +1,7 @@
 // Stand-in for Mirror's NetworkManager (the library cannot be had here): starts and stops the server and the client of
 // this process and calls the virtual callbacks in Mirror's order. Host mode runs server and client here, joined by the
-// local connection; a client joins a host of this process through the transport's in-process address.
+// local connection; a client joins a host of this process through the transport's in-process address. Each player of the
+// process (StandIn.Player) has its own client and mode.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,9 +37,22 @@ namespace Mirror
         public static int startPositionIndex;
         public static List<Transform> startPositions = new List<Transform>();
 
-        [field: NonSerialized] public NetworkManagerMode mode { get; private set; }
+        /// <summary>The mode of the player at work.</summary>
+        public NetworkManagerMode mode
+        {
+            get => modes.TryGetValue(StandIn.Player, out NetworkManagerMode m) ? m : NetworkManagerMode.Offline;
+            private set => modes[StandIn.Player] = value;
+        }
 
-        [NonSerialized] InProcessClient client;
+        /// <summary>The client this manager started for the player at work.</summary>
+        InProcessClient client
+        {
+            get => clients.TryGetValue(StandIn.Player, out InProcessClient c) ? c : null;
+            set => clients[StandIn.Player] = value;
+        }
+
+        [NonSerialized] readonly Dictionary<int, NetworkManagerMode> modes = new Dictionary<int, NetworkManagerMode>();
+        [NonSerialized] readonly Dictionary<int, InProcessClient> clients = new Dictionary<int, InProcessClient>();
         [NonSerialized] bool serverStarted;
         [NonSerialized] bool clientLoadedScene;
         [NonSerialized] SceneOperation clientSceneOperation;
@@ -113,8 +127,8 @@ namespace Mirror
         /// <summary>Quitting stops the client, then the server.</summary>
         public virtual void OnApplicationQuit()
         {
-            if (client != null && client.isConnected) StopClient();
-            if (serverStarted && NetworkServer.active) StopServer();
+            foreach (int player in clients.Keys.ToList()) StandIn.AsPlayer(player, () => { if (client != null && client.isConnected) StopClient(); });
+            if (serverStarted && NetworkServer.running) StandIn.AsPlayer(NetworkServer.player, StopServer);
         }
 
         Transport FindTransport()
@@ -139,7 +153,7 @@ namespace Mirror
         /// </summary>
         public void StartHost()
         {
-            if (NetworkServer.active || NetworkClient.active)
+            if (NetworkServer.running || NetworkClient.active)
             {
                 Debug.LogWarning("Server or Client already started.");
                 return;
@@ -151,7 +165,7 @@ namespace Mirror
                 OnStartServer();
                 client = new InProcessClient();
                 NetworkClient.current = client;
-                RegisterClientMessages();
+                RegisterClientMessages(client);
                 client.ConnectHost();
                 networkAddress = "localhost";
                 NetworkServer.OnConnected(NetworkServer.localConnection);
@@ -182,12 +196,12 @@ namespace Mirror
             NetworkServer.handlers.Register<ReadyMessage>((conn, msg) => OnServerReady((NetworkConnectionToClient)conn));
         }
 
-        void RegisterClientMessages()
+        void RegisterClientMessages(InProcessClient c)
         {
-            client.onConnected = OnClientConnectInternal;
-            client.onDisconnected = OnClientDisconnectInternal;
-            client.handlers.Register<NotReadyMessage>((conn, msg) => client.ready = false);
-            client.handlers.Register<SceneMessage>((conn, msg) => OnClientSceneInternal(msg));
+            c.onConnected = OnClientConnectInternal;
+            c.onDisconnected = OnClientDisconnectInternal;
+            c.handlers.Register<NotReadyMessage>((conn, msg) => c.ready = false);
+            c.handlers.Register<SceneMessage>((conn, msg) => OnClientSceneInternal(c, msg));
         }
 
         /// <summary>Connects to networkAddress through the transport; a server of this process under that address
@@ -227,8 +241,8 @@ namespace Mirror
         void BeginClient(string key)
         {
             client = new InProcessClient();
-            if (!NetworkClient.active) NetworkClient.current = client;
-            RegisterClientMessages();
+            NetworkClient.current = client;
+            RegisterClientMessages(client);
             client.Connect(key);
             OnStartClient();
         }
@@ -258,7 +272,7 @@ namespace Mirror
         /// <summary>OnStopServer, then every client is dropped and every spawned object destroyed.</summary>
         public void StopServer()
         {
-            if (!serverStarted || !NetworkServer.active) return;
+            if (!serverStarted || !NetworkServer.running) return;
             NetworkLoop.Run(() =>
             {
                 OnStopServer();
@@ -345,7 +359,7 @@ namespace Mirror
             OnClientDisconnect();
             OnStopClient();
             mode = mode == NetworkManagerMode.Host ? NetworkManagerMode.ServerOnly : NetworkManagerMode.Offline;
-            if (mode == NetworkManagerMode.Offline && !NetworkServer.active) networkSceneName = "";
+            if (mode == NetworkManagerMode.Offline && !NetworkServer.running) networkSceneName = "";
         }
 
         public virtual void OnStartClient() { }
@@ -390,7 +404,7 @@ namespace Mirror
             OnServerChangeScene(newSceneName);
             NetworkServer.isLoadingScene = true;
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
-            if (NetworkServer.active) NetworkServer.SendToAll(new SceneMessage { sceneName = newSceneName });
+            if (NetworkServer.running) NetworkServer.SendToAll(new SceneMessage { sceneName = newSceneName });
             startPositionIndex = 0;
             startPositions.Clear();
         }
@@ -408,9 +422,11 @@ namespace Mirror
             if (clientSceneOperation == SceneOperation.Normal && autoCreatePlayer && client.localPlayer == null) client.AddPlayer();
         }
 
-        void OnClientSceneInternal(SceneMessage message)
+        /// <summary>Only the client whose scenes are this process's changes scene; another player's client has no scenes
+        /// here, so it stays not ready after the server's change.</summary>
+        void OnClientSceneInternal(InProcessClient c, SceneMessage message)
         {
-            if (client.isConnected) ClientChangeScene(message.sceneName, message.sceneOperation, message.customHandling);
+            if (c.isConnected && c.isPrimary) ClientChangeScene(message.sceneName, message.sceneOperation, message.customHandling);
         }
 
         /// <summary>
@@ -434,11 +450,12 @@ namespace Mirror
         {
             NetworkServer.isLoadingScene = false;
             NetworkClient.isLoadingScene = false;
-            NetworkLoop.Run(() =>
+            // The scenes are those of the player whose client is this process's.
+            StandIn.AsPlayer(InProcessClient.primary != null ? InProcessClient.primary.player : StandIn.Player, () => NetworkLoop.Run(() =>
             {
                 if (mode == NetworkManagerMode.Host || mode == NetworkManagerMode.ServerOnly) OnServerSceneChanged(networkSceneName);
                 if ((mode == NetworkManagerMode.Host || mode == NetworkManagerMode.ClientOnly) && client != null && client.isConnected) OnClientSceneChanged();
-            });
+            }));
         }
     }
 }

@@ -20,7 +20,12 @@ namespace Mirror
 
         internal static int maxConnections;
 
-        public static bool active { get; internal set; }
+        /// <summary>The server runs and the player at work (StandIn.Player) is the one whose machine runs it.</summary>
+        public static bool active => running && StandIn.Player == player;
+
+        /// <summary>The server of this process runs, on the machine of player.</summary>
+        internal static bool running;
+        internal static int player = 1;
 
         /// <summary>Set while the server changes scenes.</summary>
         public static bool isLoadingScene;
@@ -42,7 +47,8 @@ namespace Mirror
             maxConnections = maxConns;
             transport = serverTransport;
             serverTransport.ServerStart();
-            active = true;
+            running = true;
+            player = StandIn.Player;
         }
 
         internal static NetworkConnectionToClient NewConnection() => new NetworkConnectionToClient(nextConnectionId++);
@@ -67,7 +73,7 @@ namespace Mirror
         /// <summary>A client connected: it is kept unless the server is full, and OnConnectedEvent runs.</summary>
         internal static bool OnConnected(NetworkConnectionToClient conn)
         {
-            if (!active || connections.Count >= maxConnections) return false;
+            if (!running || connections.Count >= maxConnections) return false;
             connections[conn.connectionId] = conn;
             OnConnectedEvent?.Invoke(conn);
             return true;
@@ -75,7 +81,7 @@ namespace Mirror
 
         internal static void OnData(NetworkConnectionToClient conn, byte[] data)
         {
-            if (!active || !connections.TryGetValue(conn.connectionId, out NetworkConnectionToClient known) || known != conn) return;
+            if (!running || !connections.TryGetValue(conn.connectionId, out NetworkConnectionToClient known) || known != conn) return;
             handlers.Handle(conn, data);
         }
 
@@ -90,7 +96,7 @@ namespace Mirror
 
         public static void SendToAll<T>(T message, int channelId = 0, bool sendToReadyOnly = false) where T : struct, NetworkMessage
         {
-            if (!active)
+            if (!running)
             {
                 Debug.LogWarning("Can not send using NetworkServer.SendToAll<T>(T msg) because NetworkServer is not active");
                 return;
@@ -204,7 +210,7 @@ namespace Mirror
 
         static void SpawnObject(GameObject obj, NetworkConnection ownerConnection)
         {
-            if (!active)
+            if (!running)
             {
                 Debug.LogError($"SpawnObject for {obj}, NetworkServer is not active. Cannot spawn objects without an active server.");
                 return;
@@ -221,7 +227,7 @@ namespace Mirror
             }
             identity.connectionToClient = (NetworkConnectionToClient)ownerConnection;
             if (ownerConnection is LocalConnectionToClient) identity.isOwned = true;
-            InProcessClient client = NetworkClient.current;
+            InProcessClient client = InProcessClient.primary;
             identity.isClient = client != null && client.active;
             identity.isServer = true;
             identity.netId = NetworkIdentity.GetNextNetworkId();
@@ -255,7 +261,7 @@ namespace Mirror
             if (identity.netId == 0 || !spawned.TryGetValue(identity.netId, out NetworkIdentity known) || !ReferenceEquals(known, identity)) return;
             foreach (NetworkConnectionToClient conn in identity.observers.ToList()) conn.Send(new ObjectDestroyMessage { netId = identity.netId });
             identity.observers.Clear();
-            InProcessClient client = NetworkClient.current;
+            InProcessClient client = InProcessClient.primary;
             if (client != null && client.isHost) client.StopObject(identity);
             identity.OnStopServer();
             spawned.Remove(identity.netId);
@@ -302,7 +308,7 @@ namespace Mirror
                     if (identity != null) DestroyObject(identity, true);
                 }
                 spawned.Clear();
-                active = false;
+                running = false;
                 NetworkIdentity.ResetStatics();
                 OnConnectedEvent = null;
                 OnDisconnectedEvent = null;
@@ -311,7 +317,8 @@ namespace Mirror
 
         internal static void ResetStatics()
         {
-            active = false;
+            running = false;
+            player = 1;
             isLoadingScene = false;
             transport = null;
             localConnection = null;

@@ -2,6 +2,7 @@
 // process, so a lobby created here is found by a lobby list request made here. Results arrive as callbacks.
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Steamworks
 {
@@ -87,10 +88,12 @@ namespace Steamworks
             else if (lobby.owner == user) lobby.owner = lobby.members[0];
         }
 
+        /// <summary>Every user of this process leaves every lobby.</summary>
         internal static void LeaveAllLobbies()
         {
-            CSteamID user = SteamUser.LocalUser;
-            foreach (Lobby lobby in lobbies.Where(l => l.members.Contains(user)).ToList()) LeaveLobby(lobby.id);
+            foreach (CSteamID user in SteamUser.users.ToList())
+                foreach (Lobby lobby in lobbies.Where(l => l.members.Contains(user)).ToList())
+                    StandIn.AsPlayer((int)user.AccountId, () => LeaveLobby(lobby.id));
         }
 
         /// <summary>Only the owner may open or close a lobby; a closed lobby is neither joined nor listed.</summary>

@@ -27,7 +27,7 @@ namespace Steamworks
             m_SteamID = ((ulong)UniversePublic << 56) | ((ulong)accountType << 52) | ((ulong)(instance & 0xFFFFF) << 32) | accountId;
         }
 
-        uint AccountId => (uint)(m_SteamID & 0xFFFFFFFF);
+        internal uint AccountId => (uint)(m_SteamID & 0xFFFFFFFF);
         uint Instance => (uint)((m_SteamID >> 32) & 0xFFFFF);
         byte AccountType => (byte)((m_SteamID >> 52) & 0xF);
         byte Universe => (byte)(m_SteamID >> 56);

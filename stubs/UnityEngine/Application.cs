@@ -28,7 +28,9 @@ namespace UnityEngine
         }
 
         public static string version { get; set; } = "1.0.0";
+        /// <summary>-1 (the platform's default rate) at each engine start.</summary>
         public static int targetFrameRate { get; set; } = -1;
+        static Application() { Engine.Resetting += () => targetFrameRate = -1; }
         public static bool isFocused => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
@@ -41,7 +43,7 @@ namespace UnityEngine
             Debug.Log("OpenURL: " + url);
         }
 
-        /// <summary>Calls OnApplicationQuit on the active scripts; the host ends when it sees StandIn.QuitRequested.</summary>
+        /// <summary>Calls OnApplicationQuit on the active scripts, then destroys every object; the host ends when it sees StandIn.QuitRequested.</summary>
         public static void Quit()
         {
             if (StandIn.QuitRequested) return;

@@ -434,6 +434,8 @@ namespace UnityEngine
         internal static void Quit()
         {
             foreach (MonoBehaviour mb in behaviours.Where(mb => Live(mb) && mb.gameObject.activeInHierarchy).ToList()) CallMessage(mb, "OnApplicationQuit");
+            // Then the game ends as the engine ends it: every object is destroyed (OnDisable, OnDestroy).
+            foreach (GameObject root in RootGameObjects().ToList()) DestroyNow(root);
         }
 
         // ---------------------------------------------------------------- [RuntimeInitializeOnLoadMethod]

@@ -27,6 +27,7 @@ namespace UnityEngine
             Engine.Reset();
             errors.Clear();
             QuitRequested = false;
+            Player = 1;
             Random.InitState(0);
             SynchronizationContext.SetSynchronizationContext(Engine.context);
             Engine.RunInitializeOnLoadMethods();

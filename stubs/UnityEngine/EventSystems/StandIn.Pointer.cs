@@ -46,7 +46,8 @@ namespace UnityEngine
             EventSystem system = PointerSystem(target, out string problem);
             if (system == null) return problem;
             GameObject clicked = system.Click(target, ScreenPointOf(target));
-            return clicked != null ? null : $"nothing on '{target.name}' or above it handles a click";
+            // A handled click may have destroyed its button (e.g. a click that quits the game): it still counts.
+            return !(clicked is null) ? null : $"nothing on '{target.name}' or above it handles a click";
         }
 
         /// <summary>Clicks a TMP_InputField, types the text into it (each character as a key press, replacing the selected
@@ -70,6 +71,20 @@ namespace UnityEngine
             if (dropdown == null) return $"'{target.name}' has no TMP_Dropdown";
             system.Click(target, ScreenPointOf(target));
             return dropdown.Choose(index) ? null : $"the dropdown '{target.name}' cannot choose option {index}";
+        }
+
+        /// <summary>Presses the pointer on a Slider and drags its handle to the value (kept within the slider's range), as a
+        /// player does. Returns null on success, else the reason.</summary>
+        public static string Slide(GameObject target, float value)
+        {
+            EventSystem system = PointerSystem(target, out string problem);
+            if (system == null) return problem;
+            UI.Slider slider = target.GetComponent<UI.Slider>();
+            if (slider == null) return $"'{target.name}' has no Slider";
+            if (!slider.IsActive() || !slider.IsInteractable()) return $"the slider '{target.name}' takes no input";
+            system.Click(target, ScreenPointOf(target));
+            slider.value = value;
+            return null;
         }
 
         /// <summary>Adds a listener as the inspector does (a method of an object, called by name); unlike listeners added in

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Screen, Resolution, FullScreenMode, Cursor and QualitySettings (the engine cannot be had
-// here): they keep the state the game sets; there is no window. The screen starts at 1920x1080 (60 Hz) on every engine start.
+// here): they keep the state the game sets; there is no window. The screen starts at 1920x1080 (60 Hz) in a full screen
+// window, and later as the last run left it: as the engine does, its size and mode are kept in PlayerPrefs.
 using System;
 
 namespace UnityEngine
@@ -24,28 +25,44 @@ namespace UnityEngine
         /// <summary>The modes the (imagined) display offers, smallest first.</summary>
         static readonly (int w, int h)[] displayModes = { (800, 600), (1024, 768), (1280, 720), (1366, 768), (1600, 900), (1920, 1080) };
 
+        const string widthKey = "Screenmanager Resolution Width", heightKey = "Screenmanager Resolution Height", modeKey = "Screenmanager Fullscreen mode";
+
         static int w, h;
         static FullScreenMode mode;
+        static bool restored;
 
         static Screen()
         {
-            Engine.Resetting += Reset;
-            Reset();
+            Engine.Resetting += () => restored = false;
         }
 
-        static void Reset()
+        /// <summary>On first use after an engine start: the size and mode the last run kept.</summary>
+        static void Restore()
         {
-            w = 1920;
-            h = 1080;
-            mode = FullScreenMode.FullScreenWindow;
+            if (restored) return;
+            restored = true;
+            w = PlayerPrefs.GetInt(widthKey, 1920);
+            h = PlayerPrefs.GetInt(heightKey, 1080);
+            mode = (FullScreenMode)PlayerPrefs.GetInt(modeKey, (int)FullScreenMode.FullScreenWindow);
         }
 
-        public static int width => w;
-        public static int height => h;
+        static void Keep(int width, int height, FullScreenMode fullscreenMode)
+        {
+            Restore();
+            w = width;
+            h = height;
+            mode = fullscreenMode;
+            PlayerPrefs.SetInt(widthKey, w);
+            PlayerPrefs.SetInt(heightKey, h);
+            PlayerPrefs.SetInt(modeKey, (int)mode);
+        }
 
-        public static FullScreenMode fullScreenMode { get => mode; set => mode = value; }
+        public static int width { get { Restore(); return w; } }
+        public static int height { get { Restore(); return h; } }
 
-        public static Resolution currentResolution => new Resolution { width = w, height = h, refreshRate = refresh };
+        public static FullScreenMode fullScreenMode { get { Restore(); return mode; } set => Keep(width, height, value); }
+
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = refresh };
 
         public static Resolution[] resolutions
         {
@@ -60,9 +77,7 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             if (width <= 0 || height <= 0) return;
-            w = width;
-            h = height;
-            mode = fullscreenMode;
+            Keep(width, height, fullscreenMode);
         }
     }
 

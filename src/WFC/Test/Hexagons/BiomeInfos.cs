@@ -22,7 +22,7 @@ namespace TerraScape.WFC.Test.Hexagons
     /// <summary>
     /// The biome rules the solver checks every pair of neighbouring slots against.
     /// </summary>
-    [CreateAssetMenu(fileName = "BiomeInfos", menuName = "TerraScape/WFC/BiomeInfos", order = 1)]
+    [CreateAssetMenu(fileName = "BiomeInfos", menuName = "WFC/BiomeInfos", order = 1)]
     public class BiomeInfos : ScriptableObject
     {
         [SerializeField]

@@ -20,7 +20,7 @@ namespace TerraScape.WFC.Test.Hexagons
     /// <summary>
     /// Every module a slot starts with.
     /// </summary>
-    [CreateAssetMenu(fileName = "ModuleInfos", menuName = "TerraScape/WFC/ModuleInfos", order = 1)]
+    [CreateAssetMenu(fileName = "ModuleInfos", menuName = "WFC/ModuleInfos", order = 1)]
     public class ModuleInfos : ScriptableObject
     {
         [SerializeField]

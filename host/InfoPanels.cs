@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using TerraScape.Gameplay;
+using TerraScape.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Build;
+using static Host.Scenes;
+
+namespace Host
+{
+    /// <summary>The game scene's notifications with their history, and the world tooltip panel.</summary>
+    public static class InfoPanels
+    {
+        /// <summary>
+        /// The deck/building unlock and keep upgrade notifications (texts under their content, hidden by time or when the
+        /// pointer leaves them) and the history panel: its entries, and its content with a filter toggle per notification
+        /// type.
+        /// </summary>
+        public static NotificationHistory Notifications(Transform menu)
+        {
+            GameObject notifications = Ui("Notifications", menu);
+            UnlockDeckAndBuildingNotification unlock = Panel<UnlockDeckAndBuildingNotification>("UnlockDeckAndBuildingNotification", notifications.transform);
+            Transform unlockContent = Content(unlock);
+            Transform previews = Ui("BuildingPreviews", unlockContent).transform;
+            Add<UnlockDeckAndBuildingNotification>(unlock.gameObject, ("unlockLoca", Label("Text", unlockContent, "")),
+                ("buildingsPreviewContainers", Enumerable.Range(0, 8).Select(i => Ui("Preview" + i, previews).transform).ToArray()),
+                ("buildingsPreviewPrefab", Prefab<PreviewIcon>("PreviewIcon", go => Add<Image>(go))), ("hover", Add<NotificationHover>(unlockContent.gameObject)),
+                ("hideWithAnimation", false), ("buildingUnlockedLocaId", "ui_notification_buildings_unlocked"),
+                ("deckNotificationLocaId", "ui_notification_deck_unlocked"), ("buildingNotificationLocaId", "ui_notification_building_unlocked"));
+
+            UpgradeKeepNotification upgrade = Panel<UpgradeKeepNotification>("UpgradeKeepNotification", notifications.transform);
+            Transform upgradeContent = Content(upgrade);
+            Add<UpgradeKeepNotification>(upgrade.gameObject, ("upgradeText", Label("Text", upgradeContent, "")), ("hover", Add<NotificationHover>(upgradeContent.gameObject)),
+                ("hideWithAnimation", false), ("keepUpgradeLocaId", "ui_notification_keep_upgrade"),
+                ("notificationLocaId", "ui_notification_keep_upgrade_entry"), ("hasBeenUpgradeLocaID", "ui_notification_keep_upgraded"));
+
+            NotificationHistoryPanel historyPanel = Panel<NotificationHistoryPanel>("NotificationHistoryPanel", notifications.transform);
+            Transform history = Content(historyPanel);
+            GameObject entry = Build.Prefab("NotificationEntry", true);
+            Add<NotificationEntry>(entry, ("textLocalization", Label("Text", entry.transform, "")));
+            Placeholders.FillAll(entry);
+            Set(historyPanel, "entryPrefab", entry.GetComponent<NotificationEntry>());
+            // The entries sit beside the content (the filters), so an entry wakes when it is added, not when the panel opens.
+            Set(historyPanel, "entriesContainer", Ui("Entries", historyPanel.transform).GetComponent<RectTransform>());
+            GameObject filters = Ui("Filters", history);
+            Set(historyPanel, "filterToggles", new[] { NotificationType.UnlockDeck, NotificationType.UnlockBuilding, NotificationType.UpgradeKeep }
+                .Select(type =>
+                {
+                    UnityEngine.UI.Button button = Button(type.ToString(), filters.transform, null);
+                    return Add<NotificationFilterToggle>(button.gameObject, ("notificationHistoryPanel", historyPanel), ("notificationType", type),
+                        ("button", button), ("activeColor", Color.white), ("inactiveColor", Color.gray));
+                }).ToList());
+
+            return Add<NotificationHistory>(notifications, ("notificationHistoryPanel", historyPanel),
+                ("notificationFiltersCloser", Add<NotificationFilterCloser>(Ui("FiltersCloser", notifications.transform))),
+                ("unlockDeckAndBuildigNotification", unlock), ("upgradeKeepNotification", upgrade));
+        }
+
+        /// <summary>The tooltip of the cell under the pointer: a row (its text and icon) a kind of tooltip.</summary>
+        public static WorldTooltipPanel WorldTooltipPanel(Transform menu)
+        {
+            WorldTooltipPanel panel = Panel<WorldTooltipPanel>("WorldTooltipPanel", menu);
+            Transform content = Content(panel);
+            var settings = (System.Collections.IList)Get(panel, "tooltipSettings");
+            Type settingType = settings.GetType().GetGenericArguments()[0];
+            foreach (WorldTooltipSystem.TooltipType type in Enum.GetValues(typeof(WorldTooltipSystem.TooltipType)))
+            {
+                if (type == WorldTooltipSystem.TooltipType.NONE) continue;
+                GameObject row = Ui(type.ToString(), content);
+                object setting = Activator.CreateInstance(settingType);
+                Set(setting, "container", row);
+                Set(setting, "tooltipType", type);
+                Set(setting, "localization", Label("Text", row.transform, ""));
+                Set(setting, "icon", Add<Image>(Ui("Icon", row.transform)));
+                settings.Add(setting);
+            }
+            return panel;
+        }
+
+        static T Prefab<T>(string name, Action<GameObject> make) where T : Component
+        {
+            GameObject prefab = Build.Prefab(name, true);
+            make(prefab);
+            T component = Add<T>(prefab);
+            Placeholders.FillAll(prefab);
+            return component;
+        }
+    }
+}
