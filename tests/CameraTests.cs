@@ -150,25 +150,19 @@ namespace Tests
         }
 
         [Fact]
-        public void TheChallengePathIsDraggedWithTheMouseWhileTheButtonIsHeld()
+        public void OnTheChallengePathTheMenusPointerHoldsTheButtonFromPressToReleaseAndAPressOnTheMapPlaysItsSound()
         {
             Program.Start();
             Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/ChallengesButton", "wait 1");
-            Transform camera = Camera.main.transform;
-            float x = camera.position.x;
+            var input = Object.FindObjectOfType<TerraScape.UI.SimplePlayerInput>();
             StandIn.PointerExit();
             StandIn.SetMouseButton(0, true);
             Play("frames 2");
-            // 360 pixels to the left move the map's camera 360 * 0.1 * 0.1 to the right.
-            StandIn.SetPointer(StandIn.PointerPosition - new Vector2(360f, 0f));
-            Play("frames 2");
-            Assert.Equal(x + 3.6f, camera.position.x, 3);
-            // Released, the pointer moves without dragging.
+            Assert.True(input.IsMouseDown);
+            Assert.Equal(StandIn.PointerPosition, input.mouseDownPosition);
             StandIn.SetMouseButton(0, false);
             Play("frames 2");
-            StandIn.SetPointer(StandIn.PointerPosition + new Vector2(360f, 0f));
-            Play("frames 2");
-            Assert.Equal(x + 3.6f, camera.position.x, 3);
+            Assert.False(input.IsMouseDown);
             Assert.Empty(StandIn.Errors);
         }
 

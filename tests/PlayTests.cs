@@ -56,13 +56,12 @@ namespace Tests
         }
 
         /// <summary>Opens the deck selection with the deck button and picks the named deck by its number key.</summary>
-        static string PickDeck(string deck)
+        static void PickDeck(string deck)
         {
             string screen = Play("click Canvas/GameMenu/PointsPanel/DeckButtonPanel/DeckButton", "screen");
             List<string> offered = Regex.Matches(screen, @"DecksPanel/Content/Decks/DeckButton\(Clone\)/Name(?:#\d+)?: (\w+)").Select(m => m.Groups[1].Value).ToList();
             Assert.Contains(deck, offered);
             Play($"key UseOption{offered.IndexOf(deck) + 1}", "wait 1");
-            return screen;
         }
 
         [Fact]
