@@ -18,29 +18,15 @@ namespace Host
         /// challenges, with buttons that open them.</summary>
         static void ChallengeEditor(Transform canvas, DialogPanel dialogPanel, HexGrid hexGrid)
         {
-            TMP_InputField Input(string name, Transform parent)
-            {
-                GameObject go = Ui(name, parent);
-                return Add<TMP_InputField>(go, ("m_TextComponent", Add<TextMeshProUGUI>(Ui("Text", go.transform))));
-            }
             GenerateChallengePanel generate = Panel<GenerateChallengePanel>("GenerateChallengePanel", canvas);
             Button("GenerateButton", Content(generate), "ui_generate", generate, nameof(GenerateChallengePanel.SelectGenerate));
 
-            LoadChallengePanel load = Panel<LoadChallengePanel>("LoadChallengePanel", canvas);
-            GameObject fileButton = Prefab("FileButton", true);
-            Add<Image>(fileButton);
-            Add<Button>(fileButton);
-            Add<LocaTextButton>(fileButton, ("loca", Label("Name", fileButton.transform, "")));
-            Set(load, "filesContainer", Ui("Files", Content(load)).GetComponent<RectTransform>());
-            Set(load, "fileButtonPrefab", fileButton.GetComponent<LocaTextButton>());
-
-            SaveChallengePanel save = Panel<SaveChallengePanel>("SaveChallengePanel", canvas);
-            Set(save, "fileNameInput", Input("FileNameInput", Content(save)));
-            Button("SaveButton", Content(save), "ui_save", save, nameof(SaveChallengePanel.SelectSave));
+            LoadChallengePanel load = LoadPanel<LoadChallengePanel>("LoadChallengePanel", canvas);
+            SaveChallengePanel save = SavePanel<SaveChallengePanel>("SaveChallengePanel", canvas);
 
             GameObject numInput = Prefab("NumInputButton", true);
             Add<NumInputButton>(numInput, ("loca", Label("Name", numInput.transform, "")), ("icon", Add<Image>(Ui("Icon", numInput.transform))),
-                ("input", Input("Input", numInput.transform)));
+                ("input", InputField("Input", numInput.transform)));
 
             GameObject editor = Ui("ChallengeEditor", canvas);
             ChallengeMapEditorUi ui = Add<ChallengeMapEditorUi>(editor, ("challengeMapEditor", Add<ChallengeMapEditor>(editor)), ("hexMapEditor", hexGrid.hexMapEditor),

@@ -42,33 +42,19 @@ namespace Host
 
             GenerateMapPanel generate = Panel<GenerateMapPanel>("GenerateMapPanel", canvas);
             Transform content = Content(generate);
-            TMP_InputField Input(string name, Transform parent, string text)
-            {
-                GameObject go = Ui(name, parent);
-                return Add<TMP_InputField>(go, ("m_TextComponent", Add<TextMeshProUGUI>(Ui("Text", go.transform))), ("m_Text", text));
-            }
-            Set(generate, "customSeedInput", Input("SeedInput", content, ""));
+            Set(generate, "customSeedInput", InputField("SeedInput", content, ""));
             foreach (string dropdown in new[] { "mapSizeDropdown", "mapShapeDropdown", "landscapeDropdown" })
             {
                 GameObject go = Ui(dropdown, content);
                 Set(generate, dropdown, Add<LocalizedDropdown>(go, ("m_CaptionText", Add<TextMeshProUGUI>(Ui("Label", go.transform)))));
             }
-            Set(generate, "xOffsetInput", Input("XOffsetInput", content, "0"));
-            Set(generate, "yOffsetInput", Input("YOffsetInput", content, "0"));
-            Set(generate, "elevationOffsetInput", Input("ElevationOffsetInput", content, "0"));
+            Set(generate, "xOffsetInput", InputField("XOffsetInput", content, "0"));
+            Set(generate, "yOffsetInput", InputField("YOffsetInput", content, "0"));
+            Set(generate, "elevationOffsetInput", InputField("ElevationOffsetInput", content, "0"));
             Button("GenerateButton", content, "ui_generate", generate, nameof(GenerateMapPanel.SelectGenerate));
 
-            LoadMapPanel load = Panel<LoadMapPanel>("LoadMapPanel", canvas);
-            GameObject fileButton = Prefab("FileButton", true);
-            Add<Image>(fileButton);
-            Add<Button>(fileButton);
-            Add<LocaTextButton>(fileButton, ("loca", Label("Name", fileButton.transform, "")));
-            Set(load, "filesContainer", Ui("Files", Content(load)).GetComponent<RectTransform>());
-            Set(load, "fileButtonPrefab", fileButton.GetComponent<LocaTextButton>());
-
-            SaveMapPanel save = Panel<SaveMapPanel>("SaveMapPanel", canvas);
-            Set(save, "fileNameInput", Input("FileNameInput", Content(save), ""));
-            Button("SaveButton", Content(save), "ui_save", save, nameof(SaveMapPanel.SelectSave));
+            LoadMapPanel load = LoadPanel<LoadMapPanel>("LoadMapPanel", canvas);
+            SaveMapPanel save = SavePanel<SaveMapPanel>("SaveMapPanel", canvas);
 
             GameObject editor = Ui("MapEditor", canvas);
             GameObject featureButton = Prefab("FeatureButton", true);
@@ -78,7 +64,7 @@ namespace Host
             HexMapEditorUi ui = Add<HexMapEditorUi>(editor, ("generateMapPanel", generate), ("loadMapPanel", load), ("saveMapPanel", save),
                 ("dialogPanel", dialogPanel), ("biomesContainer", Ui("Biomes", editor.transform).GetComponent<RectTransform>()),
                 ("featuresContainer", Ui("Features", editor.transform).GetComponent<RectTransform>()),
-                ("featureButtonPrefab", featureButton.GetComponent<FeatureButton>()), ("elevationInput", Input("ElevationInput", editor.transform, "")));
+                ("featureButtonPrefab", featureButton.GetComponent<FeatureButton>()), ("elevationInput", InputField("ElevationInput", editor.transform, "")));
             Transform modes = Ui("Modes", editor.transform).transform;
             foreach (MapEditorMode mode in Enum.GetValues(typeof(MapEditorMode)))
                 Button(mode.ToString(), modes, null, ui, nameof(HexMapEditorUi.SelectMode), (int)mode);
@@ -90,6 +76,35 @@ namespace Host
             GameManager.onInitializationComplete += _ => ui.Initialize();
             ChallengeEditor(canvas, dialogPanel, hexGrid);
             Activate();
+        }
+
+        /// <summary>A load panel with its list of saved files, one button each.</summary>
+        static T LoadPanel<T>(string name, Transform canvas) where T : LoadMapPanel
+        {
+            T load = Panel<T>(name, canvas);
+            GameObject fileButton = Prefab("FileButton", true);
+            Add<Image>(fileButton);
+            Add<Button>(fileButton);
+            Add<LocaTextButton>(fileButton, ("loca", Label("Name", fileButton.transform, "")));
+            Set(load, "filesContainer", Ui("Files", Content(load)).GetComponent<RectTransform>());
+            Set(load, "fileButtonPrefab", fileButton.GetComponent<LocaTextButton>());
+            return load;
+        }
+
+        /// <summary>An input field with its text child, holding text.</summary>
+        static TMP_InputField InputField(string name, Transform parent, string text = "")
+        {
+            GameObject go = Ui(name, parent);
+            return Add<TMP_InputField>(go, ("m_TextComponent", Add<TextMeshProUGUI>(Ui("Text", go.transform))), ("m_Text", text));
+        }
+
+        /// <summary>A save panel with its file name field and save button.</summary>
+        static T SavePanel<T>(string name, Transform canvas) where T : SaveMapPanel
+        {
+            T save = Panel<T>(name, canvas);
+            Set(save, "fileNameInput", InputField("FileNameInput", Content(save), ""));
+            Button("SaveButton", Content(save), "ui_save", save, nameof(SaveMapPanel.SelectSave));
+            return save;
         }
     }
 }
