@@ -246,6 +246,28 @@ namespace Host
             Set(glossaryPanel, "mergedBuildingsPanel", mergedBuildingsPanel);
             Set(glossaryPanel, "hintsPanel", hintsPanel);
             Set(gameMenu, "glossaryPanel", glossaryPanel);
+            // Its heading, each tab's list of buttons (a tab bar) beside the text the chosen button shows, and the two tabs.
+            Set(glossaryPanel, "glossaryHeading", Label("Heading", Content(glossaryPanel), ""));
+            Set(mergedBuildingsPanel, "headingLocaId", "ui_glossary_hint_merged_buildings");
+            Set(mergedBuildingsPanel, "buildingNameLoca", Label("Name", Content(mergedBuildingsPanel), ""));
+            Set(mergedBuildingsPanel, "mergedBuildingListContainer", GlossaryList(Content(mergedBuildingsPanel)));
+            GameObject listButtonPrefab = Prefab("ListButton", true);
+            Add<Image>(listButtonPrefab);
+            Add<UnityEngine.UI.Button>(listButtonPrefab);
+            Add<TabButton>(listButtonPrefab);
+            LocaTextButton listButton = Add<LocaTextButton>(listButtonPrefab, ("loca", Label("Label", listButtonPrefab.transform, "")));
+            Set(mergedBuildingsPanel, "mergedBuildingButtonPrefab", listButton);
+            Set(hintsPanel, "hintButtonPrefab", listButton);
+            Set(hintsPanel, "hintListContainer", GlossaryList(Content(hintsPanel)));
+            Set(hintsPanel, "hintTitleLoca", Label("Title", Content(hintsPanel), ""));
+            Set(hintsPanel, "hintTextLoca", Label("Text", Content(hintsPanel), ""));
+            TabButton mergedTab = Add<TabButton>(Button("MergedBuildingsButton", Content(glossaryPanel), "ui_glossary_hint_merged_buildings").gameObject, ("tabPanel", mergedBuildingsPanel));
+            TabButton hintsTab = Add<TabButton>(Button("HintsButton", Content(glossaryPanel), "ui_glossray_hints").gameObject, ("tabPanel", hintsPanel));
+            Add<TabBar>(Content(glossaryPanel).gameObject, ("tabButtons", new System.Collections.Generic.List<TabButton> { mergedTab, hintsTab }));
+            // The menu bar's glossary button opens and closes it (a tab of its own bar, showing no tab panel).
+            Placeholders.leftEmpty.Add(typeof(TabButton).GetField("tabPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            TabButton glossaryTab = Add<TabButton>(Button("GlossaryButton", menu, "ui_glossary").gameObject, ("additionalPanel", glossaryPanel));
+            Add<TabBar>(glossaryTab.gameObject, ("tabButtons", new System.Collections.Generic.List<TabButton> { glossaryTab }), ("autoActivateFirst", false), ("togglePanels", true));
 
             // Notifications and their history.
             NotificationHistory history = InfoPanels.Notifications(menu);
@@ -368,7 +390,8 @@ namespace Host
             foreach (MapRanking ranking in Enum.GetValues(typeof(MapRanking)))
                 if (ranking != MapRanking.None) ratings.Add(Rating(ranking.ToString(), ranking));
             Set(panel, "defaultMapRating", Rating("Default", MapRanking.None));
-            Set(panel, "multiplayerMapRating", Rating("Multiplayer", MapRanking.None));
+            // A match has no tiers but the gold one, which a win shows.
+            Set(panel, "multiplayerMapRating", Rating("Multiplayer", MapRanking.ranking3Star));
 
             // The game-over buttons; a condition shows those its state allows (a won game that goes on can be continued).
             GameObject continueButton = Button("ContinueButton", content, "ui_continue", panel, nameof(TerraScape.UI.MapRatingPanel.Continue)).gameObject;
@@ -477,6 +500,14 @@ namespace Host
         static void LeaveEmpty(Type type, params string[] fields)
         {
             foreach (string field in fields) Placeholders.leftEmpty.Add(type.GetField(field));
+        }
+
+        /// <summary>A glossary tab's list: its buttons (a button with its label, made from the tab's button prefab) are tabs of its tab bar.</summary>
+        static RectTransform GlossaryList(Transform tab)
+        {
+            GameObject list = Ui("List", tab);
+            Add<TabBar>(list, ("tabButtons", new System.Collections.Generic.List<TabButton>()), ("autoActivateFirst", false));
+            return list.GetComponent<RectTransform>();
         }
 
         static TextMeshProUGUI Text(string name, Transform parent) => Add<TextMeshProUGUI>(Ui(name, parent));

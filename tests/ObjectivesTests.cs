@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public void HoveringACardShowsItsInfluencesAndRestingOnACellShowsItsWorldTooltip()
+        public void HoveringACardShowsItsInfluencesRestingOnACellItsWorldTooltipAndTheGlossaryItsTabs()
         {
             StartNewGame();
             string screen = Play("hover Canvas/GameMenu/BuildingsPanel/Content/Cards/House", "wait 1", "screen");
@@ -129,6 +129,18 @@ namespace Tests
             screen = Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", "point 3 5", "key Build", "point 3 4", "point 3 5", "wait 3", "screen");
             Assert.Contains("Canvas/GameMenu/WorldTooltipPanel/Content/Building/Text: Your main building. It covers its six neighbours and can be upgraded.", screen);
             Assert.DoesNotContain("WorldTooltipPanel/Content/Biome/Text", screen);
+
+            // The glossary opens on the merged buildings (the lumber yard not yet discovered), its hints tab lists the
+            // hints and shows the one chosen; its button closes it again.
+            const string glossary = "Canvas/GameMenu/GlossaryPanel/Content/";
+            screen = Play("click Canvas/GameMenu/GlossaryButton", "screen");
+            Assert.Contains(glossary + "Heading: Merged buildings", screen);
+            Assert.Contains(glossary + "MergedBuildingsPanel/Content/Name: Not discovered yet", screen);
+            screen = Play($"click {glossary}HintsButton", $"click {glossary}GlossaryHintsPanel/Content/List/HintButton_ui_glossary_hint_keep", "screen");
+            Assert.Contains(glossary + "Heading: Hints", screen);
+            Assert.Contains(glossary + "GlossaryHintsPanel/Content/Title: Keep", screen);
+            Assert.DoesNotContain("MergedBuildingsPanel/Content/Name", screen);
+            Assert.DoesNotContain("[open] Canvas/GameMenu/GlossaryPanel", Play("click Canvas/GameMenu/GlossaryButton", "screen"));
         }
 
         [Fact]

@@ -1,17 +1,17 @@
 using System.Collections.Generic;
+using TerraScape.Settings;
 using UnityEngine;
 
 namespace TerraScape.HintSystem
 {
     /// <summary>
     /// Global switches of the hints: which hint types are on (kept in PlayerPrefs), which hints
-    /// were already shown (kept too, until ResetHints), the conditions still waiting, and whether
+    /// were already shown (the settings' hint data, until ResetHints), the conditions still waiting, and whether
     /// hint tooltips may show at the moment.
     /// </summary>
     public static class GlobalHintManager
     {
         private const string playerPrefString_hintTypeState = "hintTypeState_";
-        private const string playerPrefString_completedHints = "completedHints";
         private const char completedHintsSeparator = ';';
 
         private static readonly List<HintCondition> waitingConditions = new List<HintCondition>();
@@ -62,7 +62,7 @@ namespace TerraScape.HintSystem
         /// </summary>
         public static void ResetHints()
         {
-            PlayerPrefs.DeleteKey(playerPrefString_completedHints);
+            CurrentSettings.SetCurrentHintData(string.Empty);
         }
 
         public static bool IsHintCompleted(string hintID)
@@ -76,7 +76,7 @@ namespace TerraScape.HintSystem
             if (!completedHints.Contains(hintID))
             {
                 completedHints.Add(hintID);
-                PlayerPrefs.SetString(playerPrefString_completedHints, string.Join(completedHintsSeparator.ToString(), completedHints));
+                CurrentSettings.SetCurrentHintData(string.Join(completedHintsSeparator.ToString(), completedHints));
             }
         }
 
@@ -95,7 +95,7 @@ namespace TerraScape.HintSystem
 
         private static List<string> GetCompletedHints()
         {
-            string completedHints = PlayerPrefs.GetString(playerPrefString_completedHints);
+            string completedHints = CurrentSettings.ReadHintData();
             List<string> hints = new List<string>();
             if (!string.IsNullOrEmpty(completedHints))
             {
