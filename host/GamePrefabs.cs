@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TerraScape.Animations;
 using TerraScape.Audio;
 using TerraScape.Buildings;
 using TerraScape.Configs;
@@ -6,6 +7,7 @@ using TerraScape.Optimizations;
 using TerraScape.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.VFX;
 using static Host.Build;
 
 namespace Host
@@ -22,7 +24,8 @@ namespace Host
                 {
                     WeightedPrefab weighted = prefabs[i];
                     if (weighted.prefab != null) continue;
-                    weighted.prefab = BuildingPrefab(prefabs.Count > 1 ? building.buildingName + weighted.buildingVariant : building.buildingName);
+                    weighted.prefab = BuildingPrefab(prefabs.Count > 1 ? building.buildingName + weighted.buildingVariant : building.buildingName,
+                        building.buildingType == BuildingType.Windmill);
                     prefabs[i] = weighted;
                 }
             }
@@ -77,7 +80,7 @@ namespace Host
         /// What is placed on a cell: its preview (tinted while choosing a cell), the placed building (its build sound
         /// through BuildingAudio), the footprint that hides props under it, and a blank mesh.
         /// </summary>
-        public static GameObject BuildingPrefab(string name)
+        public static GameObject BuildingPrefab(string name, bool working = false)
         {
             GameObject prefab = Prefab(name);
             GameObject mesh = Go("Mesh", prefab.transform);
@@ -87,8 +90,42 @@ namespace Host
                 ("uiSource", Add<AudioSource>(Go("UiSfx", prefab.transform))));
             Add<Placeable>(prefab);
             Add<BuildingPreview>(prefab, ("coloredMeshes", new List<MeshRenderer> { renderer }));
-            Add<PlacedBuilding>(prefab, ("buildingAudio", audio));
+            PlacedBuilding placed = Add<PlacedBuilding>(prefab, ("buildingAudio", audio));
+            if (working) Working(placed, mesh);
             return Placeholders.FillAll(prefab);
+        }
+
+        /// <summary>
+        /// A working building's animator, as its art carries it: the controller goes from Idle to Working when the game
+        /// sets its "isWorking" bool (through the AnimatorTriggerManager); Working loops its sound (SoundBehaviour), plays
+        /// its dust (VfxBehaviour), and its clip's events show the flour and start the creak (TriggeredAnimation), heard
+        /// through the building's managed animation audio while it is in view.
+        /// </summary>
+        static void Working(PlacedBuilding placed, GameObject model)
+        {
+            Transform root = placed.transform;
+            AudioSource work = Add<AudioSource>(Go("Work", root));
+            work.clip = AudioClip.Create(root.name + "Work", 44100, 1, 44100, false);
+            GameObject flour = Go("Flour", root);
+            flour.SetActive(false);
+            var sound = ScriptableObject.CreateInstance<SoundBehaviour>();
+            Set(sound, "loop", true);
+            Set(sound, "audioSource", work);
+            var vfx = ScriptableObject.CreateInstance<VfxBehaviour>();
+            Set(vfx, "particleSystems", new List<ParticleSystem> { Add<ParticleSystem>(Go("Dust", root)) });
+            var creak = new TriggerAmbientAnimationAudio.AnimationAudioSetting { nameID = "Creak", audioClips = new[] { AudioClip.Create(root.name + "Creak", 44100 * 20, 1, 44100, false) } };
+            TriggerAmbientAnimationAudio audioTrigger = Add<TriggerAmbientAnimationAudio>(placed.gameObject, ("animationAudioSettings", new[] { creak }));
+            Add<TriggeredAnimation>(model, ("visualEffectObjects", new List<VfxObject> { new VfxObject { id = "Flour", gameobject = flour } }),
+                ("potentialVisualEffectElements", new List<PotentialVfxElement> { new PotentialVfxElement { id = "Creak", effect = Add<VisualEffect>(Go("Creak", root)), startChance = 1, stopChance = 1 } }),
+                ("useAudio", true), ("audioTrigger", audioTrigger));
+            Animator animator = Add<Animator>(model);
+            animator.runtimeAnimatorController = new RuntimeAnimatorController { states = {
+                new AnimatorState { name = "Idle", transitions = { new AnimatorStateTransition { parameter = "isWorking", destinationState = "Working" } } },
+                new AnimatorState { name = "Working", behaviours = { sound, vfx }, transitions = { new AnimatorStateTransition { parameter = "isWorking", value = false, destinationState = "Idle" } },
+                    events = { new AnimationEvent { functionName = "ActivateObject", stringParameter = "Flour" }, new AnimationEvent { functionName = "ActivatePotentialEffect", stringParameter = "Creak" } } } } };
+            Set(placed, "animator", animator);
+            Set(placed, "animatorTriggerManager", Add<AnimatorTriggerManager>(placed.gameObject, ("animators", new List<Animator> { animator })));
+            Set(placed, "animationAudioTrigger", audioTrigger);
         }
 
         static GameObject LoadingScreenPrefab()

@@ -278,5 +278,29 @@ namespace Tests
             Assert.False(a.activeSelf || b.activeSelf || c.activeSelf);
             Assert.True(root.activeSelf);
         }
+
+        [Fact]
+        public void AWorkingWindmillsAnimatorLoopsItsSoundAndShowsItsEffectsWithTheCreakHeardOnlyInView()
+        {
+            StartNewGame();
+            Play("console buildings add Windmill 1", "console exit", "scroll 1000", "wait 2");
+            // A sampled cell (heard) that is on the screen (so the pointer can reach it).
+            HexCell cell = AmbientAudioSystem.Instance.CurrentCells.First(c => c != null && Game.CheckBuildable(BuildingOf(BuildingType.Windmill), c)
+                && c.CurrentFeatureType == HexCellFeature.None && new Rect(0, 0, Screen.width, Screen.height).Contains(Camera.main.WorldToScreenPoint(c.transform.position)));
+            Build("Windmill", cell);
+            string screen = Play("wait 1", "screen");
+            // The game's "isWorking" bool took the animator to Working: its sound loops on the mill, its dust plays, its
+            // clip's events showed the flour and started the creak on the ambient channel.
+            Transform mill = cell.builtObject.transform;
+            Assert.Contains($"[playing] {Host.Program.PathOf(mill)}/Work WindmillWork", screen);
+            Assert.Contains("[playing] AudioSystem/Audio 3D Ambient (WindmillCreak) WindmillCreak", screen);
+            Assert.True(mill.Find("Dust").GetComponent<ParticleSystem>().isPlaying);
+            Assert.True(mill.Find("Flour").gameObject.activeInHierarchy);
+
+            // Out of view the managed creak fades out; the state's own loop goes on.
+            string far = Play("scroll -1000", "wait 3", "screen");
+            Assert.DoesNotContain("WindmillCreak", far);
+            Assert.Contains("/Work WindmillWork", far);
+        }
     }
 }

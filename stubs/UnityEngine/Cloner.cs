@@ -105,6 +105,13 @@ namespace UnityEngine
         static object CopyValue(object value, Dictionary<object, object> map, int depth)
         {
             if (value == null) return null;
+            // A copied animator's controller gets its own state scripts (the engine makes them per animator).
+            if (value is StateMachineBehaviour smb)
+            {
+                object own = NewInstance(smb.GetType());
+                CopyFields(smb, own, map, depth + 1);
+                return own;
+            }
             if (value is Object o) return map.TryGetValue(o, out object mapped) ? mapped : o;
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string || value is decimal || (type.IsValueType && IsStub(type))) return value;
