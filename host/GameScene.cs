@@ -218,12 +218,13 @@ namespace Host
 
             DecksPanel decksPanel = Panel<DecksPanel>("DecksPanel", menu);
             Set(decksPanel, "decksContainer", Ui("Decks", Content(decksPanel)).GetComponent<RectTransform>());
-            // A deck card: its click picks the deck (DeckButton.SelectDeck), as the prefab's listener does.
+            // A deck card: its click picks the deck (DeckButton.SelectDeck), as the prefab's listener does; it flips in.
             Set(decksPanel, "defaultDeckButton", UiPrefab<DeckButton>("DeckButton", go =>
             {
                 Add<Image>(go);
                 UnityEngine.UI.Button button = Add<UnityEngine.UI.Button>(go);
-                DeckButton deckButton = Add<DeckButton>(go, ("button", button), ("deckName", Label("Name", go.transform, "")));
+                DeckButton deckButton = Add<DeckButton>(go, ("button", button), ("deckName", Label("Name", go.transform, "")),
+                    ("playAnimation", true), ("flipAnimation", Add<TerraScape.Animations.FlipAnimation>(go)));
                 StandIn.AddPersistentListener(button.onClick, deckButton, nameof(DeckButton.SelectDeck));
             }));
             Set(gameMenu, "decksPanel", decksPanel);

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening;
+using DG.Tweening.Core;
+using TerraScape.Animations;
 using TerraScape.Gameplay;
 using TerraScape.UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using static Host.Build;
 using static Host.Scenes;
@@ -14,8 +19,8 @@ namespace Host
     {
         /// <summary>
         /// The deck/building unlock and keep upgrade notifications (texts under their content, hidden by time or when the
-        /// pointer leaves them) and the history panel: its entries, and its content with a filter toggle per notification
-        /// type.
+        /// pointer leaves them, fading out first) and the history panel: its entries, and its content (fading in and back out)
+        /// with a filter toggle per notification type.
         /// </summary>
         public static NotificationHistory Notifications(Transform menu)
         {
@@ -26,17 +31,27 @@ namespace Host
             Add<UnlockDeckAndBuildingNotification>(unlock.gameObject, ("unlockLoca", Label("Text", unlockContent, "")),
                 ("buildingsPreviewContainers", Enumerable.Range(0, 8).Select(i => Ui("Preview" + i, previews).transform).ToArray()),
                 ("buildingsPreviewPrefab", Prefab<PreviewIcon>("PreviewIcon", go => Add<Image>(go))), ("hover", Add<NotificationHover>(unlockContent.gameObject)),
-                ("hideWithAnimation", false), ("buildingUnlockedLocaId", "ui_notification_buildings_unlocked"),
+                ("buildingUnlockedLocaId", "ui_notification_buildings_unlocked"),
                 ("deckNotificationLocaId", "ui_notification_deck_unlocked"), ("buildingNotificationLocaId", "ui_notification_building_unlocked"));
 
             UpgradeKeepNotification upgrade = Panel<UpgradeKeepNotification>("UpgradeKeepNotification", notifications.transform);
             Transform upgradeContent = Content(upgrade);
             Add<UpgradeKeepNotification>(upgrade.gameObject, ("upgradeText", Label("Text", upgradeContent, "")), ("hover", Add<NotificationHover>(upgradeContent.gameObject)),
-                ("hideWithAnimation", false), ("keepUpgradeLocaId", "ui_notification_keep_upgrade"),
+                ("keepUpgradeLocaId", "ui_notification_keep_upgrade"),
                 ("notificationLocaId", "ui_notification_keep_upgrade_entry"), ("hasBeenUpgradeLocaID", "ui_notification_keep_upgraded"));
+
+            FadeOnHide(unlock, unlockContent);
+            FadeOnHide(upgrade, upgradeContent);
 
             NotificationHistoryPanel historyPanel = Panel<NotificationHistoryPanel>("NotificationHistoryPanel", notifications.transform);
             Transform history = Content(historyPanel);
+            // Its content fades in when it opens; its DoTweenHooks play that fade backwards when it closes, then hide it.
+            Add<CanvasGroup>(history.gameObject);
+            DOTweenAnimation fadeIn = Add<DOTweenAnimation>(history.gameObject, ("animationType", DOTweenAnimationType.Fade), ("endValueFloat", 0f),
+                ("isFrom", true), ("duration", 0.3f), ("autoPlay", false), ("autoKill", false));
+            Add<DoTweenHooks>(history.gameObject, ("deactivateAnimations", new List<DOTweenAnimation> { fadeIn }));
+            Set(historyPanel, "onContentActivatedEvent", new UnityEvent());
+            StandIn.AddPersistentListener((UnityEvent)Get(historyPanel, "onContentActivatedEvent"), fadeIn, nameof(DOTweenAnimation.DOPlayForward));
             GameObject entry = Build.Prefab("NotificationEntry", true);
             Add<NotificationEntry>(entry, ("textLocalization", Label("Text", entry.transform, "")));
             Placeholders.FillAll(entry);
@@ -55,6 +70,19 @@ namespace Host
             return Add<NotificationHistory>(notifications, ("notificationHistoryPanel", historyPanel),
                 ("notificationFiltersCloser", Add<NotificationFilterCloser>(Ui("FiltersCloser", notifications.transform))),
                 ("unlockDeckAndBuildigNotification", unlock), ("upgradeKeepNotification", upgrade));
+        }
+
+        /// <summary>A notification hidden with its animation: its content fades out, then the fade's end hides the notification;
+        /// shown again, the fade goes back to its start.</summary>
+        static void FadeOnHide(Notification notification, Transform content)
+        {
+            Add<CanvasGroup>(content.gameObject);
+            DOTweenAnimation fade = Add<DOTweenAnimation>(content.gameObject, ("animationType", DOTweenAnimationType.Fade), ("endValueFloat", 0f),
+                ("duration", 0.3f), ("autoPlay", false), ("autoKill", false));
+            StandIn.AddPersistentListener(fade.onComplete, notification, nameof(Notification.Hide));
+            Set(notification, "onShowNotification", new UnityEvent());
+            StandIn.AddPersistentListener((UnityEvent)Get(notification, "onShowNotification"), fade, nameof(DOTweenAnimation.DORewind));
+            Set(notification, "animationTrigger", Add<DoTweenAnimationTrigger>(content.gameObject, ("animations", new List<DOTweenAnimation> { fade })));
         }
 
         /// <summary>The tooltip of the cell under the pointer: a row (its text and icon) a kind of tooltip.</summary>

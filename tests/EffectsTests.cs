@@ -302,5 +302,49 @@ namespace Tests
             Assert.DoesNotContain("WindmillCreak", far);
             Assert.Contains("/Work WindmillWork", far);
         }
+
+        [Fact]
+        public void NotificationsFadeOutBeforeTheyHideTheLogFadesBackBeforeItClosesAndADeckCardFlipsIn()
+        {
+            static CanvasGroup Group(TerraScape.UI.Panel panel) => ((RectTransform)Field(panel, "content")).GetComponent<CanvasGroup>();
+            Host.Program.Start();
+            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton");
+            // The Timber notification, its lifetime over, fades while it stays open; the fade's end hides it.
+            TerraScape.UI.UnlockDeckAndBuildingNotification unlock = null;
+            for (int i = 0; i < 900 && (unlock == null || !unlock.isActive || Group(unlock).alpha == 1f); i++)
+            {
+                Play("frames 1");
+                unlock = Object.FindObjectOfType<TerraScape.UI.UnlockDeckAndBuildingNotification>(true);
+            }
+            Assert.True(unlock.isNotificationActive && Group(unlock).alpha > 0f && Group(unlock).alpha < 1f);
+            Play("frames 30");
+            Assert.False(unlock.isActive || unlock.isNotificationActive);
+            Assert.Equal(0f, Group(unlock).alpha);
+
+            // The log fades in as it opens; closing plays that backwards, and the log hides once it is done.
+            var log = Object.FindObjectOfType<TerraScape.UI.NotificationHistoryPanel>();
+            Play("key Log");
+            Assert.True(log.isActive && Group(log).alpha == 1f);
+            StandIn.PerformAction("Log");
+            Play("frames 10");
+            Assert.True(log.isActive && log.isAnimatingDeactivation && Group(log).alpha > 0f && Group(log).alpha < 1f);
+            Play("frames 20");
+            Assert.False(log.isActive || log.isAnimatingDeactivation);
+            Assert.Equal(0f, Group(log).alpha);
+
+            // With points for a deck, the offered card flips in: edge-on it takes its deck's picture, its name shows once it is back.
+            Play("console points add 15", "console exit", "wait 1");
+            Assert.Null(StandIn.Click(((Component)Field(Object.FindObjectOfType<TerraScape.UI.DeckButtonPanel>(), "button")).gameObject));
+            Play("frames 8");
+            TerraScape.UI.DeckButton card = Object.FindObjectOfType<TerraScape.UI.DeckButton>();
+            GameObject name = ((Component)Field(card, "deckNameContainer")).gameObject;
+            Assert.InRange(card.transform.localScale.x, 0.01f, 0.99f);
+            Assert.False(name.activeSelf);
+            Play("wait 1");
+            var deck = Configurations._configs.decks.GetDeckByType((DeckType)Field(card, "type"));
+            Assert.Equal(Vector3.one, card.transform.localScale);
+            Assert.Same(deck.image != null ? deck.image : Configurations._configs.decks.defaultImage, ((UnityEngine.UI.Image)Field(card, "deckPreview")).sprite);
+            Assert.True(name.activeSelf);
+        }
     }
 }
