@@ -266,7 +266,7 @@ namespace Host
             TabButton hintsTab = Add<TabButton>(Button("HintsButton", Content(glossaryPanel), "ui_glossray_hints").gameObject, ("tabPanel", hintsPanel));
             Add<TabBar>(Content(glossaryPanel).gameObject, ("tabButtons", new System.Collections.Generic.List<TabButton> { mergedTab, hintsTab }));
             // The menu bar's glossary button opens and closes it (a tab of its own bar, showing no tab panel).
-            Placeholders.leftEmpty.Add(typeof(TabButton).GetField("tabPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+            LeaveEmpty(typeof(TabButton), "tabPanel");
             TabButton glossaryTab = Add<TabButton>(Button("GlossaryButton", menu, "ui_glossary").gameObject, ("additionalPanel", glossaryPanel));
             Add<TabBar>(glossaryTab.gameObject, ("tabButtons", new System.Collections.Generic.List<TabButton> { glossaryTab }), ("autoActivateFirst", false), ("togglePanels", true));
 
@@ -500,7 +500,7 @@ namespace Host
 
         static void LeaveEmpty(Type type, params string[] fields)
         {
-            foreach (string field in fields) Placeholders.leftEmpty.Add(type.GetField(field));
+            foreach (string field in fields) Placeholders.leftEmpty.Add(type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic));
         }
 
         /// <summary>A glossary tab's list: its buttons (a button with its label, made from the tab's button prefab) are tabs of its tab bar.</summary>

@@ -6,8 +6,8 @@ namespace TerraScape.HintSystem
 {
     /// <summary>
     /// Global switches of the hints: which hint types are on (kept in PlayerPrefs), which hints
-    /// were already shown (the settings' hint data, until ResetHints), the conditions still waiting, and whether
-    /// hint tooltips may show at the moment.
+    /// were already shown (the settings' hint data, until ResetHints), the conditions still
+    /// waiting, and whether hint tooltips may show at the moment.
     /// </summary>
     public static class GlobalHintManager
     {
