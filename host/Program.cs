@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using TerraScape.Configs;
 using TerraScape.Map;
 using TerraScape.UI;
@@ -13,7 +16,8 @@ namespace Host
 {
     /// <summary>
     /// The engine's part: starts the engine stand-in, registers the scene builders, loads the main menu, then reads
-    /// one typed action a line from standard input and runs frames between them.
+    /// one typed action a line from standard input and runs frames between them; while the network is active, frames
+    /// keep running (paced to real time) while no line waits, so the game keeps answering the other players.
     /// </summary>
     public static class Program
     {
@@ -38,15 +42,25 @@ namespace Host
   scroll DY            turn the mouse wheel by DY for one frame (120 a notch; e.g. scroll 120 zooms the map in)
   point X Z            put the pointer over the map's hex cell at coordinates (X, Z)
   console TEXT         open the game's console, type TEXT and submit it
-  player N             the following actions are player N's (1 = the first): their own network client and Steam user,
-                       for a second player of this process to host or join (the screen stays this process's)
+  until TEXT [SECONDS] run frames until a screen text or a logged line holds TEXT (fails after SECONDS, 30 if not given)
   quit                 quit the game";
+
+        static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static double nextFrameDue;
+
+        static bool NetworkActive => Mirror.NetworkServer.active || Mirror.NetworkClient.active;
 
         public static int Main(string[] args)
         {
             Start(args.FirstOrDefault());
-            string line;
-            while (!StandIn.QuitRequested && (line = System.Console.ReadLine()) != null)
+            new Thread(() =>
+            {
+                string read;
+                while ((read = System.Console.ReadLine()) != null) lines.Add(read);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+            while (!StandIn.QuitRequested && NextLine(out string line))
             {
                 if (line.Trim().Length == 0) continue;
                 System.Console.WriteLine("> " + line.Trim());
@@ -54,6 +68,58 @@ namespace Host
             }
             if (!StandIn.QuitRequested) Application.Quit();
             return 0;
+        }
+
+        /// <summary>The next typed line (false at the end of the input); frames run while none waits and the network is active.</summary>
+        static bool NextLine(out string line)
+        {
+            while (NetworkActive && !StandIn.QuitRequested)
+            {
+                if (lines.TryTake(out line)) return true;
+                if (lines.IsCompleted) return false;
+                PacedFrame();
+            }
+            line = null;
+            return !StandIn.QuitRequested && lines.TryTake(out line, Timeout.Infinite);
+        }
+
+        /// <summary>One frame, not before its time has come in real time.</summary>
+        static void PacedFrame()
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            if (now < nextFrameDue) Thread.Sleep(TimeSpan.FromSeconds(nextFrameDue - now));
+            nextFrameDue = Math.Max(nextFrameDue, now) + StandIn.FrameStep;
+            StandIn.Frame();
+        }
+
+        /// <summary>Runs frames (paced while the network is active) until a screen text or a logged line holds the text.</summary>
+        static string Until(string rest)
+        {
+            string text = rest;
+            float seconds = 30f;
+            int space = rest.LastIndexOf(' ');
+            if (space > 0 && float.TryParse(rest.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float given))
+            {
+                text = rest.Substring(0, space);
+                seconds = given;
+            }
+            bool logged = false;
+            Application.LogCallback onLog = (condition, stackTrace, type) => logged |= condition.Contains(text);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                for (int frame = 0; !logged && (frame % 10 != 0 || !Screen().Contains(text)); frame++)
+                {
+                    if (frame * StandIn.FrameStep >= seconds) return $"until: '{text}' not seen in {seconds} s";
+                    if (NetworkActive) PacedFrame();
+                    else StandIn.Frame();
+                }
+                return null;
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+            }
         }
 
         /// <summary>The engine starts and shows the main menu, or plays the named scene as the engine's editor plays an open
@@ -99,7 +165,7 @@ namespace Host
                 case "scroll" when float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float wheel): StandIn.SetScroll(new Vector2(0f, wheel)); break;
                 case "point": Report(Point(rest)); break;
                 case "console": Report(Console(rest)); break;
-                case "player" when int.TryParse(rest, out int player) && player > 0: StandIn.SetPlayer(player); return;
+                case "until": Report(Until(rest)); return;
                 case "quit": Application.Quit(); return;
                 default: System.Console.WriteLine($"unknown action '{line}' (help lists them)"); return;
             }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Mirror;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
@@ -10,29 +12,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Multiplayer: hosting and joining from the main menu, the lobby, the match, and the game's data on the wire.</summary>
+    /// <summary>Multiplayer: two players' games as processes of their own, from the main menu's lobby to the match's end, and the
+    /// game's data on the wire.</summary>
     public class MultiplayerTests : EngineTest
     {
         const string HostTab = "Canvas/MultiplayerHostPanel/Content/", JoinTab = "Canvas/MultiplayerJoinPanel/Content/", Dialog = "Canvas/DialogPanel/Content/";
-
-        static TerraScape.Networking.NetworkManager Manager => TerraScape.Networking.NetworkManager._networkManager;
-
-        /// <summary>The first player opens the host tab, picks the second map preset and a seed, and hosts on LAN or through Steam.</summary>
-        static void HostLobby(string how, string seed)
-        {
-            Host.Program.Start();
-            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/HostButton",
-                "click " + HostTab + "Presets/Content/Row(Clone)/MapPreset(Clone)#2", $"type {HostTab}Setup/SeedInput {seed}");
-            if (how == "LAN") Play($"click {HostTab}Setup/HostLanButton", $"type {Dialog}Input/InputField Alice", $"click {Dialog}positiveButton");
-            else Play($"click {HostTab}Setup/PublicLobbyToggle", $"click {HostTab}Setup/HostOnlineButton", "frames 5");
-        }
-
-        /// <summary>The second player of this process opens the join tab and joins by address through the two dialogs.</summary>
-        static string JoinByAddress(string address) => Play("player 2", "click Canvas/MultiplayerPanel/Content/JoinButton", $"click {JoinTab}Join/ConnectLanButton",
-            $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField {address}", $"click {Dialog}positiveButton", "screen");
-
-        /// <summary>The player ids of the lobby rows shown in the panel.</summary>
-        static List<string> LobbyRows(string panel) => Object.FindObjectsOfType<TerraScape.UI.LobbyPlayerEntry>().Where(e => Host.Program.PathOf(e.transform).StartsWith(panel)).Select(e => e.playerId).OrderBy(id => id).ToList();
 
         /// <summary>Writes the value with the writer registered for its type and reads it back with the registered reader.</summary>
         static T RoundTrip<T>(T value)
@@ -45,79 +29,54 @@ namespace Tests
             return read;
         }
 
+        /// <summary>Builds the card's building on the map's cell (X, Z).</summary>
+        static string[] Build(string card, string cell) => new[] { "click Canvas/GameMenu/BuildingsPanel/Content/Cards/" + card, "point " + cell, "key Build", "wait 2" };
+
         [Fact]
-        public void ASecondPlayerJoinsTheLanHostByAddressSeesItsMapAndSeedAndTheMatchStartsWithTheHostsTurn()
+        public void TwoPlayersInProcessesOfTheirOwnPlayALanMatchFromTheLobbyToItsEnd()
         {
-            HostLobby("LAN", "abc");
-            Assert.Equal(new[] { "0" }, LobbyRows(HostTab));
+            string store = Path.Combine(Path.GetTempPath(), "tests-" + System.Guid.NewGuid().ToString("N"));
+            using var alice = new HostProcess(store);
+            using var bob = new HostProcess(store);
+            alice.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/HostButton",
+                "click " + HostTab + "Presets/Content/Row(Clone)/MapPreset(Clone)#2", $"type {HostTab}Setup/SeedInput abc", $"click {HostTab}Setup/HostLanButton",
+                $"type {Dialog}Input/InputField Alice", $"click {Dialog}positiveButton");
 
-            // A typed text that is no address does nothing; an address where no host of this process listens is a disconnect.
-            string screen = JoinByAddress("no address");
-            Assert.Contains(JoinTab + "Join/ConnectLanButton", screen);
-            Assert.False(NetworkClient.active);
-            JoinByAddress("10.255.255.1");
-            Assert.False(NetworkClient.active);
-            Assert.Single(Manager.connectedPlayers);
-            Play($"click {JoinTab}Lobby/LeaveButton");
-
-            screen = JoinByAddress("localhost");
-            // The second player is a client of the host, not a host: it sees the host's map and seed and both players' rows.
-            Assert.True(NetworkClient.isConnected && !NetworkClient.activeHost && !NetworkServer.active);
+            // An address that is not this machine's is a disconnect at once: the joiner's lobby lists no one, and it leaves.
+            string screen = bob.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/JoinButton",
+                $"click {JoinTab}Join/ConnectLanButton", $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField 10.255.255.1", $"click {Dialog}positiveButton", "wait 1", "screen");
+            Assert.Contains("NETWORK MANAGER: OnClientDisconnect", screen);
+            Assert.DoesNotContain("LobbyPlayerEntry", screen);
+            screen = bob.Play($"click {JoinTab}Lobby/LeaveButton", "click Canvas/MultiplayerPanel/Content/JoinButton", $"click {JoinTab}Join/ConnectLanButton", $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField localhost", $"click {Dialog}positiveButton",
+                "until LobbyPlayerEntry Alice 0/Name: Alice", "until LobbyPlayerEntry Bob 1/Name: Bob", "screen");
+            // The joiner sees the host's map and seed, and both lobbies list both players by their typed names.
             Assert.Contains(JoinTab + "Lobby/MapName: Island", screen);
             Assert.Contains(JoinTab + "Lobby/SeedInput/Text: abc", screen);
-            Assert.Equal(new[] { "0", "1" }, LobbyRows(JoinTab));
-            Assert.Equal(new[] { "0", "1" }, LobbyRows(HostTab));
 
-            // The host starts: the game data goes to both players, and the scene changes once both have it.
-            screen = Play("player 1", $"click {HostTab}Lobby/StartButton", "wait 8", "screen");
-            Assert.Equal(GameMode.Multiplayer, GameData.loadedData.gameMode);
-            Assert.Equal("abc", GameData.loadedData.mapData.seed);
-            NetworkPlayer host = Manager.connectedPlayers[0], guest = Manager.connectedPlayers[1];
-            Assert.Same(host, Game.currentGame.localPlayer);
-            Assert.True(host.hasTurn && host.playerData.isHost);
-            Assert.False(guest.hasTurn || guest.playerData.isHost);
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(screen, @"PlayersPointsPanel/Content/PlayerPoints\(Clone\)/currentPoints(#\d)?: 0").Count);
+            // The host starts, places its keep and ends its turn; both build the same map from the same seed.
+            string hostLog = alice.Play("until LobbyPlayerEntry Bob 1/Name: Bob", $"click {HostTab}Lobby/StartButton");
+            string guestLog = bob.Play("until Another player's turn");
+            string host = alice.Play(new[] { "until Your turn" }.Concat(Build("Keep", "6 5")).Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until Another player's turn" }).ToArray());
+            string guest = bob.Play(new[] { "until Your turn" }.Concat(Build("Keep", "3 4"))
+                .Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until Another player's turn", "screen" }).ToArray());
+            string seed = Regex.Match(hostLog + host, "MAP SEED HASH: -?[0-9]+").Value;
+            Assert.NotEqual("", seed);
+            Assert.Contains(seed, guestLog + guest);
+            // Each sees the other's keep placed on its map.
+            Assert.Contains("RpcOnPlayerBuiltBuilding Keep at (6, -11, 5)", guest);
+            Assert.Matches(@"PlayerPoints\(Clone\)/playerNameText#2: Alice\n[^\n]*currentPoints#2: [1-9]", guest);
 
-            // The host places its keep and ends its turn: the turn goes to the second player, the host sees the others' turn.
-            Building keep = Configurations._configs.buildings.GetBuildingByType(BuildingType.Keep);
-            HexCell cell = Game.currentGame.hexGrid.cells.First(c => !c.IsGhostCell && Game.currentGame.CheckBuildable(keep, c) && c.neighbors.Where(n => n != null).Append(c).All(n => n.CurrentFeatureType == HexCellFeature.None));
-            screen = Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", $"point {cell.Coordinates.X} {cell.Coordinates.Z}", "key Build", "wait 2", "screen");
-            Assert.Contains("IngameMultiplayerPanel/Content/OwnTurnOverlay: Your turn", screen);
-            Assert.Matches(@"PlayerPoints\(Clone\)/playerNameText: Alice\n[^\n]*currentPoints: [1-9]", screen);
-            screen = Play("click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "wait 1", "screen");
-            Assert.True(guest.hasTurn);
-            Assert.False(host.hasTurn);
-            Assert.Contains("IngameMultiplayerPanel/Content/OtherPlayersTurnOverlay: Another player's turn", screen);
-            Assert.DoesNotContain("OwnTurnOverlay", screen);
-            Play("quit");
-            Assert.Empty(StandIn.Errors);
-        }
-
-        [Fact]
-        public void ASecondPlayerJoinsTheHostsSteamLobbyFromTheLobbyListAndTheHostCanKickIt()
-        {
-            HostLobby("Steam", "xyz");
-            Assert.Equal(new[] { "0" }, LobbyRows(HostTab));
-
-            // The friends-only list is empty (no friends here); the public list shows the host's lobby with its member count.
-            string screen = Play("player 2", "click Canvas/MultiplayerPanel/Content/JoinButton", $"click {JoinTab}Join/FriendsOnlyToggle", "screen");
-            Assert.DoesNotContain(JoinTab + "Join/Servers/SteamServerEntry", screen);
-            screen = Play($"click {JoinTab}Join/FriendsOnlyToggle", "screen");
-            Assert.Matches(@"Join/Servers/SteamServerEntry\(Clone\)/Name: Player's \w+ Lobby", screen);
-            Assert.Contains("Join/Servers/SteamServerEntry(Clone)/PlayerCount: 1/4", screen);
-
-            screen = Play($"click {JoinTab}Join/Servers/SteamServerEntry(Clone)/JoinButton", "frames 10", "screen");
-            Assert.True(NetworkClient.isConnected && !NetworkClient.activeHost);
-            Assert.Contains(JoinTab + "Lobby/SeedInput/Text: xyz", screen);
-            Assert.Equal(new[] { "0", "1" }, LobbyRows(HostTab));
-            // Each row shows the player's Steam name.
-            Assert.Contains(HostTab + "Lobby/Players/LobbyPlayerEntry Player 2 1/Name: Player 2", screen);
-            Assert.Contains(HostTab + "Lobby/Players/LobbyPlayerEntry Player 0/Name: Player", screen);
-
-            // The host kicks the second player from its row.
-            Play("player 1", $"click {HostTab}Lobby/Players/LobbyPlayerEntry Player 2 1/KickButton");
-            Assert.Equal(new[] { "0" }, LobbyRows(HostTab));
-            Assert.Single(Manager.connectedPlayers);
+            // The host sees the guest's keep, reaches the goal and ends its turn: the match is over, with one ranking on both sides.
+            host = alice.Play(new[] { "until Your turn", "console points add 100", "console exit" }.Concat(Build("House", "5 4"))
+                .Concat(new[] { "console level set 2", "console exit" }).Concat(Build("Field", "4 5"))
+                .Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until 2nd", "screen" }).ToArray());
+            guest = bob.Play("until 2nd", "screen");
+            Assert.Contains("RpcOnPlayerBuiltBuilding Keep at (3, -7, 4)", host);
+            foreach (string output in new[] { host, guest })
+            {
+                Assert.DoesNotContain("not seen", output);
+                Assert.Matches(@"PlayerRatingEntry\(Clone\)/rankingText: 1st\n[^\n]*playerNameText: Alice\n(.*\n)*[^\n]*rankingText#2: 2nd\n[^\n]*playerNameText#2: Bob", output);
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TerraScape.Networking;
 using UnityEngine;
 
@@ -6,8 +7,9 @@ namespace TerraScape.UI
 {
     /// <summary>
     /// The player list of a multiplayer lobby. It rebuilds one LobbyPlayerEntry per connected
-    /// player whenever the network manager reports a changed list or changed player data; the host
-    /// may kick other players from it.
+    /// player whenever the network manager reports a changed list, changed player data or a stopped
+    /// player; the host may kick other players from it. The host lists its connected players, a
+    /// client the players the server spawned for it.
     /// </summary>
     public class LobbyManager : MonoBehaviour
     {
@@ -32,7 +34,9 @@ namespace TerraScape.UI
             subscribedManager = manager;
             subscribedManager.onPlayerListChanged += OnPlayerListChanged;
             subscribedManager.onPlayerDataChanged += OnPlayerDataChanged;
-            UpdatePlayerList(subscribedManager.connectedPlayers);
+            subscribedManager.onClientPlayerDataChanged += OnPlayerDataChanged;
+            subscribedManager.onPlayerStopped += OnPlayerStopped;
+            UpdatePlayerList(Players);
         }
 
         private void OnDestroy()
@@ -46,6 +50,8 @@ namespace TerraScape.UI
             {
                 subscribedManager.onPlayerListChanged -= OnPlayerListChanged;
                 subscribedManager.onPlayerDataChanged -= OnPlayerDataChanged;
+                subscribedManager.onClientPlayerDataChanged -= OnPlayerDataChanged;
+                subscribedManager.onPlayerStopped -= OnPlayerStopped;
             }
             subscribedManager = null;
         }
@@ -59,15 +65,30 @@ namespace TerraScape.UI
         {
             if (subscribedManager != null)
             {
-                UpdatePlayerList(subscribedManager.connectedPlayers);
+                UpdatePlayerList(Players);
             }
         }
 
+        private void OnPlayerStopped(NetworkPlayer player)
+        {
+            OnPlayerDataChanged(player.playerData);
+        }
+
+        private List<NetworkPlayer> Players => Mirror.NetworkServer.active ? subscribedManager.connectedPlayers
+            : Mirror.NetworkClient.spawned.Values.Where(identity => identity != null).Select(identity => identity.GetComponent<NetworkPlayer>())
+                .Where(player => player != null).OrderBy(player => player.GetPlayerId()).ToList();
+
         /// <summary>
-        /// Replaces all rows, in the order of the list.
+        /// Replaces all rows, in the order of the list. A lobby that is gone shows nothing: its
+        /// events can outlive it (a player keeps the manager's list event as it was when the player
+        /// joined, and a lobby never shown is not told it is destroyed).
         /// </summary>
         private void UpdatePlayerList(List<NetworkPlayer> players)
         {
+            if (this == null)
+            {
+                return;
+            }
             foreach (LobbyPlayerEntry entry in entries)
             {
                 if (entry != null)

@@ -1,23 +1,25 @@
-// Stand-in for Mirror's attributes (the library cannot be had here). Without Mirror's code weaver they only mark the
-// game's methods and fields: a [Command] or [ClientRpc] method is a plain call that runs in place, and a [SyncVar] is a
-// plain field (its hook runs only where the game calls it).
+// Stand-in for Mirror's attributes (the library cannot be had here): the weaver stand-in makes the [Command] and
+// [ClientRpc] methods remote calls (RemoteCalls), and the server keeps the [SyncVar] fields in step (SyncVars).
 using System;
 using UnityEngine;
 
 namespace Mirror
 {
-    /// <summary>A field the server would keep in step on the clients; hook names the method called on change.</summary>
+    /// <summary>A field the server keeps in step on the clients; hook names the method called on change.</summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class SyncVarAttribute : PropertyAttribute
     {
         public string hook;
     }
 
-    /// <summary>A method a client would call on the server.</summary>
+    /// <summary>A method a client calls on the server; only the object's owner may, unless requiresAuthority is off.</summary>
     [AttributeUsage(AttributeTargets.Method)]
-    public class CommandAttribute : Attribute { }
+    public class CommandAttribute : Attribute
+    {
+        public bool requiresAuthority = true;
+    }
 
-    /// <summary>A method the server would call on every client.</summary>
+    /// <summary>A method the server calls on every client.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientRpcAttribute : Attribute { }
 

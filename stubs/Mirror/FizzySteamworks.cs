@@ -1,5 +1,6 @@
-// Stand-in for FizzySteamworks, Mirror's Steam transport (the library cannot be had here): a server listens in this
-// process under the local Steam user's SteamID, and a client reaches it under that SteamID as its address.
+// Stand-in for FizzySteamworks, Mirror's Steam transport (the library cannot be had here): a server listens on a free
+// loopback port and records it under the local Steam user in the Steam stand-in's shared store; a client finds the
+// host's port there by the SteamID it is given as address.
 using System;
 using Steamworks;
 using UnityEngine;
@@ -18,25 +19,23 @@ namespace Mirror.FizzySteam
                 Debug.LogError("SteamWorks not initialized. Server could not be started.");
                 return;
             }
-            InProcessTransport.Listen(this, Key(SteamUser.GetSteamID().m_SteamID));
+            SteamStore.SetPort(SteamUser.GetSteamID(), Loopback.Listen(0));
         }
 
-        internal override string ClientKey(string address)
+        internal override int ClientPort(string address)
         {
             if (!SteamAPI.initialized)
             {
                 Debug.LogError("SteamWorks not initialized. Client could not be started.");
-                return null;
+                return -1;
             }
-            return ulong.TryParse(address, out ulong steamId) ? Key(steamId) : null;
+            return ulong.TryParse(address, out ulong steamId) ? SteamStore.GetPort(new CSteamID(steamId)) : -1;
         }
 
-        internal override string ClientKey(Uri uri)
+        internal override int ClientPort(Uri uri)
         {
             if (uri.Scheme != Scheme) throw new ArgumentException($"Invalid url {uri}, use {Scheme}://SteamID instead", nameof(uri));
-            return ClientKey(uri.Host);
+            return ClientPort(uri.Host);
         }
-
-        static string Key(ulong steamId) => Scheme + ":" + steamId;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for kcp2k's KcpTransport (the library cannot be had here): a server listens on its Port in this process only,
-// and a client reaches it under kcp://host:port when the host names this machine.
+// Stand-in for kcp2k's KcpTransport (the library cannot be had here): a server listens at the loopback address on its
+// Port (over TCP, see Transport), and a client reaches kcp://host:port when the host names this machine.
 using System;
 using System.Linq;
 using System.Net;
@@ -14,18 +14,15 @@ namespace kcp2k
 
         public ushort Port = 7777;
 
-        public override void ServerStart() => InProcessTransport.Listen(this, Key(Port));
+        public override void ServerStart() => Loopback.Listen(Port);
 
-        internal override string ClientKey(string address) => IsThisMachine(address) ? Key(Port) : null;
+        internal override int ClientPort(string address) => IsThisMachine(address) ? Port : -1;
 
-        internal override string ClientKey(Uri uri)
+        internal override int ClientPort(Uri uri)
         {
             if (uri.Scheme != Scheme) throw new ArgumentException($"Invalid url {uri}, use {Scheme}://host:port instead", nameof(uri));
-            int port = uri.IsDefaultPort ? Port : uri.Port;
-            return IsThisMachine(uri.DnsSafeHost) ? Key(port) : null;
+            return IsThisMachine(uri.DnsSafeHost) ? (uri.IsDefaultPort ? Port : uri.Port) : -1;
         }
-
-        static string Key(int port) => Scheme + ":" + port;
 
         /// <summary>localhost, this machine's name, a loopback or unspecified address, or an address of one of this
         /// machine's network interfaces (nothing is looked up on the network).</summary>

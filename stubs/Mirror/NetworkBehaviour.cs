@@ -21,32 +21,10 @@ namespace Mirror
 
         public bool isServer => netIdentity != null && netIdentity.isServer;
         public bool isClient => netIdentity != null && netIdentity.isClient;
-        /// <summary>
-        /// The player object of the client of the player at work. A [ClientRpc] runs in place, for every client at once, so
-        /// inside one it is also the player of the client (of this process) that the server sends to: the client of the
-        /// connection whose player the object is, while that connection is ready to receive.
-        /// </summary>
-        public bool isLocalPlayer
-        {
-            get
-            {
-                NetworkIdentity identity = netIdentity;
-                if (identity == null) return false;
-                if (identity.isLocalPlayer) return true;
-                NetworkConnectionToClient owner = identity.connectionToClient;
-                return owner != null && owner.client != null && owner.identity == identity && owner.isReady && InClientRpc();
-            }
-        }
-
-        bool InClientRpc()
-        {
-            foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace(2, false).GetFrames())
-            {
-                System.Reflection.MethodBase method = frame.GetMethod();
-                if (method != null && method.DeclaringType != null && method.DeclaringType.IsInstanceOfType(this) && method.IsDefined(typeof(ClientRpcAttribute), false)) return true;
-            }
-            return false;
-        }
+        /// <summary>The player object of this process's client.</summary>
+        public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
+        /// <summary>Owned by this process's client.</summary>
+        public bool isOwned => netIdentity != null && netIdentity.isOwned;
         public uint netId => netIdentity != null ? netIdentity.netId : 0;
         public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
         public NetworkConnection connectionToServer => netIdentity != null ? netIdentity.connectionToServer : null;

@@ -1,6 +1,6 @@
-// Stand-in for Mirror's NetworkClient (the library cannot be had here): the client of the player whose machine is at work
-// (StandIn.Player). Each player of this process has a client of its own; the first client started is the one whose
-// scenes and objects are this process's: objects are started (OnStartClient, OnStartLocalPlayer) only for it.
+// Stand-in for Mirror's NetworkClient (the library cannot be had here): the one client of this process, its connection
+// to a server (the host's own through the local connection, else through the transport's sockets), the objects the
+// server spawned for it and the prefabs it makes its copies from.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,165 +8,124 @@ using UnityEngine;
 
 namespace Mirror
 {
+    internal enum ConnectState { None, Connecting, Connected, Disconnecting, Disconnected }
+
     public static class NetworkClient
     {
-        static readonly Dictionary<int, InProcessClient> clients = new Dictionary<int, InProcessClient>();
+        internal static ConnectState state;
+        internal static readonly MessageHandlers handlers = new MessageHandlers();
+        internal static Action onConnected;
+        internal static Action onDisconnected;
 
-        /// <summary>The client of the player at work (the host's client in host mode).</summary>
-        internal static InProcessClient current
-        {
-            get => clients.TryGetValue(StandIn.Player, out InProcessClient client) ? client : null;
-            set
-            {
-                if (value != null) clients[StandIn.Player] = value;
-                else clients.Remove(StandIn.Player);
-            }
-        }
+        /// <summary>The prefabs a spawned object can be made from, by asset id.</summary>
+        static readonly Dictionary<uint, GameObject> prefabs = new Dictionary<uint, GameObject>();
 
         /// <summary>Connecting or connected.</summary>
-        public static bool active => current != null && current.active;
+        public static bool active => state == ConnectState.Connecting || state == ConnectState.Connected;
 
         /// <summary>The client of a host: server and client in this process, joined by the local connection.</summary>
-        public static bool activeHost => current != null && current.isHost;
+        public static bool activeHost => connection is LocalConnectionToServer;
 
-        public static bool isConnected => current != null && current.isConnected;
+        public static bool isConnected => state == ConnectState.Connected;
 
-        /// <summary>Whether the client receives spawned objects; the game sets it too.</summary>
-        public static bool ready
-        {
-            get => current != null && current.ready;
-            set { if (current != null) current.ready = value; }
-        }
+        /// <summary>Whether the client takes part in the game; the game sets it too. Whether the server was told so is the
+        /// connection's isReady.</summary>
+        public static bool ready;
 
         public static bool isLoadingScene;
 
-        public static NetworkConnection connection => current?.connection;
+        public static NetworkConnection connection { get; internal set; }
 
         /// <summary>The player object of this client.</summary>
-        public static NetworkIdentity localPlayer
-        {
-            get => current?.localPlayer;
-            internal set { if (current != null) current.localPlayer = value; }
-        }
+        public static NetworkIdentity localPlayer { get; internal set; }
 
-        public static bool Ready()
+        /// <summary>The objects the server spawned for this client, by netId.</summary>
+        public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
+
+        /// <summary>A stable id made from the prefab's name, so every process registers the same ids.</summary>
+        internal static uint AssetIdOf(string name)
         {
-            if (current == null || current.connection == null)
+            unchecked
             {
-                Debug.LogError("Ready() called with invalid connection object: conn=null");
-                return false;
+                uint hash = 2166136261;
+                foreach (char c in name) hash = (hash ^ c) * 16777619;
+                return hash;
             }
-            return current.Ready();
         }
 
-        public static bool AddPlayer()
+        /// <summary>Registers the prefab under the asset id of its name.</summary>
+        internal static void RegisterPrefab(GameObject prefab)
         {
-            if (current == null || current.connection == null)
-            {
-                Debug.LogError("AddPlayer requires a valid NetworkClient.connection.");
-                return false;
-            }
-            return current.AddPlayer();
+            if (!prefab.TryGetComponent(out NetworkIdentity identity)) return;
+            identity.assetId = AssetIdOf(prefab.name);
+            prefabs[identity.assetId] = prefab;
         }
 
-        internal static void ResetStatics()
+        static void RegisterHandlers()
         {
-            clients.Clear();
-            InProcessClient.primary = null;
-            isLoadingScene = false;
-        }
-    }
-
-    internal enum ConnectState { None, Connecting, Connected, Disconnecting, Disconnected }
-
-    /// <summary>One client of this process and its connection to this process's server.</summary>
-    internal sealed class InProcessClient
-    {
-        /// <summary>The first client started while none was running: its scenes and objects are this process's.</summary>
-        internal static InProcessClient primary;
-
-        /// <summary>The player whose client this is.</summary>
-        internal readonly int player = StandIn.Player;
-        internal ConnectState state;
-        internal NetworkConnectionToServer connection;
-        internal bool ready;
-        internal NetworkIdentity localPlayer;
-        internal readonly MessageHandlers handlers = new MessageHandlers();
-        internal Action onConnected;
-        internal Action onDisconnected;
-        bool disconnectNotified;
-
-        /// <summary>Objects whose client side this client started, by netId.</summary>
-        readonly Dictionary<uint, NetworkIdentity> started = new Dictionary<uint, NetworkIdentity>();
-
-        internal InProcessClient()
-        {
-            if (primary == null || !primary.active) primary = this;
+            handlers.Clear();
             handlers.Register<SpawnMessage>((conn, msg) => OnSpawn(msg));
             handlers.Register<ObjectDestroyMessage>((conn, msg) => OnObjectDestroy(msg));
-        }
-
-        internal bool active => state == ConnectState.Connecting || state == ConnectState.Connected;
-        internal bool isConnected => state == ConnectState.Connected;
-        internal bool isHost => connection is LocalConnectionToServer;
-        internal bool isPrimary => primary == this;
-
-        /// <summary>Joins the server of this process through the local connection; the connected event follows.</summary>
-        internal void ConnectHost()
-        {
-            var toServer = new LocalConnectionToServer();
-            var toClient = new LocalConnectionToClient();
-            toServer.serverSide = toClient;
-            toClient.client = this;
-            connection = toServer;
-            state = ConnectState.Connected;
-            NetworkServer.SetLocalConnection(toClient);
-        }
-
-        /// <summary>Connects to the server listening in this process under the key (null: none); the connected or
-        /// disconnected event follows.</summary>
-        internal void Connect(string key)
-        {
-            state = ConnectState.Connecting;
-            NetworkLoop.Post(player, () =>
+            handlers.Register<EntityStateMessage>((conn, msg) => OnEntityState(msg));
+            handlers.Register<RpcMessage>((conn, msg) => RemoteCalls.OnRpc(msg));
+            handlers.Register<NotReadyMessage>((conn, msg) =>
             {
-                if (state != ConnectState.Connecting) return;
-                if (!InProcessTransport.IsListening(key))
-                {
-                    TransportDisconnected();
-                    return;
-                }
-                NetworkConnectionToClient serverSide = NetworkServer.NewConnection();
-                var toServer = new NetworkConnectionToServer { serverSide = serverSide };
-                serverSide.client = this;
-                connection = toServer;
-                bool accepted = false;
-                StandIn.AsPlayer(NetworkServer.player, () => accepted = NetworkServer.OnConnected(serverSide));
-                if (!accepted)
-                {
-                    serverSide.client = null;
-                    TransportDisconnected();
-                    return;
-                }
-                state = ConnectState.Connected;
-                onConnected?.Invoke();
+                ready = false;
+                connection.isReady = false;
             });
         }
 
-        internal void InvokeConnected()
+        /// <summary>Joins the server of this process through the local connection.</summary>
+        internal static void ConnectHost()
+        {
+            RegisterHandlers();
+            connection = new LocalConnectionToServer();
+            state = ConnectState.Connected;
+            NetworkServer.SetLocalConnection(new LocalConnectionToClient());
+        }
+
+        /// <summary>Connects to the port of this machine (-1: none); the connected or disconnected event follows at the
+        /// start of a frame.</summary>
+        internal static void Connect(int port)
+        {
+            RegisterHandlers();
+            connection = new NetworkConnectionToServer();
+            state = ConnectState.Connecting;
+            Loopback.Connect(port);
+        }
+
+        internal static void InvokeConnected()
         {
             if (state == ConnectState.Connected) onConnected?.Invoke();
         }
 
-        internal void OnData(byte[] data)
+        internal static void OnTransportEvent(TransportEvent kind, byte[] data)
         {
-            if (state != ConnectState.Connected) return;
-            handlers.Handle(connection, data);
+            switch (kind)
+            {
+                case TransportEvent.Connected:
+                    if (state != ConnectState.Connecting) return;
+                    state = ConnectState.Connected;
+                    onConnected?.Invoke();
+                    break;
+                case TransportEvent.Data: OnData(data); break;
+                case TransportEvent.Disconnected: TransportDisconnected(); break;
+            }
         }
 
-        internal bool Ready()
+        internal static void OnData(byte[] data)
         {
-            if (ready)
+            if (state == ConnectState.Connected) handlers.Handle(connection, data);
+        }
+
+        public static bool Ready()
+        {
+            if (connection == null)
+            {
+                Debug.LogError("Ready() called with invalid connection object: conn=null");
+                return false;
+            }
+            if (connection.isReady)
             {
                 Debug.LogError("NetworkClient is already ready. It shouldn't be called twice.");
                 return false;
@@ -177,9 +136,14 @@ namespace Mirror
             return true;
         }
 
-        internal bool AddPlayer()
+        public static bool AddPlayer()
         {
-            if (!ready)
+            if (connection == null)
+            {
+                Debug.LogError("AddPlayer requires a valid NetworkClient.connection.");
+                return false;
+            }
+            if (!connection.isReady)
             {
                 Debug.LogError("AddPlayer requires a ready NetworkClient.");
                 return false;
@@ -193,42 +157,58 @@ namespace Mirror
             return true;
         }
 
-        /// <summary>The object is this client's player, its local player.</summary>
-        internal void AddLocalPlayer(NetworkIdentity identity)
+        /// <summary>
+        /// An object of the server for this client: in host mode the server's own object, else a copy made from its prefab
+        /// (or the copy made before); then its SyncVars, and it is started (OnStartClient, OnStartLocalPlayer).
+        /// </summary>
+        static void OnSpawn(SpawnMessage message)
         {
-            localPlayer = identity;
-            if (connection != null) connection.identity = identity;
-            identity.owner = this;
-            if (isPrimary) identity.connectionToServer = connection;
-        }
-
-        void OnSpawn(SpawnMessage message)
-        {
-            NetworkIdentity identity = NetworkIdentity.FindSpawned(message.netId);
+            NetworkIdentity identity;
+            if (activeHost) identity = NetworkIdentity.FindSpawned(message.netId);
+            else if (!spawned.TryGetValue(message.netId, out identity) || identity == null)
+            {
+                if (!prefabs.TryGetValue(message.assetId, out GameObject prefab))
+                {
+                    Debug.LogError($"Failed to spawn server object, did you forget to add it to the NetworkManager? assetId={message.assetId} netId={message.netId}");
+                    return;
+                }
+                identity = UnityEngine.Object.Instantiate(prefab, message.position, message.rotation).GetComponent<NetworkIdentity>();
+                identity.transform.localScale = message.scale;
+                identity.netId = message.netId;
+            }
             if (identity == null) return;
-            if (message.isLocalPlayer) AddLocalPlayer(identity);
-            if (!isPrimary) return;
+            spawned[message.netId] = identity;
             identity.isOwned = message.isOwner;
             identity.isClient = true;
-            started[message.netId] = identity;
+            if (message.isLocalPlayer)
+            {
+                localPlayer = identity;
+                identity.isLocalPlayer = true;
+                identity.connectionToServer = connection;
+                connection.identity = identity;
+            }
+            if (!activeHost) SyncVars.Read(identity, message.payload);
             identity.OnStartClient();
             if (identity.isLocalPlayer) identity.OnStartLocalPlayer();
         }
 
-        void OnObjectDestroy(ObjectDestroyMessage message)
+        static void OnEntityState(EntityStateMessage message)
         {
-            if (started.TryGetValue(message.netId, out NetworkIdentity identity)) StopObject(identity);
+            if (spawned.TryGetValue(message.netId, out NetworkIdentity identity) && identity != null) SyncVars.Read(identity, message.payload);
         }
 
-        /// <summary>Stops the client side of an object this client started.</summary>
-        internal void StopObject(NetworkIdentity identity)
+        static void OnObjectDestroy(ObjectDestroyMessage message)
         {
-            if (!started.Remove(identity.netId)) return;
-            if (identity != null) identity.OnStopClient();
+            if (!spawned.TryGetValue(message.netId, out NetworkIdentity identity)) return;
+            spawned.Remove(message.netId);
+            if (identity == null) return;
+            identity.OnStopClient();
+            if (localPlayer == identity) localPlayer = null;
+            if (!activeHost) UnityEngine.Object.Destroy(identity.gameObject);
         }
 
-        /// <summary>The client leaves: the server learns of it, then this client's disconnected event runs.</summary>
-        internal void Disconnect()
+        /// <summary>The client leaves: the server learns of it, then the disconnected event runs.</summary>
+        internal static void Disconnect()
         {
             if (!active) return;
             state = ConnectState.Disconnecting;
@@ -239,10 +219,9 @@ namespace Mirror
 
         /// <summary>The connection is gone (refused, dropped or left): the disconnected event runs while the state is
         /// still what it was, then the client shuts down.</summary>
-        internal void TransportDisconnected()
+        internal static void TransportDisconnected()
         {
-            if (state == ConnectState.None || state == ConnectState.Disconnected || disconnectNotified) return;
-            disconnectNotified = true;
+            if (state == ConnectState.None || state == ConnectState.Disconnected) return;
             try
             {
                 onDisconnected?.Invoke();
@@ -253,22 +232,38 @@ namespace Mirror
             }
         }
 
-        /// <summary>Stops the objects this client started and forgets its connection.</summary>
-        void Shutdown()
+        /// <summary>Stops the objects of this client (a client's own copies are destroyed) and forgets its connection.</summary>
+        static void Shutdown()
         {
+            bool host = activeHost;
             state = ConnectState.Disconnected;
             ready = false;
-            foreach (NetworkIdentity identity in started.Values.ToList())
-                if (identity != null) identity.OnStopClient();
-            started.Clear();
+            foreach (NetworkIdentity identity in spawned.Values.ToList())
+            {
+                if (identity == null) continue;
+                identity.OnStopClient();
+                if (!host) UnityEngine.Object.Destroy(identity.gameObject);
+            }
+            spawned.Clear();
             localPlayer = null;
             if (connection != null) connection.identity = null;
             connection = null;
-            if (isPrimary) NetworkClient.isLoadingScene = false;
-            StandIn.AsPlayer(player, () =>
-            {
-                if (NetworkClient.current == this) NetworkClient.current = null;
-            });
+            isLoadingScene = false;
+            handlers.Clear();
+        }
+
+        internal static void ResetStatics()
+        {
+            state = ConnectState.None;
+            ready = false;
+            isLoadingScene = false;
+            connection = null;
+            localPlayer = null;
+            spawned.Clear();
+            prefabs.Clear();
+            handlers.Clear();
+            onConnected = null;
+            onDisconnected = null;
         }
     }
 }

@@ -1,7 +1,6 @@
-// Stand-in for Mirror's connections (the library cannot be had here): the server's connection to each client and a
-// client's connection to the server, paired in this process. The host's pair is the local connection (id 0).
-using System;
-
+// Stand-in for Mirror's connections (the library cannot be had here): the server's connection to each client and the
+// client's connection to the server, through the transport's sockets. The host's own pair is the local connection (id 0),
+// which hands messages on inside this process.
 namespace Mirror
 {
     public abstract class NetworkConnection
@@ -20,11 +19,7 @@ namespace Mirror
         }
 
         /// <summary>Packs the message into bytes and hands them to the other end.</summary>
-        public void Send<T>(T message) where T : struct, NetworkMessage
-        {
-            byte[] data = MessageHandlers.Pack(message);
-            Deliver(data);
-        }
+        public void Send<T>(T message) where T : struct, NetworkMessage => Deliver(MessageHandlers.Pack(message));
 
         internal abstract void Deliver(byte[] data);
 
@@ -36,70 +31,45 @@ namespace Mirror
     /// <summary>The server's end of a client's connection.</summary>
     public class NetworkConnectionToClient : NetworkConnection
     {
-        /// <summary>The client at the other end.</summary>
-        internal InProcessClient client;
-
         public NetworkConnectionToClient(int networkConnectionId) : base(networkConnectionId) { }
 
-        internal override void Deliver(byte[] data)
-        {
-            InProcessClient receiver = client;
-            if (receiver == null) return;
-            NetworkLoop.Post(receiver.player, () => receiver.OnData(data));
-        }
+        internal override void Deliver(byte[] data) => Loopback.ServerSend(connectionId, data);
 
-        /// <summary>The server drops this client: the server forgets it now, the client learns of it afterwards.</summary>
+        /// <summary>The server drops this client; the server learns of it at the next frame's start.</summary>
         public override void Disconnect()
         {
-            InProcessClient receiver = client;
-            client = null;
             isReady = false;
-            NetworkServer.OnTransportDisconnected(this);
-            if (receiver != null) NetworkLoop.Post(receiver.player, receiver.TransportDisconnected);
+            Loopback.ServerDisconnect(connectionId);
         }
     }
 
     /// <summary>The client's end of its connection to the server.</summary>
     public class NetworkConnectionToServer : NetworkConnection
     {
-        /// <summary>The server's end of this connection.</summary>
-        internal NetworkConnectionToClient serverSide;
-
         public NetworkConnectionToServer() : base(0) { }
 
-        internal override void Deliver(byte[] data)
-        {
-            NetworkConnectionToClient receiver = serverSide;
-            if (receiver == null) return;
-            NetworkLoop.Post(NetworkServer.player, () => NetworkServer.OnData(receiver, data));
-        }
+        internal override void Deliver(byte[] data) => Loopback.ClientSend(data);
 
-        /// <summary>The client leaves: the server learns of it afterwards.</summary>
         public override void Disconnect()
         {
-            NetworkConnectionToClient receiver = serverSide;
-            serverSide = null;
             isReady = false;
-            if (receiver != null)
-            {
-                receiver.client = null;
-                NetworkLoop.Post(NetworkServer.player, () => NetworkServer.OnTransportDisconnected(receiver));
-            }
+            Loopback.ClientDisconnect();
         }
     }
 
-    /// <summary>The server's end of the host's own client.</summary>
+    /// <summary>The server's end of the host's own client: what it sends reaches the client once the current networking
+    /// call has returned (NetworkLoop).</summary>
     internal sealed class LocalConnectionToClient : NetworkConnectionToClient
     {
         internal LocalConnectionToClient() : base(0) { }
 
+        internal override void Deliver(byte[] data) => NetworkLoop.Post(() => NetworkClient.OnData(data));
+
         public override void Disconnect()
         {
-            InProcessClient receiver = client;
-            client = null;
             isReady = false;
             NetworkServer.RemoveLocalConnection();
-            if (receiver != null) NetworkLoop.Post(receiver.player, receiver.TransportDisconnected);
+            NetworkLoop.Post(NetworkClient.TransportDisconnected);
         }
     }
 
@@ -108,20 +78,13 @@ namespace Mirror
     {
         internal override void Deliver(byte[] data)
         {
-            NetworkConnectionToClient receiver = serverSide;
-            if (receiver != null) NetworkServer.OnData(receiver, data);
+            if (NetworkServer.localConnection != null) NetworkServer.OnData(NetworkServer.localConnection, data);
         }
 
         public override void Disconnect()
         {
-            NetworkConnectionToClient receiver = serverSide;
-            serverSide = null;
             isReady = false;
-            if (receiver != null)
-            {
-                receiver.client = null;
-                NetworkServer.RemoveLocalConnection();
-            }
+            NetworkServer.RemoveLocalConnection();
         }
     }
 }

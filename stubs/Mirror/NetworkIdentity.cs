@@ -1,6 +1,5 @@
-// Stand-in for Mirror's NetworkIdentity (the library cannot be had here): the network id and roles of an object and the
-// start/stop callbacks of its NetworkBehaviours. Objects are shared by server and clients of this process, so the flags
-// tell how the process's own client sees the object; isLocalPlayer tells it for the client of the player at work.
+// Stand-in for Mirror's NetworkIdentity (the library cannot be had here): the network id, asset id and roles of an object
+// and the start/stop callbacks of its NetworkBehaviours. In host mode server and client share the object.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +16,13 @@ namespace Mirror
         [NonSerialized] bool clientStarted;
         [NonSerialized] bool localPlayerStarted;
 
+        /// <summary>The id of the prefab the object was made from (see NetworkClient.RegisterPrefab); a client makes its
+        /// copy of a spawned object from the prefab with that id.</summary>
+        public uint assetId;
+
+        /// <summary>The SyncVar bytes the server last sent, by behaviour and field (NetworkServer.SendChangedSyncVars).</summary>
+        [NonSerialized] internal byte[][] syncVarBytes;
+
         /// <summary>The id the server gave the object when it spawned it; 0 before that.</summary>
         [field: NonSerialized] public uint netId { get; internal set; }
 
@@ -26,11 +32,8 @@ namespace Mirror
         /// <summary>Started on this process's client.</summary>
         [field: NonSerialized] public bool isClient { get; internal set; }
 
-        /// <summary>The player object of the client of the player at work (StandIn.Player).</summary>
-        public bool isLocalPlayer => owner != null && owner.player == StandIn.Player;
-
-        /// <summary>The client of this process whose player the object is. Kept once set, as Mirror keeps isLocalPlayer.</summary>
-        [NonSerialized] internal InProcessClient owner;
+        /// <summary>The player object of this process's client. Kept once set, as Mirror keeps it.</summary>
+        [field: NonSerialized] public bool isLocalPlayer { get; internal set; }
 
         /// <summary>Owned by this process's client.</summary>
         [field: NonSerialized] public bool isOwned { get; internal set; }
@@ -55,10 +58,11 @@ namespace Mirror
 
         internal static void ResetStatics() => nextNetworkId = 1;
 
-        /// <summary>The object the server spawned under that id, if it still exists.</summary>
+        /// <summary>The object spawned under that id on the reading side (the server's, else the client's), if it still exists.</summary>
         internal static NetworkIdentity FindSpawned(uint id)
         {
-            return NetworkServer.spawned.TryGetValue(id, out NetworkIdentity identity) && identity != null ? identity : null;
+            Dictionary<uint, NetworkIdentity> spawned = NetworkServer.active ? NetworkServer.spawned : NetworkClient.spawned;
+            return spawned.TryGetValue(id, out NetworkIdentity identity) && identity != null ? identity : null;
         }
 
         internal void OnStartServer()
@@ -117,8 +121,8 @@ namespace Mirror
         /// <summary>An object destroyed while still spawned is unspawned first, so its stop callbacks run.</summary>
         void OnDestroy()
         {
-            if (isServer && !destroyCalled && netId != 0 && NetworkServer.running) NetworkServer.Destroy(gameObject);
-            if (owner != null && owner.localPlayer == this) owner.localPlayer = null;
+            if (isServer && !destroyCalled && netId != 0 && NetworkServer.active) NetworkServer.Destroy(gameObject);
+            if (NetworkClient.localPlayer == this) NetworkClient.localPlayer = null;
         }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for Mirror's message batching and dispatch (the library cannot be had here): messages are packed into bytes
-// (a ushort id of the message type, then the message through Writer<T>) and handed on in this process, in order.
+// Stand-in for Mirror's message dispatch and network loop (the library cannot be had here): messages are packed into bytes
+// (a ushort id of the message type, then the message through Writer<T>); what the sockets received is handled at the start
+// of each frame, and the SyncVars are compared at its end.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,9 +23,6 @@ namespace Mirror
             pending.Enqueue(action);
             if (depth == 0) Flush();
         }
-
-        /// <summary>As Post, run on the machine of the player it is for.</summary>
-        internal static void Post(int player, Action action) => Post(() => StandIn.AsPlayer(player, action));
 
         internal static void Run(Action action)
         {
@@ -60,6 +58,26 @@ namespace Mirror
                 flushing = false;
             }
         }
+
+        /// <summary>At the start of a frame: what the sockets received, in order, for the server and the client.</summary>
+        internal static void EarlyUpdate()
+        {
+            Run(() =>
+            {
+                while (Loopback.events.TryDequeue(out var e))
+                {
+                    try
+                    {
+                        if (e.server) NetworkServer.OnTransportEvent(e.id, e.kind, e.data);
+                        else if (e.id == Loopback.clientAttempt) NetworkClient.OnTransportEvent(e.kind, e.data);
+                    }
+                    catch (Exception ex) { Debug.LogException(ex); }
+                }
+            });
+        }
+
+        /// <summary>At the end of a frame: the server sends the SyncVars that changed.</summary>
+        internal static void LateUpdate() => Run(NetworkServer.SendChangedSyncVars);
 
         internal static void Reset()
         {

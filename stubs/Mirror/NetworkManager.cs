@@ -1,7 +1,6 @@
 // Stand-in for Mirror's NetworkManager (the library cannot be had here): starts and stops the server and the client of
 // this process and calls the virtual callbacks in Mirror's order. Host mode runs server and client here, joined by the
-// local connection; a client joins a host of this process through the transport's in-process address. Each player of the
-// process (StandIn.Player) has its own client and mode.
+// local connection; a client joins a server through the transport's sockets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,29 +36,15 @@ namespace Mirror
         public static int startPositionIndex;
         public static List<Transform> startPositions = new List<Transform>();
 
-        /// <summary>The mode of the player at work.</summary>
-        public NetworkManagerMode mode
-        {
-            get => modes.TryGetValue(StandIn.Player, out NetworkManagerMode m) ? m : NetworkManagerMode.Offline;
-            private set => modes[StandIn.Player] = value;
-        }
+        [field: NonSerialized] public NetworkManagerMode mode { get; private set; }
 
-        /// <summary>The client this manager started for the player at work.</summary>
-        InProcessClient client
-        {
-            get => clients.TryGetValue(StandIn.Player, out InProcessClient c) ? c : null;
-            set => clients[StandIn.Player] = value;
-        }
-
-        [NonSerialized] readonly Dictionary<int, NetworkManagerMode> modes = new Dictionary<int, NetworkManagerMode>();
-        [NonSerialized] readonly Dictionary<int, InProcessClient> clients = new Dictionary<int, InProcessClient>();
         [NonSerialized] bool serverStarted;
         [NonSerialized] bool clientLoadedScene;
         [NonSerialized] SceneOperation clientSceneOperation;
         [NonSerialized] AsyncOperation loadingSceneAsync;
 
         /// <summary>This manager's server or client is running.</summary>
-        public bool isNetworkActive => (serverStarted && NetworkServer.active) || (client != null && client.active);
+        public bool isNetworkActive => (serverStarted && NetworkServer.active) || NetworkClient.active;
 
         /// <summary>The connections that have a player.</summary>
         public int numPlayers => NetworkServer.connections.Count(kv => kv.Value.identity != null);
@@ -70,7 +55,11 @@ namespace Mirror
             NetworkLoop.Reset();
             NetworkServer.ResetStatics();
             NetworkClient.ResetStatics();
-            InProcessTransport.ResetStatics();
+            Loopback.Reset();
+            Engine.FrameStarting -= NetworkLoop.EarlyUpdate;
+            Engine.FrameStarting += NetworkLoop.EarlyUpdate;
+            Engine.FrameEnded -= NetworkLoop.LateUpdate;
+            Engine.FrameEnded += NetworkLoop.LateUpdate;
             singleton = null;
             networkSceneName = "";
             startPositionIndex = 0;
@@ -127,8 +116,8 @@ namespace Mirror
         /// <summary>Quitting stops the client, then the server.</summary>
         public virtual void OnApplicationQuit()
         {
-            foreach (int player in clients.Keys.ToList()) StandIn.AsPlayer(player, () => { if (client != null && client.isConnected) StopClient(); });
-            if (serverStarted && NetworkServer.running) StandIn.AsPlayer(NetworkServer.player, StopServer);
+            if (NetworkClient.isConnected) StopClient();
+            if (serverStarted && NetworkServer.active) StopServer();
         }
 
         Transport FindTransport()
@@ -153,7 +142,7 @@ namespace Mirror
         /// </summary>
         public void StartHost()
         {
-            if (NetworkServer.running || NetworkClient.active)
+            if (NetworkServer.active || NetworkClient.active)
             {
                 Debug.LogWarning("Server or Client already started.");
                 return;
@@ -163,13 +152,12 @@ namespace Mirror
                 mode = NetworkManagerMode.Host;
                 SetupServer();
                 OnStartServer();
-                client = new InProcessClient();
-                NetworkClient.current = client;
-                RegisterClientMessages(client);
-                client.ConnectHost();
+                RegisterPrefabs();
+                NetworkClient.ConnectHost();
+                RegisterClientMessages();
                 networkAddress = "localhost";
                 NetworkServer.OnConnected(NetworkServer.localConnection);
-                NetworkLoop.Post(client.InvokeConnected);
+                NetworkLoop.Post(NetworkClient.InvokeConnected);
                 OnStartClient();
                 OnStartHost();
             });
@@ -196,19 +184,24 @@ namespace Mirror
             NetworkServer.handlers.Register<ReadyMessage>((conn, msg) => OnServerReady((NetworkConnectionToClient)conn));
         }
 
-        void RegisterClientMessages(InProcessClient c)
+        void RegisterClientMessages()
         {
-            c.onConnected = OnClientConnectInternal;
-            c.onDisconnected = OnClientDisconnectInternal;
-            c.handlers.Register<NotReadyMessage>((conn, msg) => c.ready = false);
-            c.handlers.Register<SceneMessage>((conn, msg) => OnClientSceneInternal(c, msg));
+            NetworkClient.onConnected = OnClientConnectInternal;
+            NetworkClient.onDisconnected = OnClientDisconnectInternal;
+            NetworkClient.handlers.Register<SceneMessage>((conn, msg) => OnClientSceneInternal(msg));
         }
 
-        /// <summary>Connects to networkAddress through the transport; a server of this process under that address
-        /// accepts (OnClientConnect), else the client is told it was disconnected (OnClientDisconnect).</summary>
+        /// <summary>The prefabs a client makes the server's objects from: the player prefab.</summary>
+        void RegisterPrefabs()
+        {
+            if (playerPrefab != null) NetworkClient.RegisterPrefab(playerPrefab);
+        }
+
+        /// <summary>Connects to networkAddress through the transport; a server there accepts (OnClientConnect), else the
+        /// client is told it was disconnected (OnClientDisconnect).</summary>
         public void StartClient()
         {
-            if (client != null && client.active)
+            if (NetworkClient.active)
             {
                 Debug.LogWarning("Client already started.");
                 return;
@@ -216,15 +209,14 @@ namespace Mirror
             NetworkLoop.Run(() =>
             {
                 mode = NetworkManagerMode.ClientOnly;
-                string key = FindTransport().ClientKey(networkAddress);
-                BeginClient(key);
+                BeginClient(FindTransport().ClientPort(networkAddress));
             });
         }
 
         /// <summary>As StartClient, to the address of the URI (its scheme must be the transport's).</summary>
         public void StartClient(Uri uri)
         {
-            if (client != null && client.active)
+            if (NetworkClient.active)
             {
                 Debug.LogWarning("Client already started.");
                 return;
@@ -232,18 +224,17 @@ namespace Mirror
             NetworkLoop.Run(() =>
             {
                 mode = NetworkManagerMode.ClientOnly;
-                string key = FindTransport().ClientKey(uri);
+                int port = FindTransport().ClientPort(uri);
                 networkAddress = uri.Host;
-                BeginClient(key);
+                BeginClient(port);
             });
         }
 
-        void BeginClient(string key)
+        void BeginClient(int port)
         {
-            client = new InProcessClient();
-            NetworkClient.current = client;
-            RegisterClientMessages(client);
-            client.Connect(key);
+            RegisterPrefabs();
+            NetworkClient.Connect(port);
+            RegisterClientMessages();
             OnStartClient();
         }
 
@@ -261,18 +252,18 @@ namespace Mirror
         /// <summary>The client leaves: in host mode the server first learns that its local client is gone.</summary>
         public void StopClient()
         {
-            if (client == null || !client.active) return;
+            if (!NetworkClient.active) return;
             NetworkLoop.Run(() =>
             {
                 if (mode == NetworkManagerMode.Host && NetworkServer.localConnection != null) OnServerDisconnect(NetworkServer.localConnection);
-                client.Disconnect();
+                NetworkClient.Disconnect();
             });
         }
 
         /// <summary>OnStopServer, then every client is dropped and every spawned object destroyed.</summary>
         public void StopServer()
         {
-            if (!serverStarted || !NetworkServer.running) return;
+            if (!serverStarted || !NetworkServer.active) return;
             NetworkLoop.Run(() =>
             {
                 OnStopServer();
@@ -359,7 +350,7 @@ namespace Mirror
             OnClientDisconnect();
             OnStopClient();
             mode = mode == NetworkManagerMode.Host ? NetworkManagerMode.ServerOnly : NetworkManagerMode.Offline;
-            if (mode == NetworkManagerMode.Offline && !NetworkServer.running) networkSceneName = "";
+            if (mode == NetworkManagerMode.Offline && !NetworkServer.active) networkSceneName = "";
         }
 
         public virtual void OnStartClient() { }
@@ -370,8 +361,8 @@ namespace Mirror
         public virtual void OnClientConnect()
         {
             if (clientLoadedScene) return;
-            if (!client.ready) client.Ready();
-            if (autoCreatePlayer) client.AddPlayer();
+            if (!NetworkClient.connection.isReady) NetworkClient.Ready();
+            if (autoCreatePlayer) NetworkClient.AddPlayer();
         }
 
         /// <summary>Stops the client.</summary>
@@ -404,7 +395,7 @@ namespace Mirror
             OnServerChangeScene(newSceneName);
             NetworkServer.isLoadingScene = true;
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
-            if (NetworkServer.running) NetworkServer.SendToAll(new SceneMessage { sceneName = newSceneName });
+            if (NetworkServer.active) NetworkServer.SendToAll(new SceneMessage { sceneName = newSceneName });
             startPositionIndex = 0;
             startPositions.Clear();
         }
@@ -415,23 +406,22 @@ namespace Mirror
 
         public virtual void OnClientChangeScene(string newSceneName, SceneOperation sceneOperation, bool customHandling) { }
 
-        /// <summary>Makes the client ready again and, after a normal scene change, asks for a player if it has none.</summary>
+        /// <summary>Tells the server again that the client is ready (whatever the game set NetworkClient.ready to) and,
+        /// after a normal scene change, asks for a player if it has none.</summary>
         public virtual void OnClientSceneChanged()
         {
-            if (!client.ready) client.Ready();
-            if (clientSceneOperation == SceneOperation.Normal && autoCreatePlayer && client.localPlayer == null) client.AddPlayer();
+            if (!NetworkClient.connection.isReady) NetworkClient.Ready();
+            if (clientSceneOperation == SceneOperation.Normal && autoCreatePlayer && NetworkClient.localPlayer == null) NetworkClient.AddPlayer();
         }
 
-        /// <summary>Only the client whose scenes are this process's changes scene; another player's client has no scenes
-        /// here, so it stays not ready after the server's change.</summary>
-        void OnClientSceneInternal(InProcessClient c, SceneMessage message)
+        void OnClientSceneInternal(SceneMessage message)
         {
-            if (c.isConnected && c.isPrimary) ClientChangeScene(message.sceneName, message.sceneOperation, message.customHandling);
+            if (NetworkClient.isConnected) ClientChangeScene(message.sceneName, message.sceneOperation, message.customHandling);
         }
 
         /// <summary>
-        /// OnClientChangeScene runs; the server of this process (the only one a client can reach here) already
-        /// loads the scene, so the client loads nothing of its own.
+        /// OnClientChangeScene runs; then a client of another process loads the scene itself, unless the game handles
+        /// the load (customHandling). A host's server already loads it.
         /// </summary>
         protected void ClientChangeScene(string newSceneName, SceneOperation sceneOperation = SceneOperation.Normal, bool customHandling = false)
         {
@@ -441,7 +431,10 @@ namespace Mirror
                 return;
             }
             clientSceneOperation = sceneOperation;
+            NetworkClient.isLoadingScene = true;
             OnClientChangeScene(newSceneName, sceneOperation, customHandling);
+            if (NetworkServer.active || customHandling) return;
+            loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
         }
 
         /// <summary>The scene change is done: OnServerSceneChanged on a server, then OnClientSceneChanged on a
@@ -450,12 +443,11 @@ namespace Mirror
         {
             NetworkServer.isLoadingScene = false;
             NetworkClient.isLoadingScene = false;
-            // The scenes are those of the player whose client is this process's.
-            StandIn.AsPlayer(InProcessClient.primary != null ? InProcessClient.primary.player : StandIn.Player, () => NetworkLoop.Run(() =>
+            NetworkLoop.Run(() =>
             {
                 if (mode == NetworkManagerMode.Host || mode == NetworkManagerMode.ServerOnly) OnServerSceneChanged(networkSceneName);
-                if ((mode == NetworkManagerMode.Host || mode == NetworkManagerMode.ClientOnly) && client != null && client.isConnected) OnClientSceneChanged();
-            }));
+                if ((mode == NetworkManagerMode.Host || mode == NetworkManagerMode.ClientOnly) && NetworkClient.isConnected) OnClientSceneChanged();
+            });
         }
     }
 }

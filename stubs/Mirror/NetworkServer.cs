@@ -1,6 +1,6 @@
-// Stand-in for Mirror's NetworkServer (the library cannot be had here): the one server of this process, its
-// connections, the objects it spawned and who observes them. It is reached through a transport registered in this
-// process (see Transport) and never opens a socket.
+// Stand-in for Mirror's NetworkServer (the library cannot be had here): the one server of this process, its connections
+// (the host's own local connection and the clients of the transport's sockets), the objects it spawned and who observes
+// them, and their SyncVars kept in step on the clients.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,6 @@ namespace Mirror
 {
     public static class NetworkServer
     {
-        static int nextConnectionId = 1;
         internal static readonly MessageHandlers handlers = new MessageHandlers();
         internal static Action<NetworkConnectionToClient> OnConnectedEvent;
         internal static Action<NetworkConnectionToClient> OnDisconnectedEvent;
@@ -20,12 +19,8 @@ namespace Mirror
 
         internal static int maxConnections;
 
-        /// <summary>The server runs and the player at work (StandIn.Player) is the one whose machine runs it.</summary>
-        public static bool active => running && StandIn.Player == player;
-
-        /// <summary>The server of this process runs, on the machine of player.</summary>
-        internal static bool running;
-        internal static int player = 1;
+        /// <summary>The server runs.</summary>
+        public static bool active { get; private set; }
 
         /// <summary>Set while the server changes scenes.</summary>
         public static bool isLoadingScene;
@@ -39,19 +34,17 @@ namespace Mirror
         /// <summary>The server's end of the host's own client, in host mode.</summary>
         internal static NetworkConnectionToClient localConnection { get; private set; }
 
-        /// <summary>Starts listening with the transport (which throws if its address is taken in this process).</summary>
+        /// <summary>Starts listening with the transport (which throws the SocketException of a port in use).</summary>
         internal static void Listen(Transport serverTransport, int maxConns)
         {
             handlers.Clear();
             handlers.Register<ReadyMessage>((conn, msg) => SetClientReady((NetworkConnectionToClient)conn));
+            handlers.Register<CommandMessage>((conn, msg) => RemoteCalls.OnCommand((NetworkConnectionToClient)conn, msg));
             maxConnections = maxConns;
             transport = serverTransport;
             serverTransport.ServerStart();
-            running = true;
-            player = StandIn.Player;
+            active = true;
         }
-
-        internal static NetworkConnectionToClient NewConnection() => new NetworkConnectionToClient(nextConnectionId++);
 
         internal static void SetLocalConnection(NetworkConnectionToClient conn)
         {
@@ -70,10 +63,28 @@ namespace Mirror
             localConnection = null;
         }
 
+        internal static void OnTransportEvent(int connectionId, TransportEvent kind, byte[] data)
+        {
+            if (!active) return;
+            connections.TryGetValue(connectionId, out NetworkConnectionToClient conn);
+            switch (kind)
+            {
+                case TransportEvent.Connected:
+                    if (!OnConnected(new NetworkConnectionToClient(connectionId))) Loopback.ServerDisconnect(connectionId);
+                    break;
+                case TransportEvent.Data:
+                    if (conn != null) OnData(conn, data);
+                    break;
+                case TransportEvent.Disconnected:
+                    if (conn != null) OnTransportDisconnected(conn);
+                    break;
+            }
+        }
+
         /// <summary>A client connected: it is kept unless the server is full, and OnConnectedEvent runs.</summary>
         internal static bool OnConnected(NetworkConnectionToClient conn)
         {
-            if (!running || connections.Count >= maxConnections) return false;
+            if (!active || connections.Count >= maxConnections) return false;
             connections[conn.connectionId] = conn;
             OnConnectedEvent?.Invoke(conn);
             return true;
@@ -81,8 +92,7 @@ namespace Mirror
 
         internal static void OnData(NetworkConnectionToClient conn, byte[] data)
         {
-            if (!running || !connections.TryGetValue(conn.connectionId, out NetworkConnectionToClient known) || known != conn) return;
-            handlers.Handle(conn, data);
+            if (active && connections.TryGetValue(conn.connectionId, out NetworkConnectionToClient known) && known == conn) handlers.Handle(conn, data);
         }
 
         /// <summary>A client is gone: it is forgotten, then OnDisconnectedEvent runs (else its objects are destroyed).</summary>
@@ -96,7 +106,7 @@ namespace Mirror
 
         public static void SendToAll<T>(T message, int channelId = 0, bool sendToReadyOnly = false) where T : struct, NetworkMessage
         {
-            if (!running)
+            if (!active)
             {
                 Debug.LogWarning("Can not send using NetworkServer.SendToAll<T>(T msg) because NetworkServer is not active");
                 return;
@@ -161,10 +171,11 @@ namespace Mirror
                 netId = identity.netId,
                 isLocalPlayer = conn.identity == identity,
                 isOwner = identity.connectionToClient == conn,
+                assetId = identity.assetId,
                 position = t.localPosition,
                 rotation = t.localRotation,
                 scale = t.localScale,
-                payload = new ArraySegment<byte>(Array.Empty<byte>())
+                payload = SyncVars.Write(identity)
             });
         }
 
@@ -184,22 +195,23 @@ namespace Mirror
                 Debug.Log("AddPlayer: player object already exists");
                 return false;
             }
-            bool added = false;
             NetworkLoop.Run(() =>
             {
                 conn.identity = identity;
                 identity.connectionToClient = conn;
-                if (conn is LocalConnectionToClient && conn.client != null)
+                if (conn is LocalConnectionToClient && NetworkClient.activeHost)
                 {
                     identity.isOwned = true;
-                    conn.client.AddLocalPlayer(identity);
+                    identity.isLocalPlayer = true;
+                    identity.connectionToServer = NetworkClient.connection;
+                    NetworkClient.localPlayer = identity;
+                    NetworkClient.connection.identity = identity;
                 }
                 SetClientReady(conn);
                 if (identity.netId == 0) SpawnObject(player, conn);
                 else SendSpawnMessage(identity, conn);
-                added = true;
             });
-            return added;
+            return true;
         }
 
         /// <summary>Spawns the object on the server and shows it to every ready client.</summary>
@@ -210,7 +222,7 @@ namespace Mirror
 
         static void SpawnObject(GameObject obj, NetworkConnection ownerConnection)
         {
-            if (!running)
+            if (!active)
             {
                 Debug.LogError($"SpawnObject for {obj}, NetworkServer is not active. Cannot spawn objects without an active server.");
                 return;
@@ -227,14 +239,34 @@ namespace Mirror
             }
             identity.connectionToClient = (NetworkConnectionToClient)ownerConnection;
             if (ownerConnection is LocalConnectionToClient) identity.isOwned = true;
-            InProcessClient client = InProcessClient.primary;
-            identity.isClient = client != null && client.active;
+            identity.isClient = NetworkClient.activeHost;
             identity.isServer = true;
             identity.netId = NetworkIdentity.GetNextNetworkId();
             spawned[identity.netId] = identity;
+            identity.syncVarBytes = SyncVars.WriteFields(identity);
             identity.OnStartServer();
             foreach (NetworkConnectionToClient conn in connections.Values.ToList())
                 if (conn.isReady) AddObserver(identity, conn);
+        }
+
+        /// <summary>
+        /// Sends each object's SyncVars to its observers when their written bytes changed since the last time; in host mode
+        /// the host's client calls their hooks.
+        /// </summary>
+        internal static void SendChangedSyncVars()
+        {
+            if (!active) return;
+            foreach (NetworkIdentity identity in spawned.Values.ToList())
+            {
+                if (identity == null || identity.syncVarBytes == null) continue;
+                byte[][] before = identity.syncVarBytes, now = SyncVars.WriteFields(identity);
+                if (Enumerable.Range(0, now.Length).All(i => before[i].AsSpan().SequenceEqual(now[i]))) continue;
+                identity.syncVarBytes = now;
+                var message = new EntityStateMessage { netId = identity.netId, payload = SyncVars.Write(identity) };
+                foreach (NetworkConnectionToClient conn in identity.observers.ToList())
+                    if (conn != localConnection) conn.Send(message);
+                if (NetworkClient.activeHost) SyncVars.CallHooks(identity, before, now);
+            }
         }
 
         /// <summary>Removes the connection's player: destroyed, or only unspawned.</summary>
@@ -254,15 +286,15 @@ namespace Mirror
             if (obj != null && obj.TryGetComponent(out NetworkIdentity identity)) NetworkLoop.Run(() => DestroyObject(identity, true));
         }
 
-        /// <summary>Tells the observers, stops the object on this process's host client and on the server, then
-        /// destroys the GameObject (or leaves it unspawned).</summary>
+        /// <summary>Tells the observers, stops the object on the host's client and on the server, then destroys the
+        /// GameObject (or leaves it unspawned).</summary>
         static void DestroyObject(NetworkIdentity identity, bool destroy)
         {
             if (identity.netId == 0 || !spawned.TryGetValue(identity.netId, out NetworkIdentity known) || !ReferenceEquals(known, identity)) return;
-            foreach (NetworkConnectionToClient conn in identity.observers.ToList()) conn.Send(new ObjectDestroyMessage { netId = identity.netId });
+            foreach (NetworkConnectionToClient conn in identity.observers.ToList())
+                if (conn != localConnection) conn.Send(new ObjectDestroyMessage { netId = identity.netId });
             identity.observers.Clear();
-            InProcessClient client = InProcessClient.primary;
-            if (client != null && client.isHost) client.StopObject(identity);
+            if (NetworkClient.activeHost && NetworkClient.spawned.Remove(identity.netId)) identity.OnStopClient();
             identity.OnStopServer();
             spawned.Remove(identity.netId);
             if (destroy)
@@ -308,7 +340,7 @@ namespace Mirror
                     if (identity != null) DestroyObject(identity, true);
                 }
                 spawned.Clear();
-                running = false;
+                active = false;
                 NetworkIdentity.ResetStatics();
                 OnConnectedEvent = null;
                 OnDisconnectedEvent = null;
@@ -317,8 +349,7 @@ namespace Mirror
 
         internal static void ResetStatics()
         {
-            running = false;
-            player = 1;
+            active = false;
             isLoadingScene = false;
             transport = null;
             localConnection = null;
@@ -327,7 +358,6 @@ namespace Mirror
             handlers.Clear();
             OnConnectedEvent = null;
             OnDisconnectedEvent = null;
-            nextConnectionId = 1;
             NetworkIdentity.ResetStatics();
         }
     }

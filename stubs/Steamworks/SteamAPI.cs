@@ -1,6 +1,5 @@
 // Stand-in for Steamworks.NET's SteamAPI and callback dispatch (Steam cannot be reached here): the API starts with a
-// signed-in local user for each player of this process and keeps everything in this process; callbacks wait in a queue
-// until RunCallbacks, which delivers each on the machine of the player whose user it is for.
+// signed-in local user; callbacks wait in a queue until RunCallbacks delivers them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -46,7 +45,6 @@ namespace Steamworks
             initialized = false;
             CallbackDispatcher.Clear();
             SteamMatchmaking.ResetStatics();
-            SteamUser.users.Clear();
             SteamUserStats.ResetStatics();
         }
     }
@@ -58,8 +56,7 @@ namespace Steamworks
     internal static class CallbackDispatcher
     {
         static readonly List<ICallbackReceiver> registered = new List<ICallbackReceiver>();
-        /// <summary>Each callback with the player whose user it is for.</summary>
-        static readonly Queue<(object value, int player)> queue = new Queue<(object, int)>();
+        static readonly Queue<object> queue = new Queue<object>();
 
         internal static void Register(ICallbackReceiver callback)
         {
@@ -68,20 +65,20 @@ namespace Steamworks
 
         internal static void Unregister(ICallbackReceiver callback) => registered.Remove(callback);
 
-        /// <summary>Queues a callback for the user of the player at work.</summary>
-        internal static void Post<T>(T value) where T : struct => queue.Enqueue((value, StandIn.Player));
+        /// <summary>Queues a callback for the local user.</summary>
+        internal static void Post<T>(T value) where T : struct => queue.Enqueue(value);
 
         internal static void RunFrame()
         {
             int count = queue.Count;
             for (int i = 0; i < count && queue.Count > 0; i++)
             {
-                (object value, int player) = queue.Dequeue();
+                object value = queue.Dequeue();
                 registered.RemoveAll(c => c.OwnerDestroyed);
                 foreach (ICallbackReceiver callback in registered.ToArray())
                 {
                     if (!callback.Accepts(value)) continue;
-                    try { StandIn.AsPlayer(player, () => callback.Dispatch(value)); }
+                    try { callback.Dispatch(value); }
                     catch (Exception e) { Debug.LogException(e); }
                 }
             }

@@ -88,12 +88,10 @@ namespace Steamworks
             else if (lobby.owner == user) lobby.owner = lobby.members[0];
         }
 
-        /// <summary>Every user of this process leaves every lobby.</summary>
+        /// <summary>The local user leaves every lobby.</summary>
         internal static void LeaveAllLobbies()
         {
-            foreach (CSteamID user in SteamUser.users.ToList())
-                foreach (Lobby lobby in lobbies.Where(l => l.members.Contains(user)).ToList())
-                    StandIn.AsPlayer((int)user.AccountId, () => LeaveLobby(lobby.id));
+            foreach (Lobby lobby in lobbies.Where(l => l.members.Contains(SteamUser.LocalUser)).ToList()) LeaveLobby(lobby.id);
         }
 
         /// <summary>Only the owner may open or close a lobby; a closed lobby is neither joined nor listed.</summary>

@@ -1,26 +1,23 @@
-// Stand-in for Steamworks.NET's SteamUser, SteamFriends and SteamUtils (Steam cannot be reached here): each player of this
-// process (StandIn.Player) is a signed-in user with a fixed SteamID and persona name, no friends, Steam's interface in English.
-using System.Collections.Generic;
+// Stand-in for Steamworks.NET's SteamUser, SteamFriends and SteamUtils (Steam cannot be reached here): the process is one
+// signed-in user, its SteamID and persona name from the environment, with no friends and Steam's interface in English.
+using System;
 using UnityEngine;
 
 namespace Steamworks
 {
     public static class SteamUser
     {
-        /// <summary>The users of the players who used Steam here.</summary>
-        internal static readonly HashSet<CSteamID> users = new HashSet<CSteamID>();
+        /// <summary>The local user: the SteamID in STEAM_USER_ID, else an individual account (id = the process id, desktop
+        /// instance) in the public universe.</summary>
+        internal static CSteamID LocalUser => ulong.TryParse(Environment.GetEnvironmentVariable("STEAM_USER_ID"), out ulong id)
+            ? new CSteamID(id) : new CSteamID((uint)Environment.ProcessId, 1, CSteamID.AccountTypeIndividual);
 
-        /// <summary>The local user of the player at work: an individual account (id = the player's number, desktop instance)
-        /// in the public universe.</summary>
-        internal static CSteamID LocalUser => new CSteamID((uint)StandIn.Player, 1, CSteamID.AccountTypeIndividual);
-
-        /// <summary>"Player" for the first player, "Player N" for the N-th.</summary>
-        internal static string PersonaNameOf(CSteamID user) => user.AccountId == 1 ? "Player" : "Player " + user.AccountId;
+        /// <summary>The persona name in STEAM_PERSONA_NAME, else "Player".</summary>
+        internal static string PersonaName => Environment.GetEnvironmentVariable("STEAM_PERSONA_NAME") is string name && name.Length > 0 ? name : "Player";
 
         public static CSteamID GetSteamID()
         {
             SteamAPI.TestIfAvailable();
-            users.Add(LocalUser);
             return LocalUser;
         }
     }
@@ -30,14 +27,14 @@ namespace Steamworks
         public static string GetPersonaName()
         {
             SteamAPI.TestIfAvailable();
-            return SteamUser.PersonaNameOf(SteamUser.LocalUser);
+            return SteamUser.PersonaName;
         }
 
-        /// <summary>The name of a user of this process; "[unknown]" for anyone else, as Steam answers for users it does not know.</summary>
+        /// <summary>The local user's name; "[unknown]" for anyone else, as Steam answers for users it does not know.</summary>
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
             SteamAPI.TestIfAvailable();
-            return steamIDFriend == SteamUser.LocalUser || SteamUser.users.Contains(steamIDFriend) ? SteamUser.PersonaNameOf(steamIDFriend) : "[unknown]";
+            return steamIDFriend == SteamUser.LocalUser ? SteamUser.PersonaName : "[unknown]";
         }
 
         /// <summary>The friends list is empty.</summary>
@@ -54,12 +51,12 @@ namespace Steamworks
             return CSteamID.Nil;
         }
 
-        /// <summary>Only the users of this process are known to be in the game (with the lobby they are in); false for anyone else.</summary>
+        /// <summary>Only the local user is known to be in the game (with the lobby it is in); false for anyone else.</summary>
         public static bool GetFriendGamePlayed(CSteamID steamIDFriend, out FriendGameInfo_t pFriendGameInfo)
         {
             SteamAPI.TestIfAvailable();
             pFriendGameInfo = default;
-            if (steamIDFriend != SteamUser.LocalUser && !SteamUser.users.Contains(steamIDFriend)) return false;
+            if (steamIDFriend != SteamUser.LocalUser) return false;
             pFriendGameInfo.m_steamIDLobby = SteamMatchmaking.LobbyOf(steamIDFriend);
             return true;
         }
@@ -73,5 +70,30 @@ namespace Steamworks
             SteamAPI.TestIfAvailable();
             return "english";
         }
+    }
+
+    /// <summary>
+    /// What the processes of this machine share, as Steam's servers would: a folder named by STEAM_STANDIN_DIR, else one
+    /// under the temporary folder. Here: the port each user's FizzySteam server listens on.
+    /// </summary>
+    internal static class SteamStore
+    {
+        static string Folder
+        {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR");
+                if (string.IsNullOrEmpty(folder)) folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-standin");
+                System.IO.Directory.CreateDirectory(folder);
+                return folder;
+            }
+        }
+
+        static string PortFile(CSteamID user) => System.IO.Path.Combine(Folder, "user-" + user.m_SteamID + ".port");
+
+        internal static void SetPort(CSteamID user, int port) => System.IO.File.WriteAllText(PortFile(user), port.ToString());
+
+        /// <summary>The user's server port, or -1 when it has none.</summary>
+        internal static int GetPort(CSteamID user) => System.IO.File.Exists(PortFile(user)) && int.TryParse(System.IO.File.ReadAllText(PortFile(user)), out int port) ? port : -1;
     }
 }

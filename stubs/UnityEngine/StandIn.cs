@@ -27,7 +27,6 @@ namespace UnityEngine
             Engine.Reset();
             errors.Clear();
             QuitRequested = false;
-            Player = 1;
             Random.InitState(0);
             SynchronizationContext.SetSynchronizationContext(Engine.context);
             Engine.RunInitializeOnLoadMethods();
