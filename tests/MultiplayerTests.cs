@@ -32,30 +32,43 @@ namespace Tests
         /// <summary>Builds the card's building on the map's cell (X, Z).</summary>
         static string[] Build(string card, string cell) => new[] { "click Canvas/GameMenu/BuildingsPanel/Content/Cards/" + card, "point " + cell, "key Build", "wait 2" };
 
+        /// <summary>The first player opens the host tab, picks the second map preset (and types the seed, if given) and hosts on LAN as Alice.</summary>
+        static void HostOnLan(HostProcess alice, string seed) => alice.Play(new[] { "click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton",
+            "click Canvas/MultiplayerPanel/Content/HostButton", "click " + HostTab + "Presets/Content/Row(Clone)/MapPreset(Clone)#2" }
+            .Concat(seed != null ? new[] { $"type {HostTab}Setup/SeedInput {seed}" } : new string[0])
+            .Concat(new[] { $"click {HostTab}Setup/HostLanButton", $"type {Dialog}Input/InputField Alice", $"click {Dialog}positiveButton" }).ToArray());
+
+        /// <summary>The other player, in the join tab, joins by address as Bob (a Leave first goes back to the tabs).</summary>
+        static string[] JoinByAddress(string address) => new[] { "click Canvas/MultiplayerPanel/Content/JoinButton", $"click {JoinTab}Join/ConnectLanButton",
+            $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField {address}", $"click {Dialog}positiveButton" };
+
+        /// <summary>The host starts once Bob is in its lobby; what both printed until both are in the game.</summary>
+        static (string host, string guest) StartMatch(HostProcess alice, HostProcess bob) =>
+            (alice.Play("until LobbyPlayerEntry Bob 1/Name: Bob", $"click {HostTab}Lobby/StartButton"), bob.Play("until OtherPlayersTurnOverlay: Another player's turn"));
+
+        static string NewStore() => Path.Combine(Path.GetTempPath(), "tests-" + System.Guid.NewGuid().ToString("N"));
+
         [Fact]
         public void TwoPlayersInProcessesOfTheirOwnPlayALanMatchFromTheLobbyToItsEnd()
         {
-            string store = Path.Combine(Path.GetTempPath(), "tests-" + System.Guid.NewGuid().ToString("N"));
+            string store = NewStore();
             using var alice = new HostProcess(store);
             using var bob = new HostProcess(store);
-            alice.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/HostButton",
-                "click " + HostTab + "Presets/Content/Row(Clone)/MapPreset(Clone)#2", $"type {HostTab}Setup/SeedInput abc", $"click {HostTab}Setup/HostLanButton",
-                $"type {Dialog}Input/InputField Alice", $"click {Dialog}positiveButton");
+            HostOnLan(alice, "abc");
 
             // An address that is not this machine's is a disconnect at once: the joiner's lobby lists no one, and it leaves.
-            string screen = bob.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/JoinButton",
-                $"click {JoinTab}Join/ConnectLanButton", $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField 10.255.255.1", $"click {Dialog}positiveButton", "wait 1", "screen");
+            string screen = bob.Play(new[] { "click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton" }
+                .Concat(JoinByAddress("10.255.255.1")).Append("wait 1").Append("screen").ToArray());
             Assert.Contains("NETWORK MANAGER: OnClientDisconnect", screen);
             Assert.DoesNotContain("LobbyPlayerEntry", screen);
-            screen = bob.Play($"click {JoinTab}Lobby/LeaveButton", "click Canvas/MultiplayerPanel/Content/JoinButton", $"click {JoinTab}Join/ConnectLanButton", $"type {Dialog}Input/InputField Bob", $"click {Dialog}positiveButton", $"type {Dialog}Input/InputField localhost", $"click {Dialog}positiveButton",
-                "until LobbyPlayerEntry Alice 0/Name: Alice", "until LobbyPlayerEntry Bob 1/Name: Bob", "screen");
+            screen = bob.Play(new[] { $"click {JoinTab}Lobby/LeaveButton" }.Concat(JoinByAddress("localhost"))
+                .Concat(new[] { "until LobbyPlayerEntry Alice 0/Name: Alice", "until LobbyPlayerEntry Bob 1/Name: Bob", "screen" }).ToArray());
             // The joiner sees the host's map and seed, and both lobbies list both players by their typed names.
             Assert.Contains(JoinTab + "Lobby/MapName: Island", screen);
             Assert.Contains(JoinTab + "Lobby/SeedInput/Text: abc", screen);
 
             // The host starts, places its keep and ends its turn; both build the same map from the same seed.
-            string hostLog = alice.Play("until LobbyPlayerEntry Bob 1/Name: Bob", $"click {HostTab}Lobby/StartButton");
-            string guestLog = bob.Play("until Another player's turn");
+            (string hostLog, string guestLog) = StartMatch(alice, bob);
             string host = alice.Play(new[] { "until Your turn" }.Concat(Build("Keep", "6 5")).Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until Another player's turn" }).ToArray());
             string guest = bob.Play(new[] { "until Your turn" }.Concat(Build("Keep", "3 4"))
                 .Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until Another player's turn", "screen" }).ToArray());
@@ -77,6 +90,22 @@ namespace Tests
                 Assert.DoesNotContain("not seen", output);
                 Assert.Matches(@"PlayerRatingEntry\(Clone\)/rankingText: 1st\n[^\n]*playerNameText: Alice\n(.*\n)*[^\n]*rankingText#2: 2nd\n[^\n]*playerNameText#2: Bob", output);
             }
+        }
+
+        [Fact]
+        public void WithoutATypedSeedBothPlayersBuildTheMapOfTheSeedTheHostSent()
+        {
+            string store = NewStore();
+            using var alice = new HostProcess(store);
+            using var bob = new HostProcess(store);
+            HostOnLan(alice, null);
+            bob.Play(new[] { "click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton" }.Concat(JoinByAddress("localhost")).ToArray());
+            (string host, string guest) = StartMatch(alice, bob);
+            host += alice.Play("until Your turn");
+            guest += bob.Play("wait 3");
+            string seed = Regex.Match(host, "MAP SEED HASH: -?[0-9]+").Value;
+            Assert.NotEqual("", seed);
+            Assert.Contains(seed, guest);
         }
 
         [Fact]

@@ -319,7 +319,7 @@ namespace TerraScape.UI
 
             if (SteamManager.Initialized && SteamManager.IsSteamProject)
             {
-                GameData.loadedData = new GameData(mulitplayerMapSize, multiplayerMapShape, multiplayerLandscape, elevationOffset, normalizedCurveOffset, GameMode.Multiplayer, customMultiplayerSeed);
+                GameData.loadedData = gameData;
                 // The lobby is closed to new joiners once the match data has been sent out.
                 SteamLobby.SetLobbyJoinable(false);
             }
