@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Mirror;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
-using TerraScape.Map;
 using TerraScape.Networking;
 using UnityEngine;
 using Xunit;
