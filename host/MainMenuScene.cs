@@ -69,8 +69,8 @@ namespace Host
 
             Add<VersionPanel>(Ui("VersionPanel", canvas), ("showVersionNumber", true), ("versionNumber", Label("Version", canvas, "")));
 
-            // The menu starts once the game manager has initialized, as the scene's start does.
-            GameManager.onInitializationComplete += _ => mainMenu.Initialize();
+            // The menu starts once the game manager has initialized and the scene's scripts have started, as the scene's start does.
+            GameManager.onInitializationComplete += _ => mainMenu.Invoke(nameof(MainMenu.Initialize), 0f);
             Activate();
         }
 

@@ -43,6 +43,7 @@ namespace Host
   point X Z            put the pointer over the map's hex cell at coordinates (X, Z)
   console TEXT         open the game's console, type TEXT and submit it
   until TEXT [SECONDS] run frames until a screen text or a logged line holds TEXT (fails after SECONDS, 30 if not given)
+  steam-invite LOBBY   accept, in Steam's overlay, an invitation to the Steam lobby with that id
   quit                 quit the game";
 
         static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -53,7 +54,8 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            Start(args.FirstOrDefault());
+            // The game's own launch arguments (+connect_lobby ID) are the game's to read.
+            Start(args.Length > 0 && !args[0].StartsWith("+") ? args[0] : null);
             new Thread(() =>
             {
                 string read;
@@ -166,6 +168,7 @@ namespace Host
                 case "point": Report(Point(rest)); break;
                 case "console": Report(Console(rest)); break;
                 case "until": Report(Until(rest)); return;
+                case "steam-invite" when ulong.TryParse(rest, out ulong lobby): StandIn.AcceptSteamInvite(lobby); break;
                 case "quit": Application.Quit(); return;
                 default: System.Console.WriteLine($"unknown action '{line}' (help lists them)"); return;
             }

@@ -308,7 +308,7 @@ namespace Tests
         {
             static CanvasGroup Group(TerraScape.UI.Panel panel) => ((RectTransform)Field(panel, "content")).GetComponent<CanvasGroup>();
             Host.Program.Start();
-            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton");
+            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton");
             // The Timber notification, its lifetime over, fades while it stays open; the fade's end hides it.
             TerraScape.UI.UnlockDeckAndBuildingNotification unlock = null;
             for (int i = 0; i < 900 && (unlock == null || !unlock.isActive || Group(unlock).alpha == 1f); i++)

@@ -17,7 +17,8 @@ namespace Tests
         readonly string dataPath = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
         int sent, taken, read;
 
-        public HostProcess(string steamStore, params string[] args)
+        /// <summary>Starts the game as the Steam user with that persona name, with the game's launch arguments.</summary>
+        public HostProcess(string steamStore, string steamName = "Player", params string[] args)
         {
             Directory.CreateDirectory(dataPath);
             var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
@@ -25,6 +26,7 @@ namespace Tests
             foreach (string arg in args) info.ArgumentList.Add(arg);
             info.Environment["PERSISTENT_DATA_PATH"] = dataPath;
             info.Environment["STEAM_STANDIN_DIR"] = steamStore;
+            info.Environment["STEAM_PERSONA_NAME"] = steamName;
             process = Process.Start(info);
             process.OutputDataReceived += (sender, e) => Append(e.Data, true);
             process.ErrorDataReceived += (sender, e) => Append(e.Data, false);

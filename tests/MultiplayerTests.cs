@@ -91,6 +91,57 @@ namespace Tests
             }
         }
 
+        /// <summary>The first player hosts a public Steam lobby; what the game printed until its lobby lists it.</summary>
+        static string HostSteamLobby(HostProcess alice) => alice.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton",
+            "click Canvas/MultiplayerPanel/Content/HostButton", $"click {HostTab}Setup/PublicLobbyToggle", $"click {HostTab}Setup/HostOnlineButton", "until LobbyPlayerEntry Alice 0/Name: Alice");
+
+        [Fact]
+        public void APlayerFindsTheSteamLobbyOfAnotherProcessInItsListAndJoinsIt()
+        {
+            string store = NewStore();
+            using var alice = new HostProcess(store, "Alice");
+            using var bob = new HostProcess(store, "Bob");
+            HostSteamLobby(alice);
+
+            // Bob has no friends, so the friends-only list is empty; the public list shows Alice's lobby with its one player.
+            string screen = bob.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton", "click Canvas/MultiplayerPanel/Content/JoinButton",
+                $"click {JoinTab}Join/FriendsOnlyToggle", "screen");
+            Assert.DoesNotContain("SteamServerEntry", screen);
+            screen = bob.Play($"click {JoinTab}Join/FriendsOnlyToggle", "screen");
+            Assert.Contains(JoinTab + "Join/Servers/SteamServerEntry(Clone)/Name: Alice's TerraScape Lobby", screen);
+            Assert.Contains(JoinTab + "Join/Servers/SteamServerEntry(Clone)/PlayerCount: 1/4", screen);
+
+            // Joined from the row, both lobbies list both players by their Steam names.
+            screen = bob.Play($"click {JoinTab}Join/Servers/SteamServerEntry(Clone)/JoinButton", "until LobbyPlayerEntry Bob 1/Name: Bob", "screen");
+            string hostScreen = alice.Play("until LobbyPlayerEntry Bob 1/Name: Bob", "screen");
+            foreach (var (shown, tab) in new[] { (screen, JoinTab), (hostScreen, HostTab) })
+                foreach (string row in new[] { "LobbyPlayerEntry Alice 0/Name: Alice", "LobbyPlayerEntry Bob 1/Name: Bob" })
+                    Assert.Contains(tab + "Lobby/Players/" + row, shown);
+        }
+
+        [Fact]
+        public void APlayerStartedWithConnectLobbyJoinsItOnceAndTheStartedMatchKeepsAnInvitedThirdOut()
+        {
+            string store = NewStore();
+            using var alice = new HostProcess(store, "Alice");
+            HostSteamLobby(alice);
+            // The lobby's id, as Steam gives it to a friend's launch command.
+            string lobby = Path.GetFileNameWithoutExtension(Directory.GetFiles(store, "lobby-*").Single()).Substring("lobby-".Length);
+
+            using var bob = new HostProcess(store, "Bob", "+connect_lobby", lobby);
+            string guest = bob.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "until LobbyPlayerEntry Alice 0/Name: Alice", "until LobbyPlayerEntry Bob 1/Name: Bob");
+            Assert.Single(Regex.Matches(guest, "STEAM: JoinLobby"));
+            Assert.DoesNotContain("not seen", guest);
+            alice.Play("until LobbyPlayerEntry Bob 1/Name: Bob", $"click {HostTab}Lobby/StartButton", "until Your turn");
+            Assert.DoesNotContain("not seen", bob.Play("until Another player's turn"));
+
+            // The match closed the lobby: a third player who accepts an invitation to it in Steam's overlay does not get in.
+            using var carol = new HostProcess(store, "Carol");
+            string third = carol.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "steam-invite " + lobby, "wait 2");
+            Assert.Contains("STEAM: OnLobbyJoinRequested", third);
+            Assert.DoesNotContain("OnClientConnect", third);
+        }
+
         [Fact]
         public void WithoutATypedSeedBothPlayersBuildTheMapOfTheSeedTheHostSent()
         {

@@ -43,7 +43,7 @@ namespace Tests
             Assert.True(Achieved("ACH_OPEN_MULTIPLAYER"));
             Assert.Equal(GameEventState.Completed, MetaProgression.GetObjectiveData("achievement_open_multiplayer").state);
 
-            Play("click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
+            Play("click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
             BaseObjective mapGoal = Objective("mapgoal_place_buildings", ObjectiveType.MapGoal);
             Assert.Equal("0/2 Place buildings 10 Score", Row(mapGoal));
 
@@ -147,7 +147,7 @@ namespace Tests
         public void APenaltyFailsItsMapGoalAndFinishedMapGoalsStayFinishedInTheGameSave()
         {
             NewProgramRun();
-            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
+            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
             PlaceKeepAndWoodcutter();
             int before = Game.currentGame.localPlayer.GetCurrentPoints();
             BaseObjective demolish = Objective("mapgoal_demolish", ObjectiveType.MapGoal);
@@ -193,7 +193,7 @@ namespace Tests
             for (int i = 0; i < 3; i++) opened.ReachedCounter();
             Assert.Equal(1, opened.Progress);
 
-            Play("click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton", "wait 5",
+            Play("click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5",
                 "click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", "point 3 5", "key Build", "wait 2");
             var anyBuilding = new BuildingCounterParameter();
             var placed = Counter<PlaceBuildingCounter>(("requiredAmount", 1), ("buildingCounterParameter", anyBuilding));

@@ -93,7 +93,6 @@ namespace Tests
             Assert.Contains("Canvas/MainMenu/SettingsButton/Label: Einstellungen", screen);
             Assert.Contains(Panel + "Heading: Einstellungen", screen);
             Assert.Contains(Panel + "windowDropdown/Label: Vollbildfenster", screen);
-            Assert.Contains("LoadingScreen(Clone)/Progress: Lädt", screen);
             // The dropdowns' option lists are translated too, and keep their choice.
             Assert.Equal(new[] { "Englisch", "Deutsch", "Französisch" }, Control<LocalizedDropdown>("languagesDropdown").options.Take(3).Select(o => o.text));
             Assert.Equal(1, Control<LocalizedDropdown>("languagesDropdown").value);

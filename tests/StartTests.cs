@@ -17,7 +17,10 @@ namespace Tests
             Assert.Contains("Canvas/DisclaimerPanel/Content/AcceptButton", menu);
             Assert.Contains("[open] Canvas/DisclaimerPanel", menu);
 
-            Assert.DoesNotContain("[open] Canvas/DisclaimerPanel", Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "screen"));
+            menu = Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "screen");
+            Assert.DoesNotContain("[open] Canvas/DisclaimerPanel", menu);
+            // The menu's loading screen is gone once the menu has started.
+            Assert.DoesNotContain("LoadingScreen(Clone)", menu);
 
             Play("click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
 

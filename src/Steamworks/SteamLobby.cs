@@ -90,7 +90,8 @@ namespace Terrascape.Steamworks
                         if (!ulong.TryParse(args[i + 1], out ulong lobby) || lobby <= 0) break;
 
                         CSteamID steamLobbyId = new CSteamID(lobby);
-                        _steamLobby.JoinLobby(steamLobbyId);
+                        // The main menu joins through its join panel; only without it is the lobby joined here.
+                        if (onJoinLobbyFromOutside == null) _steamLobby.JoinLobby(steamLobbyId);
                         _steamLobby.OnJoinLobbyFromOutside(steamLobbyId);
                         return;
                     }
@@ -252,7 +253,7 @@ namespace Terrascape.Steamworks
 
         private void OnLobbyJoinRequested(GameLobbyJoinRequested_t result)
         {
-            JoinLobby(result.m_steamIDLobby);
+            if (onJoinLobbyFromOutside == null) JoinLobby(result.m_steamIDLobby);
             OnJoinLobbyFromOutside(result.m_steamIDLobby);
             
             Debug.LogFormat("STEAM: OnLobbyJoinRequested {0}", SteamMatchmaking.GetLobbyData(steamLobbyId, nameKey));

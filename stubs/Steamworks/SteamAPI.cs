@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET's SteamAPI and callback dispatch (Steam cannot be reached here): the API starts with a
-// signed-in local user; callbacks wait in a queue until RunCallbacks delivers them.
+// signed-in local user, recorded with its name in the Steam store; callbacks wait in a queue until RunCallbacks delivers
+// them, with the changes of the store's lobbies that the user is in.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,17 +11,21 @@ namespace Steamworks
     {
         internal static bool initialized;
 
-        /// <summary>Starts the API. Steam cannot be reached: the user is the stand-in's local user, always signed in.</summary>
+        /// <summary>Starts the API. Steam cannot be reached: the user is the stand-in's local user, always signed in, and the
+        /// other processes know its name from the Steam store.</summary>
         public static bool Init()
         {
+            SteamStore.WriteUser(SteamUser.LocalUser, SteamUser.PersonaName, -1);
             initialized = true;
             return true;
         }
 
-        /// <summary>Delivers the callbacks queued before this call to the Callback objects registered for them.</summary>
+        /// <summary>Delivers the callbacks queued before this call, and those of the lobby changes in the store, to the
+        /// Callback objects registered for them.</summary>
         public static void RunCallbacks()
         {
             if (!initialized) throw new InvalidOperationException("Callback dispatcher is not initialized.");
+            SteamMatchmaking.RaiseChanges();
             CallbackDispatcher.RunFrame();
         }
 

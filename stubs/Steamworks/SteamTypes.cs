@@ -111,7 +111,7 @@ namespace Steamworks
         public byte m_bSuccess;
     }
 
-    /// <summary>The user asked, in Steam's own interface, to join a friend's lobby. Nothing raises it here.</summary>
+    /// <summary>The user asked, in Steam's own interface, to join a lobby: here the host's action steam-invite.</summary>
     public struct GameLobbyJoinRequested_t
     {
         public CSteamID m_steamIDLobby;

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET's SteamUser, SteamFriends and SteamUtils (Steam cannot be reached here): the process is one
-// signed-in user, its SteamID and persona name from the environment, with no friends and Steam's interface in English.
+// signed-in user, its SteamID and persona name from the environment, with no friends and Steam's interface in English;
+// the other users' names come from the Steam store.
 using System;
 using UnityEngine;
 
@@ -30,11 +31,12 @@ namespace Steamworks
             return SteamUser.PersonaName;
         }
 
-        /// <summary>The local user's name; "[unknown]" for anyone else, as Steam answers for users it does not know.</summary>
+        /// <summary>The name the user started the API with, from the Steam store; "[unknown]" for a user the store does not
+        /// know, as Steam answers for users it does not know.</summary>
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
             SteamAPI.TestIfAvailable();
-            return steamIDFriend == SteamUser.LocalUser ? SteamUser.PersonaName : "[unknown]";
+            return steamIDFriend == SteamUser.LocalUser ? SteamUser.PersonaName : SteamStore.ReadUser(steamIDFriend)?.name ?? "[unknown]";
         }
 
         /// <summary>The friends list is empty.</summary>
@@ -70,30 +72,5 @@ namespace Steamworks
             SteamAPI.TestIfAvailable();
             return "english";
         }
-    }
-
-    /// <summary>
-    /// What the processes of this machine share, as Steam's servers would: a folder named by STEAM_STANDIN_DIR, else one
-    /// under the temporary folder. Here: the port each user's FizzySteam server listens on.
-    /// </summary>
-    internal static class SteamStore
-    {
-        static string Folder
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR");
-                if (string.IsNullOrEmpty(folder)) folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-standin");
-                System.IO.Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
-
-        static string PortFile(CSteamID user) => System.IO.Path.Combine(Folder, "user-" + user.m_SteamID + ".port");
-
-        internal static void SetPort(CSteamID user, int port) => System.IO.File.WriteAllText(PortFile(user), port.ToString());
-
-        /// <summary>The user's server port, or -1 when it has none.</summary>
-        internal static int GetPort(CSteamID user) => System.IO.File.Exists(PortFile(user)) && int.TryParse(System.IO.File.ReadAllText(PortFile(user)), out int port) ? port : -1;
     }
 }
