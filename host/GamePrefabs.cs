@@ -98,7 +98,7 @@ namespace Host
         /// <summary>
         /// A working building's animator, as its art carries it: the controller goes from Idle to Working when the game
         /// sets its "isWorking" bool (through the AnimatorTriggerManager); Working loops its sound (SoundBehaviour), plays
-        /// its dust (VfxBehaviour), and its clip's events show the flour and start the creak (TriggeredAnimation), heard
+        /// its dust (VfxBehaviour), and its looping clip's events show the flour and start the creak (TriggeredAnimation), heard
         /// through the building's managed animation audio while it is in view.
         /// </summary>
         static void Working(PlacedBuilding placed, GameObject model)
@@ -121,7 +121,7 @@ namespace Host
             Animator animator = Add<Animator>(model);
             animator.runtimeAnimatorController = new RuntimeAnimatorController { states = {
                 new AnimatorState { name = "Idle", transitions = { new AnimatorStateTransition { parameter = "isWorking", destinationState = "Working" } } },
-                new AnimatorState { name = "Working", behaviours = { sound, vfx }, transitions = { new AnimatorStateTransition { parameter = "isWorking", value = false, destinationState = "Idle" } },
+                new AnimatorState { name = "Working", length = 4f, loop = true, behaviours = { sound, vfx }, transitions = { new AnimatorStateTransition { parameter = "isWorking", value = false, destinationState = "Idle" } },
                     events = { new AnimationEvent { functionName = "ActivateObject", stringParameter = "Flour" }, new AnimationEvent { functionName = "ActivatePotentialEffect", stringParameter = "Creak" } } } } };
             Set(placed, "animator", animator);
             Set(placed, "animatorTriggerManager", Add<AnimatorTriggerManager>(placed.gameObject, ("animators", new List<Animator> { animator })));

@@ -202,6 +202,8 @@ namespace Host
             Transform focus = Ui("Focus", keepButtonPanel.transform).transform;
             Set(keepButtonPanel, "focusContainer", focus.GetComponent<RectTransform>());
             Button("FocusButton", focus, "ui_focus_keep", keepButtonPanel, nameof(KeepButtonPanel.SelectFocus));
+            // Hidden in the scene file: the focus shows once a keep stands (KeepButtonPanel.SetCount).
+            focus.gameObject.SetActive(false);
             PointsManager pointsManager = Add<PointsManager>(points, ("deckButtonPanel", deckButtonPanel), ("keepButtonPanel", keepButtonPanel),
                 ("currentPoints", Text("CurrentPoints", points.transform)), ("targetPoints", Text("TargetPoints", points.transform)));
             Set(gameMenu, "pointsManager", pointsManager);
@@ -224,7 +226,7 @@ namespace Host
                 Add<Image>(go);
                 UnityEngine.UI.Button button = Add<UnityEngine.UI.Button>(go);
                 DeckButton deckButton = Add<DeckButton>(go, ("button", button), ("deckName", Label("Name", go.transform, "")),
-                    ("playAnimation", true), ("flipAnimation", Add<TerraScape.Animations.FlipAnimation>(go)));
+                    ("playAnimation", true), ("flipAnimation", Add<TerraScape.Animations.FlipAnimation>(go)), ("showCardInfo", true));
                 StandIn.AddPersistentListener(button.onClick, deckButton, nameof(DeckButton.SelectDeck));
             }));
             Set(gameMenu, "decksPanel", decksPanel);

@@ -56,8 +56,14 @@ namespace Host
             Add<NotificationEntry>(entry, ("textLocalization", Label("Text", entry.transform, "")));
             Placeholders.FillAll(entry);
             Set(historyPanel, "entryPrefab", entry.GetComponent<NotificationEntry>());
-            // The entries sit beside the content (the filters), so an entry wakes when it is added, not when the panel opens.
-            Set(historyPanel, "entriesContainer", Ui("Entries", historyPanel.transform).GetComponent<RectTransform>());
+            // The entries sit beside the content (the filters), so an entry wakes when it is added, not when the panel opens; their
+            // canvas group shows them while the content is shown.
+            GameObject entries = Ui("Entries", historyPanel.transform);
+            CanvasGroup entriesGroup = Add<CanvasGroup>(entries);
+            Set(historyPanel, "entriesContainer", entries.GetComponent<RectTransform>());
+            Set(historyPanel, "onContentDeactivatedEvent", new UnityEvent());
+            StandIn.AddPersistentListener((UnityEvent)Get(historyPanel, "onContentActivatedEvent"), entriesGroup, "set_alpha", 1f);
+            StandIn.AddPersistentListener((UnityEvent)Get(historyPanel, "onContentDeactivatedEvent"), entriesGroup, "set_alpha", 0f);
             GameObject filters = Ui("Filters", history);
             Set(historyPanel, "filterToggles", new[] { NotificationType.UnlockDeck, NotificationType.UnlockBuilding, NotificationType.UpgradeKeep }
                 .Select(type =>

@@ -61,7 +61,9 @@ namespace Host
             Add<TabBar>(menu, ("tabButtons", new System.Collections.Generic.List<TabButton> { challengesTab, settingsTab }), ("autoActivateFirst", false), ("togglePanels", true));
             Button("QuitButton", menu.transform, "ui_quit", mainMenu, nameof(MainMenu.SelectQuit));
 
+            // The disclaimer checks its expiry date (the code's own).
             DisclaimerPanel disclaimer = Panel<DisclaimerPanel>("DisclaimerPanel", canvas, true);
+            Set(disclaimer, "checkExpirationDate", true);
             Transform disclaimerContent = Content(disclaimer);
             Label("Text", disclaimerContent, "ui_disclaimer_text");
             Set(disclaimer, "acceptButton", Button("AcceptButton", disclaimerContent, "ui_accept", disclaimer, nameof(DisclaimerPanel.AcceptDisclaimer)));

@@ -54,8 +54,8 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            // The game's own launch arguments (+connect_lobby ID) are the game's to read.
-            Start(args.Length > 0 && !args[0].StartsWith("+") ? args[0] : null);
+            // The host's only argument is an editor scene's name; the game reads its own launch arguments (+connect_lobby ID).
+            Start(args.FirstOrDefault(arg => arg == Scenes.MapEditorScene || arg == Scenes.MapEditorWfcScene));
             new Thread(() =>
             {
                 string read;
@@ -215,7 +215,7 @@ namespace Host
 
         public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-        /// <summary>The active texts with their object paths, then the open panels.</summary>
+        /// <summary>The active texts that canvas groups leave visible, with their object paths, then the open panels.</summary>
         public static string Screen()
         {
             var text = new StringBuilder();
@@ -223,7 +223,7 @@ namespace Host
             foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>())
             {
                 string shown = c is TMP_Text tmp ? tmp.text : c is UnityEngine.UI.Text uiText ? uiText.text : null;
-                if (string.IsNullOrWhiteSpace(shown) || !((Behaviour)c).enabled) continue;
+                if (string.IsNullOrWhiteSpace(shown) || !((Behaviour)c).enabled || !StandIn.Seen(c.gameObject)) continue;
                 // Several objects with one path are told apart as Find reads them: PATH#N.
                 string path = PathOf(c.transform);
                 seen[path] = seen.TryGetValue(path, out int count) ? count + 1 : 1;

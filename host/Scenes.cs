@@ -46,6 +46,9 @@ namespace Host
             inputActions = new InputActions().asset;
             audioMixer = StandIn.NewAudioMixer("Mixer", new[] { "masterVolume", "musicVolume", "sfxVolume", "uiVolume" }, "Master", "Master/Music", "Master/SFX", "Master/UI");
             GamePrefabs.Assign(configs);
+            // The project's script execution order: the game manager before the others, so that on quitting it saves while
+            // the network manager still holds the players.
+            StandIn.SetExecutionOrder(typeof(GameManager), -100);
             StandIn.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenuScene), MainMenuScene);
             StandIn.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.GameScene), GameScene);
             StandIn.RegisterScene(MapEditorScene, MapEditor);
@@ -94,7 +97,7 @@ namespace Host
             // manager's start fills (the settings' language dropdown) look at it.
             Add<Localizer>(Go("Localizer"));
             Add<GameManager>(Go("GameManager"), ("configs", configs), ("gameSettings", gameSettings), ("challenges", challenges),
-                ("loadingScreen", LoadingScreenPrefab()));
+                ("loadingScreen", LoadingScreenPrefab()), ("createSeparateAutosave", true));
             Add<GraphicSettings>(Go("GraphicSettings"), ("qualitySettings", graphicQualities));
             Add<TimeTickSystem>(Go("TimeTickSystem"));
             // The sound sources: the world and ambient sounds on the mixer's SFX group, menu, UI and points sounds on its UI group.

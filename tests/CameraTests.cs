@@ -65,11 +65,11 @@ namespace Tests
 
             // Cancel opens the pause menu; autosave on in its settings, then Quit asks and quits, and the quit autosaves.
             Play("key Cancel", "click " + Esc + "SettingsButton", "click " + Settings + "enableAutosaveToggle", "click " + Settings + "ApplyButton");
-            Assert.False(File.Exists(Path.Combine(dataPath, "playerdata.save")));
+            Assert.False(File.Exists(Path.Combine(dataPath, "autosavedata.save")));
             Assert.Contains("Canvas/DialogPanel/Content/Heading: Quit game?", Play("click " + Esc + "QuitButton", "screen"));
             Assert.Equal("", Play("click Canvas/DialogPanel/Content/positiveButton"));
             Assert.True(StandIn.QuitRequested);
-            Assert.True(File.Exists(Path.Combine(dataPath, "playerdata.save")));
+            Assert.True(File.Exists(Path.Combine(dataPath, "autosavedata.save")));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace Tests
             Assert.Contains("Cards/Destroy/Count: 1", game);
             Assert.Contains("Canvas/GameMenu/PointsPanel/TargetPoints: 30", game);
             Assert.DoesNotContain("DeckButtonPanel/DeckButton/", game);
-            Assert.DoesNotContain("KeepButtonPanel/KeepButton/", game);
+            Assert.DoesNotMatch("KeepButtonPanel/(KeepButton|Focus)/", game);
 
             // Houses and fields built by hand reach the first ranking (10 points): it is saved for the challenge.
             string built = Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/House", "point 5 5", "key Build", "point 6 5", "key Build",

@@ -301,6 +301,8 @@ namespace Tests
             string far = Play("scroll -1000", "wait 3", "screen");
             Assert.DoesNotContain("WindmillCreak", far);
             Assert.Contains("/Work WindmillWork", far);
+            // Back in view, the clip's next loop starts the creak again.
+            Assert.Contains("WindmillCreak", Play("scroll 1000", "wait 5", "screen"));
         }
 
         [Fact]

@@ -199,6 +199,8 @@ namespace Tests
         public void TheTileSolverBuildsAMapWithWaterAroundAndOnlyAllowedNeighbours()
         {
             StartIn(Scenes.MapEditorWfcScene);
+            // From a typed seed, so that the map is the same at each start.
+            Generate("hello", MapSize.Medium, default);
             Assert.Equal(12 * 12, Grid.cells.Length);
             Assert.True(Grid.mapCreationCompleted);
             Assert.DoesNotContain(Grid.cells, c => c.OriginalBiome == HexCellBiome.Undefined);

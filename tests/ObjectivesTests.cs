@@ -79,10 +79,10 @@ namespace Tests
         {
             const string unlock = "Canvas/GameMenu/Notifications/UnlockDeckAndBuildingNotification";
             StartNewGame();
-            // The Timber deck of the first level was shown for its lifetime, then hidden, and its entry landed in the history.
+            // The Timber deck of the first level was shown for its lifetime, then hidden; the closed history shows no entry.
             string screen = Play("screen");
             Assert.DoesNotContain("[open] " + unlock, screen);
-            Assert.Contains("NotificationHistoryPanel/Entries/NotificationEntry(Clone)/Text: New deck: <color=#FFB974FF>Timber</color>", screen);
+            Assert.DoesNotContain("NotificationEntry", screen);
 
             // The keep unlocks decks (Farming among them): a notification stays while the pointer rests on it (on a
             // building's preview, whose tooltip shows), the queue goes on once the pointer leaves.
@@ -92,10 +92,13 @@ namespace Tests
             Assert.Contains("[open] " + unlock, Play("wait 5", "screen"));
             screen = Play("point 3 5", "wait 8", "screen");
             Assert.DoesNotContain("[open] " + unlock, screen);
-            Assert.Contains("Text: New deck: <color=#FFE355FF>Farming</color>", screen);
+            // Both entries landed in the history, which shows them once opened.
+            screen = Play("key Log", "screen");
+            Assert.Contains("NotificationHistoryPanel/Entries/NotificationEntry(Clone)/Text: New deck: <color=#FFE355FF>Farming</color>", screen);
+            Assert.Contains("Text#2: New deck: <color=#FFB974FF>Timber</color>", screen);
 
             // The filter hides the deck entries and keeps its state in the PlayerPrefs for the next game.
-            Play("key Log", "click Canvas/GameMenu/Notifications/NotificationHistoryPanel/Content/Filters/UnlockDeck");
+            Play("click Canvas/GameMenu/Notifications/NotificationHistoryPanel/Content/Filters/UnlockDeck");
             Assert.DoesNotContain("New deck:", Play("screen"));
             Assert.Contains(NotificationType.UnlockDeck.ToValueStringCached() + "0", TerraScape.Settings.CurrentSettings.ReadCurrentNotificationFilter().Split(' '));
             Play("quit");

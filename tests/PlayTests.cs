@@ -61,6 +61,9 @@ namespace Tests
             string screen = Play("click Canvas/GameMenu/PointsPanel/DeckButtonPanel/DeckButton", "screen");
             List<string> offered = Regex.Matches(screen, @"DecksPanel/Content/Decks/DeckButton\(Clone\)/Name(?:#\d+)?: (\w+)").Select(m => m.Groups[1].Value).ToList();
             Assert.Contains(deck, offered);
+            // Resting the pointer on the deck shows its card info.
+            Assert.Contains("Canvas/GameMenu/CardInfoPanel/Content/cardName: " + deck,
+                Play($"hover Canvas/GameMenu/DecksPanel/Content/Decks/DeckButton(Clone)#{offered.IndexOf(deck) + 1}", "wait 1", "screen"));
             Play($"key UseOption{offered.IndexOf(deck) + 1}", "wait 1");
         }
 
@@ -246,7 +249,7 @@ namespace Tests
             Assert.Equal(2, Player.GetCurrentKeepLevel());
             Assert.Equal(BuildingOf(BuildingType.Keep).prefabs.FindIndex(p => p.buildingVariant == step.keepVariant), Built(keep).Single().prefabIndex);
             Assert.Contains("Canvas/GameMenu/PointsPanel/KeepButtonPanel/counterText: 2", screen);
-            Assert.Matches(@"Keep</color> upgraded to level <color=#\w+>2</color>", screen);
+            Assert.Matches(@"Keep</color> upgraded to level <color=#\w+>2</color>", Play("key Log", "screen"));
             Assert.DoesNotContain("KeepButton/Label", screen);
             Assert.DoesNotMatch(@"BuildingButtons/[^/\n]+/TextContainer/Text", screen);
 

@@ -116,10 +116,8 @@ namespace Tests
         public void AutosaveWritesItsFileAfterTheSetTimeOnlyWhileTheSettingIsOnAndAgainOnQuit()
         {
             StartNewGame();
-            var gameManager = Object.FindObjectOfType<GameManager>();
-            Set(gameManager, "autoSaveTime", 4f);
-            Set(gameManager, "createSeparateAutosave", true);
-            Play("wait 5");
+            Set(Object.FindObjectOfType<GameManager>(), "autoSaveTime", 4f);
+            Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", "point 3 5", "key Build", "wait 5");
             Assert.False(File.Exists(SaveFile("autosavedata")));
 
             // The player turns autosave on in the pause menu's settings; the timer starts from there.
@@ -138,8 +136,10 @@ namespace Tests
             Restart();
             Assert.False(Interactable("Canvas/MainMenu/ContinueButton"));
             Assert.True(Interactable("Canvas/MainMenu/AutosaveButton"));
-            Play("click Canvas/MainMenu/AutosaveButton", "wait 5");
-            Assert.Contains("Canvas/GameMenu/PointsPanel/CurrentPoints: 0", Play("screen"));
+            // The save made on quitting holds the player: the keep's points, and the keep no longer in the hand.
+            string screen = Play("click Canvas/MainMenu/AutosaveButton", "wait 5", "screen");
+            Assert.Contains("Canvas/GameMenu/PointsPanel/CurrentPoints: 16", screen);
+            Assert.DoesNotContain("Cards/Keep", screen);
         }
     }
 }

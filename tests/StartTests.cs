@@ -31,8 +31,18 @@ namespace Tests
             Assert.Equal(4, hand.Sum(card => card.count));
 
             Assert.Contains("Available commands", Play("console help", "screen"));
+            string seed = GameData.loadedData.mapData.seed;
             Play("quit");
             Assert.True(StandIn.QuitRequested);
+
+            // Each start seeds the random generator anew: a new game without a typed seed is another map.
+            Program.Start();
+            Play("click Canvas/MainMenu/NewGameButton", "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
+            Assert.NotEqual(seed, GameData.loadedData.mapData.seed);
+
+            // The host's argument names an editor scene only: the game scene is reached from the menu, behind the disclaimer.
+            using var program = new HostProcess(dataPath, "Player", "GameScene");
+            Assert.Contains("[open] Canvas/DisclaimerPanel", program.Play("screen"));
         }
     }
 }

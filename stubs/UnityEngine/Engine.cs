@@ -15,6 +15,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<ScriptableObject> scriptableObjects = new List<ScriptableObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        /// <summary>The project's script execution order: a type's order (0 when not set); lower runs first.</summary>
+        internal static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<(Object obj, float due)> pendingDestroys = new List<(Object, float)>();
@@ -138,12 +140,17 @@ namespace UnityEngine
             }
         }
 
+        static int OrderOf(MonoBehaviour mb) => executionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0;
+
         static bool Live(MonoBehaviour mb) => !mb.destroyed && mb.gameObject != null && !mb.gameObject.destroyed;
 
         internal static void OnComponentAdded(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            behaviours.Add(mb);
+            // The scripts run in the project's execution order, and in the order they were added within one order.
+            int at = behaviours.Count;
+            while (at > 0 && OrderOf(behaviours[at - 1]) > OrderOf(mb)) at--;
+            behaviours.Insert(at, mb);
             if (mb.gameObject.activeInHierarchy) Activate(mb);
         }
 

@@ -20,17 +20,21 @@ namespace UnityEngine
         /// <summary>The errors and exceptions logged since the engine started.</summary>
         public static IReadOnlyList<string> Errors => errors;
 
-        /// <summary>Starts the engine afresh: no objects, time zero, the main-thread context on this thread, then the
-        /// [RuntimeInitializeOnLoadMethod]s, BeforeSceneLoad first.</summary>
+        /// <summary>Starts the engine afresh: no objects, time zero, Random seeded anew, the main-thread context on this
+        /// thread, then the [RuntimeInitializeOnLoadMethod]s, BeforeSceneLoad first.</summary>
         public static void Start()
         {
             Engine.Reset();
             errors.Clear();
             QuitRequested = false;
-            Random.InitState(0);
+            Random.InitState(System.Environment.TickCount);
             SynchronizationContext.SetSynchronizationContext(Engine.context);
             Engine.RunInitializeOnLoadMethods();
         }
+
+        /// <summary>Sets the type's place in the project's script execution order (default 0; lower runs first): its
+        /// scripts' Start, updates and OnApplicationQuit come before or after the others'.</summary>
+        public static void SetExecutionOrder(System.Type type, int order) => Engine.executionOrder[type] = order;
 
         public static void Frame() => Engine.Frame();
 

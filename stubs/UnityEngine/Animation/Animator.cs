@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's Animator, RuntimeAnimatorController, AnimationEvent, AnimatorStateInfo and StateMachineBehaviour
 // (the engine cannot be had here): the animator keeps its parameters (triggers, bools, floats, integers) and runs its
 // controller's state machine in the frame (right after the scripts' Update): transitions on a bool or a trigger, the
-// state scripts told of entry and exit, the events of the entered state's clip sent to the animator's object. No clip moves anything.
+// state scripts told of entry and exit, the events of the state's clip sent to the animator's object as the state is entered
+// and, for a looping clip, at each loop. No clip moves anything.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -19,11 +20,14 @@ namespace UnityEngine
         public string stringParameter;
     }
 
-    /// <summary>A state of a controller: its scripts, its transitions (the first that holds is taken) and its clip's events.</summary>
+    /// <summary>A state of a controller: its scripts, its transitions (the first that holds is taken), its clip's events,
+    /// the clip's length in seconds and whether it loops.</summary>
     [Serializable]
     public class AnimatorState
     {
         public string name;
+        public float length;
+        public bool loop;
         public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         public List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
         public List<AnimationEvent> events = new List<AnimationEvent>();
@@ -52,6 +56,7 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         [NonSerialized] readonly HashSet<string> triggers = new HashSet<string>();
         [NonSerialized] AnimatorState current;
+        [NonSerialized] float stateTime;
 
         static Animator()
         {
@@ -107,12 +112,25 @@ namespace UnityEngine
                 Enter(runtimeAnimatorController.states.Find(s => s.name == t.destinationState));
                 return;
             }
+            // A looping clip starts over, and sends its events again.
+            stateTime += Time.deltaTime;
+            if (current.loop && current.length > 0f && stateTime >= current.length)
+            {
+                stateTime -= current.length;
+                SendEvents(current);
+            }
         }
 
         void Enter(AnimatorState state)
         {
             current = state;
+            stateTime = 0f;
             foreach (StateMachineBehaviour behaviour in state.behaviours) behaviour.OnStateEnter(this, default, 0);
+            SendEvents(state);
+        }
+
+        void SendEvents(AnimatorState state)
+        {
             foreach (AnimationEvent e in state.events)
             {
                 // As the engine sends an event: to each script on the animator's object with a method of that name.

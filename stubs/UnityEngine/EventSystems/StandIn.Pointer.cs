@@ -8,6 +8,9 @@ namespace UnityEngine
 {
     public static partial class StandIn
     {
+        /// <summary>Whether a player sees the UI object: its canvas groups do not make it fully transparent.</summary>
+        public static bool Seen(GameObject go) => CanvasGroup.EffectiveAlpha(go) > 0f;
+
         /// <summary>The screen point at the centre of a UI object (for screen-space canvases world positions are pixels).</summary>
         static Vector2 ScreenPointOf(GameObject target)
         {
