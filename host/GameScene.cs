@@ -6,6 +6,7 @@ using TerraScape.Animations;
 using TerraScape.Audio;
 using TerraScape.Configs;
 using TerraScape.Gameplay;
+using TerraScape.HintSystem;
 using TerraScape.Loca;
 using TerraScape.Map;
 using TerraScape.Map.Editor;
@@ -87,6 +88,11 @@ namespace Host
             GameMenu gameMenu = GameMenuObject(canvas, dialogPanel, overlayPanel);
             Add<WorldTooltipSystem>(Go("WorldTooltipSystem"), ("worldTooltipPanel", Get(gameMenu, "worldTooltipPanel")));
             Set(gameMenu, "worldTooltipSystem", UnityEngine.Object.FindObjectOfType<WorldTooltipSystem>(true));
+
+            // The tutorial hint: once a building other than the keep is on the hand, the tutorial panel tells how buildings score.
+            GameObject hint = Go("TutorialHint");
+            Add<TutorialHint>(hint, ("uniqueID", "hint_points"), ("tutorialPanel", Get(gameMenu, "tutorialPanel")));
+            Add<AnyBuildingOnHandHintCondition>(hint);
 
             GameObject networkManager = Prefab("NetworkManager");
             NetworkManagerObject(networkManager);
@@ -349,7 +355,12 @@ namespace Host
             Set(gameMenu, "consolePanel", consolePanel);
 
             Set(gameMenu, "challengeInfoPanel", Panel<ChallengeInfoPanel>("ChallengeInfoPanel", menu));
-            Set(gameMenu, "tutorialPanel", Panel<TutorialPanel>("TutorialPanel", menu));
+            // The tutorial panel: the hint's heading and text, and its button that hides it again.
+            TutorialPanel tutorialPanel = Panel<TutorialPanel>("TutorialPanel", menu);
+            Label("Heading", Content(tutorialPanel), "ui_glossary_hint_points");
+            Label("Text", Content(tutorialPanel), "ui_glossary_hint_points_text");
+            Button("OkButton", Content(tutorialPanel), "ui_ok", tutorialPanel, nameof(TutorialPanel.ShowTutorial), false);
+            Set(gameMenu, "tutorialPanel", tutorialPanel);
             return gameMenu;
         }
 

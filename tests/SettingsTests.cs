@@ -150,9 +150,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TheEscMenusSettingsAreFilledAndAutosaveShowsOrHidesTheSaveButtons()
+        public void TheEscMenusSettingsAreFilledAutosaveShowsOrHidesTheSaveButtonsAndTutorialsSwitchTheHint()
         {
-            StartNewGame();
+            // Tutorials switched off in the main menu: the game's hint does not show.
+            Program.Start();
+            Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/SettingsButton", $"click {Panel}showTutorialsToggle", $"click {Panel}ApplyButton",
+                "click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
+            Assert.DoesNotContain("TutorialPanel", Play("screen"));
             const string game = "Canvas/GameMenu/SettingsPanel/Content/";
             string screen = Play("key Cancel", "click Canvas/GameMenu/EscMenuPanel/Content/SettingsButton", "screen");
             Assert.Contains(game + "languagesDropdown/Label: English", screen);
@@ -161,10 +165,14 @@ namespace Tests
             Assert.Equal(CursorLockMode.Confined, Cursor.lockState);
 
             // The pause menu hides its save buttons when autosave is on; the player input frees the cursor.
-            screen = Play($"click {game}enableAutosaveToggle", $"click {game}lockCursorToggle", $"click {game}ApplyButton", "screen");
+            screen = Play($"click {game}enableAutosaveToggle", $"click {game}lockCursorToggle", $"click {game}showTutorialsToggle", $"click {game}ApplyButton", "screen");
             Assert.DoesNotContain("SaveButton", screen);
             Assert.True(CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean());
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
+
+            // Switched on again, the hint shows in the next game, with buildings on the hand.
+            screen = Play("click Canvas/GameMenu/EscMenuPanel/Content/RetryButton", "click Canvas/DialogPanel/Content/positiveButton", "wait 5", "screen");
+            Assert.Contains("Canvas/GameMenu/TutorialPanel/Content/Text: A building scores its base points plus the points its neighbours give.", screen);
             Assert.Empty(StandIn.Errors);
         }
     }
