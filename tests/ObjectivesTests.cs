@@ -111,12 +111,12 @@ namespace Tests
             StartNewGame();
             string screen = Play("hover Canvas/GameMenu/BuildingsPanel/Content/Cards/House", "wait 1", "screen");
             Assert.Contains("Canvas/GameMenu/CardInfoPanel/Content/cardName: House", screen);
-            // The influences, most points first: another house +1 … a mountain -1.
+            // The influences, most points first: the keep +2 (its start deck unlocked) … a mountain -1.
             Building house = Configurations._configs.buildings.GetBuildingByType(BuildingType.House);
             string[] influences = screen.Split('\n').Where(l => l.Contains("InfluenceIcon(Clone)/influenceLoca")).ToArray();
             Assert.Equal(house.GetBiomeInfluences().Count + house.GetFeatureInfluences().Count + house.GetBuildingInfluences(true).Count
                 + house.GetMergedBuildingInfluences(true).Count, influences.Length);
-            Assert.EndsWith("House (<color=#00FF00FF>1</color>)", influences.First());
+            Assert.EndsWith("Keep (<color=#00FF00FF>2</color>)", influences.First());
             Assert.EndsWith("Mountain (<color=#FF0000FF>-1</color>)", influences.Last());
 
             // The pointer on the map: the card info closes, and after resting on a cell its biome shows; a building's
