@@ -84,15 +84,17 @@ namespace Tests
             Assert.DoesNotContain("[open] " + unlock, screen);
             Assert.Contains("NotificationHistoryPanel/Entries/NotificationEntry(Clone)/Text: New deck: <color=#FFB974FF>Timber</color>", screen);
 
-            // The keep unlocks decks (Farming among them): a notification stays while the pointer rests on it (on a
-            // building's preview, whose tooltip shows), the queue goes on once the pointer leaves.
+            // The keep unlocks the Farming deck: its notification stays while the pointer rests on it (on its field's
+            // preview, whose tooltip shows), and goes once the pointer leaves.
             Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", "point 3 5", "key Build", "wait 1");
             screen = Play($"hover {unlock}/Content/BuildingPreviews/Preview0/PreviewIcon(Clone)/tooltipTrigger", "wait 1", "screen");
-            Assert.Contains("Canvas/GameMenu/TooltipPanel/Content/Text: Likes the keep, other houses, fields and windmills.", screen);
+            Assert.Contains("Canvas/GameMenu/TooltipPanel/Content/Text: Likes grassland, other fields and windmills.", screen);
             Assert.Contains("[open] " + unlock, Play("wait 5", "screen"));
             screen = Play("point 3 5", "wait 8", "screen");
             Assert.DoesNotContain("[open] " + unlock, screen);
             Assert.Contains("Text: New deck: <color=#FFE355FF>Farming</color>", screen);
+            // Timber came with the first level: the keep, placed at that level, does not announce it again.
+            Assert.Single(screen.Split('\n'), l => l.EndsWith(": New deck: <color=#FFB974FF>Timber</color>"));
 
             // The filter hides the deck entries and keeps its state in the PlayerPrefs for the next game.
             Play("key Log", "click Canvas/GameMenu/Notifications/NotificationHistoryPanel/Content/Filters/UnlockDeck");

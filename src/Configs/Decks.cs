@@ -196,6 +196,12 @@ namespace TerraScape.Configs
         public bool determineDeckSelectionCountByKeepUpgrade;
 
         /// <summary>
+        /// The game and the player level the level unlocks were last given for.
+        /// </summary>
+        private Gameplay.Game levelUnlocksGame;
+        private int levelUnlocksLevel;
+
+        /// <summary>
         /// Null for a type without a deck.
         /// </summary>
         public Deck GetDeckByType(DeckType deckType)
@@ -212,10 +218,14 @@ namespace TerraScape.Configs
         }
 
         /// <summary>
-        /// The decks the map unlocks exactly at that player level.
+        /// The decks the map unlocks exactly at that player level, once a level in a game: asked
+        /// again at an unchanged level (a keep placed or upgraded) it gives none.
         /// </summary>
         public List<DeckType> GetNewlyUnlockedDeckTypesByLevel(Map map, int level, bool excludeChallengeCards)
         {
+            if (levelUnlocksGame == Gameplay.Game.currentGame && levelUnlocksLevel == level) return new List<DeckType>();
+            levelUnlocksGame = Gameplay.Game.currentGame;
+            levelUnlocksLevel = level;
             return GetDeckTypes(map, excludeChallengeCards, unlock => !unlock.unlockByKeep && unlock.playerUnlockLevel == level);
         }
 
