@@ -201,6 +201,8 @@ namespace Tests
             // Timber cards raise the Timber deck to level 2, which unlocks the sawmill for the next pick.
             PlaceUntilADeckCanBePicked();
             Assert.True(Player.GetCurrentDeckLevel(DeckType.Timber) >= 2);
+            // Past their last unlock (Settlement from the start, Timber now) the decks' progress bars still hold a fill.
+            Assert.All(new[] { DeckType.Settlement, DeckType.Timber }, d => Assert.InRange(Game.gameMenu.GetDeckProgressByType(d).progress, 0f, 1f));
             PickDeck("Timber");
             Assert.Equal(3, Player.GetCurrentLevel());
             Assert.True(Hand(BuildingType.Sawmill) >= 1);

@@ -121,22 +121,18 @@ namespace TerraScape.Configs
         }
 
         /// <summary>
-        /// The lowest unlock level above level. Past the last unlock the last one is returned, and
-        /// level itself when the deck unlocks nothing.
+        /// The lowest unlock level above level; int.MaxValue past the last unlock, so a progress
+        /// bar's segment from the previous unlock never has zero width.
         /// </summary>
         public int GetNextDeckUnlockLevel(int level)
         {
             int next = int.MaxValue;
-            int last = int.MinValue;
             for (int i = 0; i < deckBuildings.Count; i++)
             {
                 int unlockLevel = deckBuildings[i].unlockLevel;
                 if (unlockLevel > level && unlockLevel < next) next = unlockLevel;
-                if (unlockLevel > last) last = unlockLevel;
             }
-
-            if (next != int.MaxValue) return next;
-            return last != int.MinValue ? last : level;
+            return next;
         }
 
         /// <summary>
