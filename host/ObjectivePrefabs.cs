@@ -54,10 +54,12 @@ namespace Host
             Placeholders.FillAll(reward);
 
             GameObject row = Prefab(name, true);
+            // The text before its progress, as UiObjective's row has them: a progress is read after its own text.
+            TextMeshProUGUI text = Add<TextMeshProUGUI>(Ui("Text", row.transform));
             GameObject progress = Ui("Progress", row.transform);
             progress.SetActive(false);
             GameObject icon = Ui("Icon", row.transform);
-            Add<UiObjective>(row, ("rootLayout", row.GetComponent<RectTransform>()), ("textField", Add<TextMeshProUGUI>(Ui("Text", row.transform))),
+            Add<UiObjective>(row, ("rootLayout", row.GetComponent<RectTransform>()), ("textField", text),
                 ("iconParent", icon), ("icon", Add<Image>(icon)), ("progressContainer", progress),
                 ("progressField", Add<TextMeshProUGUI>(Ui("Text", progress.transform))), ("rewardPrefab", reward),
                 ("rewardContainer", Ui("Rewards", row.transform).transform));

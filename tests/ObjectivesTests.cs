@@ -45,7 +45,7 @@ namespace Tests
 
             Play("click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
             BaseObjective mapGoal = Objective("mapgoal_place_buildings", ObjectiveType.MapGoal);
-            Assert.Equal("0/2 Place buildings 10 Score", Row(mapGoal));
+            Assert.Equal("Place buildings 0/2 10 Score", Row(mapGoal));
 
             // Two buildings complete the map goal: its 10 points are added, its row turns to the completed colour, and the
             // meta objective counting completed map goals unlocks its achievement and hands a demolish card.
@@ -55,7 +55,7 @@ namespace Tests
             var player = Game.currentGame.localPlayer;
             Assert.Equal(player.GetBuiltBuildings().Sum(b => b.points) + 10 + 5, player.GetCurrentPoints());
             Assert.True(mapGoal.IsCompleted);
-            Assert.Equal("2/2 Place buildings 10 Score", Row(mapGoal));
+            Assert.Equal("Place buildings 2/2 10 Score", Row(mapGoal));
             TextMeshProUGUI text = (TextMeshProUGUI)Build.Get(((DisplayedObjective)mapGoal).GetUiObjective, "textField");
             Assert.Equal(Color.green, text.color);
             Assert.True(Achieved("ACH_FIRST_MAP_GOAL"));
