@@ -45,7 +45,7 @@ namespace Tests
 
             Play("click Canvas/MainMenu/NewGameButton", TypeSeed, "click Canvas/NewGamePanel/Content/StartButton", "wait 5");
             BaseObjective mapGoal = Objective("mapgoal_place_buildings", ObjectiveType.MapGoal);
-            Assert.Equal("0/2 Place buildings 10 Score", Row(mapGoal));
+            Assert.Equal("Place buildings 0/2 10 Score", Row(mapGoal));
 
             // Two buildings complete the map goal: its 10 points are added, its row turns to the completed colour, and the
             // meta objective counting completed map goals unlocks its achievement and hands a demolish card.
@@ -55,7 +55,7 @@ namespace Tests
             var player = Game.currentGame.localPlayer;
             Assert.Equal(player.GetBuiltBuildings().Sum(b => b.points) + 10 + 5, player.GetCurrentPoints());
             Assert.True(mapGoal.IsCompleted);
-            Assert.Equal("2/2 Place buildings 10 Score", Row(mapGoal));
+            Assert.Equal("Place buildings 2/2 10 Score", Row(mapGoal));
             TextMeshProUGUI text = (TextMeshProUGUI)Build.Get(((DisplayedObjective)mapGoal).GetUiObjective, "textField");
             Assert.Equal(Color.green, text.color);
             Assert.True(Achieved("ACH_FIRST_MAP_GOAL"));
@@ -84,18 +84,19 @@ namespace Tests
             Assert.DoesNotContain("[open] " + unlock, screen);
             Assert.DoesNotContain("NotificationEntry", screen);
 
-            // The keep unlocks decks (Farming among them): a notification stays while the pointer rests on it (on a
-            // building's preview, whose tooltip shows), the queue goes on once the pointer leaves.
+            // The keep unlocks the Farming deck: its notification stays while the pointer rests on it (on its field's
+            // preview, whose tooltip shows), and goes once the pointer leaves.
             Play("click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", "point 3 5", "key Build", "wait 1");
             screen = Play($"hover {unlock}/Content/BuildingPreviews/Preview0/PreviewIcon(Clone)/tooltipTrigger", "wait 1", "screen");
-            Assert.Contains("Canvas/GameMenu/TooltipPanel/Content/Text: Likes the keep, other houses, fields and windmills.", screen);
+            Assert.Contains("Canvas/GameMenu/TooltipPanel/Content/Text: Likes grassland, other fields and windmills.", screen);
             Assert.Contains("[open] " + unlock, Play("wait 5", "screen"));
             screen = Play("point 3 5", "wait 8", "screen");
             Assert.DoesNotContain("[open] " + unlock, screen);
-            // Both entries landed in the history, which shows them once opened.
+            // Both entries landed in the history, which shows them once opened. Timber came with the first level: the keep,
+            // placed at that level, does not announce it again.
             screen = Play("key Log", "screen");
             Assert.Contains("NotificationHistoryPanel/Entries/NotificationEntry(Clone)/Text: New deck: <color=#FFE355FF>Farming</color>", screen);
-            Assert.Contains("Text#2: New deck: <color=#FFB974FF>Timber</color>", screen);
+            Assert.Single(screen.Split('\n'), l => l.EndsWith(": New deck: <color=#FFB974FF>Timber</color>"));
 
             // The filter hides the deck entries and keeps its state in the PlayerPrefs for the next game.
             Play("click Canvas/GameMenu/Notifications/NotificationHistoryPanel/Content/Filters/UnlockDeck");
@@ -114,12 +115,12 @@ namespace Tests
             StartNewGame();
             string screen = Play("hover Canvas/GameMenu/BuildingsPanel/Content/Cards/House", "wait 1", "screen");
             Assert.Contains("Canvas/GameMenu/CardInfoPanel/Content/cardName: House", screen);
-            // The influences, most points first: another house +1 … a mountain -1.
+            // The influences, most points first: the keep +2 (its start deck unlocked) … a mountain -1.
             Building house = Configurations._configs.buildings.GetBuildingByType(BuildingType.House);
             string[] influences = screen.Split('\n').Where(l => l.Contains("InfluenceIcon(Clone)/influenceLoca")).ToArray();
             Assert.Equal(house.GetBiomeInfluences().Count + house.GetFeatureInfluences().Count + house.GetBuildingInfluences(true).Count
                 + house.GetMergedBuildingInfluences(true).Count, influences.Length);
-            Assert.EndsWith("House (<color=#00FF00FF>1</color>)", influences.First());
+            Assert.EndsWith("Keep (<color=#00FF00FF>2</color>)", influences.First());
             Assert.EndsWith("Mountain (<color=#FF0000FF>-1</color>)", influences.Last());
 
             // The pointer on the map: the card info closes, and after resting on a cell its biome shows; a building's

@@ -121,22 +121,18 @@ namespace TerraScape.Configs
         }
 
         /// <summary>
-        /// The lowest unlock level above level. Past the last unlock the last one is returned, and
-        /// level itself when the deck unlocks nothing.
+        /// The lowest unlock level above level; int.MaxValue past the last unlock, so a progress
+        /// bar's segment from the previous unlock never has zero width.
         /// </summary>
         public int GetNextDeckUnlockLevel(int level)
         {
             int next = int.MaxValue;
-            int last = int.MinValue;
             for (int i = 0; i < deckBuildings.Count; i++)
             {
                 int unlockLevel = deckBuildings[i].unlockLevel;
                 if (unlockLevel > level && unlockLevel < next) next = unlockLevel;
-                if (unlockLevel > last) last = unlockLevel;
             }
-
-            if (next != int.MaxValue) return next;
-            return last != int.MinValue ? last : level;
+            return next;
         }
 
         /// <summary>
@@ -196,6 +192,12 @@ namespace TerraScape.Configs
         public bool determineDeckSelectionCountByKeepUpgrade;
 
         /// <summary>
+        /// The game and the player level the level unlocks were last given for.
+        /// </summary>
+        private Gameplay.Game levelUnlocksGame;
+        private int levelUnlocksLevel;
+
+        /// <summary>
         /// Null for a type without a deck.
         /// </summary>
         public Deck GetDeckByType(DeckType deckType)
@@ -212,10 +214,14 @@ namespace TerraScape.Configs
         }
 
         /// <summary>
-        /// The decks the map unlocks exactly at that player level.
+        /// The decks the map unlocks exactly at that player level, once a level in a game: asked
+        /// again at an unchanged level (a keep placed or upgraded) it gives none.
         /// </summary>
         public List<DeckType> GetNewlyUnlockedDeckTypesByLevel(Map map, int level, bool excludeChallengeCards)
         {
+            if (levelUnlocksGame == Gameplay.Game.currentGame && levelUnlocksLevel == level) return new List<DeckType>();
+            levelUnlocksGame = Gameplay.Game.currentGame;
+            levelUnlocksLevel = level;
             return GetDeckTypes(map, excludeChallengeCards, unlock => !unlock.unlockByKeep && unlock.playerUnlockLevel == level);
         }
 
