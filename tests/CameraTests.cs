@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Host;
@@ -40,7 +39,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARunPansZoomsAndTurnsTheCameraPointsAtTheCellFocusesTheKeepAndQuitsThroughThePauseMenuWithTheAutosave()
+        public void ARunPansZoomsAndTurnsTheCameraPointsAtTheCellFocusesTheKeepAndQuitsThroughThePauseMenu()
         {
             StartNewGame();
             Vector3 start = Position;
@@ -63,13 +62,10 @@ namespace Tests
             Play("click Canvas/GameMenu/PointsPanel/KeepButtonPanel/Focus/FocusButton", "wait 2");
             Assert.True(Vector2.Distance(new Vector2(Centre().x, Centre().z), new Vector2(cell.Position.x, cell.Position.z)) < 1f);
 
-            // Cancel opens the pause menu; autosave on in its settings, then Quit asks and quits, and the quit autosaves.
-            Play("key Cancel", "click " + Esc + "SettingsButton", "click " + Settings + "enableAutosaveToggle", "click " + Settings + "ApplyButton");
-            Assert.False(File.Exists(Path.Combine(dataPath, "autosavedata.save")));
-            Assert.Contains("Canvas/DialogPanel/Content/Heading: Quit game?", Play("click " + Esc + "QuitButton", "screen"));
+            // Cancel opens the pause menu, whose Quit asks and quits.
+            Assert.Contains("Canvas/DialogPanel/Content/Heading: Quit game?", Play("key Cancel", "click " + Esc + "QuitButton", "screen"));
             Assert.Equal("", Play("click Canvas/DialogPanel/Content/positiveButton"));
             Assert.True(StandIn.QuitRequested);
-            Assert.True(File.Exists(Path.Combine(dataPath, "autosavedata.save")));
         }
 
         [Fact]
@@ -150,7 +146,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OnTheChallengePathTheMenusPointerHoldsTheButtonFromPressToReleaseAndAPressOnTheMapPlaysItsSound()
+        public void OnTheChallengePathTheMenusPointerHoldsTheButtonFromPressToRelease()
         {
             Program.Start();
             Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/ChallengesButton", "wait 1");

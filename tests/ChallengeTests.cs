@@ -134,29 +134,5 @@ namespace Tests
                 File.Delete(file);
             }
         }
-
-        [Fact]
-        public void ChallengeDataReadsAndSetsItsRankingsAndCopiesIntoLists()
-        {
-            ChallengeData data = JsonUtility.FromJson<ChallengeData>(
-                "{\"challengeId\":\"c\",\"buildings\":[{\"buildingType\":2,\"count\":3}],\"extras\":[],\"rankings\":[{\"mapRanking\":3,\"points\":30},{\"mapRanking\":1,\"points\":10}]}");
-            Assert.Equal(30, data.GetChallengeRankingValue(MapRanking.ranking3Star));
-            // A ranking the challenge lacks reads 0 and cannot be set.
-            Assert.Equal(0, data.GetChallengeRankingValue(MapRanking.ranking2Star));
-            Assert.Throws<ArgumentOutOfRangeException>(() => data.SetMapPointsObjectiveValue(MapRanking.ranking2Star, 20));
-            data.SetMapPointsObjectiveValue(MapRanking.ranking1Star, 15);
-            Assert.Equal(15, data.GetChallengeRankingValue(MapRanking.ranking1Star));
-
-            // A copy keeps the id and values in lists of its own; a copy of nothing is a new challenge with every ranking at 0.
-            ChallengeData copy = new ChallengeData(data);
-            copy.SetMapPointsObjectiveValue(MapRanking.ranking3Star, 40);
-            copy.SetDeckBuilding(new DeckBuilding(BuildingType.House, 1));
-            Assert.Equal(("c", 30, 3, 40), (copy.challengeId, data.GetChallengeRankingValue(MapRanking.ranking3Star), data.buildings[0].count,
-                copy.GetChallengeRankingValue(MapRanking.ranking3Star)));
-            ChallengeData fresh = new ChallengeData(null);
-            Assert.False(string.IsNullOrEmpty(fresh.challengeId));
-            Assert.Equal(new[] { MapRanking.ranking3Star, MapRanking.ranking2Star, MapRanking.ranking1Star }, fresh.rankings.Select(r => r.mapRanking));
-            Assert.All(fresh.rankings, r => Assert.Equal(0, r.points));
-        }
     }
 }

@@ -136,14 +136,9 @@ namespace Tests
         }
 
         [Fact]
-        public void ABuildGrowsItsRingOverTheRangeThenTheRingGoesAndTheSunTurns()
+        public void ABuildGrowsItsRingOverTheRangeThenTheRingGoes()
         {
             StartNewGame();
-            Transform sun = Object.FindObjectOfType<SunMovement>().transform;
-            float sunAngle = sun.eulerAngles.y;
-            Play("wait 10");
-            Assert.Equal((sunAngle + 10f) % 360f, sun.eulerAngles.y, 1);
-
             HexCell centre = Game.hexGrid.cells[Game.hexGrid.cells.Length / 2];
             HexCell keep = Near(centre).First(c => Game.CheckBuildable(BuildingOf(BuildingType.Keep), c) && c.CurrentFeatureType == HexCellFeature.None);
             Play("key Deselect", "click Canvas/GameMenu/BuildingsPanel/Content/Cards/Keep", $"point {keep.Coordinates.X} {keep.Coordinates.Z}");

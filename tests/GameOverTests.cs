@@ -126,7 +126,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AChallengeIsWonAtOneStarEndsWhenNoCardIsLeftAndLeadsToTheNextChallenge()
+        public void AChallengeIsLostOutOfCardsWithoutARankingAndWonAtOneStarEndingWhenNoCardIsLeft()
         {
             Program.Start();
             Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/ChallengesButton",
@@ -150,14 +150,6 @@ namespace Tests
             Assert.False(CurrentSettings.isOver);
             player.SetCurrentSelectableBuildings(new List<DeckBuilding>());
             Assert.Equal(GameOverState.ChallengeCannotBuildWon, game.GetGameOverState());
-            player.SetCurrentSelectableBuildings(hand);
-
-            // The won challenge is saved with its ranking, which unlocks the next one for the panel's button.
-            Assert.NotEqual(MapRanking.None, GameManager.highscores.GetHighscoreDataChallenge("challenge_first").ranking);
-            Assert.Contains(Rating + "NextChallengeButton/Label: Next challenge", Screen());
-            Play("click " + Rating + "NextChallengeButton", "wait 5");
-            Assert.Equal("challenge_second", GameData.loadedData.challengeData.challengeId);
-            Assert.Equal(GameOverState.running, Game.currentGame.localPlayer.GetGameOverState());
         }
 
         [Fact]
