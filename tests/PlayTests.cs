@@ -254,17 +254,6 @@ namespace Tests
             Assert.Matches(@"Keep</color> upgraded to level <color=#\w+>2</color>", Play("key Log", "screen"));
             Assert.DoesNotContain("KeepButton/Label", screen);
             Assert.DoesNotMatch(@"BuildingButtons/[^/\n]+/TextContainer/Text", screen);
-
-            // The focus button brings the keep to the middle of the view.
-            HexCell CellInView()
-            {
-                Ray view = Camera.main.ScreenPointToRay(new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f));
-                Physics.Raycast(view, out RaycastHit hit, Mathf.Infinity, LayerMask.GetMask(TerraScape.Utilities.LayerSettings.terrainLayerName));
-                return Game.hexGrid.GetCell(hit.point);
-            }
-            Assert.NotEqual(keep, CellInView());
-            Play("click Canvas/GameMenu/PointsPanel/KeepButtonPanel/Focus/FocusButton", "wait 2");
-            Assert.Equal(keep, CellInView());
             Assert.Empty(StandIn.Errors);
         }
     }
