@@ -1,5 +1,5 @@
 // Stand-in for DOTween's entry points and extension methods (DG.Tweening; the library cannot be had here): creating
-// tweens and sequences, their settings and controls, and the shortcuts on engine objects. Tweens run from the engine's
+// tweens, their settings and controls, and the shortcuts on engine objects. Tweens run from the engine's
 // frame (Engine.AfterUpdate, right after the scripts' Update).
 using System;
 using System.Collections.Generic;
@@ -85,14 +85,6 @@ namespace DG.Tweening
             return found.Count;
         }
 
-
-        public static Sequence Sequence()
-        {
-            var s = new Sequence();
-            Add(s);
-            return s;
-        }
-
         internal static Tweener Create<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp, Func<T, T, T> add, Func<T, T, T> subtract)
         {
             var t = new ValueTweener<T>(getter, setter, endValue, duration, lerp, add, subtract);
@@ -165,14 +157,13 @@ namespace DG.Tweening
         /// <summary>Ignored once the tween has started, as in the library.</summary>
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
-            if (t == null || !t.active || t.startupDone || t.sequenceParent != null) return t;
+            if (t == null || !t.active || t.startupDone) return t;
             t.delay = delay;
             t.elapsedDelay = 0f;
             t.delayComplete = delay <= 0f;
             return t;
         }
 
-        public static T SetLoops<T>(this T t, int loops) where T : Tween { if (t != null && t.active && !t.startupDone) t.loops = loops == 0 ? 1 : loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { if (t != null && t.active && !t.startupDone) { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; } return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween { if (t != null && t.active) t.autoKill = autoKillOnCompletion; return t; }
         public static T SetId<T>(this T t, string stringId) where T : Tween { if (t != null && t.active) t.stringId = stringId; return t; }
@@ -191,8 +182,6 @@ namespace DG.Tweening
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null && t.active) t.onKill = action; return t; }
 
         /// <summary>Plays from the given end value to the current one.</summary>
-        public static T From<T>(this T t) where T : Tweener => From(t, false);
-
         public static T From<T>(this T t, bool isRelative) where T : Tweener
         {
             if (t == null || !t.active || t.startupDone) return t;
@@ -206,57 +195,46 @@ namespace DG.Tweening
             }
             return t;
         }
-
-        public static Sequence Append(this Sequence s, Tween t) { if (s != null && s.active && !s.startupDone) s.Insert(s.duration, t); return s; }
-        public static Sequence Join(this Sequence s, Tween t) { if (s != null && s.active && !s.startupDone) s.Insert(s.LastTweenStart, t); return s; }
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) { if (s != null && s.active && !s.startupDone) s.Insert(atPosition, t); return s; }
-        public static Sequence AppendInterval(this Sequence s, float interval) { if (s != null && s.active && !s.startupDone) s.duration += Math.Max(0f, interval); return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { if (s != null && s.active && !s.startupDone && callback != null) s.InsertCallback(s.duration, callback); return s; }
     }
 
     /// <summary>Controlling a tween after it was made.</summary>
     public static class TweenExtensions
     {
-        public static void Kill(this Tween t, bool complete = false) { if (t != null && t.sequenceParent == null) t.Kill(complete); }
+        public static void Kill(this Tween t, bool complete = false) { if (t != null) t.Kill(complete); }
 
-        public static T Play<T>(this T t) where T : Tween { if (t != null && t.active && t.sequenceParent == null) t.SetPlaying(true); return t; }
-        public static T Pause<T>(this T t) where T : Tween { if (t != null && t.active && t.sequenceParent == null) t.SetPlaying(false); return t; }
+        public static T Play<T>(this T t) where T : Tween { if (t != null && t.active) t.SetPlaying(true); return t; }
+        public static T Pause<T>(this T t) where T : Tween { if (t != null && t.active) t.SetPlaying(false); return t; }
 
         public static void PlayForward(this Tween t)
         {
-            if (t == null || !t.active || t.sequenceParent != null) return;
+            if (t == null || !t.active) return;
             t.isBackwards = false;
             if (!t.isComplete) t.SetPlaying(true);
         }
 
         public static void PlayBackwards(this Tween t)
         {
-            if (t == null || !t.active || t.sequenceParent != null) return;
+            if (t == null || !t.active) return;
             t.isBackwards = true;
             if (t.FullPosition > 0f) { t.isComplete = false; t.SetPlaying(true); }
         }
 
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
-            if (t == null || !t.active || t.sequenceParent != null) return;
+            if (t == null || !t.active) return;
             if (changeDelayTo >= 0f) t.delay = changeDelayTo;
             t.Rewind(includeDelay);
             t.isBackwards = false;
             t.SetPlaying(true);
         }
 
-        public static void Rewind(this Tween t, bool includeDelay = true) { if (t != null && t.sequenceParent == null) t.Rewind(includeDelay); }
-
         /// <summary>Jumps to the end: the final values and the completion callbacks.</summary>
         public static void Complete(this Tween t)
         {
-            if (t == null || !t.active || t.sequenceParent != null || t.IsLooping) return;
+            if (t == null || !t.active || t.IsLooping) return;
             t.EnsureStarted();
             t.isBackwards = false;
             t.Goto(t.FullDuration, true);
         }
-
-        public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
     }
 }

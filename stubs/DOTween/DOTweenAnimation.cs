@@ -26,9 +26,6 @@ namespace DG.Tweening.Core
     /// <summary>Base of the animation components: update settings, the events raised by the tween, and the controls.</summary>
     public abstract class ABSAnimationComponent : MonoBehaviour
     {
-        public UpdateType updateType;
-        public bool isSpeedBased;
-        public bool hasOnStart, hasOnPlay, hasOnUpdate, hasOnStepComplete, hasOnComplete, hasOnTweenCreated, hasOnRewind;
         public UnityEvent onStart = new UnityEvent(), onPlay = new UnityEvent(), onUpdate = new UnityEvent(), onStepComplete = new UnityEvent(),
             onComplete = new UnityEvent(), onTweenCreated = new UnityEvent(), onRewind = new UnityEvent();
         [NonSerialized] public Tween tween;
@@ -50,7 +47,6 @@ namespace DG.Tweening
     {
         public bool targetIsSelf = true;
         public GameObject targetGO;
-        public bool tweenTargetIsTargetGO = true;
         public float delay;
         public float duration = 1f;
         public Ease easeType = Ease.OutQuad;
@@ -64,11 +60,9 @@ namespace DG.Tweening
         public bool autoKill = true;
         public bool autoGenerate = true;
         public bool isActive = true;
-        public bool isValid = true;
         public Component target;
         public DOTweenAnimationType animationType;
         public TargetType targetType;
-        public TargetType forcedTargetType;
         public bool autoPlay = true;
         public bool useTargetAsV3;
         public float endValueFloat;
@@ -76,10 +70,8 @@ namespace DG.Tweening
         public Vector2 endValueV2;
         public Color endValueColor = new Color(1f, 1f, 1f, 1f);
         public string endValueString = "";
-        public Rect endValueRect;
         public Transform endValueTransform;
         public bool optionalBool0;
-        public bool optionalBool1;
         public float optionalFloat0;
         public int optionalInt0;
         public RotateMode optionalRotationMode = RotateMode.Fast;

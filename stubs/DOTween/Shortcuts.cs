@@ -26,9 +26,6 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
             => On(DOTween.To(() => target.localScale, v => target.localScale = v, endValue, duration), target);
 
-        public static Tweener DOScale(this Transform target, float endValue, float duration)
-            => DOScale(target, new Vector3(endValue, endValue, endValue), duration);
-
 
 
         /// <summary>Rotates to the Euler angles (the short way with Fast; all the way round with the other modes).</summary>
@@ -106,7 +103,6 @@ namespace DG.Tweening
             return On(t, target);
         }
 
-        static float Snap(float v, bool snapping) => snapping ? Mathf.Round(v) : v;
         static Vector2 Snap(Vector2 v, bool snapping) => snapping ? new Vector2(Mathf.Round(v.x), Mathf.Round(v.y)) : v;
         static Vector3 Snap(Vector3 v, bool snapping) => snapping ? new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z)) : v;
     }

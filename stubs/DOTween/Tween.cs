@@ -1,22 +1,18 @@
-// Stand-in for DOTween (DG.Tweening; the library cannot be had here): tweens and sequences that really advance with the
+// Stand-in for DOTween (DG.Tweening; the library cannot be had here): tweens that really advance with the
 // engine's frames (Time.deltaTime; there is no time scale here, so unscaled updates use the same step), interpolate with
 // their ease, loop, call their callbacks, and can be paused, rewound, completed and killed. A tween whose target object
 // is destroyed is killed silently, as the library's safe mode does.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate void TweenCallback<in T>(T value);
 
     public enum LoopType { Restart = 0, Yoyo = 1, Incremental = 2 }
-    public enum UpdateType { Normal = 0, Late = 1, Fixed = 2, Manual = 3 }
     public enum RotateMode { Fast = 0, FastBeyond360 = 1, WorldAxisAdd = 2, LocalAxisAdd = 3 }
 
-    /// <summary>Base of tweeners and sequences: timing (delay, duration, loops), play state and callbacks.</summary>
+    /// <summary>Base of tweeners: timing (delay, duration, loops), play state and callbacks.</summary>
     public abstract class Tween
     {
         public object id;
@@ -27,7 +23,6 @@ namespace DG.Tweening
         public bool isBackwards;
         public bool isIndependentUpdate;
         public TweenCallback onPlay, onPause, onRewind, onUpdate, onStepComplete, onComplete, onKill;
-        public TweenCallback<int> onWaypointChange;
 
         internal TweenCallback onStart;
         internal bool active = true;
@@ -50,8 +45,6 @@ namespace DG.Tweening
         internal float easePeriod = DOTween.defaultEasePeriod;
         internal float position;
         internal int completedLoops;
-        internal Sequence sequenceParent;
-        internal bool rewinding;
 
         internal bool IsLooping => loops < 0;
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
@@ -71,7 +64,7 @@ namespace DG.Tweening
 
         internal bool TargetDestroyed => target is UnityEngine.Object o && o == null;
 
-        /// <summary>One frame of a tween that is not inside a sequence.</summary>
+        /// <summary>One frame of a tween.</summary>
         internal void Update(float dt)
         {
             if (!active || !isPlaying) return;
@@ -142,10 +135,10 @@ namespace DG.Tweening
             if (reachedEnd && !isComplete && (!isBackwards || !fromUpdate))
             {
                 isComplete = true;
-                if (fromUpdate || sequenceParent == null) isPlaying = false;
+                isPlaying = false;
                 onStepComplete?.Invoke();
                 onComplete?.Invoke();
-                if (autoKill && sequenceParent == null && fromUpdate) Kill(false);
+                if (autoKill && fromUpdate) Kill(false);
             }
             else if (to <= 0f && isBackwards && fromUpdate)
             {
@@ -164,7 +157,6 @@ namespace DG.Tweening
             active = false;
             isPlaying = false;
             DOTween.Remove(this);
-            if (this is Sequence s) s.KillNested();
             onKill?.Invoke();
         }
 
@@ -180,9 +172,7 @@ namespace DG.Tweening
             {
                 completedLoops = 0;
                 position = 0f;
-                rewinding = true;
-                try { Render(0f, 0, true); }
-                finally { rewinding = false; }
+                Render(0f, 0, true);
             }
             if (!wasAtStart) onRewind?.Invoke();
         }
@@ -316,115 +306,6 @@ namespace DG.Tweening
         }
 
         public override Tweener ChangeEndValue(object newEndValue, bool snapStartValue) => this;
-    }
-
-    /// <summary>Tweens and callbacks placed on a timeline and played together.</summary>
-    public sealed class Sequence : Tween
-    {
-        sealed class Entry
-        {
-            public Tween tween;
-            public TweenCallback callback;
-            public float start;
-            public float end;
-            public bool rendered;
-        }
-
-        readonly List<Entry> entries = new List<Entry>();
-        float lastLocal = -1f;
-
-        internal Sequence() { easeType = Ease.Linear; }
-
-        internal void Insert(float at, Tween t)
-        {
-            if (t == null || !t.active || t.sequenceParent != null) return;
-            DOTween.Remove(t);
-            t.sequenceParent = this;
-            t.isPlaying = true;
-            float start = at + t.delay;
-            t.delay = 0f;
-            t.delayComplete = true;
-            entries.Add(new Entry { tween = t, start = start, end = start + t.FullDuration });
-            duration = Math.Max(duration, start + t.FullDuration);
-        }
-
-        internal void InsertCallback(float at, TweenCallback callback)
-        {
-            entries.Add(new Entry { callback = callback, start = at, end = at });
-            duration = Math.Max(duration, at);
-        }
-
-        internal float LastTweenStart => entries.Count == 0 ? 0f : entries.Where(e => e.tween != null || e.callback != null).Select(e => e.start).LastOrDefault();
-
-        internal void Prepend(Tween t)
-        {
-            if (t == null || !t.active) return;
-            float shift = t.delay + t.FullDuration;
-            foreach (Entry e in entries) { e.start += shift; e.end += shift; }
-            duration += shift;
-            Insert(0f, t);
-        }
-
-        internal void PrependInterval(float interval)
-        {
-            foreach (Entry e in entries) { e.start += interval; e.end += interval; }
-            duration += interval;
-        }
-
-        internal override void Startup() { }
-
-        internal override void Render(float loopPosition, int loopIndex, bool loopChanged)
-        {
-            float local = loopType == LoopType.Yoyo && loopIndex % 2 == 1 ? duration - loopPosition : loopPosition;
-            if (rewinding)
-            {
-                foreach (Entry e in Enumerable.Reverse(entries))
-                    if (e.tween != null && e.rendered) { e.tween.isComplete = false; e.tween.Rewind(false); e.rendered = false; }
-                lastLocal = -1f;
-                return;
-            }
-            if (loopChanged && loopType != LoopType.Yoyo)
-            {
-                // A new loop starts over: the nested tweens go back to their starts.
-                foreach (Entry e in Enumerable.Reverse(entries))
-                    if (e.tween != null && e.rendered) { e.tween.isComplete = false; e.tween.Goto(0f, false); }
-                lastLocal = -1f;
-            }
-            float previous = lastLocal;
-            lastLocal = local;
-            bool forward = local >= previous;
-            IEnumerable<Entry> ordered = forward ? entries : Enumerable.Reverse(entries);
-            foreach (Entry e in ordered.ToList())
-            {
-                if (!active) return;
-                if (e.callback != null)
-                {
-                    if (forward ? previous < e.start && e.start <= local : local < e.start && e.start <= previous) e.callback();
-                    continue;
-                }
-                Tween t = e.tween;
-                if (!t.active) continue;
-                if (local >= e.start)
-                {
-                    if (forward && e.rendered && previous >= e.end && local >= e.end) continue;
-                    e.rendered = true;
-                    t.EnsureStarted();
-                    t.isBackwards = !forward;
-                    t.Goto(Math.Min(local - e.start, e.end - e.start), false);
-                }
-                else if (e.rendered && previous >= e.start)
-                {
-                    t.isBackwards = true;
-                    t.Goto(0f, false);
-                }
-            }
-        }
-
-        internal void KillNested()
-        {
-            foreach (Entry e in entries)
-                if (e.tween != null && e.tween.active) { e.tween.active = false; e.tween.onKill?.Invoke(); }
-        }
     }
 }
 

@@ -49,7 +49,6 @@ namespace UnityEngine.InputSystem
         InputActionPhase m_Phase = InputActionPhase.Disabled;
         object m_Value;
         bool m_Pressed;
-        int m_PressedFrame = -1, m_PerformedFrame = -1;
 
         internal InputAction(string name, InputActionType type)
         {
@@ -63,11 +62,7 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
 
-        /// <summary>Performed in this frame.</summary>
-        public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
-
         public bool IsPressed() => m_Enabled && m_Pressed;
-        public bool WasPressedThisFrame() => m_Enabled && m_PressedFrame == Time.frameCount;
 
         public void Enable()
         {
@@ -177,10 +172,8 @@ namespace UnityEngine.InputSystem
             float magnitude = Magnitude(value);
             object previous = m_Value;
             m_Value = value;
-            int frame = Time.frameCount;
 
             bool pressedNow = magnitude >= PressPoint;
-            if (pressedNow && !m_Pressed) m_PressedFrame = frame;
             bool wasPressed = m_Pressed;
             m_Pressed = pressedNow;
 
@@ -191,7 +184,7 @@ namespace UnityEngine.InputSystem
                     {
                         m_Phase = InputActionPhase.Started;
                         Raise(started, InputActionPhase.Started, value);
-                        Perform(value, frame);
+                        Perform(value);
                     }
                     else if (!pressedNow && wasPressed)
                     {
@@ -208,9 +201,9 @@ namespace UnityEngine.InputSystem
                         {
                             m_Phase = InputActionPhase.Started;
                             Raise(started, InputActionPhase.Started, value);
-                            Perform(value, frame);
+                            Perform(value);
                         }
-                        else if (!SameValue(previous, value)) Perform(value, frame);
+                        else if (!SameValue(previous, value)) Perform(value);
                     }
                     else if (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed)
                     {
@@ -222,16 +215,15 @@ namespace UnityEngine.InputSystem
 
                 default:
                     // A pass-through action performs on every change, release included.
-                    if (!SameValue(previous, value)) Perform(value, frame);
+                    if (!SameValue(previous, value)) Perform(value);
                     break;
             }
         }
 
-        void Perform(object value, int frame)
+        void Perform(object value)
         {
             if (!m_Enabled) return;
             m_Phase = InputActionPhase.Performed;
-            m_PerformedFrame = frame;
             Raise(performed, InputActionPhase.Performed, value);
         }
 

@@ -45,9 +45,6 @@ namespace UnityEngine.InputSystem
         [NonSerialized] internal readonly List<(string name, string bindingGroup)> m_ControlSchemes = new List<(string, string)>();
 
         public void Enable() { foreach (InputActionMap map in m_Maps) map.Enable(); }
-        public void Disable() { foreach (InputActionMap map in m_Maps) map.Disable(); }
-
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
         /// <summary>The action by "Map/Action" or by name in any map (first map first).</summary>
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)

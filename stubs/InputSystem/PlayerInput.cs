@@ -1,5 +1,5 @@
 // Stand-in for the Input System package's PlayerInput and UnityEngine.InputSystem.UI.InputSystemUIInputModule (it
-// cannot be had here): the player's actions asset, its control scheme and the default action map enabled with it.
+// cannot be had here): the player's actions asset, its control scheme and its current action map.
 using System;
 using UnityEngine.InputSystem.UI;
 
@@ -8,8 +8,6 @@ namespace UnityEngine.InputSystem
     public class PlayerInput : MonoBehaviour
     {
         [SerializeField] InputActionAsset m_Actions;
-        [SerializeField] string m_DefaultControlScheme;
-        [SerializeField] string m_DefaultActionMap;
         [SerializeField] Camera m_Camera;
         [SerializeField] InputSystemUIInputModule m_UIInputModule;
         [NonSerialized] string m_CurrentControlScheme;
@@ -32,12 +30,10 @@ namespace UnityEngine.InputSystem
                 if (isActiveAndEnabled) OnEnable();
             }
         }
-        public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
-        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
         public Camera camera { get => m_Camera; set => m_Camera = value; }
         public InputSystemUIInputModule uiInputModule { get => m_UIInputModule; set => m_UIInputModule = value; }
 
-        /// <summary>The scheme the player's devices (keyboard and mouse) use: the default one, else the asset's first.</summary>
+        /// <summary>The scheme the player's devices (keyboard and mouse) use: the asset's first.</summary>
         public string currentControlScheme => m_CurrentControlScheme;
 
         public InputActionMap currentActionMap
@@ -56,8 +52,7 @@ namespace UnityEngine.InputSystem
         void OnEnable()
         {
             if (m_Actions == null) return;
-            m_CurrentControlScheme = !string.IsNullOrEmpty(m_DefaultControlScheme) ? m_DefaultControlScheme : FirstScheme();
-            if (!string.IsNullOrEmpty(m_DefaultActionMap) && m_CurrentActionMap == null) SwitchCurrentActionMap(m_DefaultActionMap);
+            m_CurrentControlScheme = FirstScheme();
         }
 
         void OnDisable()

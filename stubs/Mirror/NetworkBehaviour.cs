@@ -20,13 +20,11 @@ namespace Mirror
         }
 
         public bool isServer => netIdentity != null && netIdentity.isServer;
-        public bool isClient => netIdentity != null && netIdentity.isClient;
         /// <summary>The player object of this process's client.</summary>
         public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
         /// <summary>Owned by this process's client.</summary>
         public bool isOwned => netIdentity != null && netIdentity.isOwned;
         public uint netId => netIdentity != null ? netIdentity.netId : 0;
-        public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
         public NetworkConnection connectionToServer => netIdentity != null ? netIdentity.connectionToServer : null;
 
         /// <summary>The index of this component among its identity's NetworkBehaviours.</summary>

@@ -43,13 +43,6 @@ namespace Mirror
             return span;
         }
 
-        public byte[] ReadBytes(byte[] bytes, int count)
-        {
-            if (count > bytes.Length) throw new EndOfStreamException($"ReadBytes can't read {count} + bytes because the passed byte[] only has length {bytes.Length}");
-            Take(count).CopyTo(bytes);
-            return bytes;
-        }
-
         /// <summary>The next count bytes, without copying.</summary>
         public ArraySegment<byte> ReadBytesSegment(int count)
         {

@@ -214,12 +214,6 @@ namespace Mirror
             return true;
         }
 
-        /// <summary>Spawns the object on the server and shows it to every ready client.</summary>
-        public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
-        {
-            NetworkLoop.Run(() => SpawnObject(obj, ownerConnection));
-        }
-
         static void SpawnObject(GameObject obj, NetworkConnection ownerConnection)
         {
             if (!active)

@@ -25,8 +25,6 @@ namespace Mirror
         /// <summary>How many bytes were written so far.</summary>
         public int Position;
 
-        public void Reset() => Position = 0;
-
         internal Span<byte> Take(int count)
         {
             if (Position + count > buffer.Length) Array.Resize(ref buffer, Math.Max(buffer.Length * 2, Position + count));

@@ -26,29 +26,14 @@ namespace MyBox
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ReadOnlyAttribute : PropertyAttribute
     {
-        public readonly string FieldToCheck;
-        public readonly bool Inverse;
-        public readonly object[] CompareValues;
-
         public ReadOnlyAttribute() { }
-
-        public ReadOnlyAttribute(string fieldToCheck, bool inverse = false, params object[] compareValues)
-        {
-            FieldToCheck = fieldToCheck;
-            Inverse = inverse;
-            CompareValues = compareValues;
-        }
     }
 
-    /// <summary>A line (with an optional title) drawn above the field in the inspector.</summary>
+    /// <summary>A line drawn above the field in the inspector.</summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class SeparatorAttribute : PropertyAttribute
     {
-        public readonly string Title;
-        public readonly bool WithOffset;
-
         public SeparatorAttribute() { }
-        public SeparatorAttribute(string title, bool withOffset = false) { Title = title; WithOffset = withOffset; }
     }
 
     public static class MyCollections

@@ -68,8 +68,6 @@ namespace Steamworks
             if (!registered.Contains(callback)) registered.Add(callback);
         }
 
-        internal static void Unregister(ICallbackReceiver callback) => registered.Remove(callback);
-
         /// <summary>Queues a callback for the local user.</summary>
         internal static void Post<T>(T value) where T : struct => queue.Enqueue(value);
 
