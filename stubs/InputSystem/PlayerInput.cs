@@ -1,5 +1,5 @@
 // Stand-in for the Input System package's PlayerInput and UnityEngine.InputSystem.UI.InputSystemUIInputModule (it
-// cannot be had here): the player's actions asset, its control scheme and its current action map.
+// cannot be had here): the player's actions asset and its control scheme.
 using System;
 using UnityEngine.InputSystem.UI;
 
@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] Camera m_Camera;
         [SerializeField] InputSystemUIInputModule m_UIInputModule;
         [NonSerialized] string m_CurrentControlScheme;
-        [NonSerialized] InputActionMap m_CurrentActionMap;
 
 #pragma warning disable CS0067 // the devices never change here, so the scheme never does
         /// <summary>Raised when the player's control scheme changes (never here: the devices do not change).</summary>
@@ -25,7 +24,6 @@ namespace UnityEngine.InputSystem
             set
             {
                 if (value == m_Actions) return;
-                if (isActiveAndEnabled) OnDisable();
                 m_Actions = value;
                 if (isActiveAndEnabled) OnEnable();
             }
@@ -36,29 +34,10 @@ namespace UnityEngine.InputSystem
         /// <summary>The scheme the player's devices (keyboard and mouse) use: the asset's first.</summary>
         public string currentControlScheme => m_CurrentControlScheme;
 
-        public InputActionMap currentActionMap
-        {
-            get => m_CurrentActionMap;
-            set
-            {
-                m_CurrentActionMap?.Disable();
-                m_CurrentActionMap = value;
-                m_CurrentActionMap?.Enable();
-            }
-        }
-
-        public void SwitchCurrentActionMap(string mapNameOrId) => currentActionMap = m_Actions != null ? m_Actions.FindActionMap(mapNameOrId, true) : null;
-
         void OnEnable()
         {
             if (m_Actions == null) return;
             m_CurrentControlScheme = FirstScheme();
-        }
-
-        void OnDisable()
-        {
-            m_CurrentActionMap?.Disable();
-            m_CurrentActionMap = null;
         }
 
         string FirstScheme()

@@ -370,8 +370,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour target, string method)
             => invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
 
-        internal static bool IsInvoking(MonoBehaviour target, string method) => invokes.Any(i => ReferenceEquals(i.target, target) && i.method == method);
-
         static void RunInvokes()
         {
             foreach (InvokeEntry entry in invokes.ToList())

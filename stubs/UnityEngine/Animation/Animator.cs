@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Animator, RuntimeAnimatorController, AnimationEvent, AnimatorStateInfo and StateMachineBehaviour
-// (the engine cannot be had here): the animator keeps its parameters (triggers, bools, floats, integers) and runs its
+// (the engine cannot be had here): the animator keeps its parameters (triggers and bools) and runs its
 // controller's state machine in the frame (right after the scripts' Update): transitions on a bool or a trigger, the
 // state scripts told of entry and exit, the events of the state's clip sent to the animator's object as the state is entered
 // and, for a looping clip, at each loop. No clip moves anything.
@@ -80,8 +80,6 @@ namespace UnityEngine
         /// <summary>Sets the trigger; it stays set until a transition consumes it.</summary>
         public void SetTrigger(string name) => triggers.Add(name);
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public void SetInteger(string name, int value) => parameters[name] = value;
 
         /// <summary>One step: enters the default state, or takes the first transition of the current state that holds.
         /// A disabled animator starts over (state and parameters) unless it keeps its state on disable.</summary>

@@ -1,16 +1,10 @@
-// Stand-in for UnityEngine.VFX's VisualEffect (the engine cannot be had here): play state only; nothing is simulated.
-using System;
+// Stand-in for UnityEngine.VFX's VisualEffect (the engine cannot be had here): nothing is simulated.
 
 namespace UnityEngine.VFX
 {
     public class VisualEffect : Behaviour
     {
-        [NonSerialized] bool playing;
-
-        /// <summary>Whether Play was called more recently than Stop.</summary>
-        internal bool IsPlaying => playing;
-
-        public void Play() => playing = true;
-        public void Stop() => playing = false;
+        public void Play() { }
+        public void Stop() { }
     }
 }

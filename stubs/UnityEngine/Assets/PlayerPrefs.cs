@@ -60,9 +60,7 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Set(key, new Entry { type = "string", s = value ?? "" });
 
         /// <summary>The stored int, or the default when the key is missing or holds another type.</summary>
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key, "int")?.i ?? defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Get(key, "float")?.f ?? defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string")?.s ?? defaultValue;
@@ -72,12 +70,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             if (key != null && Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         /// <summary>Writes the values to the file.</summary>

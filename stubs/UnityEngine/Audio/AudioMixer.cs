@@ -37,19 +37,15 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        [SerializeField] AudioMixer m_Mixer;
         [SerializeField] internal string path = "";
 
         internal AudioMixerGroup() { }
 
-        internal AudioMixerGroup(AudioMixer mixer, string path)
+        internal AudioMixerGroup(string path)
         {
-            m_Mixer = mixer;
             this.path = path;
             name = path.Contains('/') ? path.Substring(path.LastIndexOf('/') + 1) : path;
         }
-
-        public AudioMixer audioMixer => m_Mixer;
     }
 }
 
@@ -67,7 +63,7 @@ namespace UnityEngine
                 mixer.exposedNames.Add(p);
                 mixer.exposedValues.Add(0f);
             }
-            foreach (string g in groupPaths ?? new string[0]) mixer.groups.Add(new Audio.AudioMixerGroup(mixer, g));
+            foreach (string g in groupPaths ?? new string[0]) mixer.groups.Add(new Audio.AudioMixerGroup(g));
             return mixer;
         }
     }

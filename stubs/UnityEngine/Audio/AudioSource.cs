@@ -40,9 +40,7 @@ namespace UnityEngine
         [SerializeField] float m_MaxDistance = 500f;
 
         [NonSerialized] bool playing;
-        [NonSerialized] bool paused;
         [NonSerialized] float startedAt;
-        [NonSerialized] float pausedAt;
         [NonSerialized] readonly List<(AudioClip clip, float volumeScale, float endsAt)> oneShots = new List<(AudioClip, float, float)>();
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
@@ -62,11 +60,11 @@ namespace UnityEngine
             {
                 if (!isActiveAndEnabled) return false;
                 oneShots.RemoveAll(s => Time.time >= s.endsAt);
-                return oneShots.Count > 0 || (playing && !paused && (m_Loop || Elapsed() < ClipSeconds()));
+                return oneShots.Count > 0 || (playing && (m_Loop || Elapsed() < ClipSeconds()));
             }
         }
 
-        float Elapsed() => (paused ? pausedAt : Time.time) - startedAt;
+        float Elapsed() => Time.time - startedAt;
 
         float ClipSeconds() => m_Clip == null ? 0f : m_Clip.length / Math.Max(Math.Abs(m_Pitch), 1e-6f);
 
@@ -74,22 +72,13 @@ namespace UnityEngine
         {
             if (m_Clip == null || !isActiveAndEnabled) return;
             playing = true;
-            paused = false;
             startedAt = Time.time;
         }
 
         public void Stop()
         {
             playing = false;
-            paused = false;
             oneShots.Clear();
-        }
-
-        public void Pause()
-        {
-            if (!playing || paused) return;
-            paused = true;
-            pausedAt = Time.time;
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);

@@ -8,8 +8,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>A listener set in the inspector: a method called by name on an object, with the event's argument or a fixed one.</summary>
     [Serializable]
@@ -42,10 +40,6 @@ namespace UnityEngine.Events
 
         internal void AddPersistentCall(Object target, string methodName, bool hasArgument, object argument)
             => persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, hasArgument = hasArgument, argument = argument });
-
-        public int GetPersistentEventCount() => persistentCalls.Count;
-        public string GetPersistentMethodName(int index) => persistentCalls[index].methodName;
-        public Object GetPersistentTarget(int index) => persistentCalls[index].target;
 
         /// <summary>Removes the listeners added in code; the persistent ones stay, as in the engine.</summary>
         public abstract void RemoveAllListeners();
@@ -86,22 +80,6 @@ namespace UnityEngine.Events
         {
             InvokePersistent(arg0);
             foreach (UnityAction<T0> call in calls.ToArray()) call(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        [NonSerialized] readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
-        public override void RemoveAllListeners() => calls.Clear();
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(arg0, arg1);
-            foreach (UnityAction<T0, T1> call in calls.ToArray()) call(arg0, arg1);
         }
     }
 }

@@ -29,8 +29,6 @@ namespace UnityEngine
             return Array.IndexOf(names, layerName);
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
-
         /// <summary>The mask with the bits of the named layers set; unknown names add nothing.</summary>
         public static int GetMask(params string[] layerNames)
         {

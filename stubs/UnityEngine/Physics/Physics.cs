@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Physics raycasts, RaycastHit and colliders (the engine cannot be had here): rays are
 // tested against the colliders of the scene in world space (mesh colliders triangle by triangle), honouring layer
-// masks and only active, enabled colliders; the nearest hit wins. No simulation runs.
+// masks and only the colliders of active objects; the nearest hit wins. No simulation runs.
 using System;
 using System.Collections.Generic;
 
@@ -13,7 +13,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public float distance { get; set; }
         public Collider collider => m_Collider;
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 
     public static class Physics
@@ -53,13 +52,9 @@ namespace UnityEngine
     {
         [NonSerialized] static readonly List<Collider> all = new List<Collider>();
 
-        [SerializeField] bool m_Enabled = true;
-
         public Collider() { lock (all) all.Add(this); }
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-
-        /// <summary>The colliders that take part in queries: enabled, on an active object of the scene.</summary>
+        /// <summary>The colliders that take part in queries: on an active object of the scene.</summary>
         internal static List<Collider> Live()
         {
             var result = new List<Collider>();
@@ -67,7 +62,7 @@ namespace UnityEngine
             {
                 all.RemoveAll(c => c.destroyed || (c.gameObject != null && c.gameObject.destroyed));
                 foreach (Collider c in all)
-                    if (c.m_Enabled && c.gameObject != null && c.gameObject.activeInHierarchy) result.Add(c);
+                    if (c.gameObject != null && c.gameObject.activeInHierarchy) result.Add(c);
             }
             return result;
         }

@@ -99,9 +99,6 @@ namespace UnityEngine
 
         static QualitySettings() { Engine.Resetting += () => { level = defaultLevel; vSyncCount = 1; }; }
 
-        /// <summary>The project's quality levels, lowest first.</summary>
-        public static string[] names => (string[])levelNames.Clone();
-
         public static int vSyncCount { get; set; } = 1;
 
         public static int GetQualityLevel() => level;

@@ -11,7 +11,6 @@ namespace UnityEngine
 
         [SerializeField] float m_FieldOfView = 60f;
         [SerializeField] float m_NearClipPlane = 0.3f;
-        [SerializeField] float m_FarClipPlane = 1000f;
         [SerializeField] float m_Aspect = -1f;
 
         public Camera() { lock (cameras) cameras.Add(this); }
@@ -30,11 +29,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        /// <summary>Vertical field of view in degrees.</summary>
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
 
         /// <summary>Width over height: the screen's unless set.</summary>
         public float aspect

@@ -84,8 +84,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) => properties.SetFloat(name, value);
         public void SetColor(string name, Color value) => properties.SetVector(name, value);
         public Color GetColor(string name) => properties.GetColor(name);
-        public void SetTexture(string name, Texture value) => properties.SetTexture(name, value);
-        public Texture GetTexture(string name) => properties.GetTexture(name);
     }
 
     /// <summary>Per-renderer property overrides; a renderer copies the values when the block is set on it.</summary>
@@ -93,10 +91,6 @@ namespace UnityEngine
     {
         internal readonly PropertyTable table = new PropertyTable();
 
-        public void SetFloat(string name, float value) => table.SetFloat(name, value);
-        public float GetFloat(string name) => table.GetFloat(name);
-        public void SetColor(string name, Color value) => table.SetVector(name, value);
-        public Color GetColor(string name) => table.GetColor(name);
         public void SetTexture(string name, Texture value) => table.SetTexture(name, value);
         public Texture GetTexture(string name) => table.GetTexture(name);
     }

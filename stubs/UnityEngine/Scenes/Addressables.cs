@@ -1,11 +1,9 @@
 // Stand-in for the Addressables package (UnityEngine.AddressableAssets, UnityEngine.ResourceManagement.*) (it cannot be
 // had here): scenes load by name from the stand-in's scene registry (StandIn.RegisterScene) at the end of the frame they
-// are asked in; assets load by key from those the host registered (StandIn.RegisterAsset) or, for text assets, from the
-// file at that path beside the program. An operation completes at the start of the next frame (or at once on
+// are asked in; text assets load by key from the file at that path beside the program. An operation completes at the start of the next frame (or at once on
 // WaitForCompletion); a coroutine can yield its handle.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceProviders;
@@ -13,36 +11,28 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None = 0, Succeeded = 1, Failed = 2 }
-
     /// <summary>The shared state of the handles of one operation.</summary>
     internal sealed class Operation<T>
     {
         internal T result;
-        internal AsyncOperationStatus status;
         internal bool done;
-        internal Action<AsyncOperationHandle<T>> completed;
         /// <summary>Does the work now (for WaitForCompletion) if it has not been done.</summary>
         internal Action runNow;
 
-        internal void Succeed(T value) => Finish(value, AsyncOperationStatus.Succeeded);
+        internal void Succeed(T value) => Finish(value);
 
         /// <summary>Logs the error, as the package does, and completes without a result.</summary>
         internal void Fail(Exception e)
         {
             Debug.LogException(e);
-            Finish(default, AsyncOperationStatus.Failed);
+            Finish(default);
         }
 
-        void Finish(T value, AsyncOperationStatus s)
+        void Finish(T value)
         {
             if (done) return;
             result = value;
-            status = s;
             done = true;
-            Action<AsyncOperationHandle<T>> handlers = completed;
-            completed = null;
-            handlers?.Invoke(new AsyncOperationHandle<T>(this));
         }
     }
 
@@ -55,29 +45,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         Operation<TObject> Op => op ?? throw new InvalidOperationException("Attempting to use an invalid operation handle");
 
         public bool IsDone => op != null && op.done;
-        public AsyncOperationStatus Status => Op.status;
-        public TObject Result => Op.result;
 
         bool IStandInOperation.IsDone => IsDone;
-
-        /// <summary>Raised when the operation completes; a handler added after that runs at the start of the next frame.</summary>
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add
-            {
-                Operation<TObject> o = Op;
-                if (o.done)
-                {
-                    AsyncOperationHandle<TObject> self = this;
-                    FrameScheduler.NextFrame(() => value?.Invoke(self));
-                }
-                else o.completed += value;
-            }
-            remove
-            {
-                if (op != null) op.completed -= value;
-            }
-        }
 
         /// <summary>Finishes the operation now and gives its result.</summary>
         public TObject WaitForCompletion()
@@ -98,9 +67,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
     /// <summary>A scene loaded through Addressables.</summary>
     public struct SceneInstance
     {
-        internal Scene scene;
-
-        public Scene Scene => scene;
     }
 }
 
@@ -113,10 +79,6 @@ namespace UnityEngine.AddressableAssets
 
     public static class Addressables
     {
-        static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
-
-        internal static void Register(string key, Object asset) => assets[key] = asset;
-
         /// <summary>Loads the scene registered under the key at the end of this frame; the handle completes at the start
         /// of the next. An unknown key fails.</summary>
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single)
@@ -132,7 +94,8 @@ namespace UnityEngine.AddressableAssets
             op.runNow = () =>
             {
                 loaded = true;
-                op.Succeed(new SceneInstance { scene = SceneRegistry.LoadNow(name, loadMode) });
+                SceneRegistry.LoadNow(name, loadMode);
+                op.Succeed(new SceneInstance());
             };
             FrameScheduler.EndOfFrame(() =>
             {
@@ -140,8 +103,8 @@ namespace UnityEngine.AddressableAssets
                 loaded = true;
                 try
                 {
-                    var instance = new SceneInstance { scene = SceneRegistry.LoadNow(name, loadMode) };
-                    FrameScheduler.NextFrame(() => op.Succeed(instance));
+                    SceneRegistry.LoadNow(name, loadMode);
+                    FrameScheduler.NextFrame(() => op.Succeed(new SceneInstance()));
                 }
                 catch (Exception e)
                 {
@@ -151,8 +114,8 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<SceneInstance>(op);
         }
 
-        /// <summary>The asset registered under the key or, for a text asset, the file at that path (beside the program,
-        /// else under the current folder); it completes at the start of the next frame. An unknown key fails.</summary>
+        /// <summary>For a text asset, the file at that path (beside the program, else under the current folder); it
+        /// completes at the start of the next frame. An unknown key fails.</summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             var op = new Operation<TObject>();
@@ -170,7 +133,6 @@ namespace UnityEngine.AddressableAssets
         static object Find(string key, Type type)
         {
             if (key == null) return null;
-            if (assets.TryGetValue(key, out Object registered) && registered != null && type.IsInstanceOfType(registered)) return registered;
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 foreach (string folder in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
@@ -181,14 +143,5 @@ namespace UnityEngine.AddressableAssets
             }
             return null;
         }
-    }
-}
-
-namespace UnityEngine
-{
-    public static partial class StandIn
-    {
-        /// <summary>Makes an asset loadable through Addressables under the key (the engine would find it in a build).</summary>
-        public static void RegisterAsset(string key, Object asset) => AddressableAssets.Addressables.Register(key, asset);
     }
 }
