@@ -3,8 +3,6 @@
 // (StandIn.Type, StandIn.SelectOption) changes them.
 using System;
 using System.Collections.Generic;
-using System.Text;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -15,63 +13,21 @@ namespace TMPro
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
 
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, BottomJustified = 1032,
-        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
-    }
-
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
-    public class TMP_FontAsset : UnityEngine.Object { }
-    public class TMP_SpriteAsset : UnityEngine.Object { }
-
     /// <summary>Base of the TextMesh Pro texts: the text exactly as set, and its style settings.</summary>
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
-        [SerializeField] protected float m_fontSize = 36f;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
-        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
-        [SerializeField] protected bool m_isRichText = true;
-        [SerializeField] protected bool m_enableWordWrapping = true;
-        [SerializeField] protected bool m_enableAutoSizing;
-        [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999;
-        [SerializeField] protected Vector4 m_margin;
 
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
-        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
-        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
-        public bool richText { get => m_isRichText; set => m_isRichText = value; }
-        public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
-        public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
-        public TextOverflowModes overflowMode { get => m_overflowMode; set => m_overflowMode = value; }
-        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
-        public Vector4 margin { get => m_margin; set => m_margin = value; }
 
         public void SetText(string sourceText) => text = sourceText;
-        public void SetText(StringBuilder sourceText) => text = sourceText?.ToString();
-
-        /// <summary>The text without its rich-text tags (what a reader sees).</summary>
-        public string GetParsedText() => m_isRichText ? Regex.Replace(m_text, "<[^<>]+>", "") : m_text;
-
-        /// <summary>No mesh is generated here.</summary>
-        public void ForceMeshUpdate() { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TextMeshPro : TMP_Text { }
-
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
         public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
@@ -95,30 +51,11 @@ namespace TMPro
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [NonSerialized] bool m_HasFocus;
 
-        public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ShowText(); } }
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; ShowText(); } }
-        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool onFocusSelectAll { get => m_OnFocusSelectAll; set => m_OnFocusSelectAll = value; }
-        public bool isFocused => m_HasFocus;
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-        public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
-        public SelectionEvent onDeselect { get => m_OnDeselect; set => m_OnDeselect = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        /// <summary>A limit above zero cuts longer texts.</summary>
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); }
-        }
 
         /// <summary>Setting a different text raises onValueChanged.</summary>
         public string text { get => m_Text; set => SetText(value, true); }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         protected void SetText(string value, bool sendCallback)
         {
@@ -207,11 +144,6 @@ namespace TMPro
             if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
         }
 
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable() && !m_HasFocus) ActivateInputField();
-        }
-
         /// <summary>Typing as a player does: focus, each accepted character (replacing the text first when the focus selects
         /// it all) with onValueChanged, then Enter: onSubmit and onEndEdit. Returns false when the field takes no input.</summary>
         internal bool Type(string input, bool submit)
@@ -238,21 +170,17 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [Serializable]
@@ -264,29 +192,18 @@ namespace TMPro
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] RectTransform m_Template;
+#pragma warning disable CS0649 // set by the scene (the host's builder), as the inspector does
         [SerializeField] TMP_Text m_CaptionText;
-        [SerializeField] Image m_CaptionImage;
-        [SerializeField] TMP_Text m_ItemText;
-        [SerializeField] Image m_ItemImage;
+#pragma warning restore CS0649
         [SerializeField] int m_Value;
         [SerializeField] OptionDataList m_Options = new OptionDataList();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [NonSerialized] bool m_Expanded;
 
-        public RectTransform template { get => m_Template; set => m_Template = value; }
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-        public TMP_Text itemText { get => m_ItemText; set => m_ItemText = value; }
-        public Image itemImage { get => m_ItemImage; set => m_ItemImage = value; }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool IsExpanded => m_Expanded;
 
         /// <summary>Kept within the options; a change shows the option and raises onValueChanged.</summary>
         public int value { get => m_Value; set => SetValue(value, true); }
-
-        public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
         void SetValue(int input, bool sendCallback)
         {
@@ -296,30 +213,11 @@ namespace TMPro
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
-        /// <summary>The caption shows the selected option's text and image.</summary>
+        /// <summary>The caption shows the selected option's text.</summary>
         public void RefreshShownValue()
         {
             OptionData data = options.Count > 0 && m_Value >= 0 && m_Value < options.Count ? options[m_Value] : new OptionData();
             if (m_CaptionText != null) m_CaptionText.text = data.text ?? "";
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data.image;
-                m_CaptionImage.enabled = data.image != null;
-            }
-        }
-
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
         }
 
         public void ClearOptions()
@@ -336,23 +234,13 @@ namespace TMPro
         }
 
         /// <summary>Opening the list shows nothing here; a choice is made through StandIn.SelectOption.</summary>
-        public void Show()
-        {
-            if (IsActive() && IsInteractable()) m_Expanded = true;
-        }
-
-        public void Hide() => m_Expanded = false;
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
+        public virtual void OnPointerClick(PointerEventData eventData) { }
 
         /// <summary>A player choosing an option from the opened list.</summary>
         internal bool Choose(int index)
         {
             if (!IsActive() || !IsInteractable() || index < 0 || index >= options.Count) return false;
-            Show();
             value = index;
-            Hide();
             return true;
         }
     }

@@ -17,44 +17,22 @@ namespace UnityEngine.EventSystems
 
         /// <summary>Enabled and its object active in the hierarchy.</summary>
         public virtual bool IsActive() => isActiveAndEnabled;
-
-        public bool IsDestroyed() => this == null;
     }
 
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual void Reset() => m_Used = false;
     }
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
-
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     /// <summary>What a raycast of the pointer found.</summary>
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public float distance;
-        public int index;
-        public int depth;
-        public Vector3 worldPosition;
         public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
-        public void Clear() => this = default;
     }
 
     public class PointerEventData : BaseEventData
@@ -91,7 +69,6 @@ namespace UnityEngine.EventSystems
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     /// <summary>Sends an event to the handlers on a GameObject (or the first of its parents that has one).</summary>
     public static class ExecuteEvents
@@ -105,7 +82,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
 
         /// <summary>The handlers of type T on the object: components that implement it and are active and enabled.</summary>
         static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
@@ -156,7 +132,6 @@ namespace UnityEngine.EventSystems
 
         protected EventSystem eventSystem => m_EventSystem != null ? m_EventSystem : (m_EventSystem = GetComponent<EventSystem>());
 
-        public virtual void Process() { }
         public virtual bool IsPointerOverGameObject(int pointerId) => eventSystem != null && eventSystem.PointerOverUI();
     }
 
@@ -164,10 +139,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
-
-        [SerializeField] GameObject m_FirstSelected;
-        [SerializeField] bool m_sendNavigationEvents = true;
-        [SerializeField] int m_DragThreshold = 10;
 
         [NonSerialized] GameObject m_CurrentSelected;
         [NonSerialized] bool m_SelectionGuard;
@@ -190,11 +161,8 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting => m_SelectionGuard;
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
 
         public BaseInputModule currentInputModule
         {
@@ -216,12 +184,6 @@ namespace UnityEngine.EventSystems
         {
             systems.Remove(this);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (m_FirstSelected != null && m_CurrentSelected == null) SetSelectedGameObject(m_FirstSelected);
         }
 
         /// <summary>Deselects the previous object and selects the new one (OnDeselect, then OnSelect).</summary>
@@ -293,7 +255,6 @@ namespace UnityEngine.EventSystems
         internal void MovePointer(GameObject target, Vector2 position)
         {
             PointerEventData data = Pointer();
-            data.Reset();
             data.delta = position - data.position;
             data.position = position;
             data.pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = position };
@@ -322,7 +283,6 @@ namespace UnityEngine.EventSystems
         {
             MovePointer(target, position);
             PointerEventData data = Pointer();
-            data.Reset();
             data.button = PointerEventData.InputButton.Left;
             data.eligibleForClick = true;
             data.delta = Vector2.zero;

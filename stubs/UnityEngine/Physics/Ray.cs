@@ -20,8 +20,6 @@ namespace UnityEngine
         public Vector3 origin => m_Origin;
         public Vector3 direction => m_Direction;
 
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
 

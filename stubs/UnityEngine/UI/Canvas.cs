@@ -1,12 +1,10 @@
-// Stand-in for UnityEngine's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility (the engine cannot be had here):
-// nothing is drawn; a root screen-space canvas spans the screen (in pixels divided by its scale factor) at the start of
+// Stand-in for UnityEngine's Canvas, CanvasGroup and CanvasRenderer (the engine cannot be had here):
+// nothing is drawn; a root canvas spans the screen (in pixels divided by its scale factor) at the start of
 // every frame, so that world positions of its elements are screen pixels, as in the engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
@@ -16,25 +14,9 @@ namespace UnityEngine
 
         public Canvas() { lock (canvases) canvases.Add(this); }
 
-        [SerializeField] RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] float m_ScaleFactor = 1f;
-        [SerializeField] float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField] Camera m_Camera;
-        [SerializeField] float m_PlaneDistance = 100f;
-        [SerializeField] bool m_PixelPerfect;
-        [SerializeField] bool m_OverrideSorting;
-        [SerializeField] int m_SortingOrder;
-        [SerializeField] string m_SortingLayerName = "Default";
 
-        public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; FitToScreen(); } }
         public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = Mathf.Max(0.0001f, value); FitToScreen(); } }
-        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
 
         /// <summary>No canvas above it in the hierarchy.</summary>
         public bool isRootCanvas
@@ -47,23 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
-        /// <summary>Layouts are computed when read, so there is nothing to bring up to date.</summary>
-        public static void ForceUpdateCanvases() { }
-
         static void FitRootCanvases()
         {
             List<Canvas> live;
@@ -75,11 +40,11 @@ namespace UnityEngine
             foreach (Canvas c in live) c.FitToScreen();
         }
 
-        /// <summary>A root canvas in screen space covers the screen: centred on it, sized screen / scale factor, scaled by the
+        /// <summary>A root canvas covers the screen: centred on it, sized screen / scale factor, scaled by the
         /// scale factor.</summary>
         internal void FitToScreen()
         {
-            if (destroyed || gameObject == null || !(transform is RectTransform rt) || m_RenderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            if (destroyed || gameObject == null || !(transform is RectTransform rt) || !isRootCanvas) return;
             if (rt.parent != null) return;
             float w = Screen.width, h = Screen.height;
             Vector2 size = new Vector2(w / m_ScaleFactor, h / m_ScaleFactor), half = new Vector2(0.5f, 0.5f);
@@ -126,53 +91,9 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_Cull;
-
-        public bool cull { get => m_Cull; set => m_Cull = value; }
-        public bool cullTransparentMesh { get; set; }
 
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-    }
-
-    public static class RectTransformUtility
-    {
-        /// <summary>The ray through a screen point: from the camera, or straight into an overlay canvas without one.</summary>
-        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
-        {
-            if (cam != null) return cam.ScreenPointToRay(screenPos);
-            return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
-        }
-
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = Vector2.zero;
-            Ray ray = ScreenPointToRay(cam, screenPoint);
-            Vector3 normal = (rect.rotation * Vector3.back).normalized;
-            float denominator = Vector3.Dot(ray.direction, normal);
-            if (Mathf.Abs(denominator) < 1e-6f) return false;
-            float distance = Vector3.Dot(rect.position - ray.origin, normal) / denominator;
-            if (distance < 0f) return false;
-            worldPoint = ray.GetPoint(distance);
-            return true;
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = Vector2.zero;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 worldPoint)) return false;
-            localPoint = rect.InverseTransformPoint(worldPoint);
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
-
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-            => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 }

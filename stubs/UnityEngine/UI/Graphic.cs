@@ -14,19 +14,15 @@ namespace UnityEngine.UI
 
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
         [NonSerialized] Coroutine m_Fade;
 
         public static Material defaultGraphicMaterial => s_DefaultUI ?? (s_DefaultUI = new Material(new Shader("UI/Default")));
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
         public virtual Material materialForRendering => material;
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
-        public int depth => transform.GetSiblingIndex();
 
         public CanvasRenderer canvasRenderer
         {
@@ -37,10 +33,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
 
         /// <summary>Fades the renderer's alpha to the given value over the duration (at once when inactive or with no
@@ -83,39 +75,21 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-
         [SerializeField] Sprite m_Sprite;
         [NonSerialized] Sprite m_OverrideSprite;
-        [SerializeField] Type m_Type = Type.Simple;
-        [SerializeField] bool m_PreserveAspect;
-        [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1f;
-        [SerializeField] bool m_FillClockwise = true;
-        [SerializeField] int m_FillOrigin;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
 
         /// <summary>Shown instead of the sprite while set (the sprite swap of buttons uses it).</summary>
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
 
-        public Type type { get => m_Type; set => m_Type = value; }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
-
         /// <summary>Kept between 0 and 1.</summary>
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
-        public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
 
         /// <summary>Sizes the element to the sprite's pixel size.</summary>
         public override void SetNativeSize()
@@ -125,23 +99,11 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>The legacy text component: the text as set, font settings kept.</summary>
+    /// <summary>The legacy text component: the text as set.</summary>
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = "";
-        [SerializeField] Font m_Font;
-        [SerializeField] int m_FontSize = 14;
-        [SerializeField] FontStyle m_FontStyle = FontStyle.Normal;
-        [SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] bool m_RichText = true;
-        [SerializeField] float m_LineSpacing = 1f;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public Font font { get => m_Font; set => m_Font = value; }
-        public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-        public bool supportRichText { get => m_RichText; set => m_RichText = value; }
-        public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
     }
 }

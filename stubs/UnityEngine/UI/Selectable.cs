@@ -71,7 +71,6 @@ namespace UnityEngine.UI
         public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
         public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
-        public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
         /// <summary>Switching it off deselects the control.</summary>
@@ -216,7 +215,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -237,20 +236,15 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             Press();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None = 0, Fade = 1 }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -326,8 +320,6 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             InternalToggle();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
     /// <summary>Keeps at most one of its toggles on (exactly one unless switching off is allowed).</summary>
@@ -391,67 +383,32 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() => m_Toggles.Any(t => t != null && t.isOn);
         public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t != null && t.isOn);
         public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
     }
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] RectTransform m_FillRect;
-        [SerializeField] RectTransform m_HandleRect;
-        [SerializeField] Direction m_Direction = Direction.LeftToRight;
+#pragma warning disable CS0649 // set by the scene (the host's builder), as the inspector does
         [SerializeField] float m_MinValue;
+#pragma warning restore CS0649
         [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
-        public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); UpdateVisuals(); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); UpdateVisuals(); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); UpdateVisuals(); } }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        /// <summary>Kept between minValue and maxValue (whole with wholeNumbers); a change raises onValueChanged.</summary>
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
+        /// <summary>Kept between the minimum and the maximum value; a change raises onValueChanged.</summary>
+        public virtual float value { get => m_Value; set => Set(value, true); }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        float ClampValue(float input)
-        {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            return m_WholeNumbers ? Mathf.Round(v) : v;
-        }
+        float ClampValue(float input) => Mathf.Clamp(input, m_MinValue, m_MaxValue);
 
         protected virtual void Set(float input, bool sendCallback = true)
         {
             float newValue = ClampValue(input);
             if (m_Value == newValue) return;
             m_Value = newValue;
-            UpdateVisuals();
             if (sendCallback) m_OnValueChanged.Invoke(newValue);
         }
 
@@ -459,31 +416,6 @@ namespace UnityEngine.UI
         {
             base.OnEnable();
             Set(m_Value, false);
-            UpdateVisuals();
-        }
-
-        /// <summary>The fill spans from the start to the value; the handle sits at the value.</summary>
-        void UpdateVisuals()
-        {
-            int axis = m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1;
-            bool reverse = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
-            float n = normalizedValue;
-            if (m_FillRect != null)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                if (m_FillRect.GetComponent<Image>() is Image fill && fill.type == Image.Type.Filled) fill.fillAmount = n;
-                else if (reverse) min[axis] = 1f - n;
-                else max[axis] = n;
-                m_FillRect.anchorMin = min;
-                m_FillRect.anchorMax = max;
-            }
-            if (m_HandleRect != null)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                min[axis] = max[axis] = reverse ? 1f - n : n;
-                m_HandleRect.anchorMin = min;
-                m_HandleRect.anchorMax = max;
-            }
         }
     }
 }

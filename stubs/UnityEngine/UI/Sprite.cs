@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Sprite, Font, FontStyle and TextAnchor (the engine cannot be had here): a sprite holds its
+// Stand-in for UnityEngine's Sprite (the engine cannot be had here): a sprite holds its
 // texture and rectangle and is drawn nowhere.
 namespace UnityEngine
 {
@@ -7,25 +7,13 @@ namespace UnityEngine
         [SerializeField] Texture2D m_Texture;
         [SerializeField] Rect m_Rect;
         [SerializeField] Vector2 m_Pivot;
-        [SerializeField] float m_PixelsPerUnit = 100f;
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
         public Vector2 pivot => m_Pivot;
-        public float pixelsPerUnit => m_PixelsPerUnit;
 
         /// <summary>A sprite over a part of a texture; pivot relative to that rectangle (0..1), kept in pixels as the engine does.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit };
+            => new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
     }
-
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
-
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
 }
