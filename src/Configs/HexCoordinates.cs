@@ -74,14 +74,6 @@ namespace TerraScape.Configs
         }
 
         /// <summary>
-        /// Number of steps between two cells: the largest of the three cube differences.
-        /// </summary>
-        public int DistanceTo(HexCoordinates other)
-        {
-            return Mathf.Max(Mathf.Abs(X - other.X), Mathf.Abs(Y - other.Y), Mathf.Abs(Z - other.Z));
-        }
-
-        /// <summary>
         /// "(X, Y, Z)", e.g. "(1, -5, 4)".
         /// </summary>
         public override string ToString()
