@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Ray, Plane and Bounds (the engine cannot be had here).
+// Stand-in for UnityEngine's Ray and Plane (the engine cannot be had here).
 using System;
 using System.Globalization;
 
@@ -38,21 +38,5 @@ namespace UnityEngine
 
         public Vector3 normal => m_Normal;
         public float distance => m_Distance;
-    }
-
-    /// <summary>An axis-aligned box given by its center and half size.</summary>
-    [Serializable]
-    public struct Bounds
-    {
-        Vector3 m_Center;
-        Vector3 m_Extents;
-
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            m_Center = center;
-            m_Extents = size * 0.5f;
-        }
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
     }
 }
