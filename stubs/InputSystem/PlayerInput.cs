@@ -1,5 +1,5 @@
 // Stand-in for the Input System package's PlayerInput and UnityEngine.InputSystem.UI.InputSystemUIInputModule (it
-// cannot be had here): the player's actions asset, its control scheme and the default action map enabled with it.
+// cannot be had here): the player's actions asset and its control scheme.
 using System;
 using UnityEngine.InputSystem.UI;
 
@@ -8,12 +8,9 @@ namespace UnityEngine.InputSystem
     public class PlayerInput : MonoBehaviour
     {
         [SerializeField] InputActionAsset m_Actions;
-        [SerializeField] string m_DefaultControlScheme;
-        [SerializeField] string m_DefaultActionMap;
         [SerializeField] Camera m_Camera;
         [SerializeField] InputSystemUIInputModule m_UIInputModule;
         [NonSerialized] string m_CurrentControlScheme;
-        [NonSerialized] InputActionMap m_CurrentActionMap;
 
 #pragma warning disable CS0067 // the devices never change here, so the scheme never does
         /// <summary>Raised when the player's control scheme changes (never here: the devices do not change).</summary>
@@ -27,43 +24,20 @@ namespace UnityEngine.InputSystem
             set
             {
                 if (value == m_Actions) return;
-                if (isActiveAndEnabled) OnDisable();
                 m_Actions = value;
                 if (isActiveAndEnabled) OnEnable();
             }
         }
-        public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
-        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
         public Camera camera { get => m_Camera; set => m_Camera = value; }
         public InputSystemUIInputModule uiInputModule { get => m_UIInputModule; set => m_UIInputModule = value; }
 
-        /// <summary>The scheme the player's devices (keyboard and mouse) use: the default one, else the asset's first.</summary>
+        /// <summary>The scheme the player's devices (keyboard and mouse) use: the asset's first.</summary>
         public string currentControlScheme => m_CurrentControlScheme;
-
-        public InputActionMap currentActionMap
-        {
-            get => m_CurrentActionMap;
-            set
-            {
-                m_CurrentActionMap?.Disable();
-                m_CurrentActionMap = value;
-                m_CurrentActionMap?.Enable();
-            }
-        }
-
-        public void SwitchCurrentActionMap(string mapNameOrId) => currentActionMap = m_Actions != null ? m_Actions.FindActionMap(mapNameOrId, true) : null;
 
         void OnEnable()
         {
             if (m_Actions == null) return;
-            m_CurrentControlScheme = !string.IsNullOrEmpty(m_DefaultControlScheme) ? m_DefaultControlScheme : FirstScheme();
-            if (!string.IsNullOrEmpty(m_DefaultActionMap) && m_CurrentActionMap == null) SwitchCurrentActionMap(m_DefaultActionMap);
-        }
-
-        void OnDisable()
-        {
-            m_CurrentActionMap?.Disable();
-            m_CurrentActionMap = null;
+            m_CurrentControlScheme = FirstScheme();
         }
 
         string FirstScheme()
