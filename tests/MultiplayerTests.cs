@@ -91,8 +91,8 @@ namespace Tests
             }
         }
 
-        /// <summary>The first player hosts a public Steam lobby; what the game printed until its lobby lists it.</summary>
-        static string HostSteamLobby(HostProcess alice) => alice.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton",
+        /// <summary>The first player hosts a public Steam lobby, until its lobby lists it.</summary>
+        static void HostSteamLobby(HostProcess alice) => alice.Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/MultiplayerButton",
             "click Canvas/MultiplayerPanel/Content/HostButton", $"click {HostTab}Setup/PublicLobbyToggle", $"click {HostTab}Setup/HostOnlineButton", "until LobbyPlayerEntry Alice 0/Name: Alice");
 
         [Fact]
