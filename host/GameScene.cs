@@ -258,6 +258,7 @@ namespace Host
             // Its heading, each tab's list of buttons (a tab bar) beside the text the chosen button shows, and the two tabs.
             Set(glossaryPanel, "glossaryHeading", Label("Heading", Content(glossaryPanel), ""));
             Set(mergedBuildingsPanel, "headingLocaId", "ui_glossary_hint_merged_buildings");
+            Set(mergedBuildingsPanel, "pointsRewardLocaId", "ui_merged_building_reward_points");
             Set(mergedBuildingsPanel, "buildingNameLoca", Label("Name", Content(mergedBuildingsPanel), ""));
             Set(mergedBuildingsPanel, "mergedBuildingListContainer", GlossaryList(Content(mergedBuildingsPanel)));
             GameObject listButtonPrefab = Prefab("ListButton", true);

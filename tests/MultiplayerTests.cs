@@ -84,10 +84,14 @@ namespace Tests
                 .Concat(new[] { "click Canvas/GameMenu/IngameMultiplayerPanel/Content/NextTurnButton", "until 2nd", "screen" }).ToArray());
             guest = bob.Play("until 2nd", "screen");
             Assert.Contains("RpcOnPlayerBuiltBuilding Keep at (3, -7, 4)", host);
+            // Each ranking row shows its player's points, as the host's points panel has them.
+            Match points = Regex.Match(host, @"playerNameText: Alice\n[^\n]*currentPoints: (\d+)\n[^\n]*playerNameText#2: Bob\n[^\n]*currentPoints#2: (\d+)\n");
+            Assert.True(points.Success);
             foreach (string output in new[] { host, guest })
             {
                 Assert.DoesNotContain("not seen", output);
-                Assert.Matches(@"PlayerRatingEntry\(Clone\)/rankingText: 1st\n[^\n]*playerNameText: Alice\n(.*\n)*[^\n]*rankingText#2: 2nd\n[^\n]*playerNameText#2: Bob", output);
+                Assert.Matches($@"PlayerRatingEntry\(Clone\)/rankingText: 1st\n[^\n]*playerNameText: Alice\n[^\n]*pointsText: Score: {points.Groups[1]}\n"
+                    + $@"[^\n]*rankingText#2: 2nd\n[^\n]*playerNameText#2: Bob\n[^\n]*pointsText#2: Score: {points.Groups[2]}\n", output);
             }
         }
 

@@ -222,6 +222,9 @@ namespace Tests
             Assert.True(mergeGained >= sawmillPreview + lumberYard.pointsReward);
             Assert.Equal(houses + 1, Hand(BuildingType.House));
             Assert.Equal(destroyCards + 1, Extras(ExtraCardType.DestroyBuilding));
+            // The glossary shows the lumber yard's reward points.
+            Assert.Contains($"MergedBuildingsPanel/Content/rewardPointsLoca: Reward points: {lumberYard.pointsReward}\n",
+                Play("click Canvas/GameMenu/GlossaryButton", "screen", "click Canvas/GameMenu/GlossaryButton"));
             // The points panel shows what the game computed: the points, and the deck progress since the last threshold reached.
             string panel = Play("wait 2", "screen");
             int points = Player.GetCurrentPoints(), reached = 0;
@@ -251,7 +254,9 @@ namespace Tests
             Assert.Equal(2, Player.GetCurrentKeepLevel());
             Assert.Equal(BuildingOf(BuildingType.Keep).prefabs.FindIndex(p => p.buildingVariant == step.keepVariant), Built(keep).Single().prefabIndex);
             Assert.Contains("Canvas/GameMenu/PointsPanel/KeepButtonPanel/counterText: 2", screen);
-            Assert.Matches(@"Keep</color> upgraded to level <color=#\w+>2</color>", Play("key Log", "screen"));
+            string log = Play("key Log", "screen");
+            Assert.Matches(@"Keep</color> upgraded to level <color=#\w+>2</color>", log);
+            Assert.Contains("Buildings merged: <color=#FFFFFFFF>Lumber yard</color>", log);
             Assert.DoesNotContain("KeepButton/Label", screen);
             Assert.DoesNotMatch(@"BuildingButtons/[^/\n]+/TextContainer/Text", screen);
             Assert.Empty(StandIn.Errors);
