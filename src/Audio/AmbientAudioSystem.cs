@@ -56,6 +56,7 @@ namespace TerraScape.Audio{
         private List<HexCell> previousCells = new List<HexCell>();
 
         private List<AmbientFeature> ambientFeatures;
+        private bool resumeLayerSound = false;
 
         #region Properties
         public static AmbientAudioSystem Instance => instance;
@@ -153,11 +154,16 @@ namespace TerraScape.Audio{
             if (!isActive) {
                 if(ambientSource != null) {
                     StopLayerSound(layerFadeTime);
+                    resumeLayerSound = true;
                 }
                 return;
             }
 
             UpdateAmbientLayer();
+            if (resumeLayerSound) {
+                resumeLayerSound = false;
+                StartLayerSound();
+            }
             UpdateAmbientFeatures();
 
             if (debug) {
