@@ -128,8 +128,8 @@ namespace TerraScape.Audio {
         }
 
         public override void StopAllSounds() {
-            // Does nothing once the layer is not allowed, so the source is kept then.
-            if (IsPlaying && ambientSource != null) {
+            // Fades out and releases the current source whenever one exists.
+            if (ambientSource != null) {
                 AudioSystem.FadeOut(ambientSource, biomeFadeOutTime, true);
                 ambientSource = null;
             }
