@@ -108,6 +108,7 @@ namespace TerraScape.Audio
             IsStoping = true;
 
             await TaskHelper.WaitOrCancel(TaskHelper.DelayTask(time));
+            IsStoping = false;
 
             // After the delay the stop goes ahead only if the building was not switched back on
             // meanwhile and the clip is still playing.
