@@ -140,9 +140,8 @@ namespace TerraScape.Buildings
         {
             foreach (var obj in hiddenObjects)
             {
-                // The argument is passed straight to SetActive, so hide = true makes these objects
-                // active and false deactivates them.
-                obj.SetActive(hide);
+                // hide = true deactivates these objects and false activates them again.
+                obj.SetActive(!hide);
             }
         }
 
