@@ -175,7 +175,7 @@ namespace TerraScape.Buildings
                 var minMax = Configurations._configs.buildings.animationStartDelay;
                 float waitSeconds = Helper.RandomRange(minMax.x, minMax.y);
 
-                if (animatorTriggerManager)
+                if (animatorTriggerManager && play)
                 {
                     animatorTriggerManager.StartAnimator(animationId, waitSeconds);
                 }
