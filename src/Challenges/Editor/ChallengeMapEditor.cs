@@ -43,22 +43,25 @@ namespace TerraScape.Challenges.Editor
         #region Editor Presets
 
         /// <summary>
-        /// The preset setters write straight into the current challenge and leave hasChanges as it
-        /// is.
+        /// The preset setters write straight into the current challenge and mark it as having
+        /// unsaved changes.
         /// </summary>
         public void SetBuilding(BuildingType building, int count)
         {
             challengeData.SetDeckBuilding(new DeckBuilding(building, count));
+            hasChanges = true;
         }
 
         public void SetExtra(ExtraCardType extra, int count)
         {
             challengeData.SetExtraStack(new CardStack(extra, count));
+            hasChanges = true;
         }
 
         public void SetMapPoints(MapRanking ranking, int points)
         {
             challengeData.SetMapPointsObjectiveValue(ranking, points);
+            hasChanges = true;
         }
 
         public void SetObjective()
