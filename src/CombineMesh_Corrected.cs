@@ -24,14 +24,14 @@ public class CombineMesh_Corrected : MonoBehaviour
 
         for (int i = 0; i < meshFilters.Length; i++)
         {
-            Quaternion deltaRotation = Quaternion.FromToRotation(transform.eulerAngles, meshFilters[i].transform.eulerAngles);
-            meshFilters[i].transform.position -= transformPosition;
-            meshFilters[i].transform.rotation = Quaternion.Euler(meshFilters[i].transform.eulerAngles) * Quaternion.Inverse(deltaRotation);
+            Quaternion deltaRotation = transform.rotation;
+            meshFilters[i].transform.position = Quaternion.Inverse(deltaRotation) * (meshFilters[i].transform.position - transformPosition);
+            meshFilters[i].transform.rotation = Quaternion.Inverse(deltaRotation) * meshFilters[i].transform.rotation;
             combine[i].mesh = meshFilters[i].sharedMesh;
             combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
             meshFilters[i].gameObject.SetActive(false);
-            meshFilters[i].transform.position += transformPosition;
-            meshFilters[i].transform.rotation *= deltaRotation;
+            meshFilters[i].transform.position = deltaRotation * meshFilters[i].transform.position + transformPosition;
+            meshFilters[i].transform.rotation = deltaRotation * meshFilters[i].transform.rotation;
         }
 
         MeshFilter meshFilter = transform.GetComponent<MeshFilter>();
