@@ -622,12 +622,12 @@ namespace TerraScape
             }
             else
             {
-                // Only the first word is used to filter, while the check below uses every word. A
-                // name of several words can therefore pass the check yet filter on its first word
-                // only, and a type that passes is then used as a name filter.
-                string name = args[0];
+                // Every word is used to find the building config, and its name is then used to
+                // filter, so a name of several words or a type both resolve to that building.
+                Building building = TryGetBuilding(args);
+                string name = building != null ? building.buildingName : null;
 
-                if (TryGetBuilding(args) != null)
+                if (building != null)
                 {
                     List<BuiltBuilding> buiLBuildings = GameData.loadedData.GetBuiltBuildings().GetAllByName(name);
                     for (int i = 0; i < buiLBuildings.Count; i++)
@@ -805,8 +805,8 @@ namespace TerraScape
         }
 
         /// <summary>
-        /// Mirrors BuildingsBuilt: with arguments only args[0] is used to filter, after TryGetExtra
-        /// has checked all the arguments.
+        /// Mirrors BuildingsBuilt: with arguments the card name found by TryGetExtra from all the
+        /// arguments is used to filter.
         /// </summary>
         public string ExtrasBuilt(string[] args)
         {
@@ -825,9 +825,10 @@ namespace TerraScape
             }
             else
             {
-                string name = args[0];
+                ExtraCard extraCard = TryGetExtra(args);
+                string name = extraCard != null ? extraCard.cardName : null;
 
-                if (TryGetExtra(args) != null)
+                if (extraCard != null)
                 {
                     List<BuiltExtra> builtExtras = GameData.loadedData.GetBuiltExtras().GetAllByName(name);
                     for (int i = 0; i < builtExtras.Count; i++)
