@@ -583,11 +583,9 @@ namespace TerraScape.Gameplay
 
                                     var neighbor = cell.GetNeighbor((HexDirection)i);
                                     hasGivenCell |= (neighbor == hexCell);
-                                    // When the slot requires a building, this test reads
-                                    // neighbor.BuildingType before any null check. The null test
-                                    // on the inner condition only matters for slots whose required
-                                    // building is None.
-                                    if (outerBuilding == BuildingType.None || (neighbor.BuildingType == outerBuilding))
+                                    // When the slot requires a building, a missing neighbour
+                                    // fails this test.
+                                    if (outerBuilding == BuildingType.None || (neighbor != null && neighbor.BuildingType == outerBuilding))
                                     {
                                         if (outerBuilding != BuildingType.None)
                                         {
@@ -600,9 +598,10 @@ namespace TerraScape.Gameplay
                                             // connect to each other. This means the ring of the
                                             // shape has no cliff or slope between consecutive
                                             // members, as well as none to the centre.
-                                            if (formation.outerBuildings[prev] != BuildingType.None)
+                                            var prevNeighbor = cell.GetNeighbor((HexDirection)prev);
+                                            if (formation.outerBuildings[prev] != BuildingType.None && prevNeighbor != null)
                                             {
-                                                var directionType = cell.GetNeighbor((HexDirection)prev).GetEdgeType(neighbor);
+                                                var directionType = prevNeighbor.GetEdgeType(neighbor);
                                                 hasAllConnections &= directionType != HexEdgeType.Cliff && directionType != HexEdgeType.Slope;
                                             }
                                         }
