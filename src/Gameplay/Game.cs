@@ -571,6 +571,11 @@ namespace TerraScape.Gameplay
                         // checks the edge between two neighbours next to each other on the ring.
                         int nextIndex = ((i + 6) - 1) % 6;
                         HexCell currentNeighbor = hexCell.GetNeighbor((HexDirection)i);
+                        if (currentNeighbor == null || hexCell.GetNeighbor((HexDirection)nextIndex) == null)
+                        {
+                            buildable = false;
+                            break;
+                        }
                         buildable &= CheckBuildableGround(building.groundType, currentNeighbor);
 
                         HexEdgeType currentTypeDegree = hexCell.GetEdgeType(currentNeighbor);
