@@ -44,9 +44,9 @@ namespace TerraScape.Gameplay
         {
             if (level > 0)
             {
-                int currentPoints = Game.currentGame.currentMapInfo.deckProgression.budgetPerDeck;
+                int currentPoints = Game.currentGame.currentMapInfo.deckProgression.pointsPerDeck;
                 int currentPointsToAdd = currentPoints;
-                int currentBudget = currentPoints;
+                int currentBudget = Game.currentGame.currentMapInfo.deckProgression.budgetPerDeck;
                 int additionalPoints;
 
                 // This walks the same point thresholds as GetDeckThreshholdForLevel so that the
