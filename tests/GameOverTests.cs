@@ -135,9 +135,12 @@ namespace Tests
             var player = game.localPlayer;
             Assert.Equal("challenge_first", GameData.loadedData.challengeData.challengeId);
 
-            // Out of cards without a ranking it is lost; past the first ranking (10) it is won.
+            // A destroy card left in hand still lets the player act. Out of cards without a
+            // ranking it is lost; past the first ranking (10) it is won.
             List<DeckBuilding> hand = player.GetCurrentSelectableBuildings();
             player.SetCurrentSelectableBuildings(new List<DeckBuilding>());
+            Assert.Equal(GameOverState.running, game.GetGameOverState());
+            player.SetCurrentSelectableExtraCards(new List<CardStack>());
             Assert.Equal(GameOverState.ChallengeLost, game.GetGameOverState());
             game.SetPoints(15);
             Assert.Equal(GameOverState.ChallengeCannotBuildWon, game.GetGameOverState());

@@ -303,7 +303,7 @@ namespace TerraScape.Gameplay
             var currentSelectable = localPlayer.GetCurrentSelectableBuildings();
             var currentSelectableLand = currentSelectable.GetDeckBuildingsByGroundType(GroundType.Land);
             var currentSelectableWater = currentSelectable.GetDeckBuildingsByGroundType(GroundType.Water);
-            var hasDestroySelectable = localPlayer.HasSelectableDecks();
+            var hasDestroySelectable = localPlayer.HasSelectableDecks() || localPlayer.GetCurrentSelectableExtraCards(ExtraCardType.DestroyBuilding).count > 0;
             var hasSelectable = (hasBuildableLand && currentSelectableLand.Count > 0) || (hasBuildableWater && currentSelectableWater.Count > 0) || hasDestroySelectable;
             
             if (!hasSelectable) {
