@@ -163,11 +163,13 @@ namespace TerraScape.Gameplay
                     int index = highscoreDatas.FirstIndex(x => x.mapSize == mapSize && x.mapShape == mapShape);
                     if (index == -1)
                     {
-                        // This creates the missing entry and, because saveInstant defaults to
-                        // true, calls Save and so re-enters this method. Assuming the entry is the
-                        // last one relies on that nested pass not adding another.
+                        // This tries to create the missing entry and, because saveInstant defaults to
+                        // true, calls Save and so re-enters this method. The entry is looked up
+                        // again afterwards; if none was created the totals stay pending.
                         AddCurrentHighscoreData();
-                        index = highscoreDatas.Count - 1;
+                        index = highscoreDatas.FirstIndex(x => x.mapSize == mapSize && x.mapShape == mapShape);
+                        if (index == -1)
+                            return;
                     }
                     highscoreDatas[index].overallPoints += newPoints;
                     highscoreDatas[index].overallMedals += newMedals;
