@@ -530,7 +530,7 @@ namespace TerraScape.Gameplay
             {
                 hexMapcamera.AdjustRotation(rotationDirection * cameraRotationSpeed);
             }
-            else if (CurrentControlScheme == GamepadScheme && !Game.currentGame.HasBuildingPreview)
+            else if (CurrentControlScheme == GamepadScheme && (Game.currentGame == null || !Game.currentGame.HasBuildingPreview))
             {
                 hexMapcamera.AdjustRotation(rotationDirection * cameraRotationSpeed);
             }
