@@ -15,10 +15,11 @@ namespace TerraScape.Loca
         List<string> optionLocas = new List<string>();
 
         /// <summary>
-        /// base.Awake is not called here.
+        /// base.Awake is called here.
         /// </summary>
         protected override void Awake()
         {
+            base.Awake();
             CurrentSettings.languageChangeEvent -= UpdateLocas;
             CurrentSettings.languageChangeEvent += UpdateLocas;
         }
