@@ -95,6 +95,7 @@ namespace TerraScape.Map.Editor
             this.mapData = mapData;
             hexGrid.InitializeMap(mapData);
             hasChanges = true;
+            onGenerated?.Invoke();
         }
         public void LoadMap(string fileName, System.Action<bool> onLoaded = null)
         {
