@@ -356,6 +356,7 @@ namespace TerraScape.Map
             cellData.coordinates = coordinates;
 
             VertexColor = defaultColor;
+            cellData.biome = biome;
             CurrentBiome = biome;
 
             IsGhostCell = isGhostCell;
