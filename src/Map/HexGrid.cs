@@ -1430,7 +1430,7 @@ namespace TerraScape.Map
 				// stored only on the cell it starts from.
 				foreach (var otherCell in cell.neighbors)
 				{
-					if (otherCell.HasMountainRidge && otherCell.mountainRidgeDirection == otherCell.GetDirection(cell))
+					if (otherCell != null && otherCell.HasMountainRidge && otherCell.mountainRidgeDirection == otherCell.GetDirection(cell))
 					{
 						Destroy(otherCell.mountainRidgeObject);
 						otherCell.mountainRidgeObject = null;
