@@ -569,7 +569,7 @@ namespace TerraScape.Map
                 e2_ = EdgeVertices.HorizontalLerpB(begin, end, 1f - t);
             }
 
-            if (withRiver && !generateCliffs)
+            if (withRiver)
             {
                 TriangulateEdgeStripWithRiver(begin, beginCell.VertexColor, e, c);
                 if (beginCell.GetEdgeType(endCell) != HexEdgeType.Cliff)
@@ -578,7 +578,7 @@ namespace TerraScape.Map
                 }
                 TriangulateEdgeStripWithRiver(e2_, c2_, end, endCell.VertexColor);
             }
-            else if(!generateCliffs)
+            else
             {
                 TriangulateEdgeStrip(begin, beginCell.VertexColor, e, c);
                 if (beginCell.GetEdgeType(endCell) != HexEdgeType.Cliff)
@@ -1937,7 +1937,7 @@ namespace TerraScape.Map
 
             // A coast strip is added only toward a real, dry neighbour. Toward water or ghost
             // neighbours the fan edge is left open.
-            if (!neighbor.IsGhostCell && !neighbor.IsUnderwater)
+            if (neighbor != null && !neighbor.IsGhostCell && !neighbor.IsUnderwater)
             {
                 TriangulateWaterCoast(direction, cell, center);
             }
