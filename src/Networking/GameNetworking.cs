@@ -182,6 +182,7 @@ namespace TerraScape.Networking
             {
                 if (connectedPlayersCount > 1)
                 {
+                    currentTurnPlayerIndex %= connectedPlayersCount;
                     NetworkManager._networkManager.connectedPlayers[currentTurnPlayerIndex].RpcEndCurrentTurn();
                     // The loop walks forward cyclically from the next index and stops short of the
                     // current one. If no other player is still in play, currentTurnPlayerIndex
