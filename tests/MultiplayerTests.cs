@@ -147,7 +147,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WithoutATypedSeedBothPlayersBuildTheMapOfTheSeedTheHostSent()
+        public void WithoutATypedSeedBothPlayersBuildTheMapOfTheSeedTheHostSentAndAGuestWhoLeavesIsDropped()
         {
             string store = NewStore();
             using var alice = new HostProcess(store);
@@ -160,6 +160,10 @@ namespace Tests
             string seed = Regex.Match(host, "MAP SEED HASH: -?[0-9]+").Value;
             Assert.NotEqual("", seed);
             Assert.Contains(seed, guest);
+
+            // The guest goes back to the main menu: the host removes it from the match.
+            bob.Play("key Cancel", "click Canvas/GameMenu/EscMenuPanel/Content/MainMenuButton", $"click {Dialog}positiveButton", "wait 3");
+            Assert.Contains("NETWORK MANAGER: remove player name Bob", alice.Play("wait 1"));
         }
 
         [Fact]

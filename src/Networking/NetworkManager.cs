@@ -243,6 +243,9 @@ namespace TerraScape.Networking
             if (index != -1)
             {
                 NetworkPlayer networkPlayer = connectedPlayers[index];
+                // Removed before unspawning, as unspawning runs OnStopServer, which removes the
+                // player by id again.
+                connectedPlayers.RemoveAt(index);
                 bool playerWasInGame = false;
 
                 Debug.LogFormat("NETWORK MANAGER: remove player name: {0}", networkPlayer.playerData.displayName);
@@ -250,8 +253,7 @@ namespace TerraScape.Networking
                 // removed from its connection.
                 if (!networkPlayer.isServer || !networkPlayer.isLocalPlayer)
                 {
-                    // The turn check uses the index from before RemoveAt, so the comparison has to
-                    // happen before the entry is removed.
+                    // The turn check uses the removed entry's index.
                     if (GameNetworking.networking != null && GameNetworking.networking.currentTurnPlayerIndex == index)
                     {
                         playerWasInGame = true;
@@ -259,16 +261,15 @@ namespace TerraScape.Networking
 
                     try
                     {
-                        NetworkServer.RemovePlayerForConnection(connectedPlayers[index].connectionToServer, true);
+                        NetworkServer.RemovePlayerForConnection(networkPlayer.connectionToClient, true);
                     }
                     catch (Exception)
                     {
                         // If Mirror's removal throws, the object is destroyed directly so it does
                         // not linger.
-                        Destroy(connectedPlayers[index].gameObject);
+                        Destroy(networkPlayer.gameObject);
                     }
                 }
-                connectedPlayers.RemoveAt(index);
                 if (playerWasInGame && connectedPlayers.Count > 0)
                 {
                     // After removal the next player slides into the same index. The modulo wraps
@@ -356,7 +357,7 @@ namespace TerraScape.Networking
                 {
                     // Matching uses the connection id, and the loop breaks right after removal
                     // because RemovePlayerById changes connectedPlayers.
-                    if (networkPlayer != null && conn != null && networkPlayer.connectionToServer != null && networkPlayer.connectionToServer.connectionId.Equals(conn.connectionId))
+                    if (networkPlayer != null && conn != null && networkPlayer.connectionToClient != null && networkPlayer.connectionToClient.connectionId.Equals(conn.connectionId))
                     {
                         Debug.LogFormat("NETWORK MANAGER: remove player name {0}", networkPlayer.playerData.displayName);
                         RemovePlayerById(networkPlayer.GetPlayerId());
@@ -440,7 +441,7 @@ namespace TerraScape.Networking
             foreach (NetworkPlayer player in connectedPlayers)
             {
                 // Only remote players are sent back to the main menu when the host stops.
-                if (!player.isServer)
+                if (!player.isLocalPlayer)
                 {
                     player.RpcLoadScene(SceneLoader.Scene.MainMenuScene);
                 }

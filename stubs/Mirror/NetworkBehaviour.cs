@@ -26,6 +26,7 @@ namespace Mirror
         public bool isOwned => netIdentity != null && netIdentity.isOwned;
         public uint netId => netIdentity != null ? netIdentity.netId : 0;
         public NetworkConnection connectionToServer => netIdentity != null ? netIdentity.connectionToServer : null;
+        public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
 
         /// <summary>The index of this component among its identity's NetworkBehaviours.</summary>
         public byte ComponentIndex => (byte)System.Array.IndexOf(netIdentity.NetworkBehaviours, this);
