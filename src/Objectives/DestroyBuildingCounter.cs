@@ -15,9 +15,9 @@ namespace TerraScape.Objectives
             if (Game.currentGame == null)
                 return false;
 
-            // A non-null terra parameter decides alone, even if it is not active, skipping the
+            // An active terra parameter decides alone, skipping the
             // multiplayer check.
-            if (optionalTerraCounterParameter != null)
+            if (optionalTerraCounterParameter != null && optionalTerraCounterParameter.Active)
             {
                 return optionalTerraCounterParameter.CanCreate();
             }
