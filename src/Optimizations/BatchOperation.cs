@@ -63,12 +63,14 @@ namespace TerraScape.Optimizations
         }
 
         /// <summary>
-        /// The new step runs next. targetCount is fixed in Start, so a step inserted after Start
-        /// pushes the last step out of the run.
+        /// The new step runs next. targetCount is set in Start and grows with each step inserted
+        /// after Start.
         /// </summary>
         public void InsertNewAtCurrentIndex(BatchTask batchTask)
         {
             batchTasks.Insert(index, batchTask);
+            if (Started)
+                targetCount++;
         }
 
         /// <summary>
