@@ -293,7 +293,7 @@ namespace TerraScape.Optimizations
             {
                 Transform elementTransform = meshCombineObjects[i].meshRenderer.transform;
 
-                Vector3 relativePosition = elementTransform.position - baseTransform.position;
+                Vector3 relativePosition = Quaternion.Inverse(baseTransform.rotation) * (elementTransform.position - baseTransform.position);
                 // Divides by local scale while RatioBetween uses lossy scale; a zero scale
                 // component gives infinity here.
                 relativePosition.x *= 1 / baseTransform.localScale.x;
@@ -316,6 +316,8 @@ namespace TerraScape.Optimizations
             combinedMeshObject.meshFilter.mesh = new Mesh();
 
             combinedMeshObject.meshFilter.mesh.CombineMeshes(combiners, true, true);
+            combinedMeshObject.gameObject.transform.SetPositionAndRotation(baseTransform.position, baseTransform.rotation);
+            combinedMeshObject.gameObject.transform.localScale = baseTransform.lossyScale;
             combinedMeshObject.meshRenderer.sharedMaterial = meshCombineObjects[0].meshRenderer.sharedMaterial;
             combinedMeshObject.gameObject.SetActive(true);
 
