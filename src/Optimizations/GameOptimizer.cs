@@ -228,10 +228,10 @@ namespace TerraScape.Optimizations
             while (currentTime < fadeInTime)
             {
                 currentTime += Time.deltaTime;
-                // The curve is sampled at fadeInTime / currentTime, which starts above 1 and falls
-                // toward 1, and is then multiplied by the linear blend toward the default
+                // The curve is sampled at currentTime / fadeInTime, which rises from 0 toward 1,
+                // and is then multiplied by the linear blend toward the default
                 // strength.
-                sharedMaterial.SetFloat(treeWindStrengthShaderName, windFadinCurve.Evaluate(fadeInTime / currentTime) * Mathf.Lerp(startValue, targetValue, currentTime / fadeInTime));
+                sharedMaterial.SetFloat(treeWindStrengthShaderName, windFadinCurve.Evaluate(currentTime / fadeInTime) * Mathf.Lerp(startValue, targetValue, currentTime / fadeInTime));
                 yield return null;
             }
 
@@ -294,10 +294,12 @@ namespace TerraScape.Optimizations
                 return;
 
             // Check before if values changed, otherwise skip (speeding up the editor)
-            if (hexGrid != null && hexGrid.Rivers != null)
+            if (hexGrid == null || hexGrid.Rivers == null || hexGrid.Rivers.Count == 0)
+                return;
+
+            if (hexGrid.Rivers[0].Count > 0)
             {
-                // Uses the first segment of the first river as the state of all rivers; an empty
-                // Rivers list throws here.
+                // Uses the first segment of the first river as the state of all rivers.
                 if (hexGrid.Rivers[0][0].gameObject.activeSelf == enableRivers)
                 {
                     return;
