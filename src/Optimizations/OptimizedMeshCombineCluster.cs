@@ -428,7 +428,7 @@ namespace TerraScape.Optimizations
 
                 // Reuses the current batch when it can restart; otherwise a fresh batch is built,
                 // which itself reverts first.
-                if (batchOperation.TryRestart())
+                if (batchOperation != null && batchOperation.TryRestart())
                 {
                     Debug.LogWarning("Restarting Batch Operation after previous fail");
                     Revert();
@@ -454,8 +454,8 @@ namespace TerraScape.Optimizations
             //Remove invalid objects.
             for (int i = meshCombineObjects.Count - 1; i >= 0; i--)
             {
-                // Null entries are kept; only non-null objects that fail IsValid are removed.
-                if (meshCombineObjects[i] != null && !meshCombineObjects[i].IsValid())
+                // Null entries and objects that fail IsValid are removed.
+                if (meshCombineObjects[i] == null || !meshCombineObjects[i].IsValid())
                 {
                     meshCombineObjects.RemoveAt(i);
                 }
