@@ -45,6 +45,7 @@ public class SliderColorChangeOnValue : MonoBehaviour
             ChangeColor(changeColor);
         } else
         {
+            SaveColor();
             ChangeColor(defaultColor);
         }
     }
