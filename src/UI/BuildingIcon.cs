@@ -15,7 +15,7 @@ namespace TerraScape.UI
         private TMPLocalization nameLoca;
         [SerializeField]
         private TooltipTrigger tooltipTrigger;
-        [SerializeReference]
+        [SerializeField]
         private Sprite hiddenImage;
 
         public void Hide()
