@@ -79,6 +79,7 @@ namespace TerraScape.UI
         private void Start()
         {
             button = GetComponent<Button>();
+            normalColor = button.colors.normalColor;
 
             if (highlightNewDrawOnStart)
             {
