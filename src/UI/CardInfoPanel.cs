@@ -389,9 +389,9 @@ namespace TerraScape.UI
 
         public void HideInfo()
         {
-            // While the pointer is over the panel it stays open. HideInfo does nothing when
-            // keepShowingOnHover is false.
-            if (keepShowingOnHover && !isHovering)
+            // While the pointer is over the panel it stays open, unless keepShowingOnHover is
+            // false.
+            if (!keepShowingOnHover || !isHovering)
             {
                 // Icons are removed only after the hide tween ends, so the panel does not collapse
                 // while it fades.
