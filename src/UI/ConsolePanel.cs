@@ -40,6 +40,11 @@ namespace TerraScape.UI
             Application.logMessageReceived += AppendLogToConsoleOutput;
         }
 
+        private void OnDestroy()
+        {
+            Application.logMessageReceived -= AppendLogToConsoleOutput;
+        }
+
         public void ToggleNextView()
         {
             int viewsCount = System.Enum.GetValues(typeof(ConsoleView)).Length;
