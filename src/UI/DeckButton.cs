@@ -75,9 +75,9 @@ namespace TerraScape.UI
                 var icon = category.image != null ? category.image : Configurations._configs.decks.defaultImage;
                 // Decks without their own image use the default image with a black tint.
                 var color = category.image != null ? category.tintColor : Color.black;
-                // hideLoca is true only when the option is on and the deck has no image, so the
+                // hideLoca is true only when the option is on and the deck has its own image, so the
                 // name container then stays hidden.
-                var hideLoca = hideLocaIfIconIsGiven && category.image == null;
+                var hideLoca = hideLocaIfIconIsGiven && category.image != null;
                 
                 deckName.SetLoca(category.deckLoca);
                 // The name container is hidden until the deck appears, so text does not show
