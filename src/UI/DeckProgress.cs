@@ -113,7 +113,7 @@ namespace TerraScape.UI
             var deck =  Configurations._configs.decks.GetDeckByType(deckType);
             var level = deckLevel.level;
             int next = deck.GetNextDeckUnlockLevel(level);
-            var progress = level > 0 ? (float) next / next : 0f;
+            var progress = level > 0 ? (float) level / next : 0f;
             
             if(progress != 0 && progress != 1)
             {
@@ -187,7 +187,7 @@ namespace TerraScape.UI
                 UpdateVisibility();
                 // Without animation, the position is snapped right away.
                 movable.SetPositionDropSlotPosition();
-                OnScoreChanged(currentPoints, currentDeckPoints, targetDeckPoints);
+                OnScoreChanged(currentDeckPoints, currentDeckPoints, targetDeckPoints);
                 onProgressChanged?.Invoke(progress);
             }
         }
