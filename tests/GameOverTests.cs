@@ -143,6 +143,8 @@ namespace Tests
             player.SetCurrentSelectableExtraCards(new List<CardStack>());
             Assert.Equal(GameOverState.ChallengeLost, game.GetGameOverState());
             game.SetPoints(15);
+            // The first star reached opens the rating panel.
+            Assert.Contains("[open] Canvas/GameMenu/MapRatingPanel", Play("wait 1", "screen"));
             Assert.Equal(GameOverState.ChallengeCannotBuildWon, game.GetGameOverState());
             player.SetCurrentSelectableBuildings(hand);
 

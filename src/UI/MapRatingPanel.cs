@@ -1118,8 +1118,11 @@ namespace TerraScape.UI
 		/// </summary>
 		public void TryUpdateRatingAndOpenPanel()
 		{
-			// Check whether the points raise!
-			if (UpdateMapRating() && ReachedNewTierFirstTime())
+			// Check whether the points raise! In a challenge UpdateMapRating already raises the
+			// highest tier to the new one, which counts as reached for the first time too.
+			MapRating previousHighestMapRating = highestMapRating;
+
+			if (UpdateMapRating() && (ReachedNewTierFirstTime() || (highestMapRating == currentMapRating && highestMapRating != previousHighestMapRating)))
 			{
 				// Global tier setting
 				highestMapRating = currentMapRating;
@@ -1390,7 +1393,13 @@ namespace TerraScape.UI
 				// If panel is active and enable another container
 				{
 					// Otherwise the first closed container is opened, one per press.
-					statisticsContainers.FirstOrDefault(x => !x.IsActive())?.SetStats();
+					StatisticsContainer nextContainer = statisticsContainers.FirstOrDefault(x => !x.IsActive());
+
+					if (nextContainer != null)
+					{
+						nextContainer.container.gameObject.SetActive(true);
+						nextContainer.SetStats();
+					}
 				}
 			}
 		}
