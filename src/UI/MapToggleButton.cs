@@ -47,7 +47,7 @@ namespace TerraScape.UI
 
             defaultBackgroundColor = backgroundImage.color;
             RebuildLayout();
-            RebuildLayoutAtEndOfFrame();
+            if (isActiveAndEnabled) StartCoroutine(RebuildLayoutAtEndOfFrame());
         }
 
         public virtual void SetUnlocked(bool unlocked = true)
@@ -56,7 +56,7 @@ namespace TerraScape.UI
 
             isUnlocked = unlocked;
             RebuildLayout();
-            RebuildLayoutAtEndOfFrame();
+            if (isActiveAndEnabled) StartCoroutine(RebuildLayoutAtEndOfFrame());
         }
 
         public void SetRanking(Configs.MapRanking mapRanking)
@@ -70,7 +70,7 @@ namespace TerraScape.UI
             }
 
             RebuildLayout();
-            RebuildLayoutAtEndOfFrame();
+            if (isActiveAndEnabled) StartCoroutine(RebuildLayoutAtEndOfFrame());
         }
 
         public void SetHighscore(int highscore)
@@ -86,7 +86,7 @@ namespace TerraScape.UI
                 highscoreLoca.gameObject.SetActive(false);
             }
             RebuildLayout();
-            RebuildLayoutAtEndOfFrame();
+            if (isActiveAndEnabled) StartCoroutine(RebuildLayoutAtEndOfFrame());
         }
 
         protected virtual void OnToggleValueChange(bool toggled)
