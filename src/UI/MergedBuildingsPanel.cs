@@ -46,6 +46,7 @@ namespace TerraScape.UI
         private List<BuildingCardButton> currentDeckBuildings = new List<BuildingCardButton>();
         private List<LocaTextButton> locaTextButtons = new List<LocaTextButton>();
         private MergedBuilding lastMergedBuilding = null;
+        private bool currentShowAllInfos = false;
 
         public override void Start()
         {
@@ -172,8 +173,11 @@ namespace TerraScape.UI
                 }
             }
 
-            // Runs even when the list is empty, in which case indexing [0] throws.
-            ShowMergedBuilding(mergedBuildings[0]);
+            // Only runs when the list has at least one entry.
+            if (mergedBuildings.Count > 0)
+            {
+                ShowMergedBuilding(mergedBuildings[0]);
+            }
         }
 
         /// <summary>
@@ -270,9 +274,9 @@ namespace TerraScape.UI
                 return;
             }
 
-            // showAllInfos is computed but nothing below reads it; each step calls ShouldBeShown
-            // itself.
+            // showAllInfos is stored so the name and reward steps below read it.
             showAllInfos = showAllInfos || ShouldBeShown(mergedBuilding);
+            currentShowAllInfos = showAllInfos;
             // Set name/title
             SetText(mergedBuilding);
             // Set building icons
@@ -285,7 +289,7 @@ namespace TerraScape.UI
 
         private void SetText(MergedBuilding mergedBuilding)
         {
-            if (ShouldBeShown(mergedBuilding))
+            if (currentShowAllInfos)
             {
                 buildingNameLoca.SetLoca(mergedBuilding.mergedBuildingLoca);
             }
@@ -331,7 +335,7 @@ namespace TerraScape.UI
                 Destroy(ecb.gameObject);
             }
             currentExtraCards.Clear();
-            if (ShouldBeShown(mergedBuilding))
+            if (currentShowAllInfos)
             {
                 rewardRootObject.SetActive(true);
                 for (int i = 0; i < mergedBuilding.extraCardReward.Count; i++)
