@@ -10,8 +10,8 @@ using UnityEngine;
 namespace TerraScape.UI
 {
 	/// <summary>
-	/// Base for pop-ups shown one at a time. Hide only completes once the notification is hideable,
-	/// auto-hide on hover is enabled and the pointer is not over it.
+	/// Base for pop-ups shown one at a time. Hide only completes once the notification is hideable
+	/// and, when keepShowingOnHover is enabled, the pointer is not over it.
 	/// </summary>
 	public class Notification : Panel
 	{
@@ -119,14 +119,13 @@ namespace TerraScape.UI
 
 			if (!IsPanelInteractable())
 			{
-				// Toggled rather than set, so while the panel is not interactable, two hide
-				// requests before the tween completes cancel each other out.
-				hideAfterAnimation = !hideAfterAnimation;
+				// Set while the panel is not interactable, so the hide is retried once the
+				// tween completes.
+				hideAfterAnimation = true;
 			}
 
-			// With keepShowingOnHover off, this branch never runs, so neither the timer nor hover
-			// exit can hide the notification.
-			if (isHideable && keepShowingOnHover && !isHovering)
+			// With keepShowingOnHover on, hovering blocks the hide until the pointer leaves.
+			if (isHideable && (!keepShowingOnHover || !isHovering))
 			{
 				if (hideWithAnimation && animationTrigger != null)
 				{
@@ -151,7 +150,7 @@ namespace TerraScape.UI
 
 		protected void TriggerHide()
 		{
-			if (isHideable && keepShowingOnHover && !isHovering)
+			if (isHideable && (!keepShowingOnHover || !isHovering))
 			{
 				// Cleared first so repeated calls during the hide animation do not restart it or
 				// invoke beforeHideCallback twice.
