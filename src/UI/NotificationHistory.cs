@@ -66,17 +66,17 @@ namespace TerraScape.UI
 			foreach (var deckType in newlyUnlockedDecks)
 			{
 				var unlockData = new UnlockDeckNotificationData(deckType);
+				bool added = !notificationQueue.ContainsNotification(unlockData);
 
 				//Don't add new notification data if there is already one of the same deck.
-				if (!notificationQueue.ContainsNotification(unlockData))
+				if (added)
 				{
 					notificationQueue.Add(unlockData);
 				}
 
 				// A count of one means nothing was showing, so this starts the chain. A duplicate
-				// that was not added leaves the count unchanged, and the check can then re-trigger
-				// the item already shown.
-				if (notificationQueue.Count == 1)
+				// that was not added does not re-trigger the item already shown.
+				if (added && notificationQueue.Count == 1)
 				{
 					TriggerNextNotification();
 				}
@@ -86,14 +86,15 @@ namespace TerraScape.UI
 		public void TriggerBuildingUnlockNotification(DeckType deckType, int deckLevel, List<BuildingType> newlyUnlockedBuildings)
 		{
 			var unlockData = new UnlockBuildingNotificationData(deckType, deckLevel, newlyUnlockedBuildings);
+			bool added = !notificationQueue.ContainsNotification(unlockData);
 
 			//Don't add new notification data if there is already one of the same deck.
-			if (!notificationQueue.ContainsNotification(unlockData))
+			if (added)
 			{
 				notificationQueue.Add(unlockData);
 			}
 
-			if (notificationQueue.Count == 1)
+			if (added && notificationQueue.Count == 1)
 			{
 				TriggerNextNotification();
 			}
@@ -102,9 +103,10 @@ namespace TerraScape.UI
 		public void TriggerKeepUpgradeNotification(KeepUpgradeStep keepUpgradeStep)
 		{
 			var upgradeData = new UpgradeKeepNotificationData(keepUpgradeStep);
+			bool added = !notificationQueue.ContainsNotification(upgradeData);
 
 			//Don't add new notification data if there is already one of the same deck.
-			if (!notificationQueue.ContainsNotification(upgradeData))
+			if (added)
 			{
 				// The level is set only for a new step, before queuing. If a show for an earlier
 				// step is still queued, it will display this level.
@@ -112,7 +114,7 @@ namespace TerraScape.UI
 				notificationQueue.Add(upgradeData);
 			}
 
-			if (notificationQueue.Count == 1)
+			if (added && notificationQueue.Count == 1)
 			{
 				TriggerNextNotification();
 			}
