@@ -35,7 +35,8 @@ namespace TerraScape.UI
             {
                 // The queued callback joins the current fade's completion even when that fade runs
                 // the other direction.
-                onFadeOutComplete += onComplete;
+                if (onFadeOutComplete != null) onFadeOutComplete += onComplete;
+                else onFadeInComplete += onComplete;
             }
             else
             {
@@ -79,7 +80,7 @@ namespace TerraScape.UI
                 fadeInImage.canvasRenderer.SetAlpha(0);
                 fadeInImage.CrossFadeAlpha(1, fadeInTime, false);
                 // The extra 0.05 s lets the cross-fade finish before the callback runs.
-                StartCountdown(fadeInTime + 0.05f, onFadeInComplete);
+                StartCountdown(fadeInTime + 0.05f, () => onFadeInComplete?.Invoke());
             }
         }
 
@@ -88,11 +89,10 @@ namespace TerraScape.UI
             fadeOutImage.gameObject.SetActive(true);
             fadeInImage.gameObject.SetActive(false);
             Show();
-            // The fade-in image is set to opaque but deactivated just above, so only
-            // fadeOutImage's cross-fade is visible.
-            fadeInImage.canvasRenderer.SetAlpha(1);
+            // The fade-out image is reset to opaque so its cross-fade is visible each time.
+            fadeOutImage.canvasRenderer.SetAlpha(1);
             fadeOutImage.CrossFadeAlpha(0, fadeOutTime, false);
-            StartCountdown(fadeOutTime + 0.05f, onFadeOutComplete);
+            StartCountdown(fadeOutTime + 0.05f, () => onFadeOutComplete?.Invoke());
         }
 
         /// <summary>
