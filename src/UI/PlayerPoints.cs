@@ -88,7 +88,7 @@ namespace TerraScape.UI
                     peaceUI.gameObject.SetActive(hasTurn);
                 }
                 
-                backgroundImage.color = hasTurn ? turnColor : (Color) defaultColor;
+                backgroundImage.color = hasLost ? hasLostColor : hasTurn ? turnColor : (Color) defaultColor;
                 this.hasTurn = hasTurn;
             }
         }
