@@ -442,9 +442,9 @@ namespace TerraScape.UI
                     {
                         if(useBuildingSoundSource)
                         {
-                            // hexCell may already be null at this point, which this expression
-                            // does not guard against.
-                            hexCell.placedBuilding?.PlayOneShotUi(qualityRect.audioClip, buildingQualityVolumeScale, qualityRect.pitch);
+                            // hexCell may already be null at this point, in which case no
+                            // building sound plays.
+                            hexCell?.placedBuilding?.PlayOneShotUi(qualityRect.audioClip, buildingQualityVolumeScale, qualityRect.pitch);
                         }else if(audioSource != null)
                         {
                             AudioSystem.Spawn3DSourceOneShot(audioSource.transform.position, qualityRect.audioClip, ownQualityVolumeScale, AudioChannel.usages, qualityRect.pitch);
