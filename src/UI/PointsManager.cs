@@ -176,10 +176,10 @@ namespace TerraScape.UI
 
         public void SetCurrentPoints(int points, bool animate = true, System.Action callback = null)
         {
-            // previousDeckThreshhold is a band width, so this only gives deck progress when the
-            // points fall in the band right after it; the animation callbacks overwrite it
-            // afterwards.
-            currentPlayerDeckPoints = points - previousDeckThreshhold;
+            // Deck progress within the level band the points fall in; the animation callbacks
+            // overwrite it afterwards.
+            var pointsLevel = GameHelper.GetLevelFromPoints(points);
+            currentPlayerDeckPoints = points - GameHelper.GetDeckThreshholdForLevel(pointsLevel - 1);
             // Only the callback from the latest call is kept; an earlier pending callback is
             // dropped.
             onScoreAnimationFinished = null;
@@ -225,6 +225,7 @@ namespace TerraScape.UI
                 float normalizedScore = GameHelper.CalculateHighestDeckProgress(points);
                 deckButtonPanel.SetProgressBarValue(normalizedScore);
                 SetMapScore(points);
+                InvokeScoreAnimationFinished();
             }
         }
 
@@ -272,7 +273,7 @@ namespace TerraScape.UI
             mapProgressBar.UpdateProgressBar(progress, countingMapPoints, points,
                 onTargetVolumeReached: null,
                 onProgressBarEmptied: null,
-                onUpdateFinished: null,
+                onUpdateFinished: OnMapUpdateFinished,
                 onIncrement: OnMapPointsChanged);
         }
 
@@ -292,6 +293,18 @@ namespace TerraScape.UI
         #endregion
 
         #region Private Methods
+
+        private void OnMapUpdateFinished(int points)
+        {
+            InvokeScoreAnimationFinished();
+        }
+
+        private void InvokeScoreAnimationFinished()
+        {
+            var finished = onScoreAnimationFinished;
+            onScoreAnimationFinished = null;
+            finished?.Invoke();
+        }
 
         private void SetMapScore(int points)
         {
@@ -390,6 +403,8 @@ namespace TerraScape.UI
                 SetDeckPreviewPoints(currentPreviewDeckPoints);
                 deckButtonPanel.SetProgressBarValue(0);
             }
+
+            InvokeScoreAnimationFinished();
         }
 
         public void OnKeepUpdateFinished(int points)
