@@ -132,20 +132,20 @@ namespace Tests
         }
 
         [Fact]
-        public void AnFpsEntryThatIsNoNumberIsRefusedOrStopsTheApply()
+        public void AnFpsEntryThatIsNoNumberIsRefusedOrKeepsTheLastValue()
         {
             Program.Start();
             Play("click Canvas/DisclaimerPanel/Content/AcceptButton", "click Canvas/MainMenu/SettingsButton", $"type {Panel}targetFpsInput 4x5");
             // The field takes digits only.
             Assert.Equal("45", Control<TMP_InputField>("targetFpsInput").text);
 
-            // An empty field cannot be parsed: Apply stops there (after the language, before the frame rates) and the panel stays open.
+            // An empty field cannot be parsed: Apply keeps the last frame rate, applies the rest and closes the panel.
             string screen = Play($"select {Panel}languagesDropdown 1", $"type {Panel}targetFpsInput ", $"click {Panel}ApplyButton", "screen");
-            Assert.Contains(StandIn.Errors, e => e.Contains("FormatException"));
-            Assert.Contains("[open] Canvas/SettingsPanel", screen);
+            Assert.Empty(StandIn.Errors);
+            Assert.DoesNotContain("[open] Canvas/SettingsPanel", screen);
             Assert.Equal(LocaLanguage.german, CurrentSettings.currentLanguage);
             Assert.Equal(GameSettings.defaultTargetFps, CurrentSettings.ReadCurrentTargetFpsValue());
-            Play($"click {Panel}CancelButton");
+            Play("click Canvas/MainMenu/SettingsButton");
             Assert.Equal(GameSettings.defaultTargetFps.ToString(), Control<TMP_InputField>("targetFpsInput").text);
         }
 

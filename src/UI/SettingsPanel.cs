@@ -439,13 +439,19 @@ namespace TerraScape.UI
             prevTargetFpsToggled = targetFpsToggle.isOn;
             CurrentSettings.SetTargetFpsToggled(prevTargetFpsToggled);
 
-            prevTargetFps = int.Parse(targetFpsInput.text);
+            if (int.TryParse(targetFpsInput.text, out int parsedTargetFps))
+            {
+                prevTargetFps = parsedTargetFps;
+            }
             CurrentSettings.SetTargetFpsValue(prevTargetFps);
 
             prevBackgroundFpsToggled = backgroundFpsToggle.isOn;
             CurrentSettings.SetBackgroundFpsToggled(prevBackgroundFpsToggled);
 
-            prevBackgroundFps = int.Parse(backgroundFpsInput.text);
+            if (int.TryParse(backgroundFpsInput.text, out int parsedBackgroundFps))
+            {
+                prevBackgroundFps = parsedBackgroundFps;
+            }
             CurrentSettings.SetBackgroundFpsValue(prevBackgroundFps);
 
             prevVSyncToggled = vSyncToggle.isOn;
