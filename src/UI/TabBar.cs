@@ -88,7 +88,7 @@ namespace TerraScape.UI
                     });
                     if (currentTabButton != null)
                     {
-                        currentTabButton.Select(!isToggle);
+                        currentTabButton.Select(false);
                     }
 
                     currentTabButton = tabButton;
