@@ -342,6 +342,7 @@ namespace TerraScape.UI
         public void ShowTooltipAndHighlight(HexCell hexCell, bool activeState = false)
         {
             IsActive = activeState;
+            showingTooltip = true;
             ShowTooltip(hexCell);
             ShowHighlight(hexCell);
         }
@@ -351,6 +352,7 @@ namespace TerraScape.UI
             IsActive = activeState;
             HideTooltip();
             HideHighlight(hexCell);
+            showingTooltip = false;
         }
 
         #endregion
@@ -359,6 +361,7 @@ namespace TerraScape.UI
 
         public void ShowTooltip(HexCell hexCell)
         {
+            hoveredCell = hexCell;
             ShowWorldToolTip(hexCell);
         }
 
@@ -568,8 +571,8 @@ namespace TerraScape.UI
         #region TooltipValues
 
         /// <summary>
-        /// These getters read hoveredCell, not the cell passed to ShowTooltip. A code-driven
-        /// ShowTooltipAndHighlight therefore shows the hovered cell's data, not its own.
+        /// These getters read hoveredCell. ShowTooltip sets hoveredCell to the cell it is given,
+        /// so a code-driven ShowTooltipAndHighlight shows that cell's data.
         /// </summary>
         private string GetBiomeLocaID()
         {
