@@ -362,8 +362,8 @@ namespace TerraScape.Gameplay
         /// </summary>
         void OnMapCreationCompleted()
         {
-            int waterCells = 0, waterShoreCells = 0, belowSeaLevelCells = 0, deepOceanCells = 0, extremeDepthCells = 0, lakes = 0;
-            hexGrid.GetCellCount(out buildableCells, out buildableLandCells, out buildableWaterCells, out waterCells, out waterShoreCells, out belowSeaLevelCells, out deepOceanCells, out extremeDepthCells, out lakes);
+            int freeCells = 0, waterFreeCells = 0, landFreeCells = 0, blockedCells = 0, featuredCells = 0, currentlyFeaturedCells = 0;
+            hexGrid.GetCellCount(out buildableCells, out buildableLandCells, out buildableWaterCells, out freeCells, out waterFreeCells, out landFreeCells, out blockedCells, out featuredCells, out currentlyFeaturedCells);
 
             gameMenu.EscMenuPanel.UpdateSeedText();
 

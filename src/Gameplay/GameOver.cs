@@ -165,31 +165,31 @@ namespace TerraScape.Gameplay
             var mapIsFull = builtBuildings.Count == game.BuildableCells && !hasDestroySelectable;
 
             if (!mapIsFull) {
-                int amountLand;
-                int maxLand;
-                int amountWater;
-                int maxWater;
-                int buildableWater;
-                int buildableLand;
-                int notBuildableWater;
-                int notBuildableLand;
-                int notBuildable;
+                int buildableCells;
+                int waterBuildableCells;
+                int landBuildableCells;
+                int freeCells;
+                int waterFreeCells;
+                int landFreeCells;
+                int blockedCells;
+                int featuredCells;
+                int currentlyFeaturedCells;
                 
-                Game.currentGame.hexGrid.GetCellCount(out amountLand, out amountWater, out maxLand, out maxWater, out buildableWater, out buildableLand, out notBuildableWater, out notBuildableLand, out notBuildable);
+                Game.currentGame.hexGrid.GetCellCount(out buildableCells, out landBuildableCells, out waterBuildableCells, out freeCells, out waterFreeCells, out landFreeCells, out blockedCells, out featuredCells, out currentlyFeaturedCells);
 
                 var currentSelectableBuildings = localPlayer.GetCurrentSelectableBuildings();
                 
-                // With no water cells, land cells alone decide, and the map counts as full here.
-                if (maxWater == 0) {
+                // With no free cells left, the map counts as full here.
+                if (freeCells == 0) {
                     mapIsFull = true;
                 }
                 else {
                     // Check if there are selectable buildings for the remaining buildable cells first
-                    if (buildableLand == 0 || buildableWater == 0) {
+                    if (landFreeCells == 0 || waterFreeCells == 0) {
                         bool hasCurrentLandDeck = currentSelectableBuildings.Any(x => Configurations._configs.buildings.GetBuildingByType(x.buildingType).groundType == GroundType.Land);
                         bool hasCurrentWaterDeck = currentSelectableBuildings.Any(x => Configurations._configs.buildings.GetBuildingByType(x.buildingType).groundType == GroundType.Water);
                         
-                        bool hasSelectableDeck = (hasCurrentLandDeck && buildableLand > 0) || (hasCurrentWaterDeck && buildableWater > 0) || hasDestroySelectable;
+                        bool hasSelectableDeck = (hasCurrentLandDeck && landFreeCells > 0) || (hasCurrentWaterDeck && waterFreeCells > 0) || hasDestroySelectable;
                         mapIsFull = !localPlayer.HasSelectableDecks() && !hasSelectableDeck;
                     }
                 }
