@@ -162,7 +162,7 @@ namespace TerraScape.Map
             HexCoordinates coordinates = HexCoordinates.FromOffsetCoordinates(x, z);
 
             // Masked cells and unshaped maps keep elevation 1.
-            int index = 1;
+            int elevation = 1;
             HexCellBiome biome = HexCellBiome.Undefined;
 
             bool isMaskCell = false;
@@ -185,13 +185,13 @@ namespace TerraScape.Map
                 r = (coordinates.X - coordinates.Y) / 2;
                 // The height map is read in the range 0 to 1 and scaled; for example 0.6 times 5
                 // gives 3, plus the offset.
-                index = (int)(GetElevationAtHeightmapCoordiantes(q, r, heightMap) * elevationScale) + elevationOffset;
+                elevation = (int)(GetElevationAtHeightmapCoordiantes(q, r, heightMap) * elevationScale) + elevationOffset;
             }
 
             HexCellData cellData = new HexCellData
             {
                 coordinates = coordinates,
-                elevation = index,
+                elevation = elevation,
                 isGhostCell = isMaskCell,
                 biome = biome,
                 currentBiome = biome,

@@ -880,7 +880,7 @@ namespace TerraScape.Map
 		/// </summary>
 		void GenerateTransitions(HexCell cell)
 		{
-			int[] directions = new int[3];
+			int[] neighborElevations = new int[3];
 			for (int index = 0; index < 3; index++)
 			{
 				var direction = (HexDirection)index;
@@ -892,11 +892,11 @@ namespace TerraScape.Map
 
 					if (neighbor != null && !neighbor.IsGhostCell)
 					{
-						directions[index] = neighbor.Elevation;
+						neighborElevations[index] = neighbor.Elevation;
 					}
 					else
 					{
-						directions[index] = int.MinValue;
+						neighborElevations[index] = int.MinValue;
 					}
 				}
 			}
@@ -999,7 +999,7 @@ namespace TerraScape.Map
 									.GetWeightedPrefabByVariant(keepUpgradeStep.keepVariant);
 								if (weightedPrefab is { useTerraceTransitionAssets: true })
 								{
-									transition = (HexCellTransition)weightedPrefab.Value.terraceTransitionTye;
+									transition = weightedPrefab.Value.terraceTransitionTye;
 								}
 							}
 							else if (cell.MergedBuildingType != MergedBuildingType.None)
@@ -1018,7 +1018,7 @@ namespace TerraScape.Map
 									.GetWeightedPrefabByVariant(keepUpgradeStep.keepVariant);
 								if (weightedPrefab is { useTerraceTransitionAssets: true })
 								{
-									transition = (HexCellTransition)weightedPrefab.Value.terraceTransitionTye;
+									transition = weightedPrefab.Value.terraceTransitionTye;
 								}
 							}
 							else if(neighbor.MergedBuildingType != MergedBuildingType.None)
@@ -1106,7 +1106,7 @@ namespace TerraScape.Map
 			}
 		}
 
-		void SetClifftextures(GameObject asset, HexCellBiome cellBiome, HexCellBiome neighborBiome)
+		void SetClifftextures(GameObject asset, HexCellBiome biomeTypeA, HexCellBiome biomeTypeB)
 		{
 			if (asset != null)
 			{
@@ -1115,8 +1115,8 @@ namespace TerraScape.Map
 				if (cliff != null)
 				{
 					MapBiomes mapBiomes = Configurations._configs.mapBiomes;
-					BiomeTextures biomeA = mapBiomes.GetBiomeTexturesByType(cellBiome);
-					BiomeTextures biomeB = mapBiomes.GetBiomeTexturesByType(neighborBiome);
+					BiomeTextures biomeA = mapBiomes.GetBiomeTexturesByType(biomeTypeA);
+					BiomeTextures biomeB = mapBiomes.GetBiomeTexturesByType(biomeTypeB);
 
 					// One MaterialPropertyBlock is shared by all assets; SetPropertyBlock copies
 					// its values, so reusing it after the call does not change earlier renderers.

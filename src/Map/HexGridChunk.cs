@@ -1144,7 +1144,7 @@ namespace TerraScape.Map
             var cPairCenterMid = Vector3.Lerp(cPairCenter, cPairCenter2, .5f);
             cPairCenterMid.y = bot.y;
             
-            for(var i = 0; i < 5; i += 1)
+            for(var i = 0; i < HexMetrics.terraceSteps; i += 1)
             {
                 var r1 = HexMetrics.TerraceLerp(top, mid, i, false);
                 var r2 = HexMetrics.TerraceLerp(top, mid, i + 1, false);
@@ -1211,7 +1211,7 @@ namespace TerraScape.Map
             // × 0.2 reaches 1.0, the bottom.
             var leftRightDistanceLerp = .2f;
 
-            for(var i = 0; i < 5; i++)
+            for(var i = 0; i < HexMetrics.terraceSteps; i++)
             {
                 var r1 = HexMetrics.TerraceLerp(top, mid, inverted ? i : i + 1, false);
                 var rPair1 = Vector3.Lerp(cPairCenter, cPairCenterBot, inverted ? i * leftRightDistanceLerp : (i + 1) * leftRightDistanceLerp);

@@ -141,8 +141,8 @@ namespace TerraScape.Map
 
             // Worked example: chunkCountX = 4 gives 4 * 4 * 8.660254 = 138.56, and chunkCountZ = 3
             // gives 120.
-            mapSizeX = this.hexGrid.chunkCountX * 4 * 8.660254f;
-            mapSizeZ = this.hexGrid.chunkCountZ * 4 * 10f;
+            mapSizeX = this.hexGrid.chunkCountX * 4 * HexMetrics.innerRadius;
+            mapSizeZ = this.hexGrid.chunkCountZ * 4 * HexMetrics.outerRadius;
 
             // The start X is mapSizeX, while ClampPosition allows X up to twice mapSizeX.
             Vector3 pos = new Vector3(mapSizeX, 0, mapSizeZ / 2);

@@ -59,9 +59,8 @@ namespace TerraScape.Map
         {
             InitializeMap(mapData, hashedSeed);
             int chunkCount = chunkInfo.chunkCount;
-            int cellCount = chunkCount;
 
-            return CreateCells(cellPrefab, cellCount, onCellCreated, onMapCreated); 
+            return CreateCells(cellPrefab, chunkCount, onCellCreated, onMapCreated); 
         }
         public override void DestroyMap() { }
         public HexCell[] CreateCells(HexCell cellPrefab, int chunkCount, Action<int, int, int, HexCell> onCellCreated, Action<HexCell[]> onMapCreated)
@@ -191,11 +190,11 @@ namespace TerraScape.Map
         private HexCell CreateCell(HexCell cellPrefab, HexCellData cellData, int x, int z)
         {
             Vector3 position;
-            // Odd rows are shifted half a hex to the right; 17.320507 is the hex width and 15 the
-            // row spacing. E.g. z = 3 gives x + 1.5 - 1 = x + 0.5 widths.
-            position.x = (x + z * 0.5f - z / 2) * 17.320507f;
+            // Odd rows are shifted half a hex to the right, by hex widths of two inner radii; rows
+            // are 1.5 outer radii apart. E.g. z = 3 gives x + 1.5 - 1 = x + 0.5 widths.
+            position.x = (x + z * 0.5f - z / 2) * (HexMetrics.innerRadius * 2f);
             position.y = 0f;
-            position.z = z * 15f;
+            position.z = z * (HexMetrics.outerRadius * 1.5f);
 
             HexCell cell = Instantiate(cellPrefab, transform);
             cell.Intitialize(cellData, position);
