@@ -201,15 +201,15 @@ namespace TerraScape.Buildings
             this.hexCell = hexCell;
             hexCell.onPreview?.Invoke(this.hexCell, false);
             
-            var points = 0;
+            var biomePoints = 0;
             newRangeCoordinates = new List<HexCoordinates>();
             // The previous range has to be cleared before UpdateRange, which relights the new
             // range. newRangeCoordinates is still empty at this point, so every previous cell is
             // reset, including ones that end up back in range.
             ResetPreviousRange(previewRangeCoordinates, newRangeCoordinates, hexGrid);
-            // UpdateRange replaces newRangeCoordinates with the real range list, and points
+            // UpdateRange replaces newRangeCoordinates with the real range list, and biomePoints
             // receives only the biome share of the total.
-            var totalPoints = UpdateRange(currentBuilding,buildingPreviewSettings, hexGrid, out points, out newRangeCoordinates);
+            var totalPoints = UpdateRange(currentBuilding,buildingPreviewSettings, hexGrid, out biomePoints, out newRangeCoordinates);
             
             if (!buildable)
             {
@@ -223,7 +223,7 @@ namespace TerraScape.Buildings
             {
                 var qualityPoints = currentBuilding.qualityPoints;
                 Game.currentGame.gameMenu.inWorldUiPoolingSystem.GetPooledPointsLabel(hexCell)
-                    .SetTotalPoints(totalPoints, hexCell.CurrentBiome, points, currentBuilding.basePoints, qualityPoints);
+                    .SetTotalPoints(totalPoints, hexCell.CurrentBiome, biomePoints, currentBuilding.basePoints, qualityPoints);
                 
                 if(currentBuilding.changeMapBiomeOnPreview) hexCell.PreviewBiome = currentBuilding.changedMapBiome;
             }

@@ -229,14 +229,14 @@ namespace TerraScape.Gameplay
         /// Draws one line between each pair of neighbouring challenges. Each end is pulled toward
         /// the other by lineOffsetFromObjectCenter, so the lines stop short of the icons.
         /// </summary>
-        private void DrawLines(List<Vector3> challengeToggle)
+        private void DrawLines(List<Vector3> challengesPositions)
         {
-            for (int i = 1; i < challengeToggle.Count; i++)
+            for (int i = 1; i < challengesPositions.Count; i++)
             {
-                var vectorToPrev = challengeToggle[i - 1] - challengeToggle[i];
+                var vectorToPrev = challengesPositions[i - 1] - challengesPositions[i];
                 vectorToPrev.Normalize();
-                Vector3 pos = challengeToggle[i - 1] + lineOffset - vectorToPrev * lineOffsetFromObjectCenter;
-                Vector3 posB = challengeToggle[i] + lineOffset + vectorToPrev * lineOffsetFromObjectCenter;
+                Vector3 pos = challengesPositions[i - 1] + lineOffset - vectorToPrev * lineOffsetFromObjectCenter;
+                Vector3 posB = challengesPositions[i] + lineOffset + vectorToPrev * lineOffsetFromObjectCenter;
 
                 var line = Instantiate(linePrefab, challengesToggleGroup.transform);
                 line.transform.position = pos;

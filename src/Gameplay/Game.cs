@@ -569,9 +569,9 @@ namespace TerraScape.Gameplay
                     {
                         // The previous direction: (i + 5) % 6, so for i = 0 it is 5. This also
                         // checks the edge between two neighbours next to each other on the ring.
-                        int nextIndex = ((i + 6) - 1) % 6;
+                        int previousIndex = ((i + 6) - 1) % 6;
                         HexCell currentNeighbor = hexCell.GetNeighbor((HexDirection)i);
-                        if (currentNeighbor == null || hexCell.GetNeighbor((HexDirection)nextIndex) == null)
+                        if (currentNeighbor == null || hexCell.GetNeighbor((HexDirection)previousIndex) == null)
                         {
                             buildable = false;
                             break;
@@ -579,7 +579,7 @@ namespace TerraScape.Gameplay
                         buildable &= CheckBuildableGround(building.groundType, currentNeighbor);
 
                         HexEdgeType currentTypeDegree = hexCell.GetEdgeType(currentNeighbor);
-                        HexEdgeType lastDirectionNextCell = hexCell.GetNeighbor((HexDirection)nextIndex).GetEdgeType(currentNeighbor);
+                        HexEdgeType lastDirectionNextCell = hexCell.GetNeighbor((HexDirection)previousIndex).GetEdgeType(currentNeighbor);
                         keepNeighborsDoNotHaveRealBuildings &= (currentTypeDegree != HexEdgeType.Wet && currentTypeDegree != HexEdgeType.Deep) &&
                                                                 (lastDirectionNextCell != HexEdgeType.Wet && lastDirectionNextCell != HexEdgeType.Deep);
                     }
@@ -1239,10 +1239,10 @@ namespace TerraScape.Gameplay
             if (Configurations._configs.decks.GetDeckByType(type) != null)
             {
                 List<BuildingType> newlyUnlockedBuildings = new List<BuildingType>();
-                bool sameKeepAsCurrent = false;
-                List<DeckBuilding> droppedDeckbuildings = localPlayer.GetRandomDeckBuildings(type, out sameKeepAsCurrent, out newlyUnlockedBuildings);
+                bool isNewlyUnlockedDeck = false;
+                List<DeckBuilding> droppedDeckbuildings = localPlayer.GetRandomDeckBuildings(type, out isNewlyUnlockedDeck, out newlyUnlockedBuildings);
                 gameMenu.AddDeck(type, localPlayer.GetPreviousDeckThreshhold(),
-                    localPlayer.GetCurrentMinimumPoints(), droppedDeckbuildings, sameKeepAsCurrent, newlyUnlockedBuildings);
+                    localPlayer.GetCurrentMinimumPoints(), droppedDeckbuildings, isNewlyUnlockedDeck, newlyUnlockedBuildings);
             }
         }
 
@@ -2173,8 +2173,8 @@ namespace TerraScape.Gameplay
                         }
                     }
                 }
-                Vector3 offset = pointsAddPosition / neighborAmount;
-                pointsLabelAnimated.SetCustomPosition(offset);
+                Vector3 centerPosition = pointsAddPosition / neighborAmount;
+                pointsLabelAnimated.SetCustomPosition(centerPosition);
 
                 AddPoints(mergedBuilding.pointsReward);
             }

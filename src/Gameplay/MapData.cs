@@ -135,8 +135,7 @@ namespace TerraScape.Gameplay
 
         public void SetRandomSeed()
         {
-            string seed = Helper.GenerateRandomSeed();
-            this.seed = seed;
+            seed = Helper.GenerateRandomSeed();
         }
 
         /// <summary>

@@ -320,9 +320,6 @@ namespace TerraScape.Optimizations
             // cell stays visible while the batch waits.
             Revert();
 
-            // Everything rests on this instance; the local only names it for the batch assignment.
-            OptimizedMeshCombineCluster meshCombineCluster = this;
-
             List<BatchTask> batchTasks = new List<BatchTask>
             {
                 //Wait for any pendinig changes to the cell to be done before cleaning up and optimizing.
@@ -335,7 +332,7 @@ namespace TerraScape.Optimizations
                 new BatchBasicTask(BatchOptimize, BatchOperation.BatchTaskType.WaitForFixedUpdate),
             };
 
-            meshCombineCluster.batchOperation = new BatchOperation(batchTasks, null, BatchOperation.BatchOperationExecutionType.Coroutine);
+            batchOperation = new BatchOperation(batchTasks, null, BatchOperation.BatchOperationExecutionType.Coroutine);
             Batcher.AddBatchOperation(batchOperation);
         }
 
