@@ -27,15 +27,15 @@ namespace TerraScape.Loca
         {
             AddressableUtilities.AddressablesHelper.SyncLoadingTextAsset(locaPath, (x) =>
             {
-                locaTexts = ParseXml(x);
+                locaTexts = ParseCsv(x);
             }, 
             (x) =>
             {
-                locaTexts = ParseXml(x);
+                locaTexts = ParseCsv(x);
             });
         }
 
-        private static Dictionary<string, Dictionary<LocaLanguage, string>> ParseXml(string locaContent)
+        private static Dictionary<string, Dictionary<LocaLanguage, string>> ParseCsv(string locaContent)
         {
             var resultDictionary = new Dictionary<string, Dictionary<LocaLanguage, string>>();
             StringBuilder stringPrinter = new StringBuilder();

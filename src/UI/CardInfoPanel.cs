@@ -212,10 +212,9 @@ namespace TerraScape.UI
                     SetPosition(position);
                     hover.Initialize(OnHover);
 
-                    string name = card.cardLoca;
                     // The card's loca id goes through SetInfos, which resolves it with LocaDB
                     // before it is set.
-                    SetInfos(name, card.image, 0);
+                    SetInfos(card.cardLoca, card.image, 0);
 
                     ShowDescription(card.cardTooltip);
 

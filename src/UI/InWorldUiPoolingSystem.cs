@@ -72,12 +72,12 @@ namespace TerraScape.UI
         }
 
         /// <summary>
-        /// T must be one of the four element types; any other type leaves pool null, and setting
+        /// T must be one of the four element types; any other type leaves element null, and setting
         /// gameMenu then throws.
         /// </summary>
         T InstantiatePooledElement<T>() where T : PooledUiElement
         {
-            T pool = default;
+            T element = default;
             if (typeof(T) == typeof(PointsLabel))
             {
                 var pLabel = Instantiate(pointsLabel, pointsLabelContainer);
@@ -86,7 +86,7 @@ namespace TerraScape.UI
                 pLabel.gameObject.name = "PooledPointsLabel " + (pooledPointsLabels.Count);
                 pLabel.onDestroy += () => { RemovePooledElement(pLabel, pooledPointsLabels); };
                 pooledPointsLabels.Add(pLabel);
-                pool = pLabel as T;
+                element = pLabel as T;
             }
             else if (typeof(T) == typeof(PointsLabelAnimated))
             {
@@ -94,7 +94,7 @@ namespace TerraScape.UI
                 pLabelAnimated.gameObject.name = "PooledPointsLabelAnimated " + (pooledPointsLabelsAnimated.Count);
                 pLabelAnimated.onDestroy += () => RemovePooledElement(pLabelAnimated, pooledPointsLabelsAnimated);
                 pooledPointsLabelsAnimated.Add(pLabelAnimated);
-                pool = pLabelAnimated as T;
+                element = pLabelAnimated as T;
             }
             else if (typeof(T) == typeof(PointsRangeLabelAnimated))
             {
@@ -102,7 +102,7 @@ namespace TerraScape.UI
                 pRangeLabelAnimated.gameObject.name = "PooledPointsRangeLabelAnimated " + (pooledPointsRangeLabelsAnimated.Count);
                 pooledPointsRangeLabelsAnimated.Add(pRangeLabelAnimated);
                 pRangeLabelAnimated.onDestroy += () => RemovePooledElement(pRangeLabelAnimated, pooledPointsRangeLabelsAnimated);
-                pool = pRangeLabelAnimated as T;
+                element = pRangeLabelAnimated as T;
             }
             else if (typeof(T) == typeof(BuildingButton))
             {
@@ -110,12 +110,12 @@ namespace TerraScape.UI
                 buildingButton.gameObject.name = "PooledBuildingButton " + (pooledBuildingButtons.Count);
                 buildingButton.onDestroy += () => RemovePooledElement(buildingButton, pooledBuildingButtons);
                 pooledBuildingButtons.Add(buildingButton);
-                pool = buildingButton as T;
+                element = buildingButton as T;
             }
-            pool.gameMenu = gameMenu;
+            element.gameMenu = gameMenu;
             // New elements start inactive, which is what marks them as free in GetPooledElement.
-            pool.gameObject.SetActive(false);
-            return pool;
+            element.gameObject.SetActive(false);
+            return element;
         }
         PointsLabel InstantiatePointsLabel()
         {

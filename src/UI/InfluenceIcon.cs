@@ -119,19 +119,19 @@ namespace TerraScape.UI
             
             Image icon = null;
             Image border = null;
-            RectTransform featureContainer = null;
+            RectTransform container = null;
             switch (influence.type)
             {
                 case InfluenceType.Building:
                 case InfluenceType.MergedBuilding:
                     icon = influenceBuildingIcon;
                     border = influenceBuildingBorder;
-                    featureContainer = influenceBuildingContainer;
+                    container = influenceBuildingContainer;
                     break;
                 case InfluenceType.DeckBuilding:
                     icon = influenceBuildingIcon;
                     border = influenceBuildingBorder;
-                    featureContainer = influenceBuildingContainer;
+                    container = influenceBuildingContainer;
                     // This sets the serialized showPoints field itself, so it stays off for every
                     // later call on this component.
                     showPoints = false;
@@ -139,12 +139,12 @@ namespace TerraScape.UI
                 case InfluenceType.Feature:
                     icon = influenceFeatureIcon;
                     border = influenceFeatureBorder;
-                    featureContainer = influenceFeatureContainer;
+                    container = influenceFeatureContainer;
                     break;
                 case InfluenceType.Biome:
                     icon = influenceBiomeIcon;
                     border = influenceBiomeBoder;
-                    featureContainer = influenceBiomeContainer;
+                    container = influenceBiomeContainer;
                     break;
             }
 
@@ -161,7 +161,7 @@ namespace TerraScape.UI
             
             // Icon and border tints are applied only when their flags are set. The container is
             // still shown or hidden according to showIcon.
-            featureContainer.gameObject.SetActive(showIcon);
+            container.gameObject.SetActive(showIcon);
             
             if (showText)
             {

@@ -208,16 +208,16 @@ namespace TerraScape.UI
         /// A deck unlock is forwarded as one building unlock for each already-unlocked building in
         /// that deck, so the view may be refreshed several times.
         /// </summary>
-        private void OnDeckUnlocked(DeckType deck)
+        private void OnDeckUnlocked(DeckType deckType)
         {
             if (isActive)
             {
-                var db = Configurations._configs.decks.GetDeckByType(deck);
-                foreach (var bd in db.deckBuildings)
+                var deck = Configurations._configs.decks.GetDeckByType(deckType);
+                foreach (var deckBuilding in deck.deckBuildings)
                 {
-                    if (bd.buildingType.isUnlocked())
+                    if (deckBuilding.buildingType.isUnlocked())
                     {
-                        OnBuildingUnlocked(bd.buildingType);
+                        OnBuildingUnlocked(deckBuilding.buildingType);
                     }
                 }
 

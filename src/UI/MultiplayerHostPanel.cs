@@ -71,19 +71,19 @@ namespace TerraScape.UI
         {
             // True when Steam is unavailable. In that case the offline objects are shown and the
             // Steam-only objects and buttons are hidden or disabled.
-            bool toggle = !SteamManager.Initialized || !SteamManager.IsSteamProject;
+            bool steamOffline = !SteamManager.Initialized || !SteamManager.IsSteamProject;
 
             foreach (var obj in showWhenSteamOffline)
             {
-                obj.SetActive(toggle);
+                obj.SetActive(steamOffline);
             }
             foreach (var obj in hideWhenSteamOffline)
             {
-                obj.SetActive(!toggle);
+                obj.SetActive(!steamOffline);
             }
             foreach (var btn in disableWhenSteamOffline)
             {
-                btn.interactable = !toggle;
+                btn.interactable = !steamOffline;
             }
         }
 
@@ -95,7 +95,6 @@ namespace TerraScape.UI
         {
             onPresetSelected?.Invoke(mapConfig.mapSize, mapConfig.mapShape, mapConfig.landscapeType);
 
-            var metaData = GameManager.highscores.GetHighscoreDataForMap(mapConfig.mapSize, mapConfig.mapShape);
             mapLoca.SetLoca(mapConfig.loca);
             mapDescription.SetLoca(mapConfig.descriptionLoca);
             mapIcon.sprite = mapConfig.mapIcon;

@@ -87,19 +87,19 @@ namespace TerraScape.UI
         {
             // True when Steam is unavailable. The lobby list is rebuilt afterwards because the
             // visibility of its children changed.
-            bool toggle = !SteamManager.Initialized || !SteamManager.IsSteamProject;
+            bool steamOffline = !SteamManager.Initialized || !SteamManager.IsSteamProject;
 
             foreach (var obj in showWhenSteamOffline)
             {
-                obj.SetActive(toggle);
+                obj.SetActive(steamOffline);
             }
             foreach (var obj in hideWhenSteamOffline)
             {
-                obj.SetActive(!toggle);
+                obj.SetActive(!steamOffline);
             }
             foreach (var btn in disableWhenSteamOffline)
             {
-                btn.interactable = !toggle;
+                btn.interactable = !steamOffline;
             }
 
             Helper.ForceRebuildLayout(clientLobbyServerListContent);

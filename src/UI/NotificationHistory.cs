@@ -167,8 +167,6 @@ namespace TerraScape.UI
 		void UnlockDeck(NotificationData notificationData)
 		{
 			UnlockDeckNotificationData data = (UnlockDeckNotificationData)notificationData;
-			var deckType = data.newlyUnlockedDeck;
-			var config = Configurations._configs.decks.GetDeckByType(deckType);
 			
 			//Show the unlock notification
 			unlockDeckAndBuildigNotification.ShowDeckUnlockNotification(data, () =>
@@ -195,11 +193,9 @@ namespace TerraScape.UI
 		void UnlockBuilding(NotificationData notificationData)
 		{
 			UnlockBuildingNotificationData data = (UnlockBuildingNotificationData)notificationData;
-			var deckType = data.deckType;
-			var config = Configurations._configs.decks.GetDeckByType(deckType);
 
 			//Show the building unlock notification
-			unlockDeckAndBuildigNotification.ShowBuildingUnlockNotification((UnlockBuildingNotificationData)notificationData, () =>
+			unlockDeckAndBuildigNotification.ShowBuildingUnlockNotification(data, () =>
 			{
 				//After the notification is done, add an entry in the notification history
 				//and start the next notification.
@@ -228,7 +224,6 @@ namespace TerraScape.UI
 		void UnlockUpgradeKeep(NotificationData notificationData)
 		{
 			var data = (UpgradeKeepNotificationData)notificationData;
-			var config = Configurations._configs.decks.GetDeckByType(DeckType.Timber);
 
 			// Unlike decks and buildings, the history entry for a keep upgrade is added before it
 			// is shown.

@@ -95,15 +95,15 @@ namespace TerraScape.UI {
             deckTooltipTrigger.OverrideLocaId(deck.tooltipLoca);
 
             //pop up in notification
-            string deckColorLocaId = ShowBuildingPreviews(deck, null);
+            string unlockedBuildingLocas = ShowBuildingPreviews(deck, null);
 
             // If the loca text has a building tag, the joined building names fill that tag;
             // otherwise they are put in front of the text, separated by a space.
             if (buildingUnlockedLocaId.ContainsLocaTag(LocaTagType.Building))
                 unlockLoca.SetLoca(buildingUnlockedLocaId,
-                    new LocaTag() {locaID = deckColorLocaId, locaTagType = LocaTagType.Building});
+                    new LocaTag() {locaID = unlockedBuildingLocas, locaTagType = LocaTagType.Building});
             else {
-                string locaText = $"{deckColorLocaId} {buildingUnlockedLocaId}";
+                string locaText = $"{unlockedBuildingLocas} {buildingUnlockedLocaId}";
                 unlockLoca.SetLoca(locaText);
             }
 
@@ -191,13 +191,13 @@ namespace TerraScape.UI {
             deckTooltipTrigger.OverrideLocaId(deck.tooltipLoca);
 
             //pop up in notification
-            string deckColorLocaId = ShowBuildingPreviews(deck, newlyUnlockedBuildings);
+            string unlockedBuildingLocas = ShowBuildingPreviews(deck, newlyUnlockedBuildings);
 
             if (buildingUnlockedLocaId.ContainsLocaTag(LocaTagType.Building))
                 unlockLoca.SetLoca(buildingUnlockedLocaId,
-                    new LocaTag() {locaID = deckColorLocaId, locaTagType = LocaTagType.Building});
+                    new LocaTag() {locaID = unlockedBuildingLocas, locaTagType = LocaTagType.Building});
             else {
-                string locaText = $"{deckColorLocaId} {buildingUnlockedLocaId}";
+                string locaText = $"{unlockedBuildingLocas} {buildingUnlockedLocaId}";
                 unlockLoca.SetLoca(locaText);
             }
 
@@ -214,9 +214,9 @@ namespace TerraScape.UI {
         /// empty string.
         /// </summary>
         private string ShowBuildingPreviews(Deck deck, List<BuildingType> newlyUnlockedBuildings) {
-            string locaTagEnding = "";
+            string unlockedBuildingLocas = "";
 
-            int positiveCount = 0;
+            int appendedCount = 0;
 
             List<WeightedBuilding> mainDeckBuildings = deck.GetMainDeckBuildings();
 
@@ -242,15 +242,15 @@ namespace TerraScape.UI {
                 }
 
                 if (isNewlyUnlocked) {
-                    if (positiveCount > 0)
-                        locaTagEnding += " & ";
+                    if (appendedCount > 0)
+                        unlockedBuildingLocas += " & ";
 
-                    locaTagEnding += building.buildingLoca;
-                    positiveCount++;
+                    unlockedBuildingLocas += building.buildingLoca;
+                    appendedCount++;
                 }
             }
 
-            return locaTagEnding;
+            return unlockedBuildingLocas;
         }
 
         private async Task ShowBuildingPreviewWithDelay(Building building, Deck deck, bool isNewlyUnlocked, float delay,

@@ -21,9 +21,9 @@ namespace TerraScape.UI
 
             if (showVersionNumber)
             {
-                // Concatenating with an empty string gives a string, so the version number is
-                // passed as a loca key and, when no entry matches, the key text itself is shown.
-                this.versionNumber.SetLoca("" + Application.version);
+                // The version number is passed as a loca key and, when no entry matches, the key
+                // text itself is shown.
+                this.versionNumber.SetLoca(Application.version);
             }
         }
     }
