@@ -7,12 +7,11 @@ using TerraScape.Gameplay;
 using TerraScape.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using MirrorUnity = Mirror;
 
 namespace TerraScape.Networking
 {
     [System.Serializable]
-    public class NetworkPlayer : MirrorUnity.NetworkBehaviour
+    public class NetworkPlayer : Mirror.NetworkBehaviour
     {
         [SerializeField] private List<DeckBuilding> currentSelectableBuildings = new List<DeckBuilding>();
         [SerializeField] private List<CardStack> currentSelectableExtraCards = new List<CardStack>();
@@ -28,7 +27,7 @@ namespace TerraScape.Networking
 
         private static string playerPrefString_playerName = "playerName";
 
-        [MirrorUnity.SyncVar(hook = nameof(PlayerDataChanged))]
+        [Mirror.SyncVar(hook = nameof(PlayerDataChanged))]
         public NetworkPlayerData playerData;
 
         [Header("Game")]
@@ -100,10 +99,10 @@ namespace TerraScape.Networking
             onClientStopped = null;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void Initialize(PlayerData player)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::Initialize(TerraScape.Gameplay.PlayerData)' called when client was not active");
                 return;
@@ -132,7 +131,7 @@ namespace TerraScape.Networking
         public void InitializePlayer()
         {
             Debug.LogFormat("NETWORK PLAYER: InitializePlayer [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
-            MirrorUnity.NetworkClient.ready = true;
+            Mirror.NetworkClient.ready = true;
             Initialize(GameData.loadedData.players);
             if (isLocalPlayer)
             {
@@ -147,10 +146,10 @@ namespace TerraScape.Networking
             UpdatePlayersList();
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void Initialize(List<PlayerData> players)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::Initialize(System.Collections.Generic.List`1<TerraScape.Gameplay.PlayerData>)' called when client was not active");
                 return;
@@ -169,10 +168,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public GameOverState GetGameOverState()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'TerraScape.Gameplay.GameOverState TerraScape.Networking.NetworkPlayer::GetGameOverState()' called when client was not active");
                 return default;
@@ -180,10 +179,10 @@ namespace TerraScape.Networking
             return gameOverState;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckLevel> GetDeckLevels()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckLevel> TerraScape.Networking.NetworkPlayer::GetDeckLevels()' called when client was not active");
                 return default;
@@ -191,10 +190,10 @@ namespace TerraScape.Networking
             return deckLevels;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetCurrentLevel()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetCurrentLevel()' called when client was not active");
                 return default;
@@ -202,10 +201,10 @@ namespace TerraScape.Networking
             return currentLevel;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int SetCurrentLevel(int level)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::SetCurrentLevel(System.Int32)' called when client was not active");
                 return default;
@@ -218,10 +217,10 @@ namespace TerraScape.Networking
             return currentLevel;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int AddToCurrentLevel(int step = 1)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::AddToCurrentLevel(System.Int32)' called when client was not active");
                 return default;
@@ -234,10 +233,10 @@ namespace TerraScape.Networking
             return currentPoints;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetPoints(int points)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetPoints(System.Int32)' called when client was not active");
                 return;
@@ -246,10 +245,10 @@ namespace TerraScape.Networking
             UpdatePoints(currentPoints, previousDeckThreshhold, currentDeckThreshhold);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddPoints(int points)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddPoints(System.Int32)' called when client was not active");
                 return;
@@ -258,10 +257,10 @@ namespace TerraScape.Networking
             UpdatePoints(currentPoints, previousDeckThreshhold, currentDeckThreshhold);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetCurrentMinimumPoints()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetCurrentMinimumPoints()' called when client was not active");
                 return default;
@@ -269,10 +268,10 @@ namespace TerraScape.Networking
             return currentDeckThreshhold;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetPreviousDeckThreshhold()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetPreviousDeckThreshhold()' called when client was not active");
                 return default;
@@ -280,10 +279,10 @@ namespace TerraScape.Networking
             return previousDeckThreshhold;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetCurrentMinimumPointsRange()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetCurrentMinimumPointsRange()' called when client was not active");
                 return default;
@@ -291,10 +290,10 @@ namespace TerraScape.Networking
             return currentDeckThreshhold - previousDeckThreshhold;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public DeckLevel GetCurrentDeckDeckLevel(DeckType deckType)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'TerraScape.Configs.DeckLevel TerraScape.Networking.NetworkPlayer::GetCurrentDeckDeckLevel(TerraScape.Configs.DeckType)' called when client was not active");
                 return default;
@@ -302,10 +301,10 @@ namespace TerraScape.Networking
             return deckLevels.FirstOrDefault(x => x.deckType == deckType);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetCurrentDeckLevel(DeckType deckType)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetCurrentDeckLevel(TerraScape.Configs.DeckType)' called when client was not active");
                 return default;
@@ -321,10 +320,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public DeckLevel IncreaseDeckLevel(Building building, int points)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'TerraScape.Configs.DeckLevel TerraScape.Networking.NetworkPlayer::IncreaseDeckLevel(TerraScape.Configs.Building,System.Int32)' called when client was not active");
                 return default;
@@ -356,10 +355,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetCurrentKeepLevel()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetCurrentKeepLevel()' called when client was not active");
                 return default;
@@ -367,10 +366,10 @@ namespace TerraScape.Networking
             return currentKeepLevel;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetCurrentKeepLevel(int level)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetCurrentKeepLevel(System.Int32)' called when client was not active");
                 return;
@@ -379,10 +378,10 @@ namespace TerraScape.Networking
             currentKeepLevel = level;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetPreviousKeepLevel()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetPreviousKeepLevel()' called when client was not active");
                 return default;
@@ -390,10 +389,10 @@ namespace TerraScape.Networking
             return previousKeepLevel;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetPreviousKeepLevel(int level)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetPreviousKeepLevel(System.Int32)' called when client was not active");
                 return;
@@ -401,10 +400,10 @@ namespace TerraScape.Networking
             previousKeepLevel = level;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuildingType> GetNewlyUnlockedBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.BuildingType> TerraScape.Networking.NetworkPlayer::GetNewlyUnlockedBuildings()' called when client was not active");
                 return default;
@@ -412,10 +411,10 @@ namespace TerraScape.Networking
             return newlyUnlockedBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuildingType> AddNewlyUnlockedBuildings(List<BuildingType> newlyUnlockedBuildings)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.BuildingType> TerraScape.Networking.NetworkPlayer::AddNewlyUnlockedBuildings(System.Collections.Generic.List`1<TerraScape.Configs.BuildingType>)' called when client was not active");
                 return default;
@@ -430,10 +429,10 @@ namespace TerraScape.Networking
             return this.newlyUnlockedBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveNewlyUnlockedBuilding(BuildingType building)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveNewlyUnlockedBuilding(TerraScape.Configs.BuildingType)' called when client was not active");
                 return;
@@ -444,10 +443,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveNewlyUnlockedBuildings(List<BuildingType> buildings)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveNewlyUnlockedBuildings(System.Collections.Generic.List`1<TerraScape.Configs.BuildingType>)' called when client was not active");
                 return;
@@ -458,10 +457,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void ResetNewlyUnlockedBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::ResetNewlyUnlockedBuildings()' called when client was not active");
                 return;
@@ -469,10 +468,10 @@ namespace TerraScape.Networking
             newlyUnlockedBuildings.Clear();
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckType> GetNewlyUnlockedDecks()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckType> TerraScape.Networking.NetworkPlayer::GetNewlyUnlockedDecks()' called when client was not active");
                 return default;
@@ -480,10 +479,10 @@ namespace TerraScape.Networking
             return newlyUnlockedDecks;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckType> AddNewlyUnlockedDecks(List<DeckType> newlyUnlockedDecks)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckType> TerraScape.Networking.NetworkPlayer::AddNewlyUnlockedDecks(System.Collections.Generic.List`1<TerraScape.Configs.DeckType>)' called when client was not active");
                 return default;
@@ -498,10 +497,10 @@ namespace TerraScape.Networking
             return this.newlyUnlockedDecks;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveNewlyUnlockedDeck(DeckType building)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveNewlyUnlockedDeck(TerraScape.Configs.DeckType)' called when client was not active");
                 return;
@@ -512,10 +511,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveNewlyUnlockedDecks(List<DeckType> decks)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveNewlyUnlockedDecks(System.Collections.Generic.List`1<TerraScape.Configs.DeckType>)' called when client was not active");
                 return;
@@ -526,10 +525,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void ResetNewlyUnlockedDecks()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::ResetNewlyUnlockedDecks()' called when client was not active");
                 return;
@@ -537,10 +536,10 @@ namespace TerraScape.Networking
             newlyUnlockedDecks.Clear();
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckType> GetNewlyUnlockedBuildingDecks()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckType> TerraScape.Networking.NetworkPlayer::GetNewlyUnlockedBuildingDecks()' called when client was not active");
                 return default;
@@ -557,10 +556,10 @@ namespace TerraScape.Networking
             return newlyUnlockedDecks;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public bool HasReachedMinDeckPoints()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Boolean TerraScape.Networking.NetworkPlayer::HasReachedMinDeckPoints()' called when client was not active");
                 return default;
@@ -568,10 +567,10 @@ namespace TerraScape.Networking
             return currentPoints >= currentDeckThreshhold;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckBuilding> GetCurrentSelectableBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckBuilding> TerraScape.Networking.NetworkPlayer::GetCurrentSelectableBuildings()' called when client was not active");
                 return default;
@@ -579,10 +578,10 @@ namespace TerraScape.Networking
             return currentSelectableBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetCurrentSelectableBuildings(List<DeckBuilding> currentSelectableBuildings)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetCurrentSelectableBuildings(System.Collections.Generic.List`1<TerraScape.Configs.DeckBuilding>)' called when client was not active");
                 return;
@@ -590,10 +589,10 @@ namespace TerraScape.Networking
             this.currentSelectableBuildings = currentSelectableBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<CardStack> GetCurrentSelectableExtraCards()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.CardStack> TerraScape.Networking.NetworkPlayer::GetCurrentSelectableExtraCards()' called when client was not active");
                 return default;
@@ -601,10 +600,10 @@ namespace TerraScape.Networking
             return currentSelectableExtraCards;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public CardStack GetCurrentSelectableExtraCards(ExtraCardType type)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'TerraScape.Configs.CardStack TerraScape.Networking.NetworkPlayer::GetCurrentSelectableExtraCards(TerraScape.Configs.ExtraCardType)' called when client was not active");
                 return default;
@@ -617,10 +616,10 @@ namespace TerraScape.Networking
             return new CardStack(type, 0);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetCurrentSelectableExtraCards(List<CardStack> currentSelectableExtraCards)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetCurrentSelectableExtraCards(System.Collections.Generic.List`1<TerraScape.Configs.CardStack>)' called when client was not active");
                 return;
@@ -628,10 +627,10 @@ namespace TerraScape.Networking
             this.currentSelectableExtraCards = currentSelectableExtraCards;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public int GetNumberOfLeftDeckSelections(int? points = null)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Int32 TerraScape.Networking.NetworkPlayer::GetNumberOfLeftDeckSelections(System.Nullable`1<System.Int32>)' called when client was not active");
                 return default;
@@ -651,10 +650,10 @@ namespace TerraScape.Networking
             return newLevel - this.currentLevel;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckType> GetCurrentSelectableDeckTypes()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckType> TerraScape.Networking.NetworkPlayer::GetCurrentSelectableDeckTypes()' called when client was not active");
                 return default;
@@ -662,10 +661,10 @@ namespace TerraScape.Networking
             return currentSelectableDecks;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckType> GetRandomSelectableDecks(List<DeckType> guaranteedDecks = null, List<BuildingType> guaranteedBuildings = null, int maxDeckCount = 1)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Configs.DeckType> TerraScape.Networking.NetworkPlayer::GetRandomSelectableDecks(System.Collections.Generic.List`1<TerraScape.Configs.DeckType>,System.Collections.Generic.List`1<TerraScape.Configs.BuildingType>,System.Int32)' called when client was not active");
                 return default;
@@ -758,12 +757,12 @@ namespace TerraScape.Networking
         /// player's level in that deck unlocks, weighted, each building once before any repeats
         /// (kept in buildingDeterministics, as the deck choice keeps deckDeterministics).
         /// </summary>
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<DeckBuilding> GetRandomDeckBuildings(DeckType deckType, out bool isNewlyUnlockedDeck, out List<BuildingType> newlyUnlockedBuildingsInDeck)
         {
             isNewlyUnlockedDeck = false;
             newlyUnlockedBuildingsInDeck = new List<BuildingType>();
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'GetRandomDeckBuildings' called when client was not active");
                 return default;
@@ -815,10 +814,10 @@ namespace TerraScape.Networking
             return drawn;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void ResetCurrentSelectableDecks()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::ResetCurrentSelectableDecks()' called when client was not active");
                 return;
@@ -835,10 +834,10 @@ namespace TerraScape.Networking
             return false;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddDeckBuilding(DeckBuilding building)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddDeckBuilding(TerraScape.Configs.DeckBuilding)' called when client was not active");
                 return;
@@ -847,10 +846,10 @@ namespace TerraScape.Networking
             AddBuildings(buildings);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddBuildings(List<DeckBuilding> buildings)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddBuildings(System.Collections.Generic.List`1<TerraScape.Configs.DeckBuilding>)' called when client was not active");
                 return;
@@ -878,10 +877,10 @@ namespace TerraScape.Networking
             SetCurrentSelectableBuildings(currentBuildings);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddExtraCards(List<CardStack> extraCards)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddExtraCards(System.Collections.Generic.List`1<TerraScape.Configs.CardStack>)' called when client was not active");
                 return;
@@ -908,10 +907,10 @@ namespace TerraScape.Networking
             SetCurrentSelectableExtraCards(currentExtraCards);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddBuiltMergedBuilding(BuiltMergedBuilding builtMergedBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddBuiltMergedBuilding(TerraScape.Gameplay.BuiltMergedBuilding)' called when client was not active");
                 return;
@@ -920,10 +919,10 @@ namespace TerraScape.Networking
             OnPlayerBuiltMergedBuilding(builtMergedBuilding);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddBuiltExtra(BuiltExtra builtExtra)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddBuiltExtra(TerraScape.Gameplay.BuiltExtra)' called when client was not active");
                 return;
@@ -934,10 +933,10 @@ namespace TerraScape.Networking
             AddGameStats(builtExtra.extraType);
             OnPlayerBuiltExtra(builtExtra);
         }
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuiltBuilding> GetBuiltBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.BuiltBuilding> TerraScape.Networking.NetworkPlayer::GetBuiltBuildings()' called when client was not active");
                 return default;
@@ -945,10 +944,10 @@ namespace TerraScape.Networking
             return GameData.loadedData.builtBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuiltBuilding> GetOwnBuiltBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.BuiltBuilding> TerraScape.Networking.NetworkPlayer::GetOwnBuiltBuildings()' called when client was not active");
                 return default;
@@ -956,10 +955,10 @@ namespace TerraScape.Networking
             return GameData.loadedData.builtBuildings.Where(x => x.playerId == GetPlayerId()).ToList();
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuiltExtra> GetBuiltExtras()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.BuiltExtra> TerraScape.Networking.NetworkPlayer::GetBuiltExtras()' called when client was not active");
                 return default;
@@ -967,10 +966,10 @@ namespace TerraScape.Networking
             return GameData.loadedData.builtExtras;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<BuiltMergedBuilding> GetBuiltMergedBuildings()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.BuiltMergedBuilding> TerraScape.Networking.NetworkPlayer::GetBuiltMergedBuildings()' called when client was not active");
                 return default;
@@ -978,10 +977,10 @@ namespace TerraScape.Networking
             return GameData.loadedData.builtMergedBuildings;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public GameStats GetGameStats()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'TerraScape.Gameplay.GameStats TerraScape.Networking.NetworkPlayer::GetGameStats()' called when client was not active");
                 return default;
@@ -989,10 +988,10 @@ namespace TerraScape.Networking
             return gameStats;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(BuildingType buildingType, int points)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.BuildingType,System.Int32)' called when client was not active");
                 return;
@@ -1044,10 +1043,10 @@ namespace TerraScape.Networking
             gameStats.drawnDecks[deckIndex] = deckCount;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(MergedBuildingType mergedBuildingType)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.MergedBuildingType)' called when client was not active");
                 return;
@@ -1065,10 +1064,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(ExtraCardType extraType)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.ExtraCardType)' called when client was not active");
                 return;
@@ -1086,10 +1085,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(DeckType drawnDeck)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.DeckType)' called when client was not active");
                 return;
@@ -1107,10 +1106,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(float additionalTime)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(System.Single)' called when client was not active");
                 return;
@@ -1118,10 +1117,10 @@ namespace TerraScape.Networking
             gameStats.playTime += additionalTime;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(HexCellFeature destroyedHexCellFeature)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.HexCellFeature)' called when client was not active");
                 return;
@@ -1139,10 +1138,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStats(BuildingType demolishedBuildingType)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStats(TerraScape.Configs.BuildingType)' called when client was not active");
                 return;
@@ -1160,10 +1159,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddGameStatsHighestMedal(int value)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddGameStatsHighestMedal(System.Int32)' called when client was not active");
                 return;
@@ -1174,7 +1173,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcUpdateGameData(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed)
         {
             if (isLocalPlayer)
@@ -1184,7 +1183,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetLoadedGameData(GameData gameData)
         {
             if (isLocalPlayer)
@@ -1196,14 +1195,14 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnClientLoadedGameDataSet(NetworkPlayer player)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnClientLoadedGameDataSet: displayName = {0}, playerId = {1}", playerData.displayName, playerData.playerId);
             NetworkManager._networkManager.onClientLoadedGameDataSet.Invoke(player);
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcLoadScene(SceneLoader.Scene scene)
         {
             var currentScene = SceneManager.GetActiveScene();
@@ -1228,10 +1227,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void AddBuiltBuilding(BuiltBuilding builtBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::AddBuiltBuilding(TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1243,10 +1242,10 @@ namespace TerraScape.Networking
             OnPlayerBuiltBuilding(builtBuilding);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerBuiltBuilding(BuiltBuilding builtBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerBuiltBuilding(TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1256,7 +1255,7 @@ namespace TerraScape.Networking
             CmdOnPlayerBuiltBuilding(playerData.playerId, builtBuilding);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerBuiltBuilding(string playerId, BuiltBuilding builtBuilding)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerBuiltBuilding {0} at {1} [playerId = {2}]", builtBuilding.buildingType, builtBuilding.coordinates, playerId);
@@ -1269,7 +1268,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerBuiltBuilding(string builtPlayerId, BuiltBuilding builtBuilding)
         {
             if (isLocalPlayer && !playerData.playerId.Equals(builtPlayerId))
@@ -1280,10 +1279,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveBuiltBuilding(BuiltBuilding builtBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveBuiltBuilding(TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1291,10 +1290,10 @@ namespace TerraScape.Networking
             OnPlayerRemovedBuilding(builtBuilding);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerRemovedBuilding(BuiltBuilding builtBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerRemovedBuilding(TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1304,7 +1303,7 @@ namespace TerraScape.Networking
             CmdOnPlayerRemovedBuilding(playerData.playerId, builtBuilding);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerRemovedBuilding(string playerId, BuiltBuilding builtBuilding)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerRemovedBuilding {0} at {1} [playerId = {2}]", builtBuilding.buildingType, builtBuilding.coordinates, playerId);
@@ -1317,7 +1316,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerRemovedBuilding(string builtPlayerId, BuiltBuilding builtBuilding)
         {
             if (isLocalPlayer && !playerData.playerId.Equals(builtPlayerId))
@@ -1328,10 +1327,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void ReplaceBuilding(BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::ReplaceBuilding(TerraScape.Gameplay.BuiltBuilding,TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1340,10 +1339,10 @@ namespace TerraScape.Networking
             OnPlayerReplacedBuilding(oldBuilding, newBuilding);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerReplacedBuilding(BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerReplacedBuilding(TerraScape.Gameplay.BuiltBuilding,TerraScape.Gameplay.BuiltBuilding)' called when client was not active");
                 return;
@@ -1354,7 +1353,7 @@ namespace TerraScape.Networking
             CmdOnPlayerReplacedBuilding(playerData.playerId, oldBuilding, newBuilding);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerReplacedBuilding(string playerId, BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerReplacedBuilding {0} -> {1} at {2} [playerId = {3}]", oldBuilding.buildingType, newBuilding.buildingType, newBuilding.coordinates, playerId);
@@ -1367,7 +1366,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerReplacedBuilding(string builtPlayerId, BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
         {
             if (isLocalPlayer && !playerData.playerId.Equals(builtPlayerId))
@@ -1380,10 +1379,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerBuiltMergedBuilding(BuiltMergedBuilding builtMergedBuilding)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerBuiltMergedBuilding(TerraScape.Gameplay.BuiltMergedBuilding)' called when client was not active");
                 return;
@@ -1393,7 +1392,7 @@ namespace TerraScape.Networking
             CmdOnPlayerBuiltMergedBuilding(playerData.playerId, builtMergedBuilding);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerBuiltMergedBuilding(string playerId, BuiltMergedBuilding builtMergedBuilding)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerBuiltMergedBuilding {0} at {1} [playerId = {2}]", builtMergedBuilding.buildingType, builtMergedBuilding.centerCoordinates, playerId);
@@ -1407,7 +1406,7 @@ namespace TerraScape.Networking
         }
 
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerBuiltMergedBuilding(string builtPlayerId, BuiltMergedBuilding builtMergedBuilding)
         {
             if (isLocalPlayer && !playerData.playerId.Equals(builtPlayerId))
@@ -1418,10 +1417,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerBuiltExtra(BuiltExtra builtExtra)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerBuiltExtra(TerraScape.Gameplay.BuiltExtra)' called when client was not active");
                 return;
@@ -1431,7 +1430,7 @@ namespace TerraScape.Networking
             CmdOnPlayerBuiltExtra(playerData.playerId, builtExtra);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerBuiltExtra(string playerId, BuiltExtra builtExtra)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerBuiltExtra {0} at {1} [playerId = {2}]", builtExtra.extraType, builtExtra.coordinates, playerId);
@@ -1444,7 +1443,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerBuiltExtra(string builtPlayerId, BuiltExtra builtExtra)
         {
             if (isLocalPlayer && !playerData.playerId.Equals(builtPlayerId))
@@ -1455,10 +1454,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void RemoveBuiltExtra(BuiltExtra builtExtra)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::RemoveBuiltExtra(TerraScape.Gameplay.BuiltExtra)' called when client was not active");
                 return;
@@ -1466,10 +1465,10 @@ namespace TerraScape.Networking
             OnPlayerRemovedExtra(builtExtra);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void OnPlayerRemovedExtra(BuiltExtra builtExtra)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::OnPlayerRemovedExtra(TerraScape.Gameplay.BuiltExtra)' called when client was not active");
                 return;
@@ -1479,7 +1478,7 @@ namespace TerraScape.Networking
             CmdOnPlayerRemovedExtra(playerData.playerId, builtExtra);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerRemovedExtra(string playerId, BuiltExtra builtExtra)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnPlayerRemovedExtra {0} at {1} [playerId = {2}]", builtExtra.extraType, builtExtra.coordinates, playerId);
@@ -1492,7 +1491,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcOnPlayerRemovedExtra(string builtPlayerId, BuiltExtra builtExtra)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcOnPlayerRemovedExtra {0} at {1} [playerId = {2}]", builtExtra.extraType, builtExtra.coordinates, builtPlayerId);
@@ -1503,10 +1502,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void EndCurrentTurn()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::EndCurrentTurn()' called when client was not active");
                 return;
@@ -1519,14 +1518,14 @@ namespace TerraScape.Networking
             CmdEndCurrentTurn();
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdEndCurrentTurn()
         {
             Debug.LogFormat("NETWORK PLAYER: CmdEndCurrentTurn [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
             GameNetworking.networking.StartNextPlayersTurn();
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcEndCurrentTurn()
         {
             Debug.LogFormat("NETWORK PLAYER: RpcEndCurrentTurn [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
@@ -1542,10 +1541,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void StartNextTurn()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::StartNextTurn()' called when client was not active");
                 return;
@@ -1553,7 +1552,7 @@ namespace TerraScape.Networking
             Debug.LogFormat("NETWORK PLAYER: StartNextTurn {0} [displayName = {1}, playerId = {2}]", turn, playerData.displayName, playerData.playerId);
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcStartNextTurn()
         {
             Debug.LogFormat("NETWORK PLAYER: RpcStartNextTurn [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
@@ -1567,14 +1566,14 @@ namespace TerraScape.Networking
         }
 
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetCurrentPlayersTurn(NetworkPlayer player)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetCurrentPlayersTurn [displayName = {0}, playerId = {1}]", player.playerData.displayName, player.playerData.playerId);
             Game.currentGame.gameMenu.SetPlayersTurn(player.playerData.playerId);
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetMaxTurn(int maxTurn)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetMaxTurn: {0} [displayName = {1}, playerId = {2}]", maxTurn, playerData.displayName, playerData.playerId);
@@ -1583,10 +1582,10 @@ namespace TerraScape.Networking
                 GameOver.multiplayerMaxTurn = maxTurn;
             }
         }
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void SetGameOverState(GameOverState gameOver)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::SetGameOverState(TerraScape.Gameplay.GameOverState)' called when client was not active");
                 return;
@@ -1604,7 +1603,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdSetGameOverState(string playerId, GameOverState gameOver)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdSetGameOverState {0} [displayName = {1}, playerId = {2}]", gameOver, playerData.displayName, playerData.playerId);
@@ -1617,7 +1616,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetGameOverState(GameOverState gameOver)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetGameOverState {0} [displayName = {1}, playerId = {2}]", gameOver, playerData.displayName, playerData.playerId);
@@ -1632,7 +1631,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetGameOver(List<NetworkPlayer> players)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetGameOver [playerId = {0}]", playerData.playerId);
@@ -1643,10 +1642,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void UpdatePoints(int currentPoints, int previousDeckThreshhold, int currentDeckThreshhold)
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::UpdatePoints(System.Int32,System.Int32,System.Int32)' called when client was not active");
                 return;
@@ -1659,7 +1658,7 @@ namespace TerraScape.Networking
             CmdUpdatePoints(this, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdUpdatePoints(NetworkPlayer player, int currentPoints, int previousDeckThreshhold, int currentDeckThreshhold)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdUpdatePoints {0} [displayName = {1}, playerId = {2}]", currentPoints, player.playerData.displayName, player.playerData.playerId);
@@ -1679,24 +1678,24 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcUpdatePoints(NetworkPlayer player, int currentPoints, int previousDeckThreshhold, int currentDeckThreshhold)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcUpdatePoints [displayName = {0}, playerId = {1}]", player.playerData.displayName, player.playerData.playerId);
             onPointsChanged?.Invoke(player, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcSetPlayerPoints(NetworkPlayer player, int currentPoints)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetPlayerPoints: {0} [displayName = {1}, playerId = {2}]", currentPoints, playerData.displayName, playerData.playerId);
             SetPlayerPoints(currentPoints);
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<Deterministics> GetDeckDeterministics()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.Deterministics> TerraScape.Networking.NetworkPlayer::GetDeckDeterministics()' called when client was not active");
                 return default;
@@ -1704,10 +1703,10 @@ namespace TerraScape.Networking
             return deckDeterministics;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<Deterministics> GetBuildingDeterministics()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.Deterministics> TerraScape.Networking.NetworkPlayer::GetBuildingDeterministics()' called when client was not active");
                 return default;
@@ -1715,7 +1714,7 @@ namespace TerraScape.Networking
             return buildingDeterministics;
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcAddNotificationEntryData(TerraScape.Gameplay.NotificationEntryData notificationEntryData)
         {
             if (notificationEntryDatas.Contains(notificationEntryData))
@@ -1729,7 +1728,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void AddNotificationEntryData(TerraScape.Gameplay.NotificationEntryData notificationEntryData)
         {
             foreach (var player in NetworkManager._networkManager.connectedPlayers)
@@ -1741,10 +1740,10 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public List<TerraScape.Gameplay.NotificationEntryData> GetNotificationEntryData()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Gameplay.NotificationEntryData> TerraScape.Networking.NetworkPlayer::GetNotificationEntryData()' called when client was not active");
                 return default;
@@ -1752,11 +1751,11 @@ namespace TerraScape.Networking
             return notificationEntryDatas;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
 
         public List<Objectives.ObjectiveData> GetObjectives()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Collections.Generic.List`1<TerraScape.Objectives.ObjectiveData> TerraScape.Networking.NetworkPlayer::GetObjectives()' called when client was not active");
                 return default;
@@ -1764,7 +1763,7 @@ namespace TerraScape.Networking
             return objectives;
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void SetObjective(Objectives.ObjectiveData objective)
         {
             foreach (var player in NetworkManager._networkManager.connectedPlayers)
@@ -1776,7 +1775,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcUpdateObjective(Objectives.ObjectiveData objective)
         {
             for (int i = 0; i < objectives.Count; i++)
@@ -1808,7 +1807,7 @@ namespace TerraScape.Networking
             CmdOnPlayerDataChanged(playerData);
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdOnPlayerDataChanged(NetworkPlayerData playerData)
         {
             NetworkPlayerData currentPlayerData = new NetworkPlayerData(this.playerData);
@@ -1904,10 +1903,10 @@ namespace TerraScape.Networking
             return playerData.points;
         }
 
-        [MirrorUnity.Client]
+        [Mirror.Client]
         public void UpdatePlayersList()
         {
-            if (!MirrorUnity.NetworkClient.active)
+            if (!Mirror.NetworkClient.active)
             {
                 Debug.LogWarning("[Client] function 'System.Void TerraScape.Networking.NetworkPlayer::UpdatePlayersList()' called when client was not active");
                 return;
@@ -1916,7 +1915,7 @@ namespace TerraScape.Networking
             CmdUpdatePlayersList();
         }
 
-        [MirrorUnity.Command]
+        [Mirror.Command]
         public void CmdUpdatePlayersList()
         {
             Debug.LogFormat("NETWORK PLAYER: CmdUpdatePlayersList");
@@ -1926,7 +1925,7 @@ namespace TerraScape.Networking
             }
         }
 
-        [MirrorUnity.ClientRpc]
+        [Mirror.ClientRpc]
         public void RpcUpdatePlayersList(List<NetworkPlayer> players)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcUpdatePlayersList");
@@ -1943,7 +1942,7 @@ namespace TerraScape.Networking
         public override void OnStartLocalPlayer()
         {
             NetworkManager._networkManager.localPlayer = this;
-            if (MirrorUnity.NetworkClient.activeHost)
+            if (Mirror.NetworkClient.activeHost)
             {
                 NetworkManager._networkManager.hostPlayer = this;
             }
@@ -1987,10 +1986,10 @@ namespace TerraScape.Networking
             base.OnStopClient();
         }
 
-        [MirrorUnity.ServerCallback]
+        [Mirror.ServerCallback]
         private void UpdateData()
         {
-            if (!MirrorUnity.NetworkServer.active)
+            if (!Mirror.NetworkServer.active)
                 return;
         }
 
