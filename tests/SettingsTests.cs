@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Reflection;
 using Host;
+using TerraScape.HintSystem;
 using TerraScape.Loca;
 using TerraScape.Settings;
 using TerraScape.UI;
@@ -170,7 +172,10 @@ namespace Tests
             Assert.True(CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean());
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
 
-            // Switched on again, the hint shows in the next game, with buildings on the hand.
+            // Switched on again, the hint shows in the next game, with buildings on the hand; a scene whose hint asks for two
+            // buildings counts the hand's house, field and woodcutter together.
+            var build = (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Scenes).GetMethod("GameScene", BindingFlags.NonPublic | BindingFlags.Static));
+            StandIn.RegisterScene("GameScene", () => { build(); Set(Object.FindObjectOfType<AnyBuildingOnHandHintCondition>(), "amount", 2); });
             screen = Play("click Canvas/GameMenu/EscMenuPanel/Content/RetryButton", "click Canvas/DialogPanel/Content/positiveButton", "wait 5", "screen");
             Assert.Contains("Canvas/GameMenu/TutorialPanel/Content/Text: A building scores its base points plus the points its neighbours give.", screen);
             Assert.Empty(StandIn.Errors);

@@ -44,9 +44,9 @@ namespace TerraScape.HintSystem
 
                     for (int i = 0; i < list.Count; i++)
                     {
-                        // Each non-keep entry overwrites count with its own count.
+                        // The counts of all non-keep entries are summed.
                         if (list[i].buildingType != BuildingType.Keep)
-                            count = list[i].count;
+                            count += list[i].count;
                     }
 
                     if (isExactAmount ? count == amount : count >= amount)
