@@ -145,6 +145,13 @@ namespace Tests
             Assert.Contains(glossary + "GlossaryHintsPanel/Content/Title: Keep", screen);
             Assert.DoesNotContain("MergedBuildingsPanel/Content/Name", screen);
             Assert.DoesNotContain("[open] Canvas/GameMenu/GlossaryPanel", Play("click Canvas/GameMenu/GlossaryButton", "screen"));
+
+            // A language applied in the pause menu while a card's info stays open translates the card's name too.
+            const string settings = "Canvas/GameMenu/SettingsPanel/Content/";
+            Play("hover Canvas/GameMenu/BuildingsPanel/Content/Cards/House", "wait 1");
+            foreach ((int language, string name) in new[] { (1, "Haus"), (0, "House") })
+                Assert.Contains("Canvas/GameMenu/CardInfoPanel/Content/cardName: " + name, Play("key Cancel", "click Canvas/GameMenu/EscMenuPanel/Content/SettingsButton",
+                    $"select {settings}languagesDropdown {language}", $"click {settings}ApplyButton", "key Cancel", "screen"));
         }
 
         [Fact]

@@ -212,8 +212,7 @@ namespace TerraScape.UI
                     SetPosition(position);
                     hover.Initialize(OnHover);
 
-                    // The card's loca id goes through SetInfos, which resolves it with LocaDB
-                    // before it is set.
+                    // The card's loca id goes through SetInfos, which sets it on the title.
                     SetInfos(card.cardLoca, card.image, 0);
 
                     ShowDescription(card.cardTooltip);
@@ -327,9 +326,8 @@ namespace TerraScape.UI
 
         private void SetInfos(string name, Sprite icon, int range)
         {
-            // name is a loca id that is translated here and then passed to SetLoca as resolved
-            // text.
-            cardName.SetLoca(LocaDB.Get(name, Settings.CurrentSettings.currentLanguage));
+            // name is a loca id, so the title is translated again when the language changes.
+            cardName.SetLoca(name);
             cardIcon.sprite = icon;
 
             if (rangeTextTransform != null)
