@@ -1206,7 +1206,7 @@ namespace TerraScape.Networking
         public void RpcLoadScene(SceneLoader.Scene scene)
         {
             var currentScene = SceneManager.GetActiveScene();
-            if (scene == SceneLoader.Scene.GameScene && !currentScene.name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.GameScene)))
+            if ((scene == SceneLoader.Scene.GameScene || scene == SceneLoader.Scene.Overview) && !currentScene.name.Equals(SceneLoader.GetSceneName(scene)))
             {
                 System.Action loadScene = () =>
                 {
