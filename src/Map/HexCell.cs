@@ -346,8 +346,9 @@ namespace TerraScape.Map
 
         /// <summary>
         /// Order matters. The biome passed in goes into currentBiome, which sets the vertex colour.
-        /// Ghost state may then override biome and elevation. The highlight is created before
-        /// Elevation is assigned, because the elevation setter calls UpdateHighlight.
+        /// Ghost state may then override biome and elevation, so it is set after Elevation. The
+        /// highlight is created before Elevation is assigned, because the elevation setter calls
+        /// UpdateHighlight.
         /// </summary>
         public void Intitialize(Vector3 position, HexCoordinates coordinates, int elevation, HexCellBiome biome, bool isGhostCell)
         {
@@ -358,8 +359,6 @@ namespace TerraScape.Map
             VertexColor = defaultColor;
             cellData.biome = biome;
             CurrentBiome = biome;
-
-            IsGhostCell = isGhostCell;
 
             transform.localPosition = position;
 
@@ -387,6 +386,8 @@ namespace TerraScape.Map
             highlight = hlObj;
 
             Elevation = elevation;
+
+            IsGhostCell = isGhostCell;
         }
 
         /// <summary>
